@@ -1,0 +1,25 @@
+using System;
+using System.Globalization;
+using System.Windows;
+using System.Windows.Data;
+using Constants = Zendedex.ConnectionManager.Common.Constants;
+
+namespace Zendedex.ConnectionManager.Wpf.Converters
+{
+    public class ToolbarCommandsVisibilityConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // The value is only unboxed, and throws when it is not this enum; the result is always
+            // false.
+            var selectedtype = (Constants.ToolbarCommandsVisibility)value;
+
+            return false;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return value;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using MvvmCross.Platforms.Wpf.Presenters.Attributes;
+
+namespace Zendedex.ConnectionManager.Wpf.Views.Dialogs
+{
+    [MvvmCross.Platforms.Wpf.Presenters.Attributes.MvxWindowPresentation(Identifier = nameof(ConfirmDialogView), Modal = true)]
+    public partial class ConfirmDialogView : DialogViewBase
+    {
+        /// <summary>
+        /// Only loads the XAML. The dialog is shown modally by MvvmCross under this type's name.
+        /// </summary>
+        public ConfirmDialogView()
+        {
+            InitializeComponent();
+        }
+    }
+}

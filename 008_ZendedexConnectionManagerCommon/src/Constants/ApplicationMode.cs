@@ -1,0 +1,13 @@
+namespace Zendedex.ConnectionManager.Common.Constants
+{
+    /// <summary>
+    /// UnknownMode is first, so it is the default value.
+    /// </summary>
+    public enum ApplicationMode
+    {
+        UnknownMode,
+        LocalStorageMode,
+        SecretServerMode,
+        ProtocolHandlerMode
+    }
+}

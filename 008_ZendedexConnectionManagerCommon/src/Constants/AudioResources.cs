@@ -1,0 +1,12 @@
+namespace Zendedex.ConnectionManager.Common.Constants
+{
+    /// <summary>
+    /// Local is 0 and therefore the default.
+    /// </summary>
+    public enum AudioResources
+    {
+        Local,
+        Remote,
+        Disabled
+    }
+}

@@ -1,0 +1,16 @@
+namespace Zendedex.ConnectionManager.Common.Constants
+{
+    /// <summary>
+    /// Each value is a distinct bit, so values can be combined. For example, Connect|Edit = 5.
+    /// </summary>
+    public enum ToolbarCommandsVisibility
+    {
+        Connect = 1,
+        LaunchGroup = 2,
+        Edit = 4,
+        Cut = 8,
+        Copy = 16,
+        Export = 32,
+        Delete = 64
+    }
+}

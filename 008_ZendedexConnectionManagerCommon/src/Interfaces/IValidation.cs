@@ -1,0 +1,12 @@
+using FluentValidation.Results;
+
+namespace Zendedex.ConnectionManager.Common.Interfaces
+{
+    /// <summary>
+    /// Generic entry point that returns a FluentValidation result.
+    /// </summary>
+    public interface IValidation
+    {
+        ValidationResult Validate<T>(T instance);
+    }
+}

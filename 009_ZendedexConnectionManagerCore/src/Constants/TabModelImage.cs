@@ -1,0 +1,15 @@
+namespace Zendedex.ConnectionManager.Core.Constants
+{
+    /// <summary>
+    /// Selects the optional icon shown on a tab.
+    /// </summary>
+    public enum TabModelImage
+    {
+        Recording,
+        Favorites,
+        ActiveSessions,
+        RecentConnections,
+        SharedSecrets,
+        Explorer
+    }
+}

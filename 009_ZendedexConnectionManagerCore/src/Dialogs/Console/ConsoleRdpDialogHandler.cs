@@ -1,0 +1,67 @@
+using Autofac;
+using Zendedex.ConnectionManager.Common;
+using Zendedex.ConnectionManager.Common.Exceptions;
+using Zendedex.ConnectionManager.Common.Hmi;
+using Zendedex.ConnectionManager.Common.Models;
+using Zendedex.ConnectionManager.Core.Dialogs;
+using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
+using Zendedex.ConnectionManager.Core.Services.Interfaces;
+using Zendedex.ConnectionManager.Core.Utils;
+using Zendedex.ConnectionManager.Core.ViewModels;
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using Console = Colorful.Console;
+
+namespace Zendedex.ConnectionManager.Core.Dialogs.Console
+{
+   /// <summary>
+   /// Handles transforming requests/responses
+   /// between the HMI and the actual data model.
+   /// </summary>
+   public class ConsoleRdpDialogHandler : BaseConsoleDialogHandler<RdpSecretRequest, RdpSecretResponse>
+   {
+      /// <summary>
+      /// Lists the RDP connections under the request's root folder, with search enabled, and waits
+      /// for a selection.
+      /// </summary>
+      protected override async Task ShowRequest(RdpSecretRequest request, CancellationToken cancellationToken)
+      {
+         var menu = new ConsoleActionMenu($"Rdp Connections")
+         {
+            BreadcrumbHeader = $"Connections - {request.RootFolder.folderName}",
+            ShowSearch = true
+         };
+
+         PopulateMenu(menu, request, request.RootFolder, cancellationToken);
+
+         await menu.Show();
+      }
+
+      /// <summary>
+      /// Adds one option per child folder and its secrets below it; choosing a folder runs this
+      /// again for that folder's children.
+      /// </summary>
+      private void PopulateMenu(ActionMenu menu, RdpSecretRequest request, SecretFolder folder, CancellationToken cancellationToken)
+      {
+         foreach (var sub in folder.childFolders)
+         {
+            ActionMenu subMenu = menu.AddOption($"{sub.folderName}", () => PopulateMenu(menu, request, sub, cancellationToken));
+            foreach (var rdpSecret in sub.secrets)
+            {
+               // Every secret here is cast to RdpSecret, so a secret of any other type throws
+               // InvalidCastException.
+               subMenu.AddOption(((RdpSecret)rdpSecret).title, () => Select(rdpSecret, cancellationToken));
+            }
+         }
+      }
+
+      private async Task Select(Secret secret, CancellationToken cancellationToken)
+      {
+         // The chosen secret is handed to the base handler's GetData to form the response.
+         await GetData(null, secret);
+      }
+
+
+   }
+}

@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using Zendedex.ConnectionManager.Common.Models;
+
+namespace Zendedex.ConnectionManager.Core.Dialogs.Interactions
+{
+    /// <summary>
+    /// Folders lists the choices offered; Folder is the one being edited.
+    /// </summary>
+    public class EditFolderRequest : RepositoryEntityRequest
+    {
+        public List<SecretFolder> Folders { get; set; }
+        public SecretFolder Folder { get; set; }
+    }
+}

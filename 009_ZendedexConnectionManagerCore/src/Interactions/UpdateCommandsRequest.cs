@@ -1,0 +1,9 @@
+namespace Zendedex.ConnectionManager.Core.Interactions
+{
+    /// <summary>
+    /// Carries no data and signals commands to refresh.
+    /// </summary>
+    public class UpdateCommandsRequest
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using System.ComponentModel;
+
+namespace Zendedex.ConnectionManager.Core.Interactions
+{
+    /// <summary>
+    /// Column name and direction to apply when sorting the model list.
+    /// </summary>
+    public sealed class UpdateModelSortingRequest
+    {
+        public string SortColumn { get; set; }
+        public ListSortDirection SortDirection { get; set; }
+    }
+}

@@ -1,0 +1,29 @@
+using System;
+using System.Threading.Tasks;
+using Zendedex.ConnectionManager.Common.Exceptions;
+using Zendedex.ConnectionManager.Common.Models;
+using Zendedex.ConnectionManager.Core.Utils;
+
+namespace Zendedex.ConnectionManager.Core.Modules
+{
+    internal partial class SecretService
+    {
+        /// <summary>
+        /// The first argument is ignored; the copy goes into the source secret's own parent folder,
+        /// looked up from its repository.
+        /// </summary>
+        public async Task<Secret> CopySecret(SecretFolder _, Secret secret)
+        {
+            if (secret == null) throw new ArgumentNullException(nameof(secret));
+            var adapter = await repositoryFactory.CreateRepositoryAdapter(secret.SecretRepositoryId).ConfigureAwait(false);
+            // A secret with no parent folder is copied with a null folder.
+            var sourceSecretFolder = secret.ParentFolderId != null
+                ? await adapter.GetFolder(secret.ParentFolderId)
+                : null;
+            var newSecret = await CreateSecret(secret, sourceSecretFolder).ConfigureAwait(false);            
+            // The copy is already made here, so the wait state only covers returning the finished
+            // result.
+            using (await AppWaitState.CreateWaitState(messenger)) return await Task.Run(() => newSecret);
+        }  
+    }
+}

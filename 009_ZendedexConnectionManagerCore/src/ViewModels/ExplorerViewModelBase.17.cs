@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics.CodeAnalysis;
+using System.Linq;
+using System.Threading.Tasks;
+using MvvmCross.Base;
+using MvvmCross.Logging;
+using MvvmCross.Navigation;
+using Zendedex.ConnectionManager.Common.ApplicationServices;
+using Zendedex.ConnectionManager.Common.Models;
+using Zendedex.ConnectionManager.Common.Security;
+using Zendedex.ConnectionManager.Common.SecurityModel;
+using Zendedex.ConnectionManager.Core.ApplicationServices;
+using Zendedex.ConnectionManager.Core.Data.DataAccess;
+using Zendedex.ConnectionManager.Core.Data.DataAccess.Local;
+using Zendedex.ConnectionManager.Core.Data.DataAccess.Realtime;
+using Zendedex.ConnectionManager.Core.Providers;
+using Zendedex.ConnectionManager.Core.Services.Navigation;
+using Zendedex.ConnectionManager.Core.Services.UserInterface;
+using Zendedex.ConnectionManager.Core.Services.Data;
+using Zendedex.ConnectionManager.Core.Utils;
+using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
+using Zendedex.ConnectionManager.Core.ViewModels.Navigation.Data;
+using Zendedex.ConnectionManager.ExternalStorage;
+using Zendedex.ConnectionManager.LocalStorage;
+using Zendedex.ConnectionManager.SecretServer;
+using SelectionMode = Zendedex.ConnectionManager.Core.ViewModels.Options.SelectionMode;
+using Zendedex.ConnectionManager.Common.ViewModels;
+
+namespace Zendedex.ConnectionManager.Core.ViewModels
+{
+    /// <seealso cref="TabViewModelBase" />
+    public abstract partial class ExplorerViewModelBase : TabViewModelWithoutRequestBase
+    {
+        /// <summary>
+        /// Because this is async void, callers cannot await it, and base commands are refreshed
+        /// only after any access check finishes. Command state therefore reflects the evaluated
+        /// rights.
+        /// </summary>
+        public override async void UpdateCommands()
+        {
+            if (selectedItem is SecretServerSecretViewModel)
+            {
+                //Evaluate ACL
+                using (await AppWaitState.CreateWaitState(appWaitStateManager))
+                {
+                    // The wait state covers only the access check. It is disposed once the
+                    // permission update completes or throws.
+                    await UpdatePermissionForAccess((SecretServerSecretViewModel)selectedItem);
+                }
+            }
+
+            // The "as" casts give null for other types, so selecting a folder clears
+            // SelectedSecret, and selecting a secret clears SelectedFolder.
+            SelectedSecret = selectedItem as SecretViewModel;
+            SelectedFolder = selectedItem as FolderViewModel;
+
+            base.UpdateCommands();
+        }
+
+        protected async Task<Tuple<List<SecretRepositoryEntity>, List<RepositoryEntityViewModel>>> GetItemsForBulkCommand()
+        {
+            //Entity bulk action could be from grid or menu selection
+            var entities = new List<RepositoryEntityViewModel>();
+            var selectedItems = new List<RepositoryEntityViewModel>();
+
+            // Checked grid items take the place of the single selected item.
+            if (!entities.Any() && AreCheckedItems)
+            {
+                //Nothing from grid thats checked so get general selected items
+                var itemList = await GetListOfSelectedGridItems();
+
+                selectedItems.AddRange(itemList);
+            }
+            else
+            {
+                selectedItems.Add(SelectedItem);
+            }
+            
+            var viewModels = selectedItems as IList<RepositoryEntityViewModel> ?? selectedItems.ToList();
+            // Items that are not SecretRepositoryEntity become null entries. This keeps both lists
+            // the same length and aligned by index; for example, three view models give three
+            // entity slots.
+            var entityModels = viewModels.Select(e => e as SecretRepositoryEntity).ToList();
+
+            return new Tuple<List<SecretRepositoryEntity>, List<RepositoryEntityViewModel>>(entityModels, viewModels.ToList());
+        }
+    }
+}

@@ -1,0 +1,180 @@
+using System;
+using System.Linq;
+using MvvmCross.ViewModels;
+using MvvmCross.Plugin.Messenger;
+using Zendedex.ConnectionManager.Common;
+using Zendedex.ConnectionManager.Common.Models;
+using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
+using Zendedex.ConnectionManager.Core.Messages;
+using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
+using Zendedex.ConnectionManager.Common.Constants;
+
+namespace Zendedex.ConnectionManager.Core.ViewModels
+{
+    /// <summary>
+    /// Provides access to storage repositories.
+    /// </summary>
+    public sealed partial class RepositoriesViewModel : ViewModelBase<DummyRequest>
+    {
+        /// <summary>
+        /// Sends the clear request to the first repository marked local; FirstOrDefault returns
+        /// null when none is marked, so one must exist here.
+        /// </summary>
+        private void OnClearLocalCredentialsMessage(ClearLocalCredentialsMessage message)
+        {
+            var localRepository = cf02df6402b51cd355e9cea14ee688554.Values.Where(r => r.IsLocalRepository).FirstOrDefault();
+            localRepository.OnClearLocalCredentialsMessageAsync();
+        }
+
+        /// <summary>
+        /// Filter the secret list for the treeview view
+        /// </summary>
+        private async void OnExplorerBulkCommandCompletedMessageAsync(ExplorerBulkCommandCompletedMessage message)
+        {
+            // After a bulk action there may be no selection yet, so the local repository is loaded
+            // first to give FilterCommand a target.
+            if (SelectedRepository == null) {
+
+                await LoadLocalRepository();
+            }
+
+            // Passes false to FilterCommand when re-filtering after the bulk action completes.
+            SelectedRepository.FilterCommand.Execute(false);
+        }
+
+        /// <summary>
+        /// Adding a repository, folder, secret or connection, and every import, share the CanAdd
+        /// flag, so they enable and disable together.
+        /// </summary>
+        private bool CanAddExecute()
+        {
+            return CanAdd;
+        }
+
+        private bool CanModifyExecute()
+        {
+            return CanModify;
+        }
+
+        private bool CanAddRepositoryExecute()
+        {
+            return CanAdd;
+        }
+
+        private bool CanAddFolderExecute()
+        {
+            return CanAdd;
+        }
+
+        private bool CanAddSecretExecute(object parameter)
+        {
+            return CanAdd;
+        }
+
+        private bool CanAddConnectionExecute()
+        {
+            return CanAdd;
+        }
+
+        /// <summary>
+        /// Deleting is tied to CanModify rather than a flag of its own.
+        /// </summary>
+        private bool CanDeleteExecute()
+        {
+            return CanModify;
+        }
+
+        private void ImportCsv()
+        {
+            // The import is started without awaiting, so the command returns at once and a failure
+            // inside the task does not reach this caller.
+            _ = ImportConnectionsAsync(ImportFileType.Csv);
+        }
+
+        private bool CanImportRdcManExecute()
+        {
+            return CanAdd;
+        }
+
+        private void ImportRdcMan()
+        {
+            _ = ImportConnectionsAsync(ImportFileType.RdcMan);
+        }
+
+        private bool CanImportMRemoteNgExecute()
+        {
+            return CanAdd;
+        }
+
+        private void ImportMRemoteNg()
+        {
+            _ = ImportConnectionsAsync(ImportFileType.MRemoteNg);
+        }
+
+        private bool CanImportRemoteDesktopManagerExecute()
+        {
+            return CanAdd;
+        }
+
+        private void ImportRemoteDesktopManager() => ImportConnectionsAsync(ImportFileType.RemoteDesktopManager);
+
+        private bool CanImportXmlExecute()
+        {
+            return CanAdd;
+        }
+
+        private void ImportXml()
+        {
+            _ = ImportConnectionsAsync(ImportFileType.Xml);
+        }
+
+        private bool CanImportExecute()
+        {
+            return CanAdd;
+        }
+
+        private bool CanCopyExecute()
+        {
+            return CanCopy;
+        }
+
+        /// <summary>
+        /// Cut uses the same flag as copy.
+        /// </summary>
+        private bool CanCutExecute()
+        {
+            return CanCopy;
+        }
+
+        private bool CanPasteExecute()
+        {
+            return CanPaste;
+        }
+
+        private bool CanCreateSecretExecute()
+        {
+            return CanCreateSecret;
+        }
+
+        private async void OnLocalStorageProfileLoadedMessageAsync(LocalStorageLoadedMessage message)
+        {
+            // The message is ignored while the configuration is locked, so the subscription stays
+            // active for a later load.
+            if (Configuration.IsConfigurationUnlocked)
+            {
+                // Unsubscribing before loading means the local repository loads only once, even if
+                // more load messages arrive.
+                MessageHub.Unsubscribe<LocalStorageLoadedMessage>(lsLoadedSubscriptionToken);
+
+                // Loading runs through the dispatcher so that repository state is updated on the
+                // dispatcher's thread.
+                await  Dispatcher.DispatchAsync(async () => await LoadLocalRepository());
+            }
+        }
+
+        private void OnCopyPasteCommandChangedMessage(CopyPasteCommandChangedMessage message)
+        {
+            RefreshSelectedRepository();
+        }
+    }
+}

@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
+using Zendedex.ConnectionManager.Core.Messages;
+using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
+using Zendedex.ConnectionManager.Utility.ExtensionMethods;
+using MvvmCross.Commands;
+using MvvmCross.Plugin.Messenger;
+using Zendedex.ConnectionManager.Core.Dialogs.Explorer.Visitor;
+using Zendedex.ConnectionManager.SecretServer.Models;
+
+namespace Zendedex.ConnectionManager.Core.ViewModels
+{
+    public sealed partial class RepositoriesViewModel : ViewModelBase<DummyRequest>
+    {
+        /// <summary>
+        /// Handlers are async void, so every failure must be caught here; an escaping exception
+        /// would be raised on the calling context with no caller to observe it.
+        /// </summary>
+        private  async void CreateAndAddFolder(ExplorerFolderCreatedMessage message)
+        {
+            try
+            {
+                // If the lookup fails for an unknown repository id, the exception is caught below
+                // and shown as an error dialog.
+                var repository = Repositories[message.RepositoryId];
+                var folder = await repository.GetFolderFormRepository(message.FolderId);
+
+                repository.UpdateModelByAddingFolder(folder);
+
+            }
+            catch (OperationCanceledException)
+            {
+            }
+            catch (Exception e)
+            {
+                await DialogService.ShowErrorMessageToUser(e.Message);
+            }
+        }
+
+        private  async void CreateAndUpdateFolder(ExplorerFolderRenamedMessage message)
+        {
+            try
+            {
+                var repository = Repositories[message.RepositoryId];
+
+                FolderViewModel folderVm = null;
+
+                var added = repository.TryGetFolderViewModel(message.FolderId, out var existing);
+
+               // The tree load runs on a thread-pool thread; the model update below runs only
+               // after it has completed.
+               var folder = await Task.Run(async () => folderVm = await repository.LoadFolderTreeFromRepository(message.FolderId));
+
+                // A rename for a folder not yet in the tree adds it instead of updating it.
+                if (existing == null)
+                {
+                    repository.UpdateModelByAddingFolder(folder);
+                }
+                else
+                {
+                    repository.UpdateModelByUpdatingFolder(existing,folder);
+                }
+            }
+            catch (OperationCanceledException)
+            {
+            }
+            catch (Exception e)
+            {
+                await DialogService.ShowErrorMessageToUser(e.Message);
+            }
+        }
+
+        private async void NavigateToFolder(NavigateToFolderMessage message)
+        {
+           try
+           {
+
+               var repository = Repositories[message.RepositoryId];
+
+               var folderVm = repository.GetFolderViewModel(message.FolderId);
+            
+               SelectedViewModel = folderVm;
+
+           }
+           catch (OperationCanceledException)
+           {
+           }
+           catch (Exception e)
+           {
+               await DialogService.ShowErrorMessageToUser(e.Message);
+           }
+       }
+
+
+        private async void SetSelectedRepositoryBasedOnStorageConfiguration(LocalStorageLoadedMessage msg)
+        {
+            // The app is unlocked before the refresh starts, not after it finishes.
+            IsAppInLockedMode = false;
+            await RefreshRepositories();
+        }
+
+        private async Task<List<RepositoryViewModel>> BuildAllRepositories()
+        {
+            var vmList = new List<RepositoryViewModel>();
+            // Repositories are built one at a time, so the list keeps the order returned by
+            // GetAllRepositories.
+            foreach (var repositoryViewModel in await GetAllRepositories())
+            {
+               var builder = new RepositoryModelBuilder(repositoryViewModel);
+                // Accept must return a Task<RepositoryViewModel>, or the cast throws
+                // InvalidCastException.
+                vmList.Add(await (Task<RepositoryViewModel>) repositoryViewModel.Accept(repositoryViewModel, builder));
+            }
+
+            return vmList;
+        }
+    }
+}
