@@ -7,6 +7,8 @@ namespace Zendedex.ConnectionManager.Common.Constants
     {
         Local,
         Remote,
-        Disabled
+        Disabled,
+        AllowAudioOutput = Local,
+        DisableAudio = Disabled
     }
 }

@@ -1,5 +1,4 @@
 using Zendedex.ConnectionManager.Common.Constants;
-using Zendedex.ConnectionManager.Common.Helpers;
 
 namespace Zendedex.ConnectionManager.Common.Models
 {

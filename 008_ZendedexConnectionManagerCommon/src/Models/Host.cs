@@ -4,7 +4,6 @@ namespace Zendedex.ConnectionManager.Common.Models
 {
     using System.ComponentModel.DataAnnotations;
     using Constants;
-    using Utility;
 
     /// <summary>
     /// A machine Agent Host

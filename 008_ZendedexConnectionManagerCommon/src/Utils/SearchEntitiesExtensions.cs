@@ -78,7 +78,7 @@ namespace Zendedex.ConnectionManager.Common.Utils
         }
         public static IOrderedEnumerable<SecretRepository> Order(this IEnumerable<SecretRepository> repositories, GetRepositoriesRequest request)
         {
-            var isAsc = request.SortDirection == SortDirection.Asc;
+            var isAsc = request.SortDirection == System.ComponentModel.ListSortDirection.Ascending;
              // Keys on !IsAutoload, so in ascending order autoload vaults (key false) come first;
              // ties are then ordered by name, always ascending.
              return repositories.Order(x => !x.IsAutoload, isAsc)
@@ -86,7 +86,7 @@ namespace Zendedex.ConnectionManager.Common.Utils
         }
         public static IOrderedEnumerable<SecretFolder> Order(this IEnumerable<SecretFolder> folders, GetEntitiesRequest request)
         {
-            var isAsc = request.SortDirection == SortDirection.Asc;
+            var isAsc = request.SortDirection == System.ComponentModel.ListSortDirection.Ascending;
             return folders.Order(x => x.GetSecretPropertyValue(request.SortColumn), isAsc);
         }
         public static IEnumerable<Secret> Filter(this IEnumerable<Secret> secrets, GetEntitiesRequest request)
@@ -99,7 +99,7 @@ namespace Zendedex.ConnectionManager.Common.Utils
         }
         public static IOrderedEnumerable<Secret> Order(this IEnumerable<Secret> secrets, GetEntitiesRequest request)
         {
-            var isAsc = request.SortDirection == SortDirection.Asc;
+            var isAsc = request.SortDirection == System.ComponentModel.ListSortDirection.Ascending;
             return secrets.Order(x => x.GetSecretPropertyValue(request.SortColumn), isAsc);
         }
         public static IEnumerable<SecretRepositoryEntity> Filter(this IEnumerable<SecretRepositoryEntity> entities, GetEntitiesRequest request)
@@ -114,7 +114,7 @@ namespace Zendedex.ConnectionManager.Common.Utils
             IEnumerable<SecretRepositoryEntity> entities, GetEntitiesRequest request)
         {
             
-            var isAsc = request.SortDirection == SortDirection.Asc;
+            var isAsc = request.SortDirection == System.ComponentModel.ListSortDirection.Ascending;
             // Key false puts folders (key true) ahead of records whatever the requested direction;
             // the direction only applies within each group.
             return entities.Order(x => x is SecretFolder, false)

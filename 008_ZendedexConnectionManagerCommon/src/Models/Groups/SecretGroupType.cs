@@ -1,0 +1,7 @@
+namespace Zendedex.ConnectionManager.Common.Models.Groups
+{
+    public enum SecretGroupType
+    {
+        SshGroup
+    }
+}
