@@ -201,7 +201,7 @@ namespace Zendedex.ImageDifference
             var invoker = handle.Invoker;
             // The bitmap is created through the invoker so the source's size is read on its owning
             // thread.
-            Bitmap bitmap = invoker.Invoke(handle, source => new Bitmap(source.PixelWidth, source.PixelHeight, formats.OutputDrawingFormat));
+            Bitmap bitmap = (Bitmap)invoker.Invoke(handle, source => new Bitmap(source.PixelWidth, source.PixelHeight, formats.OutputDrawingFormat));
             var data = bitmap.LockBits(new Rectangle(Point.Empty, bitmap.Size), System.Drawing.Imaging.ImageLockMode.WriteOnly, formats.OutputDrawingFormat);
 
             // Int32Rect.Empty copies the whole source, and the buffer size is the locked height
@@ -233,7 +233,7 @@ namespace Zendedex.ImageDifference
 
             var bitmapData = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, bitmap.PixelFormat);
             // Creating the source copies from Scan0, so the bits can be unlocked afterwards.
-            var source = invoker.Invoke(() => BitmapSource.Create(bitmapData.Width, bitmapData.Height,
+            var source = (BitmapSourceHandle)invoker.Invoke(() => BitmapSource.Create(bitmapData.Width, bitmapData.Height,
                                                                   bitmap.HorizontalResolution,
                                                                   bitmap.VerticalResolution,
                                                                   formats.InputMediaFormat,
@@ -391,7 +391,7 @@ namespace Zendedex.ImageDifference
 
         public static BitmapSourceHandle CreateBitmapSourceFromStream(Stream stream, BitmapInvoker invoker)
         {
-            return invoker.Invoke(() =>
+            return (BitmapSourceHandle)invoker.Invoke(() =>
                                       {
                                           var bitmap = new BitmapImage();
                                           bitmap.BeginInit();
@@ -414,17 +414,17 @@ namespace Zendedex.ImageDifference
         {
             // Converts to the output format, with the optional palette and alpha threshold passed
             // straight to FormatConvertedBitmap.
-            return source.Invoker.Invoke(source, bitmapSource => new FormatConvertedBitmap(bitmapSource, formats.OutputMediaFormat, palette, alphaThreshold).ToHandle(source.Invoker));
+            return (BitmapSourceHandle)source.Invoker.Invoke(source, bitmapSource => new FormatConvertedBitmap(bitmapSource, formats.OutputMediaFormat, palette, alphaThreshold).ToHandle(source.Invoker));
         }
 
         public static BitmapSourceHandle CreateCroppedBitmapSource(BitmapSourceHandle source, Int32Rect dimensions)
         {
-            return source.Invoker.Invoke(source, bitmapSource => new CroppedBitmap(source.BitmapSource, dimensions).ToHandle(source.Invoker));
+            return (BitmapSourceHandle)source.Invoker.Invoke(source, bitmapSource => new CroppedBitmap(source.BitmapSource, dimensions).ToHandle(source.Invoker));
         }
 
         public static BitmapSourceHandle CreateTransformedBitmapSource(BitmapSourceHandle source, double ration)
         {
-            return source.Invoker.Invoke(source, bitmapSource =>
+            return (BitmapSourceHandle)source.Invoker.Invoke(source, bitmapSource =>
                                                  {
                                                      // Scales uniformly by the same factor on both axes.
                                                      var transform = new ScaleTransform(ration, ration);
@@ -439,12 +439,12 @@ namespace Zendedex.ImageDifference
         public static WriteableBitmapHandle CreateWriteableBitmap(BitmapSourceHandle source)
         {
             // Copies the source into a new writeable bitmap on the source's thread.
-            return source.Invoker.Invoke(source, bitmapSource => new WriteableBitmap(bitmapSource).ToHandle(source.Invoker));
+            return (WriteableBitmapHandle)source.Invoker.Invoke(source, bitmapSource => new WriteableBitmap(bitmapSource).ToHandle(source.Invoker));
         }
 
         public static WriteableBitmapHandle CreateWriteableBitmap(BitmapInvoker invoker, int width, int height, double dpiX, double dpiY, FormatConversion formats, BitmapPalette palette)
         {
-            return invoker.Invoke(() => new WriteableBitmap(width, height, dpiX, dpiY, formats.OutputMediaFormat, palette).ToHandle(invoker));
+            return (WriteableBitmapHandle)invoker.Invoke(() => new WriteableBitmap(width, height, dpiX, dpiY, formats.OutputMediaFormat, palette).ToHandle(invoker));
         }
 
         #endregion

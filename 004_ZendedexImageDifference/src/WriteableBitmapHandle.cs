@@ -11,7 +11,7 @@ namespace Zendedex.ImageDifference {
         }
 
         internal WriteableBitmap WriteableBitmap { get; private set; }
-        internal nint BackBuffer { get; set; }
+        internal System.IntPtr BackBuffer { get; set; }
         internal int BackBufferStride { get; set; }
     }
 }
