@@ -8,6 +8,9 @@ namespace Zendedex.ConnectionManager.Common.Constants
         UnknownMode,
         LocalStorageMode,
         SecretServerMode,
-        ProtocolHandlerMode
+        ProtocolHandlerMode,
+        Thin,
+        UpgradePassword,
+        Manage
     }
 }

@@ -9,6 +9,13 @@ namespace Zendedex.ConnectionManager.Common.Constants
         Csv,
         Rdp,
         RdcMan,
-        Devolutions
+        Devolutions,
+        Xml,
+        Psm,
+        Dsv,
+        Rdm,
+        MRemoteNg,
+        RemoteDesktopManager,
+        BackUp
     }
 }
