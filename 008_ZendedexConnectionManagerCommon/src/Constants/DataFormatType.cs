@@ -9,6 +9,14 @@ namespace Zendedex.ConnectionManager.Common.Constants
         Encrypted,
         Unencrypted,
         SettingsOnly,
-        Unknown
+        Unknown,
+
+        // Names the local storage (007) uses for the same formats.
+        Invalid = Unknown,
+        LegacyBase64 = OldEncrypted,
+        Serializable = OldEncrypted,
+        Base64 = Encrypted,
+        Xml = Unencrypted,
+        Json = Unencrypted
     }
 }

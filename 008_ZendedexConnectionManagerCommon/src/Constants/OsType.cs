@@ -6,6 +6,11 @@ namespace Zendedex.ConnectionManager.Common.Constants
     public enum OsType
     {
         Macos,
-        Windows
+        Windows,
+
+        // Other spellings of Macos used by the local storage (007).
+        Mac = Macos,
+        MacOs = Macos,
+        OSX = Macos
     }
 }

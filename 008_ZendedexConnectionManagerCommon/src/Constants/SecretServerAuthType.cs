@@ -7,6 +7,9 @@ namespace Zendedex.ConnectionManager.Common.Constants
     public enum SecretServerAuthType
     {
         Web,
-        Local
+        Local,
+
+        // The user name and password login of older local data files (007 upgrade).
+        Passphrase = Local
     }
 }

@@ -11,6 +11,10 @@ namespace Zendedex.ConnectionManager.Common.Constants
         SecretServer,
         SecretServerUnknown,
         ExternalApplication,
-        Any
+        Any,
+
+        // Upper-case spellings used by the local storage (007).
+        RDP = Rdp,
+        SSH = Ssh
     }
 }
