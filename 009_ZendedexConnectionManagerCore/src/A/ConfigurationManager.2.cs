@@ -9,7 +9,6 @@ using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.LocalStorage;
 using Zendedex.ConnectionManager.SecretServer;
 using Zendedex.ConnectionManager.Core.Dialogs;
-using Zendedex.ConnectionManager.Core.Managers.Infos;
 using Zendedex.ConnectionManager.SecretServer.Messages;
 using System;
 using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;

@@ -13,7 +13,7 @@ using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
 using Zendedex.ConnectionManager.Core.Localization;
 using Zendedex.ConnectionManager.Core.ProtocolHandler;
 
-namespace Zendedex.ConnectionManager.Core.Common
+namespace Zendedex.ConnectionManager.Core.Managers
 {
     internal class TlsValidatonManager : ITlsValidatonManager
     {

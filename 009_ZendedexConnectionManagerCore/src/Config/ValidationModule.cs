@@ -6,7 +6,6 @@ using Zendedex.ConnectionManager.Common.Constants;
 using Zendedex.ConnectionManager.Common.Interfaces;
 using Zendedex.ConnectionManager.Core.Validation;
 using Zendedex.ConnectionManager.Core.Validation.Rules;
-using Zendedex.ConnectionManager.Core.Validation.Validators;
 
 namespace Zendedex.ConnectionManager.Core.Config
 {

@@ -6,7 +6,6 @@ using Autofac;
 using Zendedex.ConnectionManager.Common.Interfaces.FavoriteSecrets;
 using Zendedex.ConnectionManager.Common.Interfaces.Repository;
 using Zendedex.ConnectionManager.Common.Models;
-using Zendedex.ConnectionManager.Common.Models.FavoriteSecrets;
 using Zendedex.ConnectionManager.Common.Utils;
 
 

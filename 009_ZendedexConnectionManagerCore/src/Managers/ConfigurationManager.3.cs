@@ -7,23 +7,14 @@ using Zendedex.ConnectionManager.LocalStorage;
 using Zendedex.ConnectionManager.Common.Constants;
 using System.Linq;
 using System.Threading.Tasks;
-using Zendedex.DistributedEngine.Client.Models;
-using Zendedex.ConnectionManager.Common.Helpers;
-using Zendedex.ConnectionManager.SecretServer.WebSockets;
-using Zendedex.ConnectionManager.SecretServer.WebSockets.WebSocketClient;
 using Zendedex.ConnectionManager.SecretServer;
 using Zendedex.ConnectionManager.SecretServer.Models;
-using Zendedex.ConnectionManager.SecretServer.Models.Entities;
 using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
 using Zendedex.ConnectionManager.Core.Messages;
 using Zendedex.ConnectionManager.Core.Utils;
-using Zendedex.ConnectionManager.ExternalStorage.StorageProviders;
 using Zendedex.ConnectionManager.LocalStorage.Models;
-using Zendedex.DistributedEngine.Client.Models.Entities;
-using Zendedex.Messages.Server.Models.Constants;
 using Task = System.Threading.Tasks.Task;
 using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
-using Zendedex.ConnectionManager.Core.NavigationxX.Request;
 
 namespace Zendedex.ConnectionManager.Core.Managers
 {

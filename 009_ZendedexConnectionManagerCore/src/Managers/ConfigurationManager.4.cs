@@ -11,7 +11,6 @@ using Zendedex.ConnectionManager.Core.Constants;
 using Zendedex.ConnectionManager.Core.Dependency;
 using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
 using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
-using Zendedex.ConnectionManager.Core.Extensions;
 using Zendedex.ConnectionManager.Core.Models;
 using Zendedex.ConnectionManager.Core.Utils;
 using Zendedex.ConnectionManager.Core.ViewModels;

@@ -1,8 +1,6 @@
 using AutoMapper;
 using MvvmCross;
 using Zendedex.ConnectionManager.Common.Constants;
-using Zendedex.ConnectionManager.Common.LocalStorage;
-using Zendedex.ConnectionManager.Common.Logging;
 using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.Core.Constants;
 using Zendedex.ConnectionManager.Core.Dialogs.Interactions;

@@ -5,7 +5,6 @@ using Zendedex.ConnectionManager.Common.Messages;
 using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.Core.Messages;
 using Zendedex.ConnectionManager.Core.Utils;
-using Zendedex.ConnectionManager.SecretServer.Managers;
 using Zendedex.ConnectionManager.SecretServer.Messages;
 using System.Linq;
 using System.Threading.Tasks;

@@ -12,9 +12,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
     using MvvmCross.ViewModels;
     using Zendedex.ConnectionManager.Common;
     using Zendedex.ConnectionManager.Common.Constants;
-    using Zendedex.ConnectionManager.Common.Extensions;
     using Zendedex.ConnectionManager.Common.Interfaces;
-    using Zendedex.ConnectionManager.Common.Interfaces.ExternalStorage;
     using Zendedex.ConnectionManager.Common.Interfaces.Repository;
     using Zendedex.ConnectionManager.Common.Interfaces.Security;
     using Zendedex.ConnectionManager.Common.Models;
@@ -25,7 +23,6 @@ namespace Zendedex.ConnectionManager.Core.Managers
     using Zendedex.ConnectionManager.Core.Models.Exceptions;
     using Zendedex.ConnectionManager.Core.Models.Messaging;
     using Zendedex.ConnectionManager.Core.ProtocolHandler;
-    using Zendedex.ConnectionManager.Core.ViewModels.Item;
     using Zendedex.ConnectionManager.ExternalStorage;
     using Zendedex.ConnectionManager.LocalStorage;
     using Zendedex.ConnectionManager.SecretServer;

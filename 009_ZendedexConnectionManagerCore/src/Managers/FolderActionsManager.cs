@@ -8,19 +8,13 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Zendedex.ConnectionManager.Common;
-using Zendedex.ConnectionManager.Common.Extensions;
 using Zendedex.ConnectionManager.Common.Interfaces;
 using Zendedex.ConnectionManager.Common.Interfaces.Repository;
 using Zendedex.ConnectionManager.Common.Models;
-using Zendedex.ConnectionManager.Common.Models.Options;
-using Zendedex.ConnectionManager.Common.Models.Results;
-using Zendedex.ConnectionManager.Common.Repository.Responses;
 using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
 using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
-using Zendedex.ConnectionManager.Core.Helpers;
 using Zendedex.ConnectionManager.Core.Utils;
 using Zendedex.ConnectionManager.LocalStorage;
-using Zendedex.ConnectionManager.Common.Messages.Repository;
 namespace Zendedex.ConnectionManager.Core.Managers
 {
     internal partial class FolderActionsManager : BaseLifeCycle

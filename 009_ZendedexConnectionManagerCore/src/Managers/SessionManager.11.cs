@@ -1,15 +1,7 @@
 using MvvmCross;
 using MvvmCross.ViewModels;
 using Zendedex.ConnectionManager.Common;
-using Zendedex.ConnectionManager.Core.Events;
 using Zendedex.ConnectionManager.Core.Messages;
-using Zendedex.ConnectionManager.Core.Preferences;
-using Zendedex.ConnectionManager.Core.Sessions.MessageHandlers;
-using Zendedex.ConnectionManager.Core.Sessions.ThirdParty;
-using Zendedex.ConnectionManager.Core.Sessions.ThirdParty.Args;
-using Zendedex.ConnectionManager.Core.Sessions.ThirdParty.Events;
-using Zendedex.ConnectionManager.Core.ViewModels.Dialogs;
-using Zendedex.ConnectionManager.Core.ViewModels.Manage;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
 using Zendedex.ConnectionManager.Core.ViewModels.Sessions;
 using Zendedex.ConnectionManager.LocalStorage;
@@ -17,11 +9,9 @@ using Zendedex.ConnectionManager.SecretServer.Messages;
 using System;
 using System.Collections.Concurrent;
 using System.Threading.Tasks;
-using Zendedex.ConnectionManager.Common.Logs;
 using Zendedex.ConnectionManager.Core.Dialogs;
 using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
 using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
-using Zendedex.ConnectionManager.Core.Resources;
 
 namespace Zendedex.ConnectionManager.Core.Managers
 {

@@ -4,16 +4,11 @@ using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
 using Zendedex.ConnectionManager.Common;
-using Zendedex.ConnectionManager.Common.Logging;
 using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
 using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
-using Zendedex.ConnectionManager.Core.Managers.Interfaces;
-using Zendedex.ConnectionManager.Core.Managers.Stage;
 using Zendedex.ConnectionManager.Core.Messages;
-using Zendedex.ConnectionManager.Core.Services.Stage;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
 using Zendedex.ConnectionManager.Core.ViewModels.Sessions;
-using Zendedex.ConnectionManager.SecretServer.Interfaces;
 using Zendedex.ConnectionManager.SecretServer.Messages;
 #pragma warning disable 4014
 

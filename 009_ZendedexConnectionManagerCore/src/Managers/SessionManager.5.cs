@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Zendedex.ConnectionManager.Core.ViewModels.Credentials;
 using MvvmCross.ViewModels;
 using Zendedex.ConnectionManager.Common.Exceptions;
 using Zendedex.ConnectionManager.Common.Models;

@@ -9,24 +9,17 @@ namespace Zendedex.ConnectionManager.Core.Managers
 	using MvvmCross.Base;
 	using MvvmCross.Navigation;
 	using MvvmCross.Plugin.Messenger;
-	using Resources;
 	using Zendedex.ConnectionManager.Common;
-	using Zendedex.ConnectionManager.Common.Events;
 	using Zendedex.ConnectionManager.Common.Models;
-	using Zendedex.ConnectionManager.Common.Models.Factories;
 	using Zendedex.ConnectionManager.Common.Models.Security;
 	using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
 	using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
 	using Zendedex.ConnectionManager.Core.Exceptions;
-	using Zendedex.ConnectionManager.Core.Factories;
 	using Zendedex.ConnectionManager.Core.ViewModels;
-	using Zendedex.ConnectionManager.Core.ViewModels.Dialogs;
 	using Zendedex.ConnectionManager.Core.ViewModels.Sessions;
 	using Zendedex.ConnectionManager.SecretServer;
 	using Zendedex.ConnectionManager.SecretServer.Exceptions;
 	using Zendedex.ConnectionManager.SecretServer.Models;
-	using Zendedex.ConnectionManager.SecretServer.Models.Screenshot;
-	using Zendedex.ConnectionManager.SecretServer.Sessions;
 	using SecretLauncher = Zendedex.ConnectionManager.Common.Models.SecretLauncher;
 
 	public partial class SessionManager : ISessionManager

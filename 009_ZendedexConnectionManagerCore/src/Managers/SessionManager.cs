@@ -21,7 +21,6 @@ using MvvmCross.Views;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
-using Zendedex.ConnectionManager.Common.Interfaces.LocalStorage;
 using Zendedex.ConnectionManager.Common.Interfaces.Repository;
 using Zendedex.ConnectionManager.Common.Messages;
 using Zendedex.ConnectionManager.Core.Localization;

@@ -5,7 +5,6 @@ namespace Zendedex.ConnectionManager.Core.Repository
     using System.Linq;
     using System.Threading.Tasks;
 
-    using Microsoft.Win32;
 
     using MvvmCross.Localization;
 
@@ -16,7 +15,6 @@ namespace Zendedex.ConnectionManager.Core.Repository
     using Zendedex.ConnectionManager.Core.Constants;
     using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
     using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
-    using Zendedex.ConnectionManager.Core.Extensions;
     using Zendedex.ConnectionManager.Core.Localization;
     using Zendedex.ConnectionManager.Core.Utils;
     using Zendedex.ConnectionManager.SecretServer;

@@ -19,7 +19,7 @@ using Zendedex.ConnectionManager.SecretServer.Exceptions;
 
 #endregion
 
-namespace Zendedex.ConnectionManager.Core.SecretServer
+namespace Zendedex.ConnectionManager.Core.Managers
 {
     public class SecretServerConnectAssistance : ISecretServerConnectAssistance
     {

@@ -12,7 +12,7 @@ using Zendedex.ConnectionManager.Core.Dialogs;
 using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
 using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
 
-namespace Zendedex.ConnectionManager.Core.SecretServer
+namespace Zendedex.ConnectionManager.Core.Managers
 {
     internal class SecretServerUrlApprovalManager : ISecretServerUrlApprovalManager
     {

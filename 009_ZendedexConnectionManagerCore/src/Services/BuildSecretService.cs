@@ -1,15 +1,9 @@
 using System;
 using System.Threading.Tasks;
 using AutoMapper;
-using Zendedex.ConnectionManager.Common.Constants.DTO;
-using Zendedex.ConnectionManager.Common.Constants.Settings;
-using Zendedex.ConnectionManager.Common.Helpers;
-using Zendedex.ConnectionManager.Common.Interfaces.DTO.Models;
 using Zendedex.ConnectionManager.Common.Interfaces.Repository;
-using Zendedex.ConnectionManager.Common.Interfaces.Services;
 using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.Common.Models.Security;
-using Zendedex.ConnectionManager.Common.Models.Settings;
 using Zendedex.ConnectionManager.Core.DTO;
 using Zendedex.ConnectionManager.ExternalStorage;
 using Zendedex.ConnectionManager.ExternalStorage.Models;

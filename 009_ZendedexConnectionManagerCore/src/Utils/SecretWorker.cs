@@ -1,7 +1,6 @@
 using Zendedex.ConnectionManager.Common.Interfaces;
 using Zendedex.ConnectionManager.Common.Interfaces.Repository;
 using Zendedex.ConnectionManager.Common.Models;
-using Zendedex.ConnectionManager.Core.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

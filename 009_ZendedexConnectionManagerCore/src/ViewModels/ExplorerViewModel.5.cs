@@ -5,21 +5,14 @@ using System.Linq;
 using System.Threading.Tasks;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
 using Zendedex.ConnectionManager.Core.Messages;
-using Zendedex.ConnectionManager.Common.Services;
 using AutoMapper;
 using Zendedex.ConnectionManager.Common;
 using MvvmCross.Logging;
 using MvvmCross.Plugin.Messenger;
 using Zendedex.ConnectionManager.Core.Validation;
 using Zendedex.ConnectionManager.SecretServer.Messages;
-using Zendedex.ConnectionManager.Common.ApiClients.Exceptions;
 using Zendedex.ConnectionManager.Common.Constants;
 using Zendedex.ConnectionManager.Common.Models;
-using Zendedex.ConnectionManager.Common.Providers.Repositories;
-using Zendedex.ConnectionManager.Common.Providers.CloudRepositories;
-using Zendedex.ConnectionManager.Common.Services.Http;
-using Zendedex.ConnectionManager.Core.Validation.FieldValidation;
-using Zendedex.ConnectionManager.ExternalStorage.Extensions;
 using ExplorerContentType = Zendedex.ConnectionManager.Common.Constants.ExplorerContentType;
 
 namespace Zendedex.ConnectionManager.Core.ViewModels

@@ -6,14 +6,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Zendedex.ConnectionManager.Common.Converters;
-using Zendedex.ConnectionManager.Common.Exception;
 using Zendedex.ConnectionManager.Common.Models;
-using Zendedex.ConnectionManager.Common.Structures;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
-using Zendedex.ConnectionManager.Core.ViewModels.Secrets;
-using Zendedex.ConnectionManager.Core.Extensions;
-using Zendedex.ConnectionManager.Core.Mappings;
 
 namespace Zendedex.ConnectionManager.Core.ViewModels
 {

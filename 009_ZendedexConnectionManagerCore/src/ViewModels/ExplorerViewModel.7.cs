@@ -6,11 +6,9 @@ using AutoMapper;
 using MvvmCross.Commands;
 using MvvmCross.Logging;
 using MvvmCross.Plugin.Messenger;
-using Zendedex.ConnectionManager.Common.Infrastructure.Services;
 using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.Core.Messages;
 using Zendedex.ConnectionManager.Core.Utils;
-using Zendedex.ConnectionManager.Core.ViewModels.Entries;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
 using Zendedex.ConnectionManager.SecretServer.Models;
 

@@ -17,20 +17,15 @@ using Zendedex.ConnectionManager.Common.Interfaces;
 using Zendedex.ConnectionManager.Common.Interfaces.FavoriteSecrets;
 using Zendedex.ConnectionManager.Common.Interfaces.Repository;
 using Zendedex.ConnectionManager.Common.Models;
-using Zendedex.ConnectionManager.Common.Threading;
 using Zendedex.ConnectionManager.Core.Constants;
 using Zendedex.ConnectionManager.Core.Exceptions;
 using Zendedex.ConnectionManager.Core.Interactions;
 using Zendedex.ConnectionManager.Core.Localization;
 using Zendedex.ConnectionManager.Core.Managers;
 using Zendedex.ConnectionManager.Core.Messages;
-using Zendedex.ConnectionManager.Core.Utility;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
 using Zendedex.ConnectionManager.LocalStorage;
 using Zendedex.ConnectionManager.SecretServer.Messages;
-using Zendedex.ConnectionManager.Utility.Logging;
-using Zendedex.ConnectionManager.Utility.Threading;
-using Zendedex.ConnectionManager.Utility.UI;
 using Inline = Zendedex.ConnectionManager.Common.Constants.Inline;
 
 namespace Zendedex.ConnectionManager.Core.ViewModels

@@ -9,7 +9,6 @@ using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.Core.Constants;
 using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
 using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
-using Zendedex.ConnectionManager.Core.Extensions;
 using Zendedex.ConnectionManager.Core.Managers;
 using Zendedex.ConnectionManager.Core.Messages;
 using Zendedex.ConnectionManager.Core.Utils;

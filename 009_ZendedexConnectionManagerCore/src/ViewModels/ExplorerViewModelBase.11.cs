@@ -1,26 +1,17 @@
 using System;
 using System.Linq;
 using MvvmCross.Plugin.Messenger;
-using Zendedex.ConnectionManager.Common.Configuration;
 using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.Common.Utils;
 using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
 using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
-using Zendedex.ConnectionManager.Core.DownloadTransfer;
-using Zendedex.ConnectionManager.Core.FileImport;
 using Zendedex.ConnectionManager.Core.Localization;
 using Zendedex.ConnectionManager.Core.Managers;
 using Zendedex.ConnectionManager.Core.Navigation;
 using Zendedex.ConnectionManager.Core.Services;
-using Zendedex.ConnectionManager.Core.Static;
 using Zendedex.ConnectionManager.Core.Utils;
-using Zendedex.ConnectionManager.Core.ViewModels.Messages;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
-using Zendedex.ConnectionManager.ExternalStorage.Abstract;
-using Zendedex.ConnectionManager.LocalStorage.Abstract;
-using Zendedex.ConnectionManager.LocalStorage.Sql.Repositories;
 using Zendedex.ConnectionManager.SecretServer.Models;
-using Zendedex.Messages.Core;
 using AppSettings = Zendedex.ConnectionManager.Core.Configuration.AppSettings;
 
 

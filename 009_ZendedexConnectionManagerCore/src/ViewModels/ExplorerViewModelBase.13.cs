@@ -4,14 +4,9 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Zendedex.ConnectionManager.Common.Models;
-using Zendedex.ConnectionManager.Common.Services;
 using Zendedex.ConnectionManager.Common.Utils;
 using Zendedex.ConnectionManager.Core.Services;
-using Zendedex.ConnectionManager.Core.Services.Contracts;
-using Zendedex.ConnectionManager.Core.Services.Providers;
 using Zendedex.ConnectionManager.Core.Utils;
-using Zendedex.ConnectionManager.Core.ViewModels.Login;
-using Zendedex.ConnectionManager.Core.ViewModels.Navigation.TemporaryExplorerNodes;
 using Zendedex.ConnectionManager.LocalStorage;
 using Zendedex.ConnectionManager.SecretServer.Exceptions;
 using HomeEntityViewModel = Zendedex.ConnectionManager.Core.ViewModels.Navigation.HomeEntityViewModel;
@@ -19,12 +14,6 @@ using RepositoryEntityViewModel = Zendedex.ConnectionManager.Core.ViewModels.Nav
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
 using MvvmCross.Plugin.Messenger;
 using Zendedex.ConnectionManager.Core.Messages;
-using Zendedex.ConnectionManager.Core.ViewModels.MainNavigation;
-using Zendedex.ConnectionManager.Core.Settings;
-using Zendedex.ConnectionManager.Core.Services.Pollers;
-using Zendedex.ConnectionManager.Core.CommandLine;
-using Zendedex.ConnectionManager.Core.Extensions;
-using Zendedex.ConnectionManager.ExternalStorage.Exceptions;
 
 namespace Zendedex.ConnectionManager.Core.ViewModels
 {

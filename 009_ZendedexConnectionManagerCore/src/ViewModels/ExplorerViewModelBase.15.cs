@@ -7,25 +7,13 @@ using MvvmCross.ViewModels;
 using Zendedex.ConnectionManager.Common.Interfaces;
 using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.Core.Constants;
-using Zendedex.ConnectionManager.Core.Managers.EditAndMoveManager;
-using Zendedex.ConnectionManager.Common.Models.Sorting;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
-using Zendedex.ConnectionManager.Core.Managers.DataProvider;
-using Zendedex.ConnectionManager.Core.Managers.ErrorProcessing;
-using Zendedex.ConnectionManager.Core.Managers.Navigation;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.Plugin.Messenger;
-using Zendedex.ConnectionManager.Common.Models.Settings;
-using Zendedex.ConnectionManager.Core.Managers.ViewingManager;
 using Zendedex.ConnectionManager.Core.Managers;
-using Zendedex.ConnectionManager.Core.Managers.AppWaitState;
-using Zendedex.ConnectionManager.Core.Managers.SecretRepositoryManager;
 using Zendedex.ConnectionManager.Core.Utils;
 using Tab = Zendedex.ConnectionManager.Core.Constants.Tab;
-using Zendedex.ConnectionManager.Core.Managers.DialogService;
-using Zendedex.ConnectionManager.Core.Enums;
-using Zendedex.ConnectionManager.Core.Managers.ContentManager;
 using Zendedex.ConnectionManager.Core.Messages;
 
 namespace Zendedex.ConnectionManager.Core.ViewModels

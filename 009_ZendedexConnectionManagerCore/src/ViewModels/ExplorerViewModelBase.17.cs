@@ -6,26 +6,13 @@ using System.Threading.Tasks;
 using MvvmCross.Base;
 using MvvmCross.Logging;
 using MvvmCross.Navigation;
-using Zendedex.ConnectionManager.Common.ApplicationServices;
 using Zendedex.ConnectionManager.Common.Models;
-using Zendedex.ConnectionManager.Common.Security;
-using Zendedex.ConnectionManager.Common.SecurityModel;
-using Zendedex.ConnectionManager.Core.ApplicationServices;
-using Zendedex.ConnectionManager.Core.Data.DataAccess;
-using Zendedex.ConnectionManager.Core.Data.DataAccess.Local;
-using Zendedex.ConnectionManager.Core.Data.DataAccess.Realtime;
-using Zendedex.ConnectionManager.Core.Providers;
-using Zendedex.ConnectionManager.Core.Services.Navigation;
-using Zendedex.ConnectionManager.Core.Services.UserInterface;
-using Zendedex.ConnectionManager.Core.Services.Data;
 using Zendedex.ConnectionManager.Core.Utils;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
-using Zendedex.ConnectionManager.Core.ViewModels.Navigation.Data;
 using Zendedex.ConnectionManager.ExternalStorage;
 using Zendedex.ConnectionManager.LocalStorage;
 using Zendedex.ConnectionManager.SecretServer;
 using SelectionMode = Zendedex.ConnectionManager.Core.ViewModels.Options.SelectionMode;
-using Zendedex.ConnectionManager.Common.ViewModels;
 
 namespace Zendedex.ConnectionManager.Core.ViewModels
 {

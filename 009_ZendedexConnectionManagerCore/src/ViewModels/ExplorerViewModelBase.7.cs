@@ -5,7 +5,6 @@ using Zendedex.ConnectionManager.Common;
 using Zendedex.ConnectionManager.Core.Messages;
 using Zendedex.ConnectionManager.Core.Utils;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
-using Zendedex.ConnectionManager.Models;
 using Zendedex.ConnectionManager.SecretServer.Exceptions;
 using System.Linq;
 using AutoMapper;
@@ -18,9 +17,6 @@ using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
 using Zendedex.ConnectionManager.Common.Exceptions;
 using Zendedex.ConnectionManager.Common.Models;
-using Zendedex.ConnectionManager.Core.Resources;
-using Zendedex.ConnectionManager.Core.ViewModels.Navigation.Models;
-using Zendedex.ConnectionManager.Credentials;
 using Zendedex.ConnectionManager.SecretServer.Models;
 using Folder = Zendedex.ConnectionManager.Models.Folder;
 

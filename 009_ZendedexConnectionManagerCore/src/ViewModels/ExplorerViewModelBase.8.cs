@@ -5,24 +5,16 @@ using Autofac;
 using MvvmCross.Logging;
 using Zendedex.ConnectionManager.Common;
 using Zendedex.ConnectionManager.Common.Constants;
-using Zendedex.ConnectionManager.Common.Managers.ContentPathSplitter;
 using Zendedex.ConnectionManager.Common.Messages;
 using Zendedex.ConnectionManager.Common.Models;
-using Zendedex.ConnectionManager.Common.Providers;
-using Zendedex.ConnectionManager.Core.Api.Engine;
-using Zendedex.ConnectionManager.Core.Api.SecretServer;
 using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
 using Zendedex.ConnectionManager.Core.Managers;
 using Zendedex.ConnectionManager.Core.Messages;
 using Zendedex.ConnectionManager.Core.Utils;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
-using Zendedex.ConnectionManager.ExternalStorage.Constants;
 using Zendedex.ConnectionManager.LocalStorage;
-using Zendedex.ConnectionManager.LocalStorage.Constants;
 using Zendedex.ConnectionManager.SecretServer.Constants;
-using Zendedex.ConnectionManager.SecretServer.Helpers;
 using Zendedex.ConnectionManager.SecretServer.Models;
-using Zendedex.ConnectionManager.SecretServer.Providers;
 using Zendedex.ConnectionManager.SecretServer;
 
 namespace Zendedex.ConnectionManager.Core.ViewModels

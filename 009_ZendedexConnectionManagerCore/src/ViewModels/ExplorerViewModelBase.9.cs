@@ -6,8 +6,6 @@ using Zendedex.ConnectionManager.Common.Constants;
 using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
 using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
-using Zendedex.ConnectionManager.Core.Extensions;
-using Zendedex.ConnectionManager.Core.Interfaces;
 using Zendedex.ConnectionManager.Core.Utils;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
 using Zendedex.ConnectionManager.LocalStorage.Models;

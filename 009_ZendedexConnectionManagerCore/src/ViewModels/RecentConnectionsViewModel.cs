@@ -6,7 +6,6 @@ using AutoMapper;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.Commands;
 using MvvmCross.Logging;
-using Zendedex.ConnectionManager.Common.Extensions;
 using Zendedex.ConnectionManager.Common.Interfaces.RecentSecrets;
 using Zendedex.ConnectionManager.Core.Constants;
 using Zendedex.ConnectionManager.Core.Managers;

@@ -5,15 +5,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Zendedex.ConnectionManager.Common.Models;
-using Zendedex.ConnectionManager.Common.Utilities;
 using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
 using Zendedex.ConnectionManager.Core.Utils;
-using Zendedex.ConnectionManager.Core.ViewModels.Locations;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
-using Zendedex.ConnectionManager.ExternalStorage.Relative;
-using Zendedex.ConnectionManager.ExternalStorage.TempFolders;
-using Zendedex.ConnectionManager.LocalStorage.Entities;
-using Zendedex.ConnectionManager.LocalStorage.Relative.Services;
 using Zendedex.ConnectionManager.SecretServer.Exceptions;
 
 namespace Zendedex.ConnectionManager.Core.ViewModels

@@ -8,24 +8,13 @@ using MvvmCross.Commands;
 using MvvmCross.Localization;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
-using Zendedex.Caching;
 using Zendedex.ConnectionManager.Common.Models;
-using Zendedex.ConnectionManager.Core.Adapters.Tab;
-using Zendedex.ConnectionManager.Core.Adapters.Tree;
 using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
 using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
-using Zendedex.ConnectionManager.Core.Interactors;
 using Zendedex.ConnectionManager.Core.Messages;
 using Zendedex.ConnectionManager.Core.Models;
-using Zendedex.ConnectionManager.Core.Models.Launchers;
-using Zendedex.ConnectionManager.Core.Models.Other;
-using Zendedex.ConnectionManager.Core.Models.States;
-using Zendedex.ConnectionManager.Core.Models.Tabs;
-using Zendedex.ConnectionManager.Core.Sorting;
 using Zendedex.ConnectionManager.Core.Utils;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
-using Zendedex.ConnectionManager.Core.ViewModels.Tabs;
-using Zendedex.ConnectionManager.Services;
 using NodeModel = Zendedex.ConnectionManager.Core.Models.Tree.NodeModel;
 
 namespace Zendedex.ConnectionManager.Core.ViewModels

@@ -8,18 +8,13 @@ using MvvmCross.ViewModels;
 using System;
 using System.Threading.Tasks;
 using Zendedex.ConnectionManager.Common.Exceptions;
-using Zendedex.ConnectionManager.Common.Extensions;
 using Zendedex.ConnectionManager.Common.Models;
-using Zendedex.ConnectionManager.Common.Repositories;
-using Zendedex.ConnectionManager.Common.Storage;
-using Zendedex.ConnectionManager.Core.Dialogs.Common;
 using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
 using Zendedex.ConnectionManager.Core.Messages;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
 using Zendedex.ConnectionManager.Core.Utils;
 using Zendedex.ConnectionManager.ExternalStorage;
 using Zendedex.ConnectionManager.SecretServer.Exceptions;
-using Zendedex.Utility.Collections;
 
 namespace Zendedex.ConnectionManager.Core.ViewModels
 {

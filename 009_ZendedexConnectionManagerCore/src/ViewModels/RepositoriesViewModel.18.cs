@@ -7,18 +7,12 @@ using MvvmCross.Navigation;
 using MvvmCross.Plugin.JsonLocalization;
 using Zendedex.ConnectionManager.Common.Constants;
 using Zendedex.ConnectionManager.Common.Models;
-using Zendedex.ConnectionManager.Common.Services.Interfaces;
 using Zendedex.ConnectionManager.Core.Constants;
 using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
 using Zendedex.ConnectionManager.Core.Messages;
-using Zendedex.ConnectionManager.Core.Navigation.Interfaces;
-using Zendedex.ConnectionManager.Core.Properties;
 using Zendedex.ConnectionManager.Core.Services.Interfaces;
 using Zendedex.ConnectionManager.Core.Utils;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
-using Zendedex.ConnectionManager.Core.ViewModels.Validation;
-using Zendedex.ConnectionManager.Infrastructure.ExternalStorage.Interface;
-using Zendedex.ConnectionManager.LocalStorage.Services.Interfaces;
 
 namespace Zendedex.ConnectionManager.Core.ViewModels
 {

@@ -7,15 +7,9 @@ using MvvmCross;
 using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.Core.Constants;
 using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
-using Zendedex.ConnectionManager.Core.Extensions;
 using Zendedex.ConnectionManager.Core.Messages;
 using Zendedex.ConnectionManager.Core.Services;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
-using Zendedex.ConnectionManager.Core.ViewModels.Settings;
-using Zendedex.ConnectionManager.Core.ViewModels.Wizards;
-using Zendedex.ConnectionManager.Core.ViewModels.Wizards.Compose;
-using Zendedex.ConnectionManager.Core.ViewModels.Wizards.Create;
-using Zendedex.ConnectionManager.Core.ViewModels.Wizards.Edit;
 using Zendedex.ConnectionManager.LocalStorage.Models;
 using Zendedex.ConnectionManager.Core.Utils;
 

@@ -12,17 +12,13 @@ using Zendedex.ConnectionManager.Common;
 using Zendedex.ConnectionManager.Common.Constants;
 using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
-using Zendedex.ConnectionManager.Core.Extensions;
 using Zendedex.ConnectionManager.Core.Interactions;
 using Zendedex.ConnectionManager.Core.Messages;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
 using Zendedex.ConnectionManager.LocalStorage.Models;
-using Zendedex.ConnectionManager.Platform;
 using Zendedex.ConnectionManager.SecretServer;
 using Zendedex.ConnectionManager.SecretServer.Exceptions;
 using Zendedex.ConnectionManager.SecretServer.Messages;
-using Zendedex.CredentialManagementModel;
-using Zendedex.Logging;
 using TaskExtensions = Zendedex.ConnectionManager.Core.Extensions.TaskExtensions;
 
 namespace Zendedex.ConnectionManager.Core.ViewModels

@@ -4,10 +4,8 @@ using System.Threading.Tasks;
 using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
 using Zendedex.ConnectionManager.Core.Messages;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
-using Zendedex.ConnectionManager.Utility.ExtensionMethods;
 using MvvmCross.Commands;
 using MvvmCross.Plugin.Messenger;
-using Zendedex.ConnectionManager.Core.Dialogs.Explorer.Visitor;
 using Zendedex.ConnectionManager.SecretServer.Models;
 
 namespace Zendedex.ConnectionManager.Core.ViewModels

@@ -3,17 +3,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Zendedex.ConnectionManager.Common.Exceptions;
-using Zendedex.ConnectionManager.Common.Extensions;
-using Zendedex.ConnectionManager.Common.Helpers;
 using Zendedex.ConnectionManager.Common.Messages;
 using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.Core.Constants;
 using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
-using Zendedex.ConnectionManager.Core.Extensions;
 using Zendedex.ConnectionManager.Core.Messages;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
 using Zendedex.ConnectionManager.SecretServer.Exceptions;
-using Zendedex.MessageArguments;
 
 namespace Zendedex.ConnectionManager.Core.ViewModels
 {

@@ -8,29 +8,11 @@ using MvvmCross.Commands;
 using MvvmCross.Logging;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
-using Zendedex.ConnectionManager.Common.Extensions;
-using Zendedex.ConnectionManager.Common.Forms;
-using Zendedex.ConnectionManager.Common.Interactions;
 using Zendedex.ConnectionManager.Common.Interfaces;
-using Zendedex.ConnectionManager.Core.Behaviors;
-using Zendedex.ConnectionManager.Core.Behaviors.Authentication;
-using Zendedex.ConnectionManager.Core.C3;
-using Zendedex.ConnectionManager.Core.Common;
-using Zendedex.ConnectionManager.Core.Common.Sunnel;
-using Zendedex.ConnectionManager.Core.Elements;
-using Zendedex.ConnectionManager.Core.ElementsEdit;
-using Zendedex.ConnectionManager.Core.Extensions;
 using Zendedex.ConnectionManager.Core.Messages;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
-using Zendedex.ConnectionManager.Core.ViewModels.Navigation.Extensions;
-using Zendedex.ConnectionManager.Core.ViewModels.Popups;
-using Zendedex.ConnectionManager.Core.ViewModels.Results;
-using Zendedex.ConnectionManager.ExternalStorage.Responses;
-using Zendedex.ConnectionManager.LocalStorage.Entities;
 using Zendedex.ConnectionManager.SecretServer.Exceptions;
-using Zendedex.ConnectionManager.SecretServer.Interactions;
 using Zendedex.ConnectionManager.SecretServer.Messages;
-using Zendedex.ConnectionManager.SecretServer.Responses;
 
 namespace Zendedex.ConnectionManager.Core.ViewModels
 {

@@ -1,6 +1,5 @@
 using Zendedex.ConnectionManager.Common.Constants;
 using Zendedex.ConnectionManager.Common.Models;
-using Zendedex.ConnectionManager.Common.ViewModels;
 using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
 using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
 using Zendedex.ConnectionManager.Core.Utils;

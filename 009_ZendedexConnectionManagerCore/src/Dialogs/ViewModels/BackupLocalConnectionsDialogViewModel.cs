@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
-using Solutions.Common.Methods;
 using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
 using Zendedex.ConnectionManager.Core.Localization;
 using Zendedex.ConnectionManager.Core.Managers;

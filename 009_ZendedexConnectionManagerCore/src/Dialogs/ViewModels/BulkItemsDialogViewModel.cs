@@ -7,7 +7,6 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
     using System.Linq;
     using System.Net;
     using System.Security;
-    using Core.Extensions;
     using Core.Localization;
     using Core.Managers;
     using Core.ViewModels.Navigation;

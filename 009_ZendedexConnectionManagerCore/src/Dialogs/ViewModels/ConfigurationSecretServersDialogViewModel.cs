@@ -9,7 +9,6 @@ using Zendedex.ConnectionManager.Common.Interfaces.Repository;
 using Zendedex.ConnectionManager.Common.Messages;
 using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
-using Zendedex.ConnectionManager.Core.Dialogs.ViewModels.Base;
 using Zendedex.ConnectionManager.Core.Localization;
 using Zendedex.ConnectionManager.Core.Managers;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;

@@ -13,7 +13,6 @@ using MvvmCross.ViewModels;
 using Zendedex.ConnectionManager.Common.Interfaces;
 using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
-using Zendedex.ConnectionManager.Core.KeyStores;
 using Zendedex.ConnectionManager.Core.Localization;
 using Zendedex.ConnectionManager.Core.Managers;
 using Zendedex.ConnectionManager.Core.Utils;

@@ -21,7 +21,6 @@ using Zendedex.ConnectionManager.Core.Localization;
 using Zendedex.ConnectionManager.Core.Managers;
 using Zendedex.ConnectionManager.ExternalStorage;
 using Zendedex.ConnectionManager.LocalStorage;
-using Zendedex.ConnectionManager.SecretServer.Mappings;
 
 namespace Zendedex.ConnectionManager.Core.ViewModels.Managers
 {
