@@ -1,10 +1,42 @@
 // Stand-in for MvvmCross 6.4 (not served by any registry): the IoC provider contract the code calls.
+using System;
+
 namespace MvvmCross.IoC
 {
     public interface IMvxIoCProvider
     {
-        T GetSingleton<T>() where T : class;
+        bool CanResolve<T>() where T : class;
+
+        bool CanResolve(Type type);
 
         T Resolve<T>() where T : class;
+
+        object Resolve(Type type);
+
+        bool TryResolve<T>(out T resolved) where T : class;
+
+        bool TryResolve(Type type, out object resolved);
+
+        T GetSingleton<T>() where T : class;
+
+        object GetSingleton(Type type);
+
+        T IoCConstruct<T>() where T : class;
+
+        object IoCConstruct(Type type);
+
+        void RegisterType<TFrom, TTo>() where TFrom : class where TTo : class, TFrom;
+
+        void RegisterType(Type tFrom, Type tTo);
+
+        void RegisterType<TInterface>(Func<TInterface> constructor) where TInterface : class;
+
+        void RegisterSingleton<TInterface>(TInterface theObject) where TInterface : class;
+
+        void RegisterSingleton(Type tInterface, object theObject);
+
+        void RegisterSingleton<TInterface>(Func<TInterface> theConstructor) where TInterface : class;
+
+        void RegisterSingleton(Type tInterface, Func<object> theConstructor);
     }
 }
