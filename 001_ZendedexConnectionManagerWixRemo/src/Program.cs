@@ -46,7 +46,7 @@ namespace Zendedex.ConnectionManager.WixRemoveRegistry
             // handler, or the prior handler could not be restored on uninstall.
             if (isLPHInstalled)
             {
-                RegUtils.SaveRegBackUp("HKEY_LOCAL_MACHINE\\SOFTWARE\\Classes\\sslauncher", backupFile);
+                RegUtils.SaveRegBackUp("HKEY_LOCAL_MACHINE\\SOFTWARE\\Classes\\sslauncher", Path.Combine(RegUtils.GetCMInstallPath(), backupFile));
             }
             RegUtils.SetActiveHandlerForAllUsers(correctReg);
         }
@@ -67,8 +67,7 @@ namespace Zendedex.ConnectionManager.WixRemoveRegistry
                 {
                     RegUtils.ClearCurentUserRegistryIfSetted();
                     RegUtils.ClearPHRegKey();
-                    // The backup is read from the CM install path, while Install writes it by a
-                    // bare relative file name.
+                    // The backup is read from the CM install path, where Install writes it.
                     var backUpFilePath = Path.Combine(RegUtils.GetCMInstallPath(), backupFile);
                     RegUtils.ImportRegFromBackUp(backUpFilePath);
                 }

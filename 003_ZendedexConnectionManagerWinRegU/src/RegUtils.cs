@@ -399,7 +399,7 @@ namespace Zendedex.ConnectionManager.Win.RegUtils
                                     if (subkey.GetValue(name) is string value && !string.IsNullOrWhiteSpace(value) &&
                                         value.Contains("Zendedex"))
                                     {
-                                        var subkeyPath = subkey.Name;
+                                        var subkeyPath = subkey.Name.Substring(Registry.CurrentUser.Name.Length + 1);
                                         Registry.CurrentUser.DeleteSubKeyTree(subkeyPath, false);
                                     }
                                 }
@@ -440,8 +440,8 @@ namespace Zendedex.ConnectionManager.Win.RegUtils
                                             if (name.GetValue(name2) is string value && !string.IsNullOrWhiteSpace(value) &&
                                                 value.Contains("Zendedex Connection Manager"))
                                             {
-                                                var valueNameskeyPath = name.Name;
-                                                Registry.CurrentUser.DeleteSubKeyTree(valueNameskeyPath, false);
+                                                var valueNameskeyPath = name.Name.Substring(Registry.LocalMachine.Name.Length + 1);
+                                                Registry.LocalMachine.DeleteSubKeyTree(valueNameskeyPath, false);
                                             }
                                         }
                                     }
