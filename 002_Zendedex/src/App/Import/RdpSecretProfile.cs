@@ -117,7 +117,7 @@ internal sealed class RdpSecretProfile: Profile
 	{
 		// Only Credentials is mapped by AutoMapper; every other member is ignored here and filled
 		// by ApplyExternalValues after mapping.
-		_ = CreateMap<global::Zendedex.ConnectionManager.ExternalStorage.Models.ExternalSecret, global::Zendedex.ConnectionManager.Common.Models.RdpSecret>()
+		CreateMap<global::Zendedex.ConnectionManager.ExternalStorage.Models.ExternalSecret, global::Zendedex.ConnectionManager.Common.Models.RdpSecret>()
 		.ForMember(
 			obj => obj.Credentials,
 			map => map.MapFrom<global::Zendedex.ConnectionManager.ExternalStorage.Models.ExternalSecret>(

@@ -31,9 +31,9 @@ namespace App.Import
                     x => x.MapFrom(src => src.ConnectionSettings.ConnectToConsole))
                 .AfterMap((model, connectionEntry, context) =>
                 {
-                    // The caller must pass the RDCMan under the "rdcMan" key in the mapping
+                    // The caller must pass the RDCMan under the "RDCMan" key in the mapping
                     // options. It holds the file-wide defaults used below.
-                    RDCMan rdc = (RDCMan)context.Items["rdcMan"];
+                    RDCMan rdc = (RDCMan)context.Items["RDCMan"];
 
                     // AfterMap runs after the member maps, so these assignments replace the nulls
                     // that MapFrom yields for a missing section. ConnectToConsole is refilled here

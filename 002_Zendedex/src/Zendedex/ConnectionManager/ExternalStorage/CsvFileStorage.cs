@@ -122,7 +122,7 @@ namespace Zendedex.ConnectionManager.ExternalStorage
                         {"ApiKey", 13}
                     };
 
-                    _csvFile.SecretType = SecretType.Server;
+                    _csvFile.SecretType = SecretType.Any;
                 }
                 else
                 {

@@ -121,7 +121,7 @@ namespace Zendedex.ConnectionManager.ExternalStorage
 
                 var model = new ExternalSecret
                 {
-                    Type = SecretType.RemoteDesktop,
+                    Type = SecretType.Rdp,
                     WrongValues = new List<string>(),
                     DefaultValues = new List<string>(),
                     PropertyValues = InitializeProperties(context, out string password)

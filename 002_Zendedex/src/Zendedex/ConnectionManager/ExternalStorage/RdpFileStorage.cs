@@ -10,7 +10,6 @@ using Zendedex.ConnectionManager.Common.Exceptions;
 using Zendedex.ConnectionManager.Common.Constants;
 using Zendedex.ConnectionManager.Common.Interfaces;
 using Zendedex.ConnectionManager.Common.Models;
-using Zendedex.ConnectionManager.Common.NativeRdpDecryption;
 using Zendedex.ConnectionManager.ExternalStorage.Models;
 
 namespace Zendedex.ConnectionManager.ExternalStorage
@@ -122,7 +121,7 @@ namespace Zendedex.ConnectionManager.ExternalStorage
                     {
                         WrongValues = new List<string>(),
                         DefaultValues = new List<string>(),
-                        Type = SecretType.RdpConnection,
+                        Type = SecretType.Rdp,
                         PropertyValues = MapRdpFileToRecord(data, out var rdpPassword)
                     };
 
@@ -203,7 +202,7 @@ namespace Zendedex.ConnectionManager.ExternalStorage
                 data.FullAddress);
             record.Add(nameof(RdpConnectionSettings.UserName),
                 data.Username);
-            record.Add(nameof(Secret.Description), "exported");
+            record.Add(nameof(RdpConnectionSettings.Description), "exported");
             record.Add(nameof(RdpConnectionSettings.DesktopWidth),
                 data.DesktopWidth);
             record.Add(nameof(RdpConnectionSettings.DesktopHeight),
@@ -257,11 +256,11 @@ namespace Zendedex.ConnectionManager.ExternalStorage
         {
             switch (data)
             {
-                case RdpConnectionRecord.AudioModeOption.PlayOnLocalComputer:
+                case RdpConnectionRecord.AudioModeOption.PlayLocally:
                     return "LOCAL";
                 // The labels for remote and no playback are swapped relative to the option names;
                 // this mapping is used in both the record and the row.
-                case RdpConnectionRecord.AudioModeOption.PlayOnRemoveComputer:
+                case RdpConnectionRecord.AudioModeOption.PlayOnServer:
                     return "NOT";
                 case RdpConnectionRecord.AudioModeOption.DoNotPlay:
                 // Unknown values fall back to the same result as DoNotPlay.
