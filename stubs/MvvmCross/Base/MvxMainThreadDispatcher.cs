@@ -69,8 +69,6 @@ namespace MvvmCross.Base
 
     public abstract class MvxMainThreadDispatchingObject
     {
-        protected IMvxMainThreadDispatcher Dispatcher => MvxSingleton<IMvxMainThreadDispatcher>.Instance;
-
         protected void InvokeOnMainThread(Action action, bool maskExceptions = true)
         {
             MvxMainThreadDispatcher.Run(action, maskExceptions);
