@@ -24,6 +24,7 @@ namespace App.LocalStorage
             {
                 // Substring throws when the contents are null or shorter than the marker, and the
                 // catch turns that into false, so such input counts as not encrypted.
+                fileContents = SettingsFile.ReadAllText(fileContents).FromBase64Encoding(); // the callers pass the file's path
                 var encryptedStringContentCheck = fileContents.Substring(0, EncriptionIndicator.Length);
                 return encryptedStringContentCheck == EncriptionIndicator;
             }
@@ -45,6 +46,7 @@ namespace App.LocalStorage
             if (string.IsNullOrEmpty(password))
                 throw new ArgumentException("Empty or null password");
 
+            fileContents = SettingsFile.ReadAllText(fileContents); // the callers pass the file's path
             var loadedContent = fileContents.FromBase64Encoding(); //decode the base 64 encoded string
 
             // Throws if the decoded text is shorter than the marker.

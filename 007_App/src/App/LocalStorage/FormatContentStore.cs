@@ -32,7 +32,7 @@ namespace App.LocalStorage
                 case DataFormatType.Serializable:
                     databaseContent = encryptedContentStore.LoadEncryptedContent(FileName, Password);
                     break;
-                case DataFormatType.Xml:
+                case DataFormatType.Base64:
                     databaseContent = encryptedContentVault.LoadEncryptedContent(FileName, Password);
                     break;
                 case DataFormatType.Json:
@@ -57,7 +57,7 @@ namespace App.LocalStorage
                 case DataFormatType.Serializable:
                     encryptedContentStore.SaveEncryptedContent(content, FileName, Password);
                     break;
-                case DataFormatType.Xml:
+                case DataFormatType.Base64:
                     encryptedContentVault.SaveEncryptedContent(content, FileName, Password);
                     break;
                 case DataFormatType.Json:

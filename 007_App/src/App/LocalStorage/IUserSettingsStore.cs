@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using Zendedex.ConnectionManager.Common.Helpers;
 using Zendedex.ConnectionManager.Common.Interfaces;
 using Zendedex.ConnectionManager.Common.Models;
 

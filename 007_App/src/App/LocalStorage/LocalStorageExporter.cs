@@ -11,6 +11,7 @@ using Zendedex.ConnectionManager.Common.Interfaces;
 using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.Common.Models.Import;
 using Zendedex.ConnectionManager.Common.Models.Security;
+using Zendedex.ConnectionManager.Common.Utils;
 using Zendedex.ConnectionManager.LocalStorage;
 using Zendedex.ConnectionManager.LocalStorage.Models;
 
@@ -358,11 +359,11 @@ namespace App.LocalStorage
                 {
                     if (newSecret is RdpSecret rdpSecret)
                     {
-                        messages.InsertRange(0, new[] { rdpSecret.Name, SecretType.Rdp.GetDescription(), rdpSecret.ComputerName, rdpSecret.Port, rdpSecret.UserName, rdpSecret.Password });
+                        messages.InsertRange(0, new[] { rdpSecret.Name, SecretType.Rdp.Description(), rdpSecret.ComputerName, rdpSecret.Port, rdpSecret.UserName, rdpSecret.Password });
                     }
                     if (newSecret is SshSecret sshSecret)
                     {
-                        messages.InsertRange(0, new[] { sshSecret.Name, SecretType.Ssh.GetDescription(), sshSecret.ComputerName, sshSecret.Port, sshSecret.UserName, sshSecret.Password });
+                        messages.InsertRange(0, new[] { sshSecret.Name, SecretType.Ssh.Description(), sshSecret.ComputerName, sshSecret.Port, sshSecret.UserName, sshSecret.Password });
                     }
                 }
                 if (!append || messages.Count > 0)

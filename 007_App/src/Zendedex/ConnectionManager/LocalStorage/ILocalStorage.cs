@@ -9,7 +9,7 @@ namespace Zendedex.ConnectionManager.LocalStorage
     /// </summary>
     public interface ILocalStorage
     {
-        void Create(string localRepositoryName);
+        void Create(string localRepositoryName = null);
 
         void Load();
 

@@ -1,7 +1,6 @@
 using System.Dynamic;
 using System.Threading.Tasks;
 using Zendedex.ConnectionManager.Common.Constants;
-using Zendedex.ConnectionManager.Common.Errors;
 using Zendedex.ConnectionManager.Common.Interfaces;
 using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.LocalStorage.Models;
