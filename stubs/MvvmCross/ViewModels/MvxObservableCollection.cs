@@ -59,18 +59,6 @@ namespace MvvmCross.ViewModels
             });
         }
 
-        public virtual void RemoveItems(IEnumerable<T> items)
-        {
-            if (items == null)
-                throw new ArgumentNullException(nameof(items));
-
-            RunSuppressed(() =>
-            {
-                foreach (var item in items.ToList())
-                    Remove(item);
-            });
-        }
-
         // Runs a bulk change with item events suppressed, then raises one Reset.
         private void RunSuppressed(Action change)
         {

@@ -82,44 +82,6 @@ namespace MvvmCross.Logging.LogProviders
         }
     }
 
-    public class ConsoleLogProvider : IMvxLogProvider
-    {
-        public IMvxLog GetLogFor(Type type)
-        {
-            return GetLogFor(type.FullName);
-        }
-
-        public IMvxLog GetLogFor<T>()
-        {
-            return GetLogFor(typeof(T));
-        }
-
-        public IMvxLog GetLogFor(string name)
-        {
-            return new ConsoleLog(name);
-        }
-
-        private class ConsoleLog : IMvxLog
-        {
-            private readonly string _name;
-
-            public ConsoleLog(string name)
-            {
-                _name = name;
-            }
-
-            public bool IsLogLevelEnabled(MvxLogLevel logLevel) => true;
-
-            public bool Log(MvxLogLevel logLevel, Func<string> messageFunc, Exception exception = null, params object[] formatParameters)
-            {
-                if (messageFunc == null)
-                    return true;
-                System.Console.WriteLine($"{DateTime.Now:HH:mm:ss.fff} [{logLevel}] {_name}: {MvxLogFormatter.Format(messageFunc(), formatParameters)}{(exception == null ? "" : " " + exception)}");
-                return true;
-            }
-        }
-    }
-
     internal static class MvxLogFormatter
     {
         public static string Format(string message, object[] formatParameters)
