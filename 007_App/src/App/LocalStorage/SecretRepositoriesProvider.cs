@@ -12,7 +12,7 @@ namespace App.LocalStorage
     /// Repository records come from local storage, while adapters are resolved by name from the
     /// Autofac scope.
     /// </summary>
-    internal class SecretRepositoriesProvider : ISecretRepositoriesProvider
+    internal partial class SecretRepositoriesProvider : ISecretRepositoriesProvider
     {
         private readonly ILocalStorage _localStorage;
 

@@ -19,5 +19,16 @@ namespace Zendedex.ConnectionManager.Common.Interfaces.Repository
         bool ContainsRepository(string id);
         void DeleteRepository(SecretRepository repository);
         Task<ISecretRepositoryAdapter> CreateRepositoryAdapter(string repositoryId);
+
+        // The active repository and unlocking (the configuration's callers)
+        string ActiveRepositoryId { get; }
+        RepositorySettings ActiveRepository { get; }
+        RepositorySettingsCollection RepositorySettings { get; }
+        Task<bool> SetActiveRepositoryAsync(string id);
+        Task<RepositorySettings> GetActiveRepository();
+        Task<RepositorySettingsCollection> GetRepositorySettingsCollection();
+        Task<bool> UnlockRepository(string id);
+        Task DisableAllDatabases();
+        Task<bool> CheckIfStorageLocalStorage(string id);
     }
 }
