@@ -223,6 +223,7 @@ namespace Zendedex.ConnectionManager.Tests.ExternalStorage
             Assert.Equal("p@ss", password);
             Assert.False(container.Resolve<IWinDecryptPassword>().TryDecryptRdcMan("not base64!", out password));
             Assert.False(container.Resolve<IWinRdpDecryptPassword>().TryDecryptRdpPassword(rdp.Substring(2), out password));
+            Assert.Equal("", password);
         }
 
         // The import reports: failed and defaulted rows beside the imported file, as the import service asks for them.

@@ -12,7 +12,8 @@ namespace Zendedex.ConnectionManager.ExternalStorage
     {
         public bool TryDecryptRdcMan(string encPassword, out string password)
         {
-            password = null;
+            // Callers show the password column empty when it was not decrypted.
+            password = string.Empty;
             if (string.IsNullOrWhiteSpace(encPassword))
             {
                 return false;

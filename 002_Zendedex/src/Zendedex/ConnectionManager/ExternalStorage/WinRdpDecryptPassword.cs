@@ -12,7 +12,8 @@ namespace Zendedex.ConnectionManager.ExternalStorage
     {
         public bool TryDecryptRdpPassword(string encPassword, out string password)
         {
-            password = null;
+            // Callers show the password column empty when it was not decrypted.
+            password = string.Empty;
             var hex = encPassword?.Trim();
             if (string.IsNullOrEmpty(hex) || hex.Length % 2 != 0)
             {
