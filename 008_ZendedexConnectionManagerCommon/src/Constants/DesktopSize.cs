@@ -33,6 +33,8 @@ namespace Zendedex.ConnectionManager.Common.Constants
         Size1920x1080,
         Size2560x1440,
         Size3840x2160,
-        Size7680x4320
+        Size7680x4320,
+        // The secrets-server client's name (010) of the size that fits the screen.
+        FullScreen = Auto
     }
 }

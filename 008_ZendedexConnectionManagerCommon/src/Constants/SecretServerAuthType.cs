@@ -10,6 +10,9 @@ namespace Zendedex.ConnectionManager.Common.Constants
         Local,
 
         // The user name and password login of older local data files (007 upgrade).
-        Passphrase = Local
+        Passphrase = Local,
+        // The secrets-server client's names (010): a user name and password, or a token from the web login.
+        UsernameAndPassword = Local,
+        Token = Web
     }
 }

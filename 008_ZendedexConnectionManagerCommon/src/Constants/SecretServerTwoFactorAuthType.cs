@@ -8,6 +8,10 @@ namespace Zendedex.ConnectionManager.Common.Constants
         None,
         PinCode,
         DuoPush,
-        DuoPhoneCall
+        DuoPhoneCall,
+        // The secrets-server client's names (010).
+        Code = PinCode,
+        Push = DuoPush,
+        Phone = DuoPhoneCall
     }
 }

@@ -13,6 +13,14 @@ namespace Zendedex.ConnectionManager.Common.Constants
         ExternalApplication,
         Any,
 
+        // Launcher kinds of the secrets-server client (010): a protocol-handler launch, one it cannot
+        // open, web and SQL Server launchers, and file fields.
+        ProtocolHandler,
+        UnsupportedType,
+        Web,
+        SqlServer,
+        FILE,
+
         // Upper-case spellings used by the local storage (007).
         RDP = Rdp,
         SSH = Ssh

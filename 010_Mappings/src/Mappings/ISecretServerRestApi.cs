@@ -66,5 +66,9 @@ namespace Mappings
         Task<List<LauncherDetailsV2>> GetLauncherDetails(string secretId);
         Task<LaunchedSecretRecord> LaunchSecret(LaunchSecretArgs args);
         Task<List<CategorizedListSummary>> GetCategorizedSummaries(string parentId, string categoryType);
+        Task<Tuple<SecretModel, BadRequestResponse>> GetSecret(string secretId);
+        Task<Tuple<SecretModel, BadRequestResponse>> GetSecret(string secretId, SecretRestrictedArgs restrictions);
+        Task<IEnumerable<string>> GetFavoriteSecretsAsync();
+        Task<Tuple<bool, IEnumerable<string>>> GetAcknowledgementsSignedUnsigned(string pageIdText, bool isEnabled);
     }
 }

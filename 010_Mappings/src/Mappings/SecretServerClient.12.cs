@@ -66,32 +66,5 @@ namespace Mappings
             return jsonConverter.DeserializeObject<UserSetting>(content);
         }
 
-        /// <summary>
-        /// Gets the secret.
-        /// </summary>
-        /// <returns>The secret.</returns>
-        /// <param name="path">Secret name.</param>
-        public async Task<SecretDetailStateViewModel> GetSecret(string path)
-        {
-            // The path is placed between two fixed route parts and is not encoded.
-            string url = StringTable.ReadPackedString(3500) + path + StringTable.ReadPackedString(5142);
-            try
-            {
-                // ConfigureAwait(false) lets the rest of the method resume without the caller's
-                // synchronization context.
-                var response = await HttpClient.GetAsync(url).ConfigureAwait(false);
-                if (!response.IsSuccessStatusCode)
-                {
-                    await HandleResponseAsync(response).ConfigureAwait(false);
-                }
-                var content = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
-                var result = jsonConverter.DeserializeObject<SecretDetailStateViewModel>(content);
-                return result;
-            }
-            catch (Exception exception)
-            {
-                throw MapToServiceException(exception);
-            }
-        }
     }
 }

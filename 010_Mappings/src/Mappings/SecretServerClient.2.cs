@@ -1,5 +1,6 @@
 #nullable disable
 using AutoMapper;
+using MvvmCross.Logging;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -11,11 +12,9 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading.Tasks;
 using Zendedex.ConnectionManager.SecretServer;
-using Zendedex.ConnectionManager.SecretServer.Cache;
-using Zendedex.ConnectionManager.SecretServer.Configuration;
+using Zendedex.ConnectionManager.SecretServer.Constants;
 using Zendedex.ConnectionManager.SecretServer.Converters;
 using Zendedex.ConnectionManager.SecretServer.Exceptions;
-using Zendedex.ConnectionManager.SecretServer.Helpers;
 using Zendedex.ConnectionManager.SecretServer.Models.SecretServer;
 
 namespace Mappings
@@ -262,44 +261,6 @@ namespace Mappings
             return null;
         }
 
-        private async Task<UserSetting> GetUserSettingAsync(string name)
-        {
-            string responseContent;
-            using var client = this.GetClient();
-            var requestUri = Endpoints.GetSingleUserSettingEndpoint(name);
-            var response = await client.GetAsync(requestUri);
-            responseContent = await response.Content.ReadAsStringAsync();
-
-            if (response.IsSuccessStatusCode)
-            {
-                var userSetting = JsonConvert.DeserializeObject<UserSetting>(responseContent);
-                return userSetting;
-            }
-            return null;
-        }
-
-        private async Task<UserSetting> SetUserSettingAsync(SetUserSetting args)
-        {
-            if (args == null)
-            {
-                throw new ArgumentNullException(nameof(args));
-            }
-
-            string responseContent;
-            using var client = this.GetClient();
-            var httpContent = new StringContent(JsonConvert.SerializeObject(args), UnicodeEncoding.UTF8, Constants.ContentType);
-            // The setting name comes from args, so the null check above must run first.
-            var requestUri = Endpoints.GetSingleUserSettingEndpoint(args.SettingName);
-            var response = await client.PutAsync(requestUri, httpContent);
-            responseContent = await response.Content.ReadAsStringAsync();
-
-            if (response.IsSuccessStatusCode)
-            {
-                var userSetting = JsonConvert.DeserializeObject<UserSetting>(responseContent);
-                return userSetting;
-            }
-            return null;
-        }
         public async Task<Tuple<bool, IEnumerable<string>>> CheckSecretState(string customUrl, bool isOnline)
         {
             string responseContent;

@@ -99,7 +99,7 @@ namespace Mappings
                 // value.
                 var folderId = request.Folder?.Id;
 
-                var sortOrder = request.SortDirection == SortDirection.Ascending
+                var sortOrder = request.SortDirection == System.ComponentModel.ListSortDirection.Ascending
                     ? StringTable.ReadPackedString(3559)
                     : StringTable.ReadPackedString(3550);
 

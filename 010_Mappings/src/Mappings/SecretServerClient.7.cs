@@ -14,35 +14,6 @@ namespace Mappings
     internal partial class SecretServerClient : ISecretServerRestApi
     {
         /// <summary>
-        /// Fetches one credential by id. Every failure, including a non-success status, leaves as
-        /// the exception returned by MapToServiceException.
-        /// </summary>
-        public async Task<SecretInternalResponse> GetSecret(string secretId)
-        {
-            if (string.IsNullOrEmpty(secretId))
-                throw new ArgumentException("Missing secret id");
-
-            try
-            {
-                HttpResponseMessage response =
-                    await HttpClient.GetAsync($"{ApiBasePath}/Secrets/{secretId}").ConfigureAwait(false);
-                // A non-success status is handed to HandleResponseAsync before the body is read.
-                // If that call returns without throwing, the error body is still deserialized as a
-                // secret.
-                if (!response.IsSuccessStatusCode)
-                    await HandleResponseAsync(response).ConfigureAwait(false);
-                var stringContent = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
-                return jsonConverter.DeserializeObject<SecretInternalResponse>(stringContent);
-            }
-            catch (Exception e)
-            {
-                // This also wraps the ArgumentException-free failures: network errors, failed
-                // status handling and bad JSON all surface through one mapped type.
-                throw MapToServiceException(e);
-            }
-        }
-
-        /// <summary>
         /// Get a list of all secret items
         /// </summary>
         /// <param name="searchText">A string used to filter the results that are returned.</param>

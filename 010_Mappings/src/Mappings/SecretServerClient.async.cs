@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Net.Http;
 using System.Threading.Tasks;
-using Zendedex.ConnectionManager.Common.Services;
 using Zendedex.ConnectionManager.SecretServer.Models.SecretServer;
 
 namespace Mappings

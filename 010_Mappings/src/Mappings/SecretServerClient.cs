@@ -15,7 +15,6 @@ using System.Collections.Specialized;
 using System.Web;
 using Newtonsoft.Json.Linq;
 using Zendedex.ConnectionManager.Common.Models;
-using Zendedex.ConnectionManager.Common.Utilities;
 using MvvmCross.Plugin.Json;
 
 namespace Mappings
@@ -23,7 +22,7 @@ namespace Mappings
     /// <summary>
     /// Client to Zendedex Secret Server REST API version 1 and 2.
     /// </summary>
-    internal class SecretServerClient : ISecretServerRestApi
+    internal partial class SecretServerClient : ISecretServerRestApi
     {
         #region Private members
         private const int DefaultPageSize = 1000;
@@ -283,9 +282,9 @@ namespace Mappings
                 {
                     vals.Add("searchText", searchText);
                 }
-                if (!string.IsNullOrEmpty(getEntityRequest.ParentFolder))
+                if (!string.IsNullOrEmpty(getEntityRequest.Folder?.Id))
                 {
-                    vals.Add("parentFolderId", getEntityRequest.ParentFolder);
+                    vals.Add("parentFolderId", getEntityRequest.Folder?.Id);
                 }
                 string queryStr = toQueryString(vals);
                 string reqString = ApiV1Path + "/folders/lookup" + queryStr;
@@ -457,15 +456,15 @@ namespace Mappings
 
                 vals.Add("take", QueryTake.ToString());
                     vals.Add("skip", QuerySkip.ToString());
-                if (!string.IsNullOrEmpty(getEntityRequest.Filter))
+                if (!string.IsNullOrEmpty(getEntityRequest.FilterText))
                 {
-                    vals.Add("searchText", getEntityRequest.Filter);
+                    vals.Add("searchText", getEntityRequest.FilterText);
                 }
-                if (!string.IsNullOrEmpty(getEntityRequest.ParentFolder))
+                if (!string.IsNullOrEmpty(getEntityRequest.Folder?.Id))
                 {
                     // Secret lookups filter by folderId, while the folder lookup in SearchFolders
                     // uses parentFolderId.
-                    vals.Add("folderId", getEntityRequest.ParentFolder);
+                    vals.Add("folderId", getEntityRequest.Folder?.Id);
                 }
                 string queryStr = toQueryString(vals);
                 string reqString = ApiV1Path + "/secrets/lookup" + queryStr;

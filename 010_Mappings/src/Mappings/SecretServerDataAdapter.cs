@@ -66,7 +66,7 @@ namespace Mappings
                 await SetFileFields(secretId, data.Properties).ConfigureAwait(false);
                 try
                 {
-                    var internalRecord = await _connection.ExecuteWithRetry(() => _connection.RestClient.GetSecretFieldsInternal(secretId), null).ConfigureAwait(false);
+                    var internalRecord = await _connection.ExecuteWithRetry(() => _connection.RestClient.GetSecretInternal(secretId), null).ConfigureAwait(false);
                     data.Launchers.ForEach((l) =>
                     {
                         var launcher = internalRecord.launchers.FirstOrDefault((l2) => l2.typeId.ToString() == l.Id);
@@ -83,20 +83,20 @@ namespace Mappings
 
         public async Task<IEnumerable<SecretTemplate>> GetSecretTemplates()
         {
-            var result = await _connection.ExecuteWithRetry(() => _connection.RestClient.Templates(), null);
+            var result = await _connection.ExecuteWithRetry(() => _connection.RestClient.GetTemplateRecords(), null);
             return _mapper.Map<IEnumerable<SecretTempleteRecord>, IEnumerable<SecretTemplate>>(result);
         }
 
         public async Task<IEnumerable<TicketSystem>> GetTicketSystems()
         {
-            var result = await _connection.ExecuteWithRetry(() => _connection.RestClient.TicketSystems(), null);
+            var result = await _connection.ExecuteWithRetry(() => _connection.RestClient.GetTicketSystems(), null);
             return _mapper.Map<IEnumerable<TicketSystemModel>, IEnumerable<TicketSystem>>(result.Where(x => x.Active == true));
         }
 
         public async Task<AccessSecretResult> RequestSecretAccess(AccessSecret accessSecret)
         {
             var request = _mapper.Map<SecretAccessCreateArgs>(accessSecret);
-            var result = await _connection.ExecuteWithRetry(() => _connection.RestClient.SendSecretAccessRequest(request), null);
+            var result = await _connection.ExecuteWithRetry(() => _connection.RestClient.CreateSecretAccess(request), null);
             var mapped = _mapper.Map<AccessSecretResult>(result);
             mapped.IsSuccess = mapped.IsPending;
             return mapped;
@@ -104,13 +104,13 @@ namespace Mappings
 
         public async Task<IEnumerable<AccessSecretResult>> GetSecretAccessRequests(string secretId)
         {
-            var requests = await _connection.ExecuteWithRetry(() => _connection.RestClient.GetSecretAccessRequests(secretId), null).ConfigureAwait(false);
+            var requests = await _connection.ExecuteWithRetry(() => _connection.RestClient.GetSecretAccesses(secretId), null).ConfigureAwait(false);
             return _mapper.Map<IEnumerable<SecretAccessModel>, IEnumerable<AccessSecretResult>>(requests);
         }
 
         public async Task<AccessSecretResult> CancelSecretAccessRequest(string secretAccessId)
         {
-            var result = await _connection.ExecuteWithRetry(() => _connection.RestClient.UpdateSecretAccessRequest(new SecretAccessUpdateArgs()
+            var result = await _connection.ExecuteWithRetry(() => _connection.RestClient.UpdateSecretAccess(new SecretAccessUpdateArgs()
             {
                 SecretAccessRequestId = int.Parse(secretAccessId),
                 Status = SecretAccessModelStatus.Canceled
@@ -122,13 +122,13 @@ namespace Mappings
 
         public async Task CheckinSecret(string secretId)
         {
-            await _connection.ExecuteWithRetry(() => _connection.RestClient.CheckinSecret(
+            await _connection.ExecuteWithRetry(() => _connection.RestClient.UpdateRestrictedSecret(
             secretId, new SecretRestrictedArgs() { ForceCheckIn = true }), null).ConfigureAwait(false);
         }
 
         public async Task<SecretData> CheckoutSecret(SecretServerSecret secret)
         {
-            var result = await _connection.ExecuteWithRetry(() => _connection.RestClient.CheckoutSecret(secret.Id), null).ConfigureAwait(false);
+            var result = await _connection.ExecuteWithRetry(() => _connection.RestClient.GetSecretResponseCode(secret.Id), null).ConfigureAwait(false);
             if (result == null) { throw new Exception("Internal error, API response is null."); }
             var data = await GetSecretState(secret.Id).ConfigureAwait(false);
             return data;
@@ -137,7 +137,7 @@ namespace Mappings
         public async Task<SecretData> GetRestrictedSecretData(RestrictSecret restrictSecret)
         {
             var rstrctArgs = _mapper.Map<SecretRestrictedArgs>(restrictSecret);
-            var result = await _connection.ExecuteWithRetry(() => _connection.RestClient.GetSecretRestricted(restrictSecret.SecretId, rstrctArgs), null);
+            var result = await _connection.ExecuteWithRetry(() => _connection.RestClient.GetSecret(restrictSecret.SecretId, rstrctArgs), null);
             var data = result.Item1 != null ? _mapper.Map<SecretData>(result.Item1) : _mapper.Map<SecretData>(result.Item2);
             if (data.AccessSecretError == AccessSecretError.None)
             {
@@ -147,7 +147,7 @@ namespace Mappings
                 await SetFileFields(restrictSecret.SecretId, data.Properties).ConfigureAwait(false);
                 try
                 {
-                    var launcherRecord = await _connection.ExecuteWithRetry(() => _connection.RestClient.GetSecretFieldsInternal(restrictSecret.SecretId), null);
+                    var launcherRecord = await _connection.ExecuteWithRetry(() => _connection.RestClient.GetSecretInternal(restrictSecret.SecretId), null);
                     data.Launchers.ForEach((l) =>
                     {
                         var launcher = launcherRecord.launchers.FirstOrDefault((l2) => l2.typeId.ToString() == l.Id);
@@ -169,7 +169,7 @@ namespace Mappings
             foreach (var fileField in fileFields)
             {
                 var fileFieldDetails = await _connection
-                    .ExecuteWithRetry(() => _connection.RestClient.GetCategorizedListFieldValues(secretId, fileField.FieldSlugName), null)
+                    .ExecuteWithRetry(() => _connection.RestClient.GetCategorizedSummaries(secretId, fileField.FieldSlugName), null)
                     .ConfigureAwait(false);
                 if (fileFieldDetails.Any())
                 {
@@ -197,7 +197,7 @@ namespace Mappings
 
             if (versionToGet == 2)
             {
-                var launcherDetails = await _connection.ExecuteWithRetry(() => _connection.RestClient.GetSecretLaunchersV2(secretId), null).ConfigureAwait(false);
+                var launcherDetails = await _connection.ExecuteWithRetry(() => _connection.RestClient.GetLauncherDetails(secretId), null).ConfigureAwait(false);
                 return _mapper.Map<IEnumerable<SecretLauncher>>(launcherDetails).Where(l => l.Type != SecretType.FILE).ToList();
             }
 

@@ -236,7 +236,7 @@ namespace Mappings
             var repository = await this._adapterFactory.CreateRepositoryAdapter(Repository2).ConfigureAwait(false);
             if(entity is Common.Models.SecretFolder folder)
             {
-                var result = await RetryPolicy.ExecuteWithRetry(() => RetryPolicy.RestClient.FavoriteFolder(folder.Id, isFavorite), null).ConfigureAwait(false);
+                var result = await RetryPolicy.ExecuteWithRetry(() => RetryPolicy.RestClient.GetAcknowledgementsSignedUnsigned(folder.Id, isFavorite), null).ConfigureAwait(false);
                 // The server echoes the resulting favorite state; a mismatch means the change did
                 // not apply, and the local folder is left unchanged.
                 if(result.Item1 != isFavorite)
@@ -253,7 +253,7 @@ namespace Mappings
             }
             if(entity is Common.Models.SecretServerSecret secret)
             {
-                var result = await RetryPolicy.ExecuteWithRetry(() => RetryPolicy.RestClient.FavoriteSecret(secret.Id, isFavorite), null).ConfigureAwait(false);
+                var result = await RetryPolicy.ExecuteWithRetry(() => RetryPolicy.RestClient.SetSecretFlag(secret.Id, isFavorite), null).ConfigureAwait(false);
                 // Same check as for folders: the local secret changes only when the server reports
                 // the requested state.
                 if (result.Item1 != isFavorite)

@@ -52,19 +52,19 @@ namespace Mappings
                 request.ConnectionType?.Name);
         }
 
-        private Task<IEnumerable<SecretTempleteRecord>> GetTemplatesAsync2() => client.RestClient.GetSecretTempleteMetadata();
+        private Task<IEnumerable<SecretTempleteRecord>> GetTemplatesAsync2() => client.RestClient.GetTemplateRecords();
 
-        private Task<IEnumerable<SecretSummary>> GetSecretSummariesAsync() => client.RestClient.ListSecretItems();
+        private Task<IEnumerable<SecretSummary>> GetSecretSummariesAsync() => client.RestClient.ListAllSecretSummaries();
 
-        private Task<IEnumerable<string>> GetFolderIdsAsync() => client.RestClient.ListFolders();
+        private Task<IEnumerable<string>> GetFolderIdsAsync() => client.RestClient.GetFavoriteSecretsAsync();
 
         private void UpdateFolderFavorite(Common.Models.SecretFolder folder) => folder.IsFavorite = favoriteFolders.ContainsKey(folder.Id);
 
         private void UpdateSecretFavorite(Common.Models.SecretServerSecret secret) => secret.IsFavorite = favoriteSecrets.ContainsKey(secret.Id);
 
-        private Task<IEnumerable<SecretSummary>> GetSummariesAsync() => client.RestClient.ListSecrets();
+        private Task<IEnumerable<SecretSummary>> GetSummariesAsync() => client.RestClient.ListSecretSummaries();
 
-        private Task<IEnumerable<FolderSummary>> GetFolderSummariesAsync() => client.RestClient.GetFoldersPage(null);
+        private Task<IEnumerable<FolderSummary>> GetFolderSummariesAsync() => client.RestClient.GetFoldersByParent(null);
 
         private void ApplyRepositoryPath(Common.Models.SecretFolder folder)
         {
@@ -85,7 +85,7 @@ namespace Mappings
         /// </summary>
         /// <param name="secretRepository">The repository to synchronize</param>
         /// <returns></returns>
-        public async Task SyncSecrets(Common.Models.SecretRepository secretRepository)
+        public async Task ConfigureRepository(Common.Models.SecretRepository secretRepository)
         {
             // A service instance binds to one repository only, so a second call fails instead of
             // switching repositories under a running sync.
@@ -100,14 +100,14 @@ namespace Mappings
             await client.ConfigureRepository(secretRepository);
             // The task is stored but not awaited, so this method returns while templates keep
             // loading and CancelSyncAsync can wait on it later.
-            syncTask = LoadTemplatesAsync();
+            syncTask = SyncLoopAsync();
         }
 
         /// <summary>
         /// Cancels the running background sync and waits for it to finish
         /// </summary>
         /// <returns></returns>
-        public async Task CancelSyncAsync()
+        public async Task Disconnect()
         {
             try
             {

@@ -13,14 +13,14 @@ namespace Mappings
 {
     internal sealed partial class SecretServerSyncService : ISecretServerRepositoryAdapter
     {
-        public async Task<List<SecretTemplate>> GetTemplatesAsync()
+        public async Task<List<SecretTemplate>> GetSecretTemplates()
         {
             // Once fetched, templates are served from memory and never refreshed; each caller gets
             // its own list copy.
             if (templates != null)
                 return ((IEnumerable<SecretTemplate>)templates).ToList();
 
-            var records = await client.ExecuteAsync(new Func<Task<IEnumerable<SecretTempleteRecord>>>(GetTemplatesAsync2), null);
+            var records = await client.ExecuteWithRetry(new Func<Task<IEnumerable<SecretTempleteRecord>>>(GetTemplatesAsync2), null);
             //convert the record models to usable secret models
             var result = mapper.Map<IEnumerable<SecretTempleteRecord>, IEnumerable<SecretTemplate>>(records)
                 .ToList();
@@ -40,14 +40,14 @@ namespace Mappings
                     cancellation.Token.ThrowIfCancellationRequested();
 
                     var secrets = new ConcurrentDictionary<string, SecretServerSecret>();
-                    await SaveSecretCacheAsync(secrets, context).ConfigureAwait(false);
+                    await GetFavoritesRecursivelyAsync(secrets, context).ConfigureAwait(false);
                     // Each cache is filled in a fresh collection and swapped in only once
                     // complete, so readers never see a half-filled one; the previous cache stays
                     // in use until the swap.
                     favoriteSecrets = secrets;
 
                     var folders = new ConcurrentDictionary<string, SecretFolder>();
-                    await SaveFoldersAsync(folders, context).ConfigureAwait(false);
+                    await UpdateFavoritesFromSecretServerAsync(folders, context).ConfigureAwait(false);
                     favoriteFolders = folders;
 
                     var secretList = new ConcurrentBag<SecretServerSecret>();
@@ -84,7 +84,7 @@ namespace Mappings
         {
             try
             {
-                var summaries = await client.ExecuteAsync(new Func<Task<IEnumerable<SecretSummary>>>(GetSecretSummariesAsync), null)
+                var summaries = await client.ExecuteWithRetry(new Func<Task<IEnumerable<SecretSummary>>>(GetSecretSummariesAsync), null)
                     .ConfigureAwait(false);
                 var filteredSummaries = summaries.Where(IsSupportedTemplate).ToList();
                 foreach (var secret in MapSecrets(filteredSummaries, context))

@@ -16,7 +16,7 @@ namespace Mappings
         {
             try
             {
-                var favorites = await client.ExecuteAsync<IEnumerable<string>>(GetFolderIdsAsync, null).ConfigureAwait(false);
+                var favorites = await client.ExecuteWithRetry<IEnumerable<string>>(GetFolderIdsAsync, null).ConfigureAwait(false);
 
                 foreach (var favorite in favorites)
                 {
@@ -39,13 +39,13 @@ namespace Mappings
             }
         }
 
-        private async Task LoadCacheAsync()
+        public async Task ResetCache()
         {
             var session = await OpenSessionAsync().ConfigureAwait(false);
 
             var secrets = new ConcurrentDictionary<string, SecretServerSecret>();
 
-            await SaveSecretCacheAsync(secrets, session).ConfigureAwait(false);
+            await GetFavoritesRecursivelyAsync(secrets, session).ConfigureAwait(false);
 
             // The field is assigned only after the dictionary is filled, so readers never see a
             // half-built cache.
@@ -53,12 +53,12 @@ namespace Mappings
 
             var folders = new ConcurrentDictionary<string, SecretFolder>();
 
-            await SaveFoldersAsync(folders, session).ConfigureAwait(false);
+            await UpdateFavoritesFromSecretServerAsync(folders, session).ConfigureAwait(false);
 
             favoriteFolders = folders;
         }
 
-        private async Task LoadPendingSecretsAsync()
+        public async Task Flush()
         {
             var session = await OpenSessionAsync().ConfigureAwait(false);
 
@@ -102,7 +102,7 @@ namespace Mappings
                 }
             }
 
-            var entity = await GetSecretsPage(tree, request, pageNumber, pageSize, session).ConfigureAwait(false);
+            var entity = await GetSecretsAsync(tree, request, pageNumber, pageSize, session).ConfigureAwait(false);
 
             return entity;
         }

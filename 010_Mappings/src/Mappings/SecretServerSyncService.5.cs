@@ -12,7 +12,7 @@ namespace Mappings
     /// </summary>
     internal sealed partial class SecretServerSyncService : ISecretServerRepositoryAdapter
     {
-        private async Task<Tuple<List<SecretFolder>, int>> GetPagedSubFoldersAsync(GetEntitiesRequest folderRequest, int skipCount, int takeCount)
+        public async Task<Tuple<List<SecretFolder>, int>> GetFoldersPage(GetEntitiesRequest folderRequest, int skipCount, int takeCount)
         {
             // A false initialization result means setup did not complete, so callers get a
             // cancellation instead of reading an empty cache.
@@ -38,7 +38,7 @@ namespace Mappings
             return new Tuple<List<SecretFolder>, int>(secretFolders, filteredFolders.Count);
         }
 
-        public async Task<SecretFolder> GetSingleFolderByIdAsync(string id)
+        public async Task<SecretFolder> GetFolderById(string id)
         {
             if (!await initialized.Task.ConfigureAwait(false))
             {
@@ -58,7 +58,7 @@ namespace Mappings
             throw new Exception($"Folder with id {id} does not exist in the cache or need to reload");
         }
 
-        public async Task<IEnumerable<SecretFolder>> GetChildFoldersAsync(SecretFolder folder)
+        public async Task<IEnumerable<SecretFolder>> GetSubFolders(SecretFolder folder)
         {
             if (!await initialized.Task.ConfigureAwait(false))
             {
@@ -88,7 +88,7 @@ namespace Mappings
 
                 // Loaded under the gate, so concurrent first callers share one load; later calls
                 // return the cached tree without reloading.
-                cache = syncContext = await LoadAsync();
+                cache = syncContext = await BuildFolderCacheAsync();
             }
             finally
             {

@@ -16,7 +16,7 @@ namespace Mappings
             try
             {
                 var summaries = await client
-                    .ExecuteAsync<IEnumerable<SecretSummary>>(GetSummariesAsync, null)
+                    .ExecuteWithRetry<IEnumerable<SecretSummary>>(GetSummariesAsync, null)
                     .ConfigureAwait(false);
 
                 var filteredSummaries = summaries
@@ -95,7 +95,7 @@ namespace Mappings
                 else
                     nextRequest.SortColumn = name;
 
-                var result = await client.ExecuteAsync<Tuple<List<SecretSummary>, int>>(() => client.SdkClient.SearchSecretsAsync(nextRequest, store.Offset, limit), null);
+                var result = await client.ExecuteWithRetry<Tuple<List<SecretSummary>, int>>(() => client.RestClient.GetSecretSummaryPage(nextRequest, limit, store.Offset), null);
 
                 var secrets = result.Item1;
                 var filteredSecrets = secrets.Where(IsSupportedTemplate).ToList();

@@ -51,14 +51,14 @@ namespace Mappings
 
         private async Task<List<SecretFolder>> LoadFoldersAsync()
         {
-            var summaries = await client.ExecuteAsync<IEnumerable<FolderSummary>>(GetFolderSummariesAsync, null);
+            var summaries = await client.ExecuteWithRetry<IEnumerable<FolderSummary>>(GetFolderSummariesAsync, null);
             var folders = mapper.Map<IEnumerable<FolderSummary>, IEnumerable<SecretFolder>>(summaries).ToList();
             // Folder paths are prefixed with the repository before any lookup is built from them.
             folders.ForEach(ApplyRepositoryPath);
             return folders;
         }
 
-        public async Task<IEnumerable<SecretServerSecret>> GetAlwaysShareSecrets()
+        public async Task<IEnumerable<SecretServerSecret>> ListSecrets()
         {
             // Every public query waits for initialization; a false result means the connection
             // never became ready.
@@ -70,7 +70,7 @@ namespace Mappings
             return favoriteSecrets.Values.ToList();
         }
 
-        public async Task<IEnumerable<SecretServerSecret>> GetSecrets()
+        public async Task<IEnumerable<SecretServerSecret>> ListSecretItems()
         {
             var waitResult = await initialized.Task.ConfigureAwait(false);
             if (!waitResult)
@@ -84,7 +84,7 @@ namespace Mappings
             return secrets;
         }
 
-        public async Task AddToFavorite(SecretServerSecret secret)
+        public async Task UpdateSecret(SecretServerSecret secret)
         {
             var waitResult = await initialized.Task.ConfigureAwait(false);
             if (waitResult)
@@ -103,7 +103,7 @@ namespace Mappings
             }
         }
 
-        public async Task<IEnumerable<SecretFolder>> GetAlwaysShareFolders()
+        public async Task<IEnumerable<SecretFolder>> ListFolders()
         {
             var waitResult = await initialized.Task.ConfigureAwait(false);
             if (waitResult)

@@ -8,7 +8,7 @@ namespace Mappings
 {
     internal sealed partial class SecretServerSyncService : ISecretServerRepositoryAdapter
     {
-        private async Task UpdateFavoritesDataAsync(IEnumerable<string> secretNames)
+        public async Task DeleteSecrets(IEnumerable<string> secretNames)
         {
             // A false result from initialization ends the update as cancelled.
             if (!await initialized.Task.ConfigureAwait(false))

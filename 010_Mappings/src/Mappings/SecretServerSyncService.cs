@@ -57,7 +57,7 @@ namespace Mappings
             // member, such as ignored or custom-resolved ones, are left out and cannot be mapped.
             columnMap = summaryPropertyMaps
                 .Where(pm => pm.SourceMember != null)
-                .ToDictionary(pm => pm.DestinationProperty.Name,
+                .ToDictionary(pm => pm.DestinationMember.Name,
                                 pm => pm.SourceMember.Name);
         }
     }

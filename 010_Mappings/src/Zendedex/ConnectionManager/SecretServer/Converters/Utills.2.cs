@@ -10,7 +10,7 @@ using Zendedex.ConnectionManager.Common.Constants;
 
 namespace Zendedex.ConnectionManager.SecretServer.Converters
 {
-    public static class Utills
+    public static partial class Utills
     {
         /// <summary>
         /// Takes the part before the first colon, so "srv01:3389" gives "srv01". Null or empty
@@ -55,37 +55,6 @@ namespace Zendedex.ConnectionManager.SecretServer.Converters
             return int.TryParse(port, out var uPort);
         }
 
-
-        /// <summary>
-        /// The launcher name is checked first, without regard to case. The type id is used only
-        /// when the name is null or does not match: 1 gives RDP, 2 gives SSH, and anything else
-        /// gives OTHER.
-        /// </summary>
-        public static SecretType ToSecretType(this string application, int typeId)
-        {
-            switch (application?.ToLowerInvariant())
-            {
-                case "microsoft-rdp":
-                    return SecretType.RDP;
-                case "azure-microsoft-rdp":
-                    return SecretType.RDP;
-                case "mstsc-rdp":
-                    return SecretType.SSH;
-                case "putty":
-                case "secretserver":
-                    return SecretType.LAUNCHER;
-            }
-
-            switch (typeId)
-            {
-                case 1:
-                    return SecretType.RDP;
-                case 2:
-                    return SecretType.SSH;
-                default:
-                    return SecretType.OTHER;
-            }
-        }
 
         /// <summary>
         /// Properties are matched to keys without regard to case, taking the first matching key. A

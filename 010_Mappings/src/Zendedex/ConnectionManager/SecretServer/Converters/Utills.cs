@@ -2,7 +2,7 @@ using Zendedex.ConnectionManager.Common.Constants;
 
 namespace Zendedex.ConnectionManager.SecretServer.Converters
 {
-    public class Utills
+    public static partial class Utills
     {
         /// <summary>
         /// Secret Server 64 LauncherTypeId codes

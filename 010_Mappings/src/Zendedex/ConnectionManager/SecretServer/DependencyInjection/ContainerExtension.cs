@@ -1,6 +1,5 @@
 using System.Reflection;
 using Autofac;
-using Zendedex.ConnectionManager.Services;
 
 #pragma warning disable 618
 

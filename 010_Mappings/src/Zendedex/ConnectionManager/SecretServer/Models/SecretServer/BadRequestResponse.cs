@@ -40,6 +40,12 @@ namespace Zendedex.ConnectionManager.SecretServer.Models.SecretServer
     [Newtonsoft.Json.JsonProperty("modelState", Required = Newtonsoft.Json.Required.Default, NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
     public object ModelState { get; set; }
 
+    /// <summary>
+    /// The HTTP status of the answer, set by the client when it builds this from a failed call.
+    /// </summary>
+    [Newtonsoft.Json.JsonIgnore]
+    public int StatusCode { get; set; }
+
 
 }
 
