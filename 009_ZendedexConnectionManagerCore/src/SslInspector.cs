@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 
 namespace Zendedex.ConnectionManager.Core
 {
-    internal class SslInspector
+    internal class CertificateValidator
     {
         private readonly Uri _uri;
         private readonly bool _checkRevocationList;
@@ -16,13 +16,13 @@ namespace Zendedex.ConnectionManager.Core
         public string CertificateSubject { get; set; }
         public bool IsSelfSigned { get; set; }
 
-        public SslInspector(Uri uri, bool checkRevocationList)
+        public CertificateValidator(Uri uri, bool checkRevocationList)
         {
             _uri = uri;
             _checkRevocationList = checkRevocationList;
         }
 
-        public async Task Inspect()
+        public async Task CheckCertificate()
         {
             var url = _uri.GetComponents(UriComponents.SchemeAndServer, UriFormat.Unescaped);
 

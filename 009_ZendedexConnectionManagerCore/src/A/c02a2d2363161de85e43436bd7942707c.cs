@@ -1,3 +1,4 @@
+using A;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,9 +11,9 @@ using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
 using Zendedex.ConnectionManager.Core.Messages;
 using Zendedex.ConnectionManager.ExternalStorage;
 using Zendedex.ConnectionManager.ExternalStorage.Models;
-namespace A
+namespace Zendedex.ConnectionManager.Core.Managers
 {
-internal partial class c02a2d2363161de85e43436bd7942707c : c2a34f68cbd218e3572286aeb450d63cf
+internal partial class LocalRepositoryContentManager
 {
       /// <summary>
       /// Unlike the CSV path, this publishes no completion message and shows no summary here.

@@ -10,9 +10,9 @@ using System.IO;
 using MvvmCross.Logging;
 using MvvmCross.Base;
 
-namespace A
+namespace Zendedex.ConnectionManager.Core.Managers
 {
-    internal partial class c02a2d2363161de85e43436bd7942707c : c2a34f68cbd218e3572286aeb450d63cf
+    internal partial class LocalRepositoryContentManager
     {
         private async System.Threading.Tasks.Task<Zendedex.ConnectionManager.Common.Models.SecretFolder> GetSecretFolderEntityCredentialsAsync(Zendedex.ConnectionManager.Common.Interfaces.Repository.ISecretRepositoryAdapter adapter, Zendedex.ConnectionManager.Common.Models.SecretRepositoryEntity entity)
         {

@@ -8,6 +8,8 @@ using Zendedex.ConnectionManager.Common;
 using Zendedex.ConnectionManager.Common.Constants;
 using Zendedex.ConnectionManager.Common.Interfaces.FavoriteSecrets;
 using Zendedex.ConnectionManager.Common.Interfaces.Security;
+using Zendedex.ConnectionManager.Core.Commands;
+using Zendedex.ConnectionManager.Core.FavoriteSecrets;
 using Zendedex.ConnectionManager.Core.Managers;
 using Zendedex.ConnectionManager.Core.ProtocolHandler;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
@@ -53,14 +55,14 @@ namespace Zendedex.ConnectionManager.Core.Config
             builder.RegisterType<SecretServerRepositoryContentManager>().As<ISecretServerRepositoryContentManager>()
                 .SingleInstance();
             builder.RegisterType<ProtocolHandlerManager>().As<IProtocolHandlerManager>().SingleInstance();
-            builder.RegisterType<FavoriteSecretsManager>().As<IFavoriteSecretsProvider>().SingleInstance();
+            builder.RegisterType<FavoriteSecretsProvider>().As<IFavoriteSecretsProvider>().SingleInstance();
             builder.RegisterType<SharedSecretsProvider>().As<ISharedSecretsProvider>().SingleInstance();
             builder.RegisterType<OneTimeLaunchOptionsManager>().As<IOneTimeLaunchOptionsManager>().SingleInstance();
             // Same lazy one-time Load as the fingerprint store; a failing Load surfaces at first
             // resolution.
             builder.RegisterType<TlsValidationBypassProvider>().As<ITlsValidationBypassProvider>().SingleInstance()
                 .OnActivated(c => c.Instance.Load());
-            builder.RegisterType<TlsValidationManager>().As<ITlsValidatonManager>().SingleInstance();
+            builder.RegisterType<TlsValidatonManager>().As<ITlsValidatonManager>().SingleInstance();
             builder.RegisterType<DomainValidationManager>().As<IDomainValidationManager>().SingleInstance();
             // Loaded on first resolution, like the other persisted approval stores.
             builder.RegisterType<SecretServerUrlApprovalManager>().As<ISecretServerUrlApprovalManager>().SingleInstance()

@@ -21,7 +21,7 @@ namespace Zendedex.ConnectionManager.Core.Config
             builder.RegisterType<AutofacValidatorFactory>().As<FluentValidation.IValidatorFactory>().SingleInstance();
             builder.RegisterType<ValidationFacade>().As<IValidation>().SingleInstance();
             builder.RegisterType<FolderIsUnequalValidator>().As<IFolderIsUnequalValidator>().InstancePerDependency();
-            builder.RegisterType<PassphraseFitsPrivateKeyFile>().As<IPassphraseFitsPrivateKeyFile>().InstancePerDependency();
+            builder.RegisterType<PassphraseFitsPrivateKeyFileValidator>().As<IPassphraseFitsPrivateKeyFile>().InstancePerDependency();
 
             // Only public, concrete types whose name ends with the configured suffix are taken,
             // registered under all their interfaces, one per lifetime scope; a type matching both

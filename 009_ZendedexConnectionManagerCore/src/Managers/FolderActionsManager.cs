@@ -17,14 +17,14 @@ using Zendedex.ConnectionManager.Core.Utils;
 using Zendedex.ConnectionManager.LocalStorage;
 namespace Zendedex.ConnectionManager.Core.Managers
 {
-    internal partial class FolderActionsManager : BaseLifeCycle
+    internal partial class LocalRepositoryContentManager
     {
         /// <summary>
         /// Creates a new Folder
         /// </summary>
         /// <param name="secretRepositoryEntity">Folder whose repository and parent folder are used to create the new folder</param>
         /// <returns></returns>
-        public async Task<SecretFolder> CreateFolder(SecretFolder secretRepositoryEntity)
+        public override async Task<SecretFolder> CreateFolder(SecretFolder secretRepositoryEntity)
         {
             // A null argument fails before any adapter is created or dialog shown.
             if (secretRepositoryEntity == null)

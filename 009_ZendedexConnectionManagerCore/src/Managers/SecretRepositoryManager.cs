@@ -8,14 +8,14 @@ using Zendedex.ConnectionManager.Core.Utils;
 
 namespace Zendedex.ConnectionManager.Core.Managers
 {
-    internal partial class SecretRepositoryManager : ManagerBase
+    internal partial class LocalRepositoryContentManager
     {
         /// <summary>
         /// Opens the folder dialog for an existing folder and saves the edited result; the return
         /// is the folder from the dialog response, not the argument. Throws
         /// OperationCanceledException when the user cancels.
         /// </summary>
-        public async Task<SecretFolder> CreateFolder(SecretFolder folder)
+        public async Task<SecretFolder> EditFolderInDialog(SecretFolder folder)
         {
             if (folder == null)
                 throw new ArgumentNullException(nameof(folder));

@@ -23,6 +23,7 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Zendedex.ConnectionManager.Common.Interfaces.Repository;
 using Zendedex.ConnectionManager.Common.Messages;
+using Zendedex.ConnectionManager.Core.Configuration;
 using Zendedex.ConnectionManager.Core.Localization;
 using Zendedex.ConnectionManager.Core.Models;
 using Zendedex.ConnectionManager.Core.ViewModels.Sessions;

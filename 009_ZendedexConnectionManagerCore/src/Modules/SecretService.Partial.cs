@@ -6,9 +6,9 @@ using Zendedex.ConnectionManager.Common.Interfaces.Repository;
 using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.Core.Utils;
 
-namespace Zendedex.ConnectionManager.Core.Modules
+namespace Zendedex.ConnectionManager.Core.Managers
 {
-    internal partial class SecretService
+    internal partial class LocalRepositoryContentManager
     {
         /// <summary>
         /// Copies the secret within the repository that holds it, into the same parent folder,

@@ -4,9 +4,9 @@ using Zendedex.ConnectionManager.Common.Exceptions;
 using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.Core.Utils;
 
-namespace Zendedex.ConnectionManager.Core.Modules
+namespace Zendedex.ConnectionManager.Core.Managers
 {
-    internal partial class SecretService
+    internal partial class LocalRepositoryContentManager
     {
         /// <summary>
         /// The first argument is ignored; the copy goes into the source secret's own parent folder,

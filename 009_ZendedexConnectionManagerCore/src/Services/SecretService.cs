@@ -10,9 +10,9 @@ using Zendedex.ConnectionManager.Core.Messages;
 using Zendedex.ConnectionManager.ExternalStorage;
 using Zendedex.ConnectionManager.ExternalStorage.Models;
 
-namespace Zendedex.ConnectionManager.Core.Services
+namespace Zendedex.ConnectionManager.Core.Managers
 {
-    internal partial class SecretService
+    internal partial class LocalRepositoryContentManager
     {
         /// <summary>
         /// Imports every entity read from the external storage into the given folder, then notifies

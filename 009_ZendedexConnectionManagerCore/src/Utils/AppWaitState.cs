@@ -53,6 +53,16 @@ namespace Zendedex.ConnectionManager.Core.Utils
             // activation.
             return new AppWaitState(appWaitStateManager, scope);
         }
+
+        /// <summary>
+        ///     Create a waitstate scope for a caller that names its wait state by something else than
+        ///     the manager (a wait message, its messenger, its context): the application's manager is
+        ///     taken from the container.
+        /// </summary>
+        public static Task<AppWaitState> CreateWaitState(object waitStateOwner)
+        {
+            return CreateWaitState(waitStateOwner as IAppWaitStateManager ?? MvvmCross.Mvx.IoCProvider.Resolve<IAppWaitStateManager>());
+        }
         
         /// <summary>
         ///     Release wait state

@@ -9,7 +9,6 @@ using Zendedex.ConnectionManager.Core.Services;
 using Zendedex.ConnectionManager.Core.Utils;
 using Zendedex.ConnectionManager.LocalStorage;
 using Zendedex.ConnectionManager.SecretServer.Exceptions;
-using HomeEntityViewModel = Zendedex.ConnectionManager.Core.ViewModels.Navigation.HomeEntityViewModel;
 using RepositoryEntityViewModel = Zendedex.ConnectionManager.Core.ViewModels.Navigation.RepositoryEntityViewModel;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
 using MvvmCross.Plugin.Messenger;

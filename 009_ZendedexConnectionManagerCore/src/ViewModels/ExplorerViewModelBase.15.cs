@@ -13,7 +13,6 @@ using MvvmCross.Commands;
 using MvvmCross.Plugin.Messenger;
 using Zendedex.ConnectionManager.Core.Managers;
 using Zendedex.ConnectionManager.Core.Utils;
-using Tab = Zendedex.ConnectionManager.Core.Constants.Tab;
 using Zendedex.ConnectionManager.Core.Messages;
 
 namespace Zendedex.ConnectionManager.Core.ViewModels

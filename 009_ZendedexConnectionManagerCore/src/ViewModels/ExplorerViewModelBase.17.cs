@@ -12,7 +12,6 @@ using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
 using Zendedex.ConnectionManager.ExternalStorage;
 using Zendedex.ConnectionManager.LocalStorage;
 using Zendedex.ConnectionManager.SecretServer;
-using SelectionMode = Zendedex.ConnectionManager.Core.ViewModels.Options.SelectionMode;
 
 namespace Zendedex.ConnectionManager.Core.ViewModels
 {

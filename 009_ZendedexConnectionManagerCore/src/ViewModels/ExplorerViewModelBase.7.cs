@@ -18,7 +18,6 @@ using MvvmCross.ViewModels;
 using Zendedex.ConnectionManager.Common.Exceptions;
 using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.SecretServer.Models;
-using Folder = Zendedex.ConnectionManager.Models.Folder;
 
 namespace Zendedex.ConnectionManager.Core.ViewModels
 {

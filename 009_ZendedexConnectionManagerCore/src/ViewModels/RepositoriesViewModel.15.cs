@@ -15,7 +15,6 @@ using Zendedex.ConnectionManager.Core.Messages;
 using Zendedex.ConnectionManager.Core.Models;
 using Zendedex.ConnectionManager.Core.Utils;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
-using NodeModel = Zendedex.ConnectionManager.Core.Models.Tree.NodeModel;
 
 namespace Zendedex.ConnectionManager.Core.ViewModels
 {

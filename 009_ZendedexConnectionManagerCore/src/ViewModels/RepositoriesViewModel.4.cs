@@ -19,7 +19,6 @@ using Zendedex.ConnectionManager.LocalStorage.Models;
 using Zendedex.ConnectionManager.SecretServer;
 using Zendedex.ConnectionManager.SecretServer.Exceptions;
 using Zendedex.ConnectionManager.SecretServer.Messages;
-using TaskExtensions = Zendedex.ConnectionManager.Core.Extensions.TaskExtensions;
 
 namespace Zendedex.ConnectionManager.Core.ViewModels
 {

@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Zendedex.ConnectionManager.Common;
 using Zendedex.ConnectionManager.Common.Exceptions;
+using Zendedex.ConnectionManager.Common.Hmi;
 using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
 using Zendedex.ConnectionManager.Core.Utils;

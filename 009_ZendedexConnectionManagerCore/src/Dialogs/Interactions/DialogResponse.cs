@@ -112,6 +112,8 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.Interactions
         /// </summary>
         public bool DifferentParentFolders { get; set; }
         public SecretFolder ParentFolder { get; set; }
+        /// <summary>Folder the console dialogs list from.</summary>
+        public SecretFolder RootFolder { get; set; }
     }
 
     public class SecretServerConnectDialogResponse: SecretServerDialogResponse

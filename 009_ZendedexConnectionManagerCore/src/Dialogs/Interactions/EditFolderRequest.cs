@@ -6,7 +6,7 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.Interactions
     /// <summary>
     /// Folders lists the choices offered; Folder is the one being edited.
     /// </summary>
-    public class EditFolderRequest : RepositoryEntityRequest
+    public class EditFolderRequest : FolderDialogRequest
     {
         public List<SecretFolder> Folders { get; set; }
         public SecretFolder Folder { get; set; }

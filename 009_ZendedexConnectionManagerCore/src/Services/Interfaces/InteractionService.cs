@@ -78,7 +78,7 @@ namespace Zendedex.ConnectionManager.Core.Services.Interfaces
       /// The handler is resolved anew on every call from the MvvmCross container, and resolution
       /// fails if no handler is registered for the type pair.
       /// </summary>
-      private IDialogHandler<TRequest, TResponse> ResolveHandler<TRequest, TResponse>(ConnectionManagerDialogRequest request) where TRequest : ConnectionManagerDialogRequest where TResponse : ConnectionManagerDialogResponse
+      private IDialogHandler<TRequest, TResponse> ResolveHandler<TRequest, TResponse>(RepositoryEntityRequest request) where TRequest : RepositoryEntityRequest where TResponse : DialogResultResponse
       {
          var dialogHandlerTask = Mvx.IoCProvider.Resolve<IDialogHandler<TRequest, TResponse>>();
          return dialogHandlerTask;

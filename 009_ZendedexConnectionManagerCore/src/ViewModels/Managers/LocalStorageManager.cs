@@ -15,16 +15,15 @@ using Zendedex.ConnectionManager.Common.Exceptions;
 using Zendedex.ConnectionManager.Common.Interfaces;
 using Zendedex.ConnectionManager.Common.Interfaces.Repository;
 using Zendedex.ConnectionManager.Common.Models;
-using Zendedex.ConnectionManager.Core.Base.Managers;
 using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
 using Zendedex.ConnectionManager.Core.Localization;
 using Zendedex.ConnectionManager.Core.Managers;
 using Zendedex.ConnectionManager.ExternalStorage;
 using Zendedex.ConnectionManager.LocalStorage;
 
-namespace Zendedex.ConnectionManager.Core.ViewModels.Managers
+namespace Zendedex.ConnectionManager.Core.Managers
 {
-    internal partial class LocalStorageManager : SecretManager
+    internal partial class LocalRepositoryContentManager : RepositoryContentManager
     {
         private readonly IMvxNavigationService _navigationService;
         private readonly ILifetimeScope _lifetime;
@@ -37,7 +36,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels.Managers
         private readonly ILocalization _localization;
         private readonly IMvxMessenger _messenger;
         private readonly IMapper _mapper;
-        public LocalStorageManager(IMapper mapper,
+        public LocalRepositoryContentManager(IMapper mapper,
             ILifetimeScope lifetime,
             ISecretRepositoriesProvider sectetRepositoriesProvider,
             IMvxNavigationService navigationService,
@@ -57,7 +56,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels.Managers
             _appWaitStateManager = appWaitStateManager;
             _userSettings = userSettings;
             _externalStorageProvider = externalStorageProvider;
-            Log = logProvider.GetLogFor<LocalStorageManager>();
+            Log = logProvider.GetLogFor<LocalRepositoryContentManager>();
             _exportImportLocalStorage = exportImportLocalStorage;
             _localization = localization;
             _messenger = messenger;
@@ -313,7 +312,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels.Managers
             return new ConfirmationRequest(title, content, _localization["DeleteSecretFolder"]);
         }
 
-        public override async Task<SecretFolder> CreateFolder(SecretFolder folder)
+        private async Task<SecretFolder> InflateCreatedFolder(SecretFolder folder)
         {
             return await CallServiceOnMainThread(async () =>
             {

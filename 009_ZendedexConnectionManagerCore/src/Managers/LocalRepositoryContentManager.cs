@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using MvvmCross.Logging;
+using MvvmCross.Navigation;
+using MvvmCross.Plugin.Messenger;
+using Zendedex.ConnectionManager.Common.Interfaces;
+using Zendedex.ConnectionManager.Common.Interfaces.Repository;
+using Zendedex.ConnectionManager.Common.Models;
+using Zendedex.ConnectionManager.Core.Localization;
+using Zendedex.ConnectionManager.Core.Utils;
+using Zendedex.ConnectionManager.ExternalStorage;
+using Zendedex.ConnectionManager.LocalStorage;
+
+namespace Zendedex.ConnectionManager.Core.Managers
+{
+    /// <summary>
+    /// The local repository content manager (ILocalRepositoryContentManager). Its pieces were written
+    /// as LocalStorageManager, FolderActionsManager, SecretRepositoryManager, SecretService and an
+    /// obfuscated copy; each piece's own name for a dependency is pointed here at the class's field.
+    /// </summary>
+    internal partial class LocalRepositoryContentManager
+    {
+        // FolderActionsManager / SecretRepositoryManager / SecretService names
+        private ISecretRepositoriesProvider RepositoryManager => SecretRepositoriesProvider;
+        private ISecretRepositoriesProvider RepositoryAdapterFactory => SecretRepositoriesProvider;
+        private ISecretRepositoriesProvider repositoryFactory => SecretRepositoriesProvider;
+        private IMvxNavigationService NavigationService => _navigationService;
+        private IMvxMessenger Messenger => _messenger;
+        private IMvxMessenger messenger => _messenger;
+        private IExternalStorageProvider _secretStorageAdapter => _externalStorageProvider;
+        private IExportImportLocalStorage _importService => _exportImportLocalStorage;
+        private IErrorProcessingManager _dialogService => _errorProcessingManager;
+        private ILocalization _textProvider => _localization;
+        private IMvxLog _logger => Log;
+        private IUserSettingsProvider _sessionService => _userSettings;
+        private IAppWaitStateManager WaitStateManager => _appWaitStateManager;
+
+        // the obfuscated piece's names
+        private IMvxNavigationService c91e7f6ca24cad2802fc679812b1387dc => _navigationService;
+        private IExternalStorageProvider c1fdeb217be78f558c092c748fa982708 => _externalStorageProvider;
+        private IExportImportLocalStorage c86fa1afd16134d2a0087dd5cfcfabd4f => _exportImportLocalStorage;
+        private IMvxMessenger cf7665ecab0560a3022c5bb5d76f39807 => _messenger;
+        private IErrorProcessingManager ce087cbadeab0dea6d5b6ae6755ef2c1b => _errorProcessingManager;
+        private ILocalization c87a39884acbc98b05aae0a7634d2e187 => _localization;
+        private IMvxLog c183d22a8c6c2519ddb4f1c55898bcafb => Log;
+
+        private Task caf8448b6464dc5d3cdc73d74cd29932e<T>(SecretFolder folder, T settings, string path, CsvFile defaultsFile = null, IImportReportsProvider reportsProvider = null)
+            where T : StorageSettings
+            => Import(folder, settings, path, defaultsFile, reportsProvider);
+
+        private string Localize(string key) => _localization.GetText(nameof(LocalRepositoryContentManager), key);
+
+        /// <summary>
+        /// Runs a content operation inside the application's wait state.
+        /// </summary>
+        private async Task<T> CallServiceOnMainThread<T>(Func<Task<T>> service, IAppWaitStateManager appWaitStateManager)
+        {
+            using (await AppWaitState.CreateWaitState(appWaitStateManager).ConfigureAwait(false))
+            {
+                return await service().ConfigureAwait(false);
+            }
+        }
+
+        private async Task CallServiceOnMainThread(Func<Task> service, IAppWaitStateManager appWaitStateManager)
+        {
+            using (await AppWaitState.CreateWaitState(appWaitStateManager).ConfigureAwait(false))
+            {
+                await service().ConfigureAwait(false);
+            }
+        }
+
+        private Task<SecretRepository> GetRepository(string repositoryId)
+        {
+            return Task.FromResult(SecretRepositoriesProvider.GetRepository(repositoryId));
+        }
+
+        /// <summary>
+        /// Reads the secret again from its repository, with the credentials it resolves to.
+        /// </summary>
+        private async Task<Secret> InflateFullSecret(Secret secret)
+        {
+            var adapter = await SecretRepositoriesProvider.CreateRepositoryAdapter(secret.SecretRepositoryId).ConfigureAwait(false);
+            var fullSecret = await adapter.GetSecret(secret.Id).ConfigureAwait(false) ?? secret;
+            fullSecret.Credentials = await GetSecretEntityCredentialsAsync(adapter, fullSecret).ConfigureAwait(false);
+            return fullSecret;
+        }
+
+        private async Task<SecretFolder> InflateParentCredentialsFolder(SecretRepository repository, SecretFolder folder)
+        {
+            var adapter = await SecretRepositoriesProvider.CreateRepositoryAdapter(repository?.Id ?? folder.SecretRepositoryId).ConfigureAwait(false);
+            return await GetSecretFolderEntityCredentialsAsync(adapter, folder).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Reads the folder again from its repository (reload: after the repository's folder cache is refreshed).
+        /// </summary>
+        private async Task<SecretFolder> InflateFolder(SecretFolder folder, bool showSecrets = false, bool reload = false)
+        {
+            var adapter = await SecretRepositoriesProvider.CreateRepositoryAdapter(folder.SecretRepositoryId).ConfigureAwait(false);
+            if (reload)
+                await adapter.RefreshFoldersCache().ConfigureAwait(false);
+            return await adapter.GetFolder(folder.Id).ConfigureAwait(false) ?? folder;
+        }
+
+        private async Task MoveItem(SecretRepositoryEntity entity, SecretFolder destinationFolder)
+        {
+            var adapter = await SecretRepositoriesProvider.CreateRepositoryAdapter(entity.SecretRepositoryId).ConfigureAwait(false);
+            if (entity is SecretFolder folder)
+                await adapter.MoveFolder(destinationFolder, folder).ConfigureAwait(false);
+            else
+                await adapter.MoveSecret(destinationFolder, (Secret)entity).ConfigureAwait(false);
+        }
+
+        private async Task CopyItem(SecretRepositoryEntity entity, SecretFolder destinationFolder)
+        {
+            var adapter = await SecretRepositoriesProvider.CreateRepositoryAdapter(entity.SecretRepositoryId).ConfigureAwait(false);
+            if (entity is SecretFolder folder)
+                await adapter.CopyFolder(destinationFolder, folder).ConfigureAwait(false);
+            else
+                await adapter.CopySecret(destinationFolder, (Secret)entity).ConfigureAwait(false);
+        }
+
+        private async Task DeleteFolder(SecretFolder folder)
+        {
+            var adapter = await SecretRepositoriesProvider.CreateRepositoryAdapter(folder.SecretRepositoryId).ConfigureAwait(false);
+            await adapter.DeleteFolder(folder).ConfigureAwait(false);
+        }
+
+        private async Task DeleteSecret(Secret secret)
+        {
+            var adapter = await SecretRepositoriesProvider.CreateRepositoryAdapter(secret.SecretRepositoryId).ConfigureAwait(false);
+            await adapter.DeleteSecret(secret).ConfigureAwait(false);
+        }
+    }
+}
