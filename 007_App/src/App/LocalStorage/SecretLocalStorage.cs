@@ -673,9 +673,34 @@ namespace App.LocalStorage
                     curr.FullPath = GetSecretFullPath(curr);
                     curr.FolderPath = GetSecretFolderPath(curr);
                     AddFolderToParent(curr);
+                    UpdateSubtreePaths(curr);
                 }
             }
             return _mapper.Map<SecretFolder>(cachedFolders[folderToMove.Id]);
+        }
+
+        /// <summary>
+        /// The paths of everything below a moved folder follow it, as after a rename.
+        /// </summary>
+        private void UpdateSubtreePaths(SecretFolder folder)
+        {
+            var pendingVisit = new Stack<SecretFolder>();
+            pendingVisit.Push(folder);
+            while (pendingVisit.Count > 0)
+            {
+                var curr = pendingVisit.Pop();
+                _secretParents[curr.Id].Values.ToList().ForEach(childSecret =>
+                {
+                    childSecret.FullPath = GetSecretFullPath(childSecret);
+                    childSecret.FolderPath = GetSecretFolderPath(childSecret);
+                });
+                _folderParents[curr.Id].Values.ToList().ForEach(childFolder =>
+                {
+                    childFolder.FullPath = GetSecretFullPath(childFolder);
+                    childFolder.FolderPath = GetSecretFolderPath(childFolder);
+                    pendingVisit.Push(childFolder);
+                });
+            }
         }
 
         public SecretFolder CopyFolder(SecretFolder sourceFolder, SecretFolder destinationFolder)

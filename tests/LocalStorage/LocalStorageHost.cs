@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Autofac;
+using Autofac.Extras.MvvmCross;
+using FluentValidation.Results;
+using MvvmCross.Logging;
+using MvvmCross.Logging.LogProviders;
+using MvvmCross.Plugin.Json;
+using MvvmCross.Plugin.Messenger;
+using Newtonsoft.Json;
+using Zendedex.ConnectionManager.Common.Constants;
+using Zendedex.ConnectionManager.Common.Interfaces;
+using Zendedex.ConnectionManager.Common.Interfaces.Security;
+using Zendedex.ConnectionManager.Common.Models;
+using Zendedex.ConnectionManager.LocalStorage.Config;
+using Zendedex.ConnectionManager.Wpf.Managers;
+
+namespace Zendedex.ConnectionManager.Tests.LocalStorage
+{
+    /// <summary>
+    /// A container built as the program builds it for the local storage: LocalStorageModule plus what
+    /// the program's setup registers beside it (app settings, log provider, messenger, the DPAPI
+    /// encryption of 005, a validation), the Autofac IoC provider set as Mvx.IoCProvider, and
+    /// Json.NET's defaults as AppSetup sets them. The data folder is a temp folder, deleted on dispose.
+    /// </summary>
+    internal sealed class LocalStorageHost : IDisposable
+    {
+        public LocalStorageHost()
+        {
+            Folder = Path.Combine(Path.GetTempPath(), "ls007-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Folder);
+
+            JsonConvert.DefaultSettings = () => new JsonSerializerSettings
+            {
+                Converters = new List<JsonConverter> { new MvxEnumJsonConverter() },
+                DateFormatHandling = DateFormatHandling.IsoDateFormat,
+                TypeNameHandling = TypeNameHandling.All
+            };
+
+            var builder = new ContainerBuilder();
+            builder.RegisterType<TestAppSettings>().As<IAppSettings>().SingleInstance();
+            builder.RegisterType<Log4NetLogProvider>().As<IMvxLogProvider>().SingleInstance();
+            builder.RegisterType<MvxMessengerHub>().As<IMvxMessenger>().SingleInstance();
+            builder.RegisterType<EncryptionAlgorythm>().As<IEncryptionAlgorythm>().SingleInstance();
+            builder.RegisterType<AcceptingValidation>().As<IValidation>().SingleInstance();
+            builder.RegisterModule(new LocalStorageModule());
+            Container = builder.Build();
+            new AutofacMvxIocProvider(Container);
+        }
+
+        public string Folder { get; }
+
+        public IContainer Container { get; }
+
+        public T Resolve<T>() => Container.Resolve<T>();
+
+        public string PathOf(string name) => Path.Combine(Folder, name);
+
+        /// <summary>
+        /// The storage writes in the background; waits until no file in the data folder has changed
+        /// for half a second.
+        /// </summary>
+        public async Task WaitForWritesAsync()
+        {
+            string last = null;
+            var stableSince = DateTime.UtcNow;
+            var deadline = DateTime.UtcNow.AddSeconds(20);
+            while (DateTime.UtcNow < deadline)
+            {
+                await Task.Delay(50);
+                var now = string.Join("|", Directory.GetFiles(Folder).OrderBy(f => f)
+                    .Select(f => f + File.GetLastWriteTimeUtc(f).Ticks + ":" + new FileInfo(f).Length));
+                if (now != last)
+                {
+                    last = now;
+                    stableSince = DateTime.UtcNow;
+                }
+                else if (DateTime.UtcNow - stableSince > TimeSpan.FromMilliseconds(500))
+                {
+                    return;
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            Container.Dispose();
+            Thread.Sleep(100);
+            Directory.Delete(Folder, true);
+        }
+
+        /// <summary>The Windows app's settings as far as the local storage reads them.</summary>
+        private sealed class TestAppSettings : IAppSettings
+        {
+            public ApplicationMode ApplicationMode { get; set; }
+            public DataFormatType StorageMode { get; set; }
+            public string AppDataFolder { get; set; }
+            public string AppSharedDataFolder { get; }
+            public string LocalStorageFileName => "LocalStorage.dat";
+            public string AppSettingsFileName => "Settings.dat";
+            public string ApprovedSsUrlStorageFileName { get; }
+            public string PublicKeyFingerprintStorageFileName { get; }
+            public string TlsValidationBypassStorageFileName { get; }
+            public string ProtocolHandlerFolder { get; }
+            public UserSettings DefaultUserSettings => new UserSettings
+            {
+                RdpSettings = new RdpSecret { AutoExpand = true, Port = "3389" },
+                SshSettings = new SshSecret { Font = "Courier", FontSize = 8, Port = "22" },
+                TabNamingSettings = new TabNamingSettings { DisplayServerNameBeforeSecretName = true }
+            };
+            public bool FrequentScreenShots { get; }
+            public bool IsMacApp => false;
+            public bool IsAppium { get; set; }
+            public int ApplicationProcessId { get; }
+            public bool UseAltSelectAppModeUi { get; }
+            public bool IsAppInLockedMode { get; }
+            public int SSUrlVerificationType { get; }
+            public bool SSHttpsCheckEnabled { get; }
+            public List<string> AllowedDomains { get; }
+            public bool DisableCheckCertificateRevocationList { get; }
+            public bool IsSavingCredentialsForLocalSecretsAllowed { get; set; } = true;
+        }
+
+        /// <summary>Stands for the Core's validation (009, not built yet): every item is valid.</summary>
+        private sealed class AcceptingValidation : IValidation
+        {
+            public ValidationResult Validate<T>(T instance) => new ValidationResult();
+        }
+    }
+}
