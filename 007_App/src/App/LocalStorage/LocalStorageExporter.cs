@@ -18,7 +18,7 @@ using Zendedex.ConnectionManager.LocalStorage.Models;
 // ReSharper disable once CheckNamespace
 namespace App.LocalStorage
 {
-    internal class LocalStorageExporter : IExportImportLocalStorage
+    internal partial class LocalStorageExporter : IExportImportLocalStorage
     {
         private readonly ILocalStorage _localStorage;
         private readonly IExportContentStore _exportContentStore;

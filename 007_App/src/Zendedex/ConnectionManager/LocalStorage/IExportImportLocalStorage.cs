@@ -35,5 +35,10 @@ namespace Zendedex.ConnectionManager.LocalStorage
         /// Import the given secrets and folders into the storage
         /// </summary>
         Task<ImportResult> Import(IEnumerable<Secret> secrets, IEnumerable<SecretFolder> folders = null, SecretFolder target = null, bool append = false);
+
+        /// <summary>
+        /// Writes the local storage's data file after changes made through the content manager.
+        /// </summary>
+        Task UpdateSecretsFile();
     }
 }
