@@ -26,7 +26,6 @@ namespace SecretServerStandIn
         private readonly object sync = new object();
         private readonly ConcurrentDictionary<string, int> accessTokens = new ConcurrentDictionary<string, int>();
         private readonly ConcurrentDictionary<string, int> refreshTokens = new ConcurrentDictionary<string, int>();
-        private readonly HashSet<string> favorites = new HashSet<string>();
         private int nextAccessRequestId = 1;
 
         public SecretServerStandIn(int port)
@@ -47,9 +46,6 @@ namespace SecretServerStandIn
         public List<StandInTemplate> Templates { get; } = new List<StandInTemplate>();
         public List<StandInSecret> Secrets { get; } = new List<StandInSecret>();
         public List<StandInAccessRequest> AccessRequests { get; } = new List<StandInAccessRequest>();
-
-        /// <summary>Ids of the secrets marked as favorite.</summary>
-        public IEnumerable<string> Favorites { get { lock (sync) { return favorites.ToList(); } } }
 
         public void Start()
         {
@@ -189,11 +185,6 @@ namespace SecretServerStandIn
 
             if (segments.Length >= 4 && segments[0] == "api" && segments[1] == "v1" && segments[2] == "internals")
             {
-                if (segments.Length == 5 && segments[3] == "favoritefolders")
-                {
-                    if (method == "POST") { favorites.Add(segments[4]); return (200, "true"); }
-                    if (method == "DELETE") { favorites.Remove(segments[4]); return (200, "true"); }
-                }
                 var secret = Secrets.FirstOrDefault(s => s.Id.ToString() == segments[3]);
                 if (secret == null) return NotFound("secret");
                 if (segments.Length == 4 && method == "GET")

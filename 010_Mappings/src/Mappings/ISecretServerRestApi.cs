@@ -69,6 +69,7 @@ namespace Mappings
         Task<Tuple<SecretModel, BadRequestResponse>> GetSecret(string secretId);
         Task<Tuple<SecretModel, BadRequestResponse>> GetSecret(string secretId, SecretRestrictedArgs restrictions);
         Task<IEnumerable<string>> GetFavoriteSecretsAsync();
+        Task<Tuple<bool>> SetSecretFavoritedAsync(string secretId, bool isFavorite);
         Task<Tuple<bool, IEnumerable<string>>> GetAcknowledgementsSignedUnsigned(string pageIdText, bool isEnabled);
     }
 }

@@ -253,7 +253,7 @@ namespace Mappings
             }
             if(entity is Common.Models.SecretServerSecret secret)
             {
-                var result = await RetryPolicy.ExecuteWithRetry(() => RetryPolicy.RestClient.SetSecretFlag(secret.Id, isFavorite), null).ConfigureAwait(false);
+                var result = await RetryPolicy.ExecuteWithRetry(() => RetryPolicy.RestClient.SetSecretFavoritedAsync(secret.Id, isFavorite), null).ConfigureAwait(false);
                 // Same check as for folders: the local secret changes only when the server reports
                 // the requested state.
                 if (result.Item1 != isFavorite)
