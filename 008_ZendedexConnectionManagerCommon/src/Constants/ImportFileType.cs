@@ -16,6 +16,9 @@ namespace Zendedex.ConnectionManager.Common.Constants
         Rdm,
         MRemoteNg,
         RemoteDesktopManager,
-        BackUp
+        BackUp,
+        BeyondTrust,
+        KeepassXc,
+        OnePassword
     }
 }

@@ -15,7 +15,7 @@ using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
 using Zendedex.ConnectionManager.SecretServer.Exceptions;
 using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
 
-namespace A
+namespace Zendedex.ConnectionManager.Core.Managers
 {
     internal partial class ConfigurationManager : IConfigurationManager
     {

@@ -8,7 +8,7 @@ using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
 using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
 using Zendedex.ConnectionManager.Core.Managers;
 
-namespace A
+namespace Zendedex.ConnectionManager.Core.Managers
 {
     internal partial class ConfigurationManager : IConfigurationManager
     {

@@ -1,3 +1,4 @@
+using A;
 using System;
 using System.Threading.Tasks;
 using MvvmCross.Logging;
@@ -11,9 +12,9 @@ using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
 using Zendedex.ConnectionManager.Core.Messages;
 using Zendedex.ConnectionManager.Core.Utils;
 
-namespace A
+namespace Zendedex.ConnectionManager.Core.Managers
 {
-    internal partial class cf2a769b451d4c392516a68beb0ec7aa5 : Zendedex.ConnectionManager.Core.Managers.IConfigurationManager
+    internal partial class ConfigurationManager : Zendedex.ConnectionManager.Core.Managers.IConfigurationManager
     {
         public async Task UpdateGlobalSettings()
         {

@@ -185,7 +185,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
         /// Unlocks repository
         /// </summary>
         /// <param name="id">The Id of repository</param>
-        public async Task UnlockRepository(string id)
+        private async Task ActivateRepositoryAsync(string id)
         {
             // The mode is copied from the repository only when it becomes active. When activation
             // fails, ApplicationMode keeps its previous value.
@@ -241,7 +241,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                         // UnlockRepository may copy the repository's own mode into
                         // ApplicationMode. The assignment after it then forces UserLocked, so this
                         // order must be kept.
-                        await UnlockRepository(_repository.ActiveRepositoryId).ConfigureAwait(false);
+                        await ActivateRepositoryAsync(_repository.ActiveRepositoryId).ConfigureAwait(false);
                         _appSettings.ApplicationMode = ApplicationMode.UserLocked;
                         return;
                     }
@@ -258,7 +258,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                     // There is no connected server, but an active repository id is stored. The
                     // user is sent through unlock instead of a silent connect.
                     _logger.Info("New connection. Unlocking");
-                    await UnlockRepository(_repository.ActiveRepositoryId).ConfigureAwait(false);
+                    await ActivateRepositoryAsync(_repository.ActiveRepositoryId).ConfigureAwait(false);
                     _appSettings.ApplicationMode = ApplicationMode.UserLocked;
                     return;
                 }

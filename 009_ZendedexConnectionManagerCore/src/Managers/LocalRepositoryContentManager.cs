@@ -11,6 +11,7 @@ using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.Core.Localization;
 using Zendedex.ConnectionManager.Core.Utils;
 using Zendedex.ConnectionManager.ExternalStorage;
+using Zendedex.ConnectionManager.ExternalStorage.Models;
 using Zendedex.ConnectionManager.LocalStorage;
 
 namespace Zendedex.ConnectionManager.Core.Managers
@@ -49,6 +50,23 @@ namespace Zendedex.ConnectionManager.Core.Managers
         private Task caf8448b6464dc5d3cdc73d74cd29932e<T>(SecretFolder folder, T settings, string path, CsvFile defaultsFile = null, IImportReportsProvider reportsProvider = null)
             where T : StorageSettings
             => Import(folder, settings, path, defaultsFile, reportsProvider);
+
+        // SecretsView / SecretRepositoryAdapter names
+        private IExternalStorageProvider _importReportsService => _externalStorageProvider;
+        private IMvxNavigationService _userNavigation => _navigationService;
+        private IAppWaitStateManager _applicationState => _appWaitStateManager;
+        private ISecretRepositoriesProvider _factory => SecretRepositoriesProvider;
+
+        private Task CreateFolderImport<T>(SecretFolder folder, T settings, string path, CsvFile defaultsFile = null, IImportReportsProvider reportsProvider = null)
+            where T : StorageSettings
+            => Import(folder, settings, path, defaultsFile, reportsProvider);
+
+        private Dialogs.Interactions.NotificationRequest CreateDeleteNotificationRequest(List<SecretRepositoryEntity> items) => ConfirmationRequest(items);
+
+        // BeyondTrust and 1Password exports are CSV files read through the CSV import dialog's column mapping, like KeePassXC's.
+        private Task ImportBeyondTrustCsv(SecretFolder folder) => ImportKeepassXcCsv(folder);
+
+        private Task Import1PasswordCsv(SecretFolder folder) => ImportKeepassXcCsv(folder);
 
         private string Localize(string key) => _localization.GetText(nameof(LocalRepositoryContentManager), key);
 

@@ -5,7 +5,6 @@ using Zendedex.ConnectionManager.Common.Exceptions;
 using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.Common.Models.Security;
 using Zendedex.ConnectionManager.Core.ViewModels.Sessions;
-using Zendedex.ConnectionManager.Core.Navigation;
 using MvvmCross.Navigation;
 using Zendedex.ConnectionManager.Common.Constants;
 

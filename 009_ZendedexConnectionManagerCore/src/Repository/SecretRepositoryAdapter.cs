@@ -1,4 +1,4 @@
-namespace Zendedex.ConnectionManager.Core.Repository
+namespace Zendedex.ConnectionManager.Core.Managers
 {
     using System;
     using System.Collections.Generic;
@@ -19,7 +19,7 @@ namespace Zendedex.ConnectionManager.Core.Repository
     using Zendedex.ConnectionManager.Core.Utils;
     using Zendedex.ConnectionManager.SecretServer;
 
-    internal partial class SecretRepositoryAdapter : ApplicationActivateHandler
+    internal partial class LocalRepositoryContentManager
     {
         public async Task DeleteSecrets(IEnumerable<SecretRepositoryEntity> repositoryEntities)
         {
@@ -52,7 +52,7 @@ namespace Zendedex.ConnectionManager.Core.Repository
                 // The backend is chosen from the first entity's repository id only, so all
                 // entities passed in are expected to share one repository.
                 var repositoryAdapter = await _factory.CreateRepositoryAdapter(toDelete.First().SecretRepositoryId).ConfigureAwait(false);
-                await Task.Run(async () => await repositoryAdapter.DeleteRepository(toDelete));
+                await Task.Run(async () => await repositoryAdapter.DeleteItems(toDelete));
             }
         }
     }

@@ -126,7 +126,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             return InCurrentFolder ? CanAdd : CanImport;
         }
 
-        private async void Import(Constants.ImportFileType importFileType)
+        private async void Import(ImportFileType importFileType)
         {
             // Same rule as opening a folder: an explicit reload happens only when moving away from
             // the root. Folder becomes null when the selection is not a folder.

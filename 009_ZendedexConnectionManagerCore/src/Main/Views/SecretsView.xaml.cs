@@ -7,9 +7,9 @@ using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
 using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
 using Zendedex.ConnectionManager.ExternalStorage.Models;
 
-namespace Zendedex.ConnectionManager.Core.Main.Views
+namespace Zendedex.ConnectionManager.Core.Managers
 {
-    internal partial class SecretsView : AdaptableMainScreenView
+    internal partial class LocalRepositoryContentManager
     {
         /// <summary>
         /// Routes to the import for the chosen file type; any type not listed, including the
