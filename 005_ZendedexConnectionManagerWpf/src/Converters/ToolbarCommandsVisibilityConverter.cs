@@ -2,10 +2,11 @@ using System;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
-using Constants = Zendedex.ConnectionManager.Common.Constants;
 
 namespace Zendedex.ConnectionManager.Wpf.Converters
 {
+    using Constants = Zendedex.ConnectionManager.Common.Constants;
+
     public class ToolbarCommandsVisibilityConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)

@@ -1,7 +1,7 @@
-using Constants = Zendedex.ConnectionManager.Common.Constants;
-
 namespace Zendedex.ConnectionManager.Wpf.Converters
 {
+    using Constants = Zendedex.ConnectionManager.Common.Constants;
+
     /// <summary>
     /// Captions come from the shared localized-enum base.
     /// </summary>

@@ -215,5 +215,17 @@ namespace Zendedex.ConnectionManager.Wpf.Properties {
                 this["PropertiesPanelWidth"] = value;
             }
         }
+
+        /// <summary>
+        /// Gets how grid rows are highlighted for a context menu: "RightClick" or "CheckBox"
+        /// </summary>
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("RightClick")]
+        public string HighlightGridOption {
+            get {
+                return ((string)(this["HighlightGridOption"]));
+            }
+        }
     }
 }

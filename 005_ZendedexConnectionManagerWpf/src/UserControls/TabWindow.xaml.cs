@@ -26,7 +26,6 @@ using Zendedex.ConnectionManager.Wpf.Models;
 using Zendedex.ConnectionManager.Wpf.Utills;
 using Zendedex.ConnectionManager.Wpf.Utills.WinapiUtils;
 using Zendedex.ConnectionManager.Wpf.Views.Sessions;
-using WinForms = System.Windows.Forms;
 using Application = System.Windows.Application;
 using Button = System.Windows.Controls.Button;
 using DataFormats = System.Windows.DataFormats;
@@ -36,6 +35,8 @@ using UserControl = System.Windows.Controls.UserControl;
 
 namespace Zendedex.ConnectionManager.Wpf.UserControls
 {
+    using WinForms = System.Windows.Forms;
+
     /// <summary>
     /// Interaction logic for TabWindow.xaml
     /// </summary>
