@@ -45,7 +45,7 @@ namespace SecretServerStandIn
                     new StandInField { Name = "Username", Slug = "username", Value = "administrator" },
                     new StandInField { Name = "Password", Slug = "password", Value = "secret", IsPassword = true }
                 },
-                Launchers = new List<StandInLauncher> { new StandInLauncher { Id = 2, Name = "Remote Desktop", Application = "Microsoft-RDP" } }
+                Launchers = new List<StandInLauncher> { new StandInLauncher { Id = 2, Name = "Remote Desktop", Application = "Microsoft-RDP", TypeId = 2 } }
             });
             server.Secrets.Add(new StandInSecret
             {
@@ -55,7 +55,7 @@ namespace SecretServerStandIn
                     new StandInField { Name = "Host", Slug = "host", Value = "db01.example.test" },
                     new StandInField { Name = "Password", Slug = "password", Value = "secret", IsPassword = true }
                 },
-                Launchers = new List<StandInLauncher> { new StandInLauncher { Id = 3, Name = "PuTTY", Application = "PuTTY" } }
+                Launchers = new List<StandInLauncher> { new StandInLauncher { Id = 3, Name = "PuTTY", Application = "PuTTY", TypeId = 3 } }
             });
         }
     }

@@ -45,6 +45,34 @@ namespace SecretServerStandIn
         public string Name { get; set; }
         public string Application { get; set; }
         public bool IsRecorded { get; set; }
+        /// <summary>The launcher type id the launch reports (1 generic, 2 RDP, 3 SSH).</summary>
+        public int TypeId { get; set; } = 1;
+        /// <summary>The program a generic (external application) launcher starts.</summary>
+        public string ProcessName { get; set; }
+    }
+
+    /// <summary>
+    /// One launch of a secret: the ids the launch gave, the keys its arguments and images are
+    /// encrypted with, and what the session service received.
+    /// </summary>
+    public class StandInLaunch
+    {
+        public System.Guid Guid { get; set; }
+        public System.Guid SessionGuid { get; set; }
+        public string SessionKey { get; set; }
+        public int SecretId { get; set; }
+        public int LauncherId { get; set; }
+        public bool Record { get; set; }
+        public string ArgumentsJson { get; set; }
+        public byte[] Key { get; set; }
+        public byte[] Iv { get; set; }
+        public byte[] ImageKey { get; set; }
+        public byte[] ImageIv { get; set; }
+        public int StatusUpdates { get; set; }
+        public List<byte[]> Screenshots { get; } = new List<byte[]>();
+        public List<byte[]> Segments { get; } = new List<byte[]>();
+        public bool RecordingComplete { get; set; }
+        public bool Ended { get; set; }
     }
 
     public class StandInSecret

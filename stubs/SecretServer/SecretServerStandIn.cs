@@ -3,7 +3,8 @@
 // readable paths and fields, from users, folders, templates and secrets kept in memory. A wrong
 // password is refused, an unknown id answers 404 as the client expects a missing entity, an unknown
 // path answers 404. Its licence status always answers unlicensed and nothing sets it otherwise. It
-// controls no real sessions.
+// controls no real sessions: a launch only hands out arguments and keys, and the session service
+// (SecretServerStandIn.Sessions.cs) keeps what it is sent.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -19,7 +20,7 @@ using Newtonsoft.Json.Linq;
 
 namespace SecretServerStandIn
 {
-    public class SecretServerStandIn : IDisposable
+    public partial class SecretServerStandIn : IDisposable
     {
         private const string PathPrefix = "passwordgeneratorclv2/";
         private readonly HttpListener listener = new HttpListener();
@@ -120,6 +121,11 @@ namespace SecretServerStandIn
                 return Token(HttpUtility.ParseQueryString(requestBody));
             }
 
+            if (method == "POST" && path == SessionServicePath)
+            {
+                return SessionService(request, requestBody);
+            }
+
             var user = CurrentUser(request);
             if (user == null)
             {
@@ -150,6 +156,8 @@ namespace SecretServerStandIn
                     return (200, Json(new JArray(AccessRequests.Where(r => r.SecretId.ToString() == query["secretId"] && r.UserId == user.Id).Select(AccessRequestJson))));
                 case "PUT api/v1/secret-access":
                     return UpdateAccessRequest(user, JObject.Parse(requestBody));
+                case "POST api/v1/secrets/launch":
+                    return Launch(user, JObject.Parse(requestBody));
             }
 
             if (segments.Length == 4 && segments[0] == "api" && segments[1] == "v1" && segments[2] == "folders" && method == "GET")

@@ -58,8 +58,10 @@ namespace Zendedex.ConnectionManager.Tests.SecretServer
                     Fields = new List<StandInField>
                     {
                         new StandInField { Name = "Machine", Slug = "machine", Value = $"web{i:00}.example.test" },
+                        new StandInField { Name = "Username", Slug = "username", Value = "administrator" },
                         new StandInField { Name = "Password", Slug = "password", Value = "s3cret", IsPassword = true }
-                    }
+                    },
+                    Launchers = new List<StandInLauncher> { new StandInLauncher { Id = 5, Name = "Console", Application = "Custom Launcher", ProcessName = "console.exe", IsRecorded = true } }
                 });
             }
             server.Secrets.Add(new StandInSecret { Id = 200, Name = "db01", FolderId = 2, TemplateId = 6002, CheckOutEnabled = true });
@@ -228,6 +230,29 @@ namespace Zendedex.ConnectionManager.Tests.SecretServer
             Assert.False(checkedIn.CheckedOut);
         }
 
+        [Fact]
+        public async Task A_secret_is_launched_and_its_session_recorded()
+        {
+            var repository = await PublishedRepository();
+            repository.IsLocked = false;
+            var sessions = container.Resolve<ISecretSessionManager>();
+            var launcher = new SecretLauncher { Id = "5", Name = "Console", Type = SecretType.ExternalApplication };
+
+            var session = await sessions.OpenSession(repository, new SecretServerSecret { Id = "101", Name = "web01" }, launcher, null);
+            await sessions.UpdateSessionClientConnected(session, new Screenshot(new byte[] { 1, 2, 3 }));
+            await sessions.CloseSession(session);
+
+            var launch = server.Launches.Single();
+            var opened = Assert.IsType<ExternalApplicationSecret>(session.Secret);
+            Assert.Equal("console.exe", opened.ProcessName);
+            Assert.Equal("administrator", opened.UserName);
+            Assert.Equal(launch.SessionKey, session.SecretServerSessionId);
+            Assert.Equal(1, launch.StatusUpdates);
+            Assert.Equal(new byte[] { 1, 2, 3 }, launch.Screenshots.Single());
+            Assert.Equal(new byte[] { 1, 2, 3 }, launch.Segments.Single());
+            Assert.True(launch.RecordingComplete);
+        }
+
         private SecretServerRepository Repository()
         {
             return new SecretServerRepository
@@ -296,6 +321,18 @@ namespace Zendedex.ConnectionManager.Tests.SecretServer
             var port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             return port;
+        }
+
+        /// <summary>
+        /// The image a session view hands over (a WPF capture in the program).
+        /// </summary>
+        private class Screenshot : IScreenshotProvider
+        {
+            private readonly byte[] image;
+
+            public Screenshot(byte[] image) => this.image = image;
+
+            public object CreateScreenshot() => image;
         }
 
         /// <summary>
