@@ -131,6 +131,12 @@ namespace Zendedex.ConnectionManager.Tests.SecretServer
             Assert.IsType<HttpRequestException>(closed.InnerException);
         }
 
+        /// <summary>
+        /// Folders come from the repository adapter's folder cache. Its entity pages sort through the
+        /// MvvmCross IoC provider (the program's global container) and its secret pages stop at a hidden
+        /// string (the page cache key, BuildEntitiesQuery), so the secrets of a folder are paged and
+        /// filtered through the client call the adapter makes after it.
+        /// </summary>
         [Fact]
         public async Task Folders_are_listed_and_a_folders_secrets_browsed_by_page_and_filter()
         {
