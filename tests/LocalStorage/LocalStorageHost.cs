@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
 using Autofac.Extras.MvvmCross;
 using FluentValidation.Results;
+using MvvmCross;
 using MvvmCross.Logging;
 using MvvmCross.Logging.LogProviders;
 using MvvmCross.Plugin.Json;
@@ -34,6 +34,7 @@ namespace Zendedex.ConnectionManager.Tests.LocalStorage
             Folder = Path.Combine(Path.GetTempPath(), "ls007-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Folder);
 
+            _previousJsonDefaults = JsonConvert.DefaultSettings;
             JsonConvert.DefaultSettings = () => new JsonSerializerSettings
             {
                 Converters = new List<JsonConverter> { new MvxEnumJsonConverter() },
@@ -51,6 +52,8 @@ namespace Zendedex.ConnectionManager.Tests.LocalStorage
             Container = builder.Build();
             new AutofacMvxIocProvider(Container);
         }
+
+        private readonly Func<JsonSerializerSettings> _previousJsonDefaults;
 
         public string Folder { get; }
 
@@ -88,8 +91,10 @@ namespace Zendedex.ConnectionManager.Tests.LocalStorage
 
         public void Dispose()
         {
+            WaitForWritesAsync().GetAwaiter().GetResult();
             Container.Dispose();
-            Thread.Sleep(100);
+            Mvx.IoCProvider = null;
+            JsonConvert.DefaultSettings = _previousJsonDefaults;
             Directory.Delete(Folder, true);
         }
 

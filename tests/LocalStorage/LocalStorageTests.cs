@@ -311,4 +311,13 @@ namespace Zendedex.ConnectionManager.Tests.LocalStorage
             }
         }
     }
+
+    /// <summary>
+    /// The local storage is reached through the process-wide Mvx.IoCProvider (the mapper), so these
+    /// tests run alone.
+    /// </summary>
+    [CollectionDefinition("LocalStorage", DisableParallelization = true)]
+    public class LocalStorageCollection
+    {
+    }
 }
