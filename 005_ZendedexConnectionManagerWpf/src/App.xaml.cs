@@ -47,7 +47,7 @@ namespace Zendedex.ConnectionManager.Wpf
             {
                 // Exceptions whose source is the ProcessManager namespace are not passed to error
                 // processing.
-                if (e.Exception.Source != typeof(ProcessManager).Namespace)
+                if (e.Exception.Source != typeof(Managers.ProcessManager).Namespace)
                 {
                     // The returned task is not awaited, so this handler returns before processing
                     // finishes.

@@ -79,8 +79,8 @@ namespace Zendedex.ConnectionManager.Wpf
                 .As<IWinRdpDecryptPassword>()
                 .SingleInstance();
             
-            builder.RegisterType<ProtocolHandlerManager>()
-                .As<IProtocolHandlerManager>()
+            builder.RegisterType<Wpf.Managers.ProtocolHandlerManager>()
+                .As<Wpf.Managers.IProtocolHandlerManager>()
                 .SingleInstance();
 
             builder.RegisterType<DragWindowManager>()

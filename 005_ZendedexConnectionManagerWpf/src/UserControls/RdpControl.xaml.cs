@@ -24,6 +24,7 @@ using Zendedex.ConnectionManager.WinForms;
 using Zendedex.ConnectionManager.Wpf.Properties;
 using Zendedex.ConnectionManager.Wpf.Utills;
 using Timer = System.Timers.Timer;
+using WinapiUtils = Zendedex.ConnectionManager.Wpf.Utills.WinapiUtils;
 
 namespace Zendedex.ConnectionManager.Wpf.UserControls
 {

@@ -29,7 +29,7 @@ namespace Zendedex.ConnectionManager.Wpf.Views.Dialogs
     {
         private readonly IErrorProcessingManager errorProcessingManager;
         private readonly IAppWaitStateManager waitStateManager;
-        private IProtocolHandlerManager protocolHandler;
+        private Wpf.Managers.IProtocolHandlerManager protocolHandler;
         private string connectionManagerRegPath;
         private string ssLauncherRegPath;
         private IWaitStateScope waitScope;
@@ -46,7 +46,7 @@ namespace Zendedex.ConnectionManager.Wpf.Views.Dialogs
 
             errorProcessingManager = Mvx.IoCProvider.GetSingleton<IErrorProcessingManager>();
             waitStateManager = Mvx.IoCProvider.GetSingleton<IAppWaitStateManager>();
-            protocolHandler = Mvx.IoCProvider.GetSingleton<IProtocolHandlerManager>();
+            protocolHandler = Mvx.IoCProvider.GetSingleton<Wpf.Managers.IProtocolHandlerManager>();
 
             CloseWindowInteraction = new ModelToDialogInteraction<GlobalSessionsSettingsDialogView, GlobalSessionsSettingsDialogViewModel, CloseWindowRequest>(
             this,

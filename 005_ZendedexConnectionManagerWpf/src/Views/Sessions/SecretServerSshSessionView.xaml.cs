@@ -23,6 +23,7 @@ using Zendedex.ConnectionManager.Wpf.Views.Dialogs;
 using Zendedex.ConnectionManager.Core.Utils;
 using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
 using Zendedex.ConnectionManager.Core.Interactions;
+using WinapiUtils = Zendedex.ConnectionManager.Wpf.Utills.WinapiUtils;
 
 namespace Zendedex.ConnectionManager.Wpf.Views.Sessions
 {
