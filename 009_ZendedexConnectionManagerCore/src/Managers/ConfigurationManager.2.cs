@@ -65,20 +65,6 @@ namespace Zendedex.ConnectionManager.Core.Managers
         /// <summary>
         /// Deletes secret server tied to id
         /// </summary>
-        public async Task DeleteSecretServer(string id) => await ReadAndUpdateUserSettings(async (userSettings) =>
-        {
-            // A null settings object or null server list falls through to the warning path instead
-            // of throwing.
-            var repository = userSettings?.SecretServer?.FirstOrDefault(s => s.Id == id);
-            if (repository is null)
-            {
-                _log.Warn($"Cannot find local secret server with id='{id}' to delete");
-                return null;
-            }
-            userSettings.SecretServer.ToList().Remove(repository);
-
-            return userSettings;
-        });
 
 
         /// <summary>

@@ -13,7 +13,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
 {
     internal partial class ConfigurationManager : IConfigurationManager
     {
-        private async Task DeleteSecretServer(string repositoryId)
+        public async Task DeleteSecretServer(string repositoryId)
         {
             var deleted = false;
             try

@@ -10,7 +10,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
     /// <summary>
     /// Creates, tracks, reopens and closes sessions opened from vault entries.
     /// </summary>
-    public interface ISessionManager
+    public partial interface ISessionManager
     {
         Task CreateSession(Secret secret);
 

@@ -8,7 +8,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
     /// Contract for starting a session; implementations may throw OperationCanceledException when
     /// the secret no longer exists.
     /// </summary>
-    public interface ISessionManager : IManager
+    public partial interface ISessionManager : IManager
     {        
         /// <summary>
         /// Starts a session for the given secret.

@@ -7,7 +7,7 @@ using Zendedex.ConnectionManager.Common.Models;
 
 namespace Zendedex.ConnectionManager.Core.Managers
 {
-    internal class SecretServerRepositoryContentManager : RepositoryContentManager, ISecretServerRepositoryContentManager
+    internal partial class SecretServerRepositoryContentManager : RepositoryContentManager, ISecretServerRepositoryContentManager
     {
         private readonly IBrowserManager _browserManager;
 

@@ -314,13 +314,6 @@ namespace Zendedex.ConnectionManager.Core.Managers
                                             ViewModels.Sessions.SessionStatus.Inactive);
         }
 
-        /// <summary>
-        /// Locking a repository closes every session opened from its secrets.
-        /// </summary>
-        private async void OnRepositoryLocked(Zendedex.ConnectionManager.SecretServer.Messages.RepositoryLockedMessage message)
-        {
-            await this.CloseSessions(message.RepoId);
-        }
 
         private async void OnRepositoryDeleted(Zendedex.ConnectionManager.Common.Messages.RepositoryDeletedMessage message)
         {

@@ -96,12 +96,5 @@ namespace Zendedex.ConnectionManager.Core.Managers
             }
         }
 
-        public async Task CloseSession(string sessionId)
-        {
-            if (_activeSessionViewModels.TryRemove(sessionId, out var session))
-            {
-                await CloseSession(session);
-            }
-        }
     }
 }

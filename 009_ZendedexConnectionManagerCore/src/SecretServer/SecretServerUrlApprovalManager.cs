@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using MvvmCross.Base;
@@ -109,6 +110,18 @@ namespace Zendedex.ConnectionManager.Core.Managers
             _log.Debug("Caching approval for url: " + schemeAndServer);
 
             return (bool)response;
+        }
+
+        /// <summary>
+        /// True when an approved URL lies on the given domain (approval is matched by domain, so any
+        /// URL on an approved domain passes without a dialog).
+        /// </summary>
+        public bool ContainsUrlDomain(string urlDomain)
+        {
+            Load();
+            return !string.IsNullOrEmpty(urlDomain) && _approvals.Any(a => a.Value &&
+                Uri.TryCreate(a.Key, UriKind.Absolute, out var approved) &&
+                string.Equals(approved.Host, urlDomain, StringComparison.OrdinalIgnoreCase));
         }
 
         public void Unload()

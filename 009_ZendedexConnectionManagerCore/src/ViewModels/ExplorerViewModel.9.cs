@@ -87,7 +87,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             }
         }
 
-        protected override async void OnDuplicateItem()
+        protected async void OnDuplicateItem()
         {
             try
             {

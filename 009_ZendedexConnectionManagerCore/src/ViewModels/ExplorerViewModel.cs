@@ -120,7 +120,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             ParentClickCommand = new MvxCommand<object>(ParentClickHandler);
             MoveToSelectedCommand = new MvxCommand<object>(MoveToSelectedHandler);
             CreateFolderCommand = new MvxCommand(CreateFolderHandler, CanCreateFolder);
-            DuplicateCommand = new MvxCommand(DuplicateHandler, CanDuplicate);
+            DuplicateCommand = new MvxCommand(OnDuplicateItem, CanDuplicate);
             CreateRdpSecretCommand = new MvxCommand(CreateRdpHandler, CanCreateRdp);
             CreateSshSecretCommand = new MvxCommand(CreateSshHandler, CanCreateSsh);
             UnlockRepositoryCommand = new MvxCommand(UnlockRepositoryHandler, CanUnlockRepository);

@@ -23,7 +23,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         /// only after any access check finishes. Command state therefore reflects the evaluated
         /// rights.
         /// </summary>
-        public override async void UpdateCommands()
+        private async void UpdateSelection()
         {
             if (selectedItem is SecretServerSecretViewModel)
             {
@@ -40,8 +40,6 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             // SelectedSecret, and selecting a secret clears SelectedFolder.
             SelectedSecret = selectedItem as SecretViewModel;
             SelectedFolder = selectedItem as FolderViewModel;
-
-            base.UpdateCommands();
         }
 
         protected async Task<Tuple<List<SecretRepositoryEntity>, List<RepositoryEntityViewModel>>> GetItemsForBulkCommand()

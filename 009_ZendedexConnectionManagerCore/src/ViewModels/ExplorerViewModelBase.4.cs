@@ -21,6 +21,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         /// <summary>Обновляет команды.</summary>
         protected virtual void UpdateCommands()
         {
+            UpdateSelection();
             CheckinCommand.RaiseCanExecuteChanged();
             ConnectCommand.RaiseCanExecuteChanged();
             EditSelectedItemCommand.RaiseCanExecuteChanged();
@@ -126,30 +127,6 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             return InCurrentFolder ? CanAdd : CanImport;
         }
 
-        private async void Import(ImportFileType importFileType)
-        {
-            // Same rule as opening a folder: an explicit reload happens only when moving away from
-            // the root. Folder becomes null when the selection is not a folder.
-            bool reloadData = Folder == null;
-            Folder = selectedItem as FolderViewModel;
-            if (reloadData)
-            {
-                await LoadEntitiesAsync();
-            }
-
-            // The check runs after the folder change because InCurrentFolder may depend on Folder.
-            // The import request is raised only for REST-based repositories with an Id.
-            bool canImport = InCurrentFolder ? CanAdd : CanImport;
-            if (canImport && Repository?.Id != null && Repository is RestBasedSecretRepositoryViewModel)
-            {
-                ImportSecretInteraction.Raise(new ImportSecretRequest
-                {
-                    RepositoryId = Repository.Id,
-                    FolderId = Folder?.Id,
-                    ImportFileType = importFileType,
-                });
-            }
-        }
 
         private void PublishFolderRenamed()
         {

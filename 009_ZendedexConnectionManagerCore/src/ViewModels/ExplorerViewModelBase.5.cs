@@ -7,7 +7,7 @@ using Zendedex.ConnectionManager.Core.Utils;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
-using static Zendedex.ConnectionManager.Common.Constants;
+using Zendedex.ConnectionManager.Common.Constants;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;

@@ -168,10 +168,6 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             SetRepositoriesOnView();
         }
 
-        private async void OnImportCompleted(ImportCompletedMessage message)
-        {
-            await LoadCurrentLevelAsync(SelectedNode, true);
-        }
 
         /// <summary>
         /// Imports items of the given type, if logged in

@@ -21,7 +21,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
     public sealed partial class RepositoriesViewModel :
         ViewModelBase<DummyRequest>
     {
-        public override async Task ViewAppearing()
+        public override async void ViewAppearing()
         {
             // Only the first caller proceeds; while _gettingRepositories stays 1, later
             // appearances return at once instead of reloading.
