@@ -11,6 +11,32 @@ namespace Zendedex.ConnectionManager.Common.Constants
         ProtocolHandlerMode,
         Thin,
         UpgradePassword,
-        Manage
+        Manage,
+        // Modes the core (009) names.
+        UserLocked,
+        UsingOtp,
+        NewOtp,
+        WaitForOtp,
+        StandAlone,
+        LoadConfigurationFromLocalStorage,
+        Initialization,
+        WaitForUnlockLocalStorage,
+        WaitForSelection,
+        Unlocked,
+        Locked,
+        NoRepositoriesConfigured,
+        LocationNotSelected,
+        SecretServerOffline,
+        Local,
+        LocalFile,
+        ExternalStorage,
+        Memory,
+        Personal,
+        Interactive,
+        Silent,
+        IMC,
+        Ad,
+        None = UnknownMode,
+        unknown = UnknownMode
     }
 }

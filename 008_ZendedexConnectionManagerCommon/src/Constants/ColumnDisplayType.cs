@@ -8,5 +8,7 @@ namespace Zendedex.ConnectionManager.Common.Constants
         String,
         Boolean,
         DateTime,
+        Text,
+        Icon,
     }
 }

@@ -17,6 +17,10 @@ namespace Zendedex.ConnectionManager.Common.Constants
         Serializable = OldEncrypted,
         Base64 = Encrypted,
         Xml = Unencrypted,
-        Json = Unencrypted
+        Json = Unencrypted,
+        // Names the core (009) uses.
+        Local = Encrypted,
+        CanLoadLocalStorage = 100,
+        CanLoadExcelStorage = 101
     }
 }

@@ -12,6 +12,20 @@ namespace Zendedex.ConnectionManager.Common.Constants
         UnlockingRepository,
         ContentLoading,
         EmptyContent,
-        Root
+        Root,
+        // Names the core (009) uses.
+        Empty = EmptyContent,
+        Unlocking = UnlockingRepository,
+        RemoteRepositories = RemoteRepository,
+        AllItems = 100,
+        List = 101,
+        NoResults = 102,
+        NoSecret = 103,
+        OfflineCache = 104,
+        PasswordRequest = 105,
+        RepositoryList = 106,
+        Search = 107,
+        Secrets = 108,
+        Table = 109
     }
 }

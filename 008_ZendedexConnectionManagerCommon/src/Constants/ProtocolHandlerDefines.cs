@@ -8,5 +8,14 @@ namespace Zendedex.ConnectionManager.Common.Constants
         /// </summary>
         public static string ProtocolHandlerFolderName = "Protocol Handler";
         public static string ProtocolHandlerFileExtension = ".tpk";
+
+        // Keys of a protocol-handler request file (a JSON object of strings), named as the secret
+        // server's launch record names them.
+        public const string TargetUrl = "url";
+        public const string Guid = "guid";
+        public const string SessionGuid = "sessionGuid";
+        public const string LauncherType = "launcherType";
+        public const string ApiVersion = "apiVersion";
+        public const string JitAccessReasonGuid = "jitAccessReasonGuid";
     }
 }

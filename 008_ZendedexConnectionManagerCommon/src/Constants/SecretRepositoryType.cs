@@ -7,6 +7,9 @@ namespace Zendedex.ConnectionManager.Common.Constants
     public enum SecretRepositoryType
     {
         Local,
-        SecretServer
+        SecretServer,
+        // Names the core (009) uses.
+        LocalRepository = Local,
+        IsExternalRepository = 100
     }
 }

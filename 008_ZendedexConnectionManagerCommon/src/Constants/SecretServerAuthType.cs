@@ -13,6 +13,13 @@ namespace Zendedex.ConnectionManager.Common.Constants
         Passphrase = Local,
         // The secrets-server client's names (010): a user name and password, or a token from the web login.
         UsernameAndPassword = Local,
-        Token = Web
+        Token = Web,
+        // Names the core (009) uses.
+        UserPassword = Local,
+        UsernamePassword = Local,
+        Integrated = 100,
+        IntegratedSSO = Integrated,
+        Cookie = 101,
+        EmptyValue = 102
     }
 }

@@ -12,6 +12,11 @@ namespace Zendedex.ConnectionManager.Common.Constants
         // The secrets-server client's names (010).
         Code = PinCode,
         Push = DuoPush,
-        Phone = DuoPhoneCall
+        Phone = DuoPhoneCall,
+        // Names the core (009) uses.
+        PassCode = PinCode,
+        Radius = 100,
+        Google = 101,
+        Yubico = 102
     }
 }

@@ -23,6 +23,22 @@ namespace Zendedex.ConnectionManager.Common.Constants
 
         // Upper-case spellings used by the local storage (007).
         RDP = Rdp,
-        SSH = Ssh
+        SSH = Ssh,
+        // Names the core (009) uses.
+        RdpSecret = Rdp,
+        SshSecret = Ssh,
+        SecretServerSecret = SecretServer,
+        ExternalSecret = ExternalApplication,
+        RemoteDesktopLogon = 100,
+        SimpleFileEditorSecret = 101,
+        FileAttachmentSecret = 102,
+        RdpFile = 103,
+        PuttyFile = 104,
+        ExteranlAppFile = 105,
+        External = 106,
+        ExternalStorage = 107,
+        Generic = 108,
+        Login = 109,
+        RemoteAccessKit = 110
     }
 }

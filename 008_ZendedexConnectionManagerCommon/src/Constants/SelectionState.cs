@@ -7,6 +7,10 @@ namespace Zendedex.ConnectionManager.Common.Constants
     {
         None,
         All,
-        Some
+        Some,
+        // Names the core (009) uses.
+        NoSelection = None,
+        FullSelection = All,
+        PartialSelection = Some
     }
 }

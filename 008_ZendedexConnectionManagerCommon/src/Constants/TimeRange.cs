@@ -16,6 +16,7 @@ namespace Zendedex.ConnectionManager.Common.Constants
         OneWeek,
         OneMonth,
         EndOfDayLocal,
-        EndOfNextDayLocal
+        EndOfNextDayLocal,
+        Custom
     }
 }

@@ -11,6 +11,12 @@ namespace Zendedex.ConnectionManager.Common.Constants
         Cut = 8,
         Copy = 16,
         Export = 32,
-        Delete = 64
+        Delete = 64,
+        // Groups the core (009) names.
+        None = 0,
+        OpenCommands = Connect | LaunchGroup,
+        EditCommand = Edit,
+        CopyCutPasteCommands = Cut | Copy,
+        CreateSshGroupCommand = 128
     }
 }

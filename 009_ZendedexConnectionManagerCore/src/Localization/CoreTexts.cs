@@ -296,3 +296,16 @@ namespace Zendedex.ConnectionManager.Core
         public string ReleaseName => "Connection Manager";
     }
 }
+
+namespace Zendedex.ConnectionManager.Core.Managers
+{
+    /// <summary>Texts the protocol handler and application-mode dialogs read as Localization.X.</summary>
+    public static class Localization
+    {
+        public const string Lang_Warning = "Warning";
+        public const string Lang_SuspiciousProtocolQueryParameterDetectedX = "The request contains a parameter that is not allowed ({0}). Do you want to continue?";
+        public const string CannotRetrieveProtocolHandlerParameters = "Cannot retrieve the protocol handler parameters from {0}: {1}";
+
+        public static string Get(string key) => CoreText.Get(nameof(Localization), key);
+    }
+}

@@ -31,8 +31,8 @@ namespace Zendedex.ConnectionManager.Core.Localization
 					.Where(c =>
 						c.Name.EndsWith(ZendedexViewModelSuffix) ||
 						c.Name.EndsWith(ZendedexDialogViewModelSuffix) && c.IsSubclassOf(typeof(ViewModels.ViewModelBase<Dialogs.Interactions.DummyRequest>)) ||
-						c.Name == nameof(ViewModels.ValidationViewModelBase) ||
-						c.Name == nameof(ViewModels.RepositoryIdentityViewModel)
+						c.Name == nameof(Dialogs.ViewModels.DialogWithValidationViewModelBase<object, object>) ||
+						c.Name == nameof(ViewModels.Navigation.RepositoryEntityViewModel)
 					)
 					.ToDictionary(c =>
 						c.Name,
@@ -44,6 +44,7 @@ namespace Zendedex.ConnectionManager.Core.Localization
 				viewModels["Validations"] = "Validations";
 				viewModels["Enums"] = "Enums";
 				viewModels["ErrorMessages"] = "ErrorMessages";
+				viewModels["Strings"] = "Strings";
 
 				return viewModels;
 			}

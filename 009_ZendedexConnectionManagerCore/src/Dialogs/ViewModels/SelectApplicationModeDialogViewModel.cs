@@ -120,7 +120,7 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
                 //ask for confirmation...
                 if (!(await navigationService
                     .Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(
-                        new ConfirmationRequest(Localization.Get("CancelOperation"))))
+                        new ConfirmationRequest(Managers.Localization.Get("CancelOperation"))))
                 ) return;
             }
 

@@ -1,0 +1,56 @@
+using System.Collections.Concurrent;
+using System.Threading;
+using Autofac;
+using MvvmCross.Logging;
+using MvvmCross.Navigation;
+using MvvmCross.Plugin.Messenger;
+using MvvmCross.ViewModels;
+using Zendedex.ConnectionManager.Common.Interfaces.Repository;
+using Zendedex.ConnectionManager.Core.ViewModels.Sessions;
+using Zendedex.ConnectionManager.SecretServer;
+
+namespace Zendedex.ConnectionManager.Core.Managers
+{
+    /// <summary>
+    /// The session manager's pieces name its fields in their own ways (some obfuscated); each name
+    /// is pointed here at the field the class holds. The locks the pieces take are their own.
+    /// </summary>
+    public partial class SessionManager
+    {
+        // obfuscated piece (.2)
+        private ConcurrentDictionary<string, ISessionViewModel> c444db2db2595a6576bf0de01ea350899 => _sessions;
+        private SemaphoreSlim cff56764b2d0ef9a23ea2aeeeef045b40 => _sessionSemaphore;
+        private ISecretSessionManager c14ef810fc98178e41f69f7479d39fe04 => _secretSessionManager;
+        private ILifetimeScope cab9e1bb7bcce0b6adf7f58a293fd81fb => _scope;
+        private ConcurrentDictionary<string, ISecretRepositoryAdapter> ce5754c14e944618e9e6362387dd38eba => _repos;
+        private ISecretRepositoriesProvider c27062a40e871cdab7625cc3f257e89d2 => _secretRepositoriesProvider;
+
+        // readable pieces
+        private ConcurrentDictionary<string, ISessionViewModel> sessions => _sessions;
+        private ConcurrentDictionary<string, ISessionViewModel> _sessionViewModels => _sessions;
+        private ConcurrentDictionary<string, ISessionViewModel> _activeSessionViewModels => _sessions;
+        private ConcurrentDictionary<string, ISessionViewModel> ActiveSessions => _sessions;
+        private IMvxLog Logger => _log;
+        private IMvxLog _logger => _log;
+        private IMvxLog logger => _log;
+        private IMvxNavigationService _mvxNavigationService => _navigationService;
+        private IMvxNavigationService navigationService => _navigationService;
+        private IMvxMessenger _mvxMessenger => _messenger;
+        private IMvxMessenger messenger => _messenger;
+        private IMvxMessenger Messenger => _messenger;
+        private IMvxViewModelLoader _mvxViewModelLoader => _viewModelLoader;
+        private IMvxViewModelLoader ViewModelLoader => _viewModelLoader;
+        private IAppWaitStateManager appStateManager => _appWaitStateManager;
+        private IAppWaitStateManager _appState => _appWaitStateManager;
+        private IAppWaitStateManager _waitStateService => _appWaitStateManager;
+        private IErrorProcessingManager DialogService => _errorProcessingManager;
+
+        // the readable name of the obfuscated piece's session lock (kept from the left-out variant .14)
+        private readonly SemaphoreSlim _sessionSemaphore = new SemaphoreSlim(1);
+        private readonly SemaphoreSlim _semaphoreSlim = new SemaphoreSlim(1, 1);
+        private readonly SemaphoreSlim _secretAuthenticationSemaphoreSlim = new SemaphoreSlim(1, 1);
+        private readonly SemaphoreSlim _secretAccessSemaphore = new SemaphoreSlim(1, 1);
+        private readonly SemaphoreSlim _bulkOpenNotificationLock = new SemaphoreSlim(1, 1);
+        private readonly SemaphoreSlim appStateSemaphore = new SemaphoreSlim(1, 1);
+    }
+}
