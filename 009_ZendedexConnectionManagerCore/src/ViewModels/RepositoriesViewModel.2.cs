@@ -120,30 +120,30 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             UpdateCommandsInteraction = new MvxInteraction<UpdateCommandsRequest>();
 
             //support for  Import/Export
-            _localStorageLoadedToken = _messenger.SubscribeOnMainThread<LocalStorageLoadedMessage>(OnLocalStorageLoaded);
-            _localStorageUnloadedToken = _messenger.SubscribeOnMainThread<LocalStorageUnloadedMessage>(OnLocalStorageUnloaded);
+            _localStorageLoadedToken = _messenger.SubscribeOnMainThread<LocalStorageLoadedMessage>(OnLocalStorageLoadedMessage);
+            _localStorageUnloadedToken = _messenger.SubscribeOnMainThread<LocalStorageUnloadedMessage>(OnLocalStorageUnloadedMessage);
 
             //support for repository explorer
-            _explorerFolderCreatedToken = _messenger.SubscribeOnMainThread<ExplorerFolderCreatedMessage>(OnExplorerFolderCreated);
-            _explorerFolderDeletedToken = _messenger.SubscribeOnMainThread<ExplorerFolderDeletedMessage>(OnExplorerFolderDeleted);
+            _explorerFolderCreatedToken = _messenger.SubscribeOnMainThread<ExplorerFolderCreatedMessage>(OnExplorerFolderCreatedMessage);
+            _explorerFolderDeletedToken = _messenger.SubscribeOnMainThread<ExplorerFolderDeletedMessage>(OnExplorerFolderDeletedMessage);
             _explorerFolderRefreshedToken = _messenger.SubscribeOnMainThread<ExplorerFolderRefreshedMessage>(OnExplorerFolderRefreshed);
-            _navigateToFolderToken = _messenger.SubscribeOnMainThread<NavigateToFolderMessage>(OnNavigateToFolder);
-            _masterMenuItemSelectedToken = _messenger.SubscribeOnMainThread<MasterMenuItemSelectedMessage>(OnMasterMenuItemSelected);
-            _explorerFolderRenamedToken = _messenger.SubscribeOnMainThread<ExplorerFolderRenamedMessage>(OnExplorerFolderRenamed);
+            _navigateToFolderToken = _messenger.SubscribeOnMainThread<NavigateToFolderMessage>(NavigateToFolder);
+            _masterMenuItemSelectedToken = _messenger.SubscribeOnMainThread<MasterMenuItemSelectedMessage>(HandleMasterMenuItemSelectedMessageAsync);
+            _explorerFolderRenamedToken = _messenger.SubscribeOnMainThread<ExplorerFolderRenamedMessage>(OnExplorerFolderRenamedMessage);
 
             //support for repository and store
-            _repositoryCreatedToken = _messenger.SubscribeOnMainThread<RepositoryCreatedMessage>(OnRepositoryCreated);
-            _repositoryLockedToken = _messenger.SubscribeOnMainThread<RepositoryLockedMessage>(OnRepositoryLocked);
-            _repositoryUnlockingStartedToken = _messenger.SubscribeOnMainThread<RepositoryUnlockingStartedMessage>(OnRepositoryUnlockingStarted);
-            _repositoryUnlockingCanceledToken = _messenger.SubscribeOnMainThread<RepositoryUnlockingCanceledMessage>(OnRepositoryUnlockingCanceled);
+            _repositoryCreatedToken = _messenger.SubscribeOnMainThread<RepositoryCreatedMessage>(OnRepositoryCreatedMessage);
+            _repositoryLockedToken = _messenger.SubscribeOnMainThread<RepositoryLockedMessage>(OnRepositoryLockedMessage);
+            _repositoryUnlockingStartedToken = _messenger.SubscribeOnMainThread<RepositoryUnlockingStartedMessage>(OnRepositoryUnlockingStartedMessage);
+            _repositoryUnlockingCanceledToken = _messenger.SubscribeOnMainThread<RepositoryUnlockingCanceledMessage>(OnRepositoryUnlockingCanceledMessage);
             _repositoryUnlockedToken = _messenger.SubscribeOnMainThread<RepositoryUnlockedMessage>(OnRepositoryUnlocked);
             _repositoryConnectionSettingsChangedToken = _messenger.SubscribeOnMainThread<RepositoryConnectionSettingsChangedMessage>(OnRepositoryConnectionSettingsChanged);
-            _repositoryDeletedToken = _messenger.SubscribeOnMainThread<RepositoryDeletedMessage>(OnRepositoryDeleted);
-            _signinCanceledToken = _messenger.SubscribeOnMainThread<SigninCanceledMessage>(OnSigninCanceled);
-            _clearLocalCredentialsToken = _messenger.SubscribeOnMainThread<ClearLocalCredentialsMessage>(OnClearLocalCredentials);
+            _repositoryDeletedToken = _messenger.SubscribeOnMainThread<RepositoryDeletedMessage>(OnRepositoryDeletedMessage);
+            _signinCanceledToken = _messenger.SubscribeOnMainThread<SigninCanceledMessage>(OnSigninCanceledMessage);
+            _clearLocalCredentialsToken = _messenger.SubscribeOnMainThread<ClearLocalCredentialsMessage>(OnClearLocalCredentialsMessage);
             _importCompletedToken = _messenger.SubscribeOnMainThread<ImportCompletedMessage>(OnImportCompleted);
-            _bulkCommandCompletedToken = _messenger.SubscribeOnMainThread<ExplorerBulkCommandCompletedMessage>(OnBulkCommandCompleted);
-            _copyPasteCommandChangedToken = _messenger.SubscribeOnMainThread<CopyPasteCommandChangedMessage>(OnCopyPasteCommandChanged);
+            _bulkCommandCompletedToken = _messenger.SubscribeOnMainThread<ExplorerBulkCommandCompletedMessage>(OnExplorerBulkCommandCompleted);
+            _copyPasteCommandChangedToken = _messenger.SubscribeOnMainThread<CopyPasteCommandChangedMessage>(OnCopyPasteCommandChangedMessage);
 
             // Only a snapshot taken at construction; later changes to the app setting reach this
             // property only when something assigns it again.
@@ -290,11 +290,11 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
         public MvxObservableCollection<RepositoryViewModel> Repositories
         {
-            get => _repositories;
+            get => _repositoryCollection;
             set
             {
 #pragma warning disable 618
-                _repositories = value;
+                _repositoryCollection = value;
 #pragma warning restore 618
                 RaisePropertyChanged(() => Repositories);
             }
