@@ -219,7 +219,8 @@ namespace SecretServerStandIn
             {
                 case "password":
                     var user = Users.FirstOrDefault(u => string.Equals(u.UserName, form["username"], StringComparison.OrdinalIgnoreCase) && u.Password == form["password"]);
-                    if (user == null) return (400, Json(new JObject { ["error"] = "invalid_grant", ["message"] = "Login failed." }));
+                    // The server's own refusal of a password grant: 400 with the reason in the error field.
+                    if (user == null) return (400, Json(new JObject { ["error"] = "Login failed." }));
                     userId = user.Id;
                     break;
                 case "refresh_token":

@@ -111,23 +111,29 @@ namespace Zendedex.ConnectionManager.Tests.SecretServer
             var refreshed = await client.RefreshToken(first.refresh_token);
             client.HttpClient = Http(server.Url, refreshed.access_token);
             var user = await client.GetCurrentUser();
-            var reused = await client.RefreshToken(first.refresh_token);
+            var reused = await Assert.ThrowsAsync<ConnectionErrorFromServerException>(() => client.RefreshToken(first.refresh_token));
 
             Assert.NotEqual(first.access_token, refreshed.access_token);
             Assert.Equal(7, user.Id);
-            Assert.Null(reused.access_token);
+            Assert.Equal("invalid_grant", reused.Message);
         }
 
+        /// <summary>
+        /// A wrong password is refused at the token grant with the server's reason, the error the
+        /// connect dialog catches and shows (ConnectionErrorFromServerException).
+        /// </summary>
         [Fact]
         public async Task Sign_in_errors_surface_as_the_clients_errors()
         {
+            var repository = Repository();
+            repository.Password = "wrong";
             var client = (SecretServerClient)Client(null);
 
-            var refused = await Assert.ThrowsAsync<SecretServerApiException>(() => client.GetTokensAsync(UserName, "wrong"));
+            var refused = await Assert.ThrowsAsync<ConnectionErrorFromServerException>(() => container.Resolve<ISecretServerConnectionManager>().CreateOwnConnection(repository));
             client.HttpClient = Http($"http://127.0.0.1:{FreePort()}", null);
             var closed = await Assert.ThrowsAsync<RequestNetworkErrorException>(() => client.GetTokensAsync(UserName, Password));
 
-            Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+            Assert.Equal("Login failed.", refused.Message);
             Assert.IsType<HttpRequestException>(closed.InnerException);
         }
 

@@ -30,7 +30,7 @@ namespace Mappings
                 {
                     // If this call returns without throwing, the body is still read and
                     // deserialized below as a TokenResponse.
-                    await ThrowOnErrorResponseAsync(response).ConfigureAwait(false);
+                    await HandleTokenResponseErrorsAsync(response).ConfigureAwait(false);
                 }
                 var readContent = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                 var model = jsonConverter.DeserializeObject<TokenResponse>(readContent);
@@ -59,7 +59,7 @@ namespace Mappings
                 var response = await HttpClient.PostAsync(UrlConstants.TokenRelativeUrl, request).ConfigureAwait(false);
                 if (!response.IsSuccessStatusCode)
                 {
-                    await ThrowOnErrorResponseAsync(response).ConfigureAwait(false);
+                    await HandleTokenResponseErrorsAsync(response).ConfigureAwait(false);
                 }
                 var readContent = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                 var model = jsonConverter.DeserializeObject<TokenResponse>(readContent);
@@ -83,7 +83,7 @@ namespace Mappings
                 if (!res.IsSuccessStatusCode)
                 {
                     // Failed replies here go to HandleResponseAsync rather than
-                    // ThrowOnErrorResponseAsync, unlike the other three calls.
+                    // ThrowOnErrorResponseAsync, unlike VersionAsync.
                     await HandleResponseAsync(res).ConfigureAwait(false);
                 }
                 var clientResult = await res.Content.ReadAsStringAsync().ConfigureAwait(false);

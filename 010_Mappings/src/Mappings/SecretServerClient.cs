@@ -81,10 +81,10 @@ namespace Mappings
                 parameters.Add(new KeyValuePair<string, string>("grant_type", "password"));
                 var formData = new FormUrlEncodedContent(parameters);
                 // TokenPath has no leading slash, so it is resolved against
-                // HttpClient.BaseAddress. The status code is never checked, so an error body is
-                // still deserialized into a TokenResponse, and callers have to inspect the fields
-                // it contains.
+                // HttpClient.BaseAddress. A refusal (a wrong password answers 400 with the reason
+                // in its error field) is raised by the token error handler.
                 var response = await HttpClient.PostAsync(TokenPath, formData);
+                await HandleTokenResponseErrorsAsync(response);
                 string content = await response.Content.ReadAsStringAsync();
                 // This goes through the injected converter, while the user, version and licence
                 // calls use JsonConvert with jsonSettings. Any change to the enum or null handling
@@ -114,9 +114,9 @@ namespace Mappings
                 parameters.Add(new KeyValuePair<string, string>("refresh_token", refreshToken));
                 parameters.Add(new KeyValuePair<string, string>("grant_type", "refresh_token"));
                 var formData = new FormUrlEncodedContent(parameters);
-                // As with RequestToken, a failed refresh is not raised from the status code;
-                // whatever body comes back is deserialized as the response.
+                // As with RequestToken, a refused refresh is raised by the token error handler.
                 var response = await HttpClient.PostAsync(TokenPath, formData);
+                await HandleTokenResponseErrorsAsync(response);
                 string content = await response.Content.ReadAsStringAsync();
                 TokenResponse tokerResponse = jsonConverter.DeserializeObject<TokenResponse>(content);
                 return tokerResponse;
@@ -222,7 +222,7 @@ namespace Mappings
                 string queryStr = toQueryString(vals);
                 string reqString = ApiV1Path + "/folders/lookup" + queryStr;
                 var response = await HttpClient.GetAsync(reqString);
-                response.EnsureSuccessStatusCode();
+                await HandleResponseErrorsAsync(response);
                 string content = await response.Content.ReadAsStringAsync();
                 var mc = jsonConverter.DeserializeObject<LookupResultSummary>(content);
                 log.Trace(String.Format("getFoldersBySearchText: total record from secret server: {0}", mc.total));
@@ -246,7 +246,7 @@ namespace Mappings
                         reqMoreString += "&searchText=" + HttpUtility.UrlEncode(searchText);
                     }
                     var responseMore = await HttpClient.GetAsync(reqMoreString);
-                    responseMore.EnsureSuccessStatusCode();
+                    await HandleResponseErrorsAsync(responseMore);
                     string contentMore = await responseMore.Content.ReadAsStringAsync();
                     var lookupResultSummaryMore = jsonConverter.DeserializeObject<LookupResultSummary>(contentMore);
                     folders.AddRange((lookupResultSummaryMore.folders.Select(r => (FolderSummary)r.model)));
@@ -474,7 +474,7 @@ namespace Mappings
                 string aliasVal = "undefined";
 
                 var response = await HttpClient.GetAsync(reqString);
-                response.EnsureSuccessStatusCode();
+                await HandleResponseErrorsAsync(response);
                 string content = await response.Content.ReadAsStringAsync();
                 var lookupResultSummary = jsonConverter.DeserializeObject<LookupResultSummary>(content);
                 log.Debug(String.Format("getSecretsBySearchText: total record from Secret Server: {0}", lookupResultSummary.total));
@@ -559,7 +559,7 @@ namespace Mappings
             {
                 var response = await HttpClient.GetAsync(reqString);
 
-                response.EnsureSuccessStatusCode();
+                await HandleResponseErrorsAsync(response);
                 string content = await response.Content.ReadAsStringAsync();
                 // Templates are read straight from JSON, so every record must have model.name and
                 // model.id. If one is missing, the indexer returns null and ToString throws.
@@ -593,7 +593,7 @@ namespace Mappings
                 string reqString = ApiV1Path + "/" + InternalsPath + "/" + secretId;
                 var response = await HttpClient.GetAsync(reqString);
                 
-                response.EnsureSuccessStatusCode();
+                await HandleResponseErrorsAsync(response);
                 
                 string content = await response.Content.ReadAsStringAsync();
 
@@ -607,7 +607,7 @@ namespace Mappings
                     reqString = ApiV1Path + "/" + "secrets" + "/" + secret.secret.id;
                     response = await HttpClient.GetAsync(reqString);
                     
-                    response.EnsureSuccessStatusCode();
+                    await HandleResponseErrorsAsync(response);
                     
                     content = await response.Content.ReadAsStringAsync();
 
@@ -656,7 +656,7 @@ namespace Mappings
                 
                 var response = await HttpClient.GetAsync(reqString);
                 
-                response.EnsureSuccessStatusCode();
+                await HandleResponseErrorsAsync(response);
                 
                 string content = await response.Content.ReadAsStringAsync();
                 
@@ -685,7 +685,7 @@ namespace Mappings
                 
                 var response = await HttpClient.GetAsync(reqString);
                 
-                response.EnsureSuccessStatusCode();
+                await HandleResponseErrorsAsync(response);
                 
                 string content = await response.Content.ReadAsStringAsync();
                 
@@ -714,7 +714,7 @@ namespace Mappings
 
                 var response = await HttpClient.GetAsync(reqString);
 
-                response.EnsureSuccessStatusCode();
+                await HandleResponseErrorsAsync(response);
 
                 string content = await response.Content.ReadAsStringAsync();  
                 return jsonConverter.DeserializeObject<IEnumerable<LauncherRecord>>(content);
