@@ -81,6 +81,15 @@ namespace Zendedex.ConnectionManager.Core.ViewModels.Navigation
         public bool IsMultiSelected { get { return _isMultiSelected; }
             set { _isMultiSelected = value;  RaisePropertyChanged(() => IsMultiSelected); } }
 
+        /// <summary>Key of the entity across repositories (the explorer keeps selections by it).</summary>
+        public string UniqueKey => $"{RepositoryId}/{Id}";
+
+        private bool _isSelected;
+
+        /// <summary>Whether the row is selected in the explorer's grid.</summary>
+        public bool IsSelected { get { return _isSelected; }
+            set { _isSelected = value; RaisePropertyChanged(() => IsSelected); } }
+
         /// <summary>
         /// Only replacing the whole dictionary notifies; adding or changing keys in place does not
         /// refresh bindings.

@@ -1,0 +1,60 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using MvvmCross.ViewModels;
+using Zendedex.ConnectionManager.Common.Constants;
+using Zendedex.ConnectionManager.Common.Interfaces;
+using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
+
+namespace Zendedex.ConnectionManager.Core.ViewModels
+{
+    /// <summary>
+    /// State and selection rules the explorer's pieces read and no piece declares, written from
+    /// their callers.
+    /// </summary>
+    public abstract partial class ExplorerViewModelBase
+    {
+        private MvxObservableCollection<RepositoryEntityViewModel> folderParents;
+        private ToolbarCommandsVisibility commandsVisibility;
+        private int itemsCount;
+        private int selectedItemsCount;
+        private List<string> exceptedItemsChecked;
+
+        /// <summary>The platform checks read IsMacApp through the application settings.</summary>
+        private IAppSettings PlatformUtilsWpf => appSettings;
+
+        private bool HasSelection => SelectedItemsCount > 0 || selectedItem != null;
+
+        private bool HasMultipleSelection => SelectedItemsCount > 1;
+
+        private bool HasOnlySecretSelected => selectedItems != null && selectedItems.Count > 0
+            ? selectedItems.All(i => !i.IsFolder)
+            : selectedItem != null && !selectedItem.IsFolder;
+
+        /// <summary>Items ticked in the grid (multi-selection).</summary>
+        private bool AreCheckedItems => content != null && content.Any(i => i.IsMultiSelected);
+
+        private bool CanConnect => selectedItem != null && !selectedItem.IsFolder;
+
+        private bool CanExport => CanLocalModify;
+
+        private ExplorerContentType SelectedFolderOrAll => contentType;
+
+        private SecretServerSecretViewModel SelectedServerSecret => selectedItem as SecretServerSecretViewModel;
+
+        private bool IsSecretRequestable => SelectedServerSecret != null;
+
+        private bool IsCheckedOut => SelectedServerSecret?.SecretData?.IsCheckedOutByMe == true;
+
+        private bool IsCheckInOn => SelectedServerSecret?.IsCheckInEnabled == true;
+
+        /// <summary>Set while a check-in runs.</summary>
+        private bool IsCheckInPending { get; set; }
+
+        /// <summary>A secret launched without being stored in a repository.</summary>
+        private bool IsAdHocSecret => selectedItem?.Entity != null && selectedItem.Entity.SecretRepositoryId == null;
+
+        /// <summary>Loads the content again (with the current filter and sorting).</summary>
+        private Task LoadEntitiesAsync() => UpdateContent(true);
+    }
+}
