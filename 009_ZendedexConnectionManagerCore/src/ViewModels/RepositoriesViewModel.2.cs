@@ -60,7 +60,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             _secretRepositoriesProvider = secretRepositoriesProvider;
             _mapper = mapper;
             _messenger = messenger;
-            _sharedCommands = sharedCommands;
+            _appMenuSharedCommandManager = sharedCommands;
             _errorProcessingManager = errorProcessingManager;
             _configurationManager = configurationManager;
             _appWaitStateManager = appWaitStateManager;
@@ -68,8 +68,8 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             _exportImportLocalStorage = exportImportLocalStorage;
             _appSettings = appSettings;
             _localization = localization;
-            _logger = logProvider.GetLogFor<RepositoriesViewModel>();
-            _favoriteSecretsProvider = favoriteSecretsProvider;
+            _log = logProvider.GetLogFor<RepositoriesViewModel>();
+            _favoriteSecrets = favoriteSecretsProvider;
             _copyPasteManager = copyPasteManager;
             _sessionManager = sessionManager;
             _secretGroupManager = secretGroupManager;
@@ -85,7 +85,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             DeleteFolderCommand = new MvxCommand(DeleteFolderAsync, ()=>CanModify);
             CreateRdpSecretCommand = new MvxCommand(CreateRdpSecretAsync, ()=> CanAdd);
             CreateSshSecretCommand = new MvxCommand(CreateSshSecretAsync, ()=>CanAdd);
-            UnlockRepositoryCommand = new MvxCommand(UnlockRepositoryAsync, ()=>CanUnlockRepository);
+            UnlockRepositoryCommand = new MvxCommand(UnlockRepositoryAsync, ()=>CanUnlockRepository());
             RefreshRepositoryCommand = new MvxCommand(RefreshRepositoryAsync, ()=>CanRefreshRepository);
             MoveToSelectedCommand = new MvxCommand<object>(MoveToSelected, CanMoveToSelected);
             ExportSelectedItemCommand = new MvxCommand(ExportSelectedAsync, ()=>CanExport);
@@ -104,7 +104,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             // CanCopy.
             CutCommand = new MvxCommand(Cut, () => CanModify);
             PasteCommand = new MvxCommand(Paste, () => CanPaste);
-            CreateSecretCommand = new MvxCommand(CreateSecret, () => CanCreateSecret);
+            CreateSecretCommand = new MvxCommand(BeginSecretCreation, () => CanCreateSecret);
             // Has no predicate, so it is always executable; any permission check has to happen
             // inside AddFavorite.
             AddFavoriteCommand = new MvxCommand(AddFavorite);
