@@ -118,9 +118,9 @@ namespace Zendedex.ConnectionManager.Core.Managers
             // default. If a token is collected, its handler stops receiving
             // RepositoryDisconnectedMessage or ConnectionDeletionConfirmedByUserMessage.
             _repositoryDisconnect =
-                _mvxMessenger.Subscribe<RepositoryDisconnectedMessage>(HandleRepositoryDisconnected);
+                _mvxMessenger.Subscribe<RepositoryDisconnectedMessage>(OnRepositoryDisconnected);
             _deleteConnectionToken = _mvxMessenger.Subscribe<ConnectionDeletionConfirmedByUserMessage>(
-                CheckIfFormerActiveRepoWasDeleted);
+                OnConnectionDeleteConfirmed);
         }
     
         /// <summary>

@@ -8,6 +8,10 @@ namespace Zendedex.ConnectionManager.Core.Validation
     public static class RegexValidations
     {
         public static string PortExpression = @"([0-9]{1,5}){1}";
+        // A local storage password needs a digit, a letter and a character that is neither.
+        public static string PasswordNumberExpression = @"[0-9]";
+        public static string PasswordLetterExpression = @"[A-Za-z]";
+        public static string PasswordSpecialCharacterExpression = @"[^A-Za-z0-9]";
 
         /// <summary>
         /// The inner array lengths of 2, 3 and 1 must equal the pattern counts per group in
