@@ -1,4 +1,5 @@
 using MvvmCross.Plugin.Messenger;
+using MvvmCross.Logging;
 using System;
 using Zendedex.ConnectionManager.Common.Managers;
 using Zendedex.ConnectionManager.Common.Messages;

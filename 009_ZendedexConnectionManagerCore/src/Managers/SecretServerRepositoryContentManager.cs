@@ -20,7 +20,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
         public override Task<Secret> CreateSecret(SecretRepository repository, SecretFolder destinationFolder)
         {
             if (repository == null || repository.Type != SecretRepositoryType.SecretServer)
-                throw new ArgumentException(nameof(SecretServerSettings));
+                throw new ArgumentException(nameof(repository));
 
             var ssRepo = repository as SecretServerRepository;
             string url = ssRepo.Url.TrimEnd('/');

@@ -1,4 +1,5 @@
 using AutoMapper;
+using MvvmCross.Logging;
 using MvvmCross.Commands;
 using MvvmCross.Plugin.Messenger;
 using Zendedex.ConnectionManager.Core.Messages;

@@ -23,6 +23,9 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         /// <summary>The platform checks read IsMacApp through the application settings.</summary>
         private IAppSettings PlatformUtilsWpf => appSettings;
 
+        /// <summary>Key of the item to select when the content is loaded again.</summary>
+        protected string InitialSelectedItemUniqueKey { get; set; }
+
         private bool HasSelection => SelectedItemsCount > 0 || selectedItem != null;
 
         private bool HasMultipleSelection => SelectedItemsCount > 1;

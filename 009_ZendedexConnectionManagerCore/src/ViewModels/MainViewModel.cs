@@ -129,7 +129,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                 
 
                 var isOkay = await navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(request);
-                if (isOkay.IsConfirmed)
+                if (isOkay.ConfirmButtonSelected)
                 {
 
                     // Sessions are closed only when the main window is closing; a confirmed lock

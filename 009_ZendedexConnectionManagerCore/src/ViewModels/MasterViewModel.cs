@@ -114,7 +114,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                   // The null Id is published after navigation.
                   // OnSelectedConnectionTypeMenuItemMessage ignores null Ids, so no list item gets
                   // selected.
-                  _messenger.Publish(new RepositoryFolderSelectedMessage(this, null));
+                  _messenger.Publish(new RepositoryFolderSelectedMessage(this, null, null));
               }, () => !IsAppInLockedMode);
 
             SelectRepositoryCommand = new MvxCommand<RepositoryViewModel>(cr =>
@@ -123,7 +123,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                if (cr == null)
                    throw new ArgumentNullException("model");
 
-               _messenger.Publish(new MasterMenuItemSelectedMessage(this, cr.Id));
+               _messenger.Publish(new MasterMenuItemSelectedMessage(this, cr.Id, cr.GetType()));
            });
 
             ConfigurationsCommand = new MvxCommand(async () =>

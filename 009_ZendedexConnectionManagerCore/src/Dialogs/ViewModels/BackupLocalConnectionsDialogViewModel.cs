@@ -39,7 +39,7 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
 
             // Set through the property, not the field, so the setter refreshes Next; the default
             // file is named after the translated product name inside the app data folder.
-            BackupFile = Path.Combine(appSettings.AppDataFolder, Translate(L.ProductName) + ".json");
+            BackupFile = Path.Combine(appSettings.AppDataFolder, TextSource.GetText(L.ProductName) + ".json");
         }
 
         public IMvxCommand NextCommand { get; set; }

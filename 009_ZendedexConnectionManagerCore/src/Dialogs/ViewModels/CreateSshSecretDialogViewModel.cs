@@ -495,6 +495,23 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
             TunnelsCount = null;
         }
 
+        /// <summary>
+        /// Applies the colors of the preset at the given index (0 is custom and keeps the current
+        /// colors; a negative index gives the defaults), as choosing it in the list does.
+        /// </summary>
+        private void SelectedPresetIndexChanged(int i)
+        {
+            if (i == 0)
+                return;
+            selectedPresetIndexChanging = true;
+            var preset = (i > 0) ? SshTerminalColors.Presets[i - 1] : defaultPresetColors;
+            BackgroundColor.V = preset.BackgroundColor;
+            ForegroundColor.V = preset.ForegroundColor;
+            UnderlinedColor.V = preset.UnderlinedColor;
+            BoldColor.V = preset.BoldColor;
+            selectedPresetIndexChanging = false;
+        }
+
         private void OnCustomColorsChanged(bool customColors)
         {
             // Resets the preset selection to the default's index and applies it through the same

@@ -62,7 +62,7 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
 
             // In thin mode there is no cancel button, and Exit asks for confirmation before
             // closing.
-            HasCancelButton = (appSettings.ApplicationMode != ApplicationMode.Thin);
+            HasCancelButton = (appSettings.ApplicationMode != Common.Constants.ApplicationMode.Thin);
             ClearPasswordBoxInteraction = new MvxInteraction();
 
             //Setup commands
