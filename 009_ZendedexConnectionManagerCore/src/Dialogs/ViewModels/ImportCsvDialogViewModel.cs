@@ -37,21 +37,21 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
                 SecretType.Rdp, new[]
                 {
                     new StepInfo(typeof(RdpSecret), nameof(RdpSecret.Name), Constants.Pages.ImportCsv.Common.Name, true),
-                    new StepInfo(typeof(RdpSecret), nameof(RdpSecret.Server), Constants.Pages.ImportCsv.Common.Server, true),
+                    new StepInfo(typeof(RdpSecret), nameof(RdpSecret.ComputerName), Constants.Pages.ImportCsv.Common.Server, true),
                     new StepInfo(typeof(RdpSecret), nameof(RdpSecret.Port), Constants.Pages.ImportCsv.Common.Port, false),
                     new StepInfo(typeof(RdpSecret), nameof(RdpSecret.Description), Constants.Pages.ImportCsv.Common.Description, false),
-                    new StepInfo(typeof(RdpSecret), nameof(RdpSecret.Username), Constants.Pages.ImportCsv.Rdp.Username, false),
+                    new StepInfo(typeof(RdpSecret), nameof(RdpSecret.UserName), Constants.Pages.ImportCsv.Rdp.Username, false),
                     new StepInfo(typeof(Secret), nameof(Secret.Tags), Constants.Pages.ImportCsv.Common.Tags, false),
                     new StepInfo(typeof(RdpSecret), nameof(RdpSecret.Password), Constants.Pages.ImportCsv.Rdp.Password, false),
                     new StepInfo(typeof(RdpSecret), nameof(RdpSecret.Domain), Constants.Pages.ImportCsv.Rdp.Domain, false),
                     new StepInfo(typeof(RdpSecret), nameof(RdpSecret.LogonUserName), Constants.Pages.ImportCsv.Rdp.LogonUserName, false),
                     new StepInfo(typeof(RdpSecret), nameof(RdpSecret.LogonType), Constants.Pages.ImportCsv.Rdp.LogonType, false),
                     new StepInfo(typeof(RdpSecret), nameof(RdpSecret.AutoLogin), Constants.Pages.ImportCsv.Rdp.AutoLogin, false),
-                    new StepInfo(typeof(RdpSecret), nameof(RdpSecret.RedirectClipboard), Constants.Pages.ImportCsv.Rdp.RedirectClipboard, false),
-                    new StepInfo(typeof(RdpSecret), nameof(RdpSecret.RedirectPrinter), Constants.Pages.ImportCsv.Rdp.RedirectPrinter, false),
+                    new StepInfo(typeof(RdpSecret), nameof(RdpSecret.IsLocalClipboardEnabled), Constants.Pages.ImportCsv.Rdp.RedirectClipboard, false),
+                    new StepInfo(typeof(RdpSecret), nameof(RdpSecret.IsLocalPrinterEnabled), Constants.Pages.ImportCsv.Rdp.RedirectPrinter, false),
                     new StepInfo(typeof(RdpSecret), nameof(RdpSecret.RedirectPorts), Constants.Pages.ImportCsv.Rdp.RedirectPorts, false),
-                    new StepInfo(typeof(RdpSecret), nameof(RdpSecret.RedirectSmartCards), Constants.Pages.ImportCsv.Rdp.RedirectSmartCards, false),
-                    new StepInfo(typeof(RdpSecret), nameof(RdpSecret.RedirectDrives), Constants.Pages.ImportCsv.Rdp.RedirectDrives, false),
+                    new StepInfo(typeof(RdpSecret), nameof(RdpSecret.IsLocalSmartCardsEnabled), Constants.Pages.ImportCsv.Rdp.RedirectSmartCards, false),
+                    new StepInfo(typeof(RdpSecret), nameof(RdpSecret.IsLocalDrivesEnabled), Constants.Pages.ImportCsv.Rdp.RedirectDrives, false),
                     new StepInfo(typeof(RdpSecret), nameof(RdpSecret.UseRestrictedAdmin), Constants.Pages.ImportCsv.Rdp.UseRestrictedAdmin, false),
                     new StepInfo(typeof(RdpSecret), nameof(RdpSecret.RemoteRestrictedAdminMode), Constants.Pages.ImportCsv.Rdp.RemoteRestrictedAdminMode, false)
                 }
@@ -60,14 +60,14 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
                 SecretType.Ssh, new[]
                 {
                     new StepInfo(typeof(SshSecret), nameof(SshSecret.Name), Constants.Pages.ImportCsv.Common.Name, true),
-                    new StepInfo(typeof(SshSecret), nameof(SshSecret.Server), Constants.Pages.ImportCsv.Common.Server, true),
+                    new StepInfo(typeof(SshSecret), nameof(SshSecret.ComputerName), Constants.Pages.ImportCsv.Common.Server, true),
                     new StepInfo(typeof(SshSecret), nameof(SshSecret.Port), Constants.Pages.ImportCsv.Common.Port, false),
                     new StepInfo(typeof(SshSecret), nameof(SshSecret.Description), Constants.Pages.ImportCsv.Common.Description, false),
-                    new StepInfo(typeof(SshSecret), nameof(SshSecret.Username), Constants.Pages.ImportCsv.Ssh.Username, false),
+                    new StepInfo(typeof(SshSecret), nameof(SshSecret.UserName), Constants.Pages.ImportCsv.Ssh.Username, false),
                     new StepInfo(typeof(Secret), nameof(Secret.Tags), Constants.Pages.ImportCsv.Common.Tags, false),
                     new StepInfo(typeof(SshSecret), nameof(SshSecret.Password), Constants.Pages.ImportCsv.Ssh.Password, false),
                     new StepInfo(typeof(SshSecret), nameof(SshSecret.CredentialTypeId), Constants.Pages.ImportCsv.Ssh.CredentialTypeId, false),
-                    new StepInfo(typeof(SshSecret), nameof(SshSecret.PrivateKey), Constants.Pages.ImportCsv.Ssh.PrivateKey, false),
+                    new StepInfo(typeof(SshSecret), nameof(SshSecret.PrivateKeyFile), Constants.Pages.ImportCsv.Ssh.PrivateKey, false),
                     new StepInfo(typeof(SshSecret), nameof(SshSecret.Passphrase), Constants.Pages.ImportCsv.Ssh.Passphrase, false)
                 }
             },
@@ -76,25 +76,25 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
                 {
                     new StepInfo(typeof(Secret), nameof(Secret.SecretType), Constants.Pages.ImportCsv.Common.SecretType, true),
                     new StepInfo(typeof(SshSecret), nameof(SshSecret.Name), Constants.Pages.ImportCsv.Common.Name, true),
-                    new StepInfo(typeof(SshSecret), nameof(SshSecret.Server), Constants.Pages.ImportCsv.Common.Server, true),
+                    new StepInfo(typeof(SshSecret), nameof(SshSecret.ComputerName), Constants.Pages.ImportCsv.Common.Server, true),
                     new StepInfo(typeof(SshSecret), nameof(SshSecret.Port), Constants.Pages.ImportCsv.Common.Port, false),
                     new StepInfo(typeof(SshSecret), nameof(SshSecret.Description), Constants.Pages.ImportCsv.Common.Description, false),
-                    new StepInfo(typeof(SshSecret), nameof(SshSecret.Username), Constants.Pages.ImportCsv.Ssh.Username, false),
+                    new StepInfo(typeof(SshSecret), nameof(SshSecret.UserName), Constants.Pages.ImportCsv.Ssh.Username, false),
                     new StepInfo(typeof(Secret), nameof(Secret.Tags), Constants.Pages.ImportCsv.Common.Tags, false),
                     new StepInfo(typeof(SshSecret), nameof(SshSecret.Password), Constants.Pages.ImportCsv.Ssh.Password, false),
                     new StepInfo(typeof(RdpSecret), nameof(RdpSecret.Domain), Constants.Pages.ImportCsv.Rdp.Domain, false),
                     new StepInfo(typeof(RdpSecret), nameof(RdpSecret.LogonUserName), Constants.Pages.ImportCsv.Rdp.LogonUserName, false),
                     new StepInfo(typeof(RdpSecret), nameof(RdpSecret.LogonType), Constants.Pages.ImportCsv.Rdp.LogonType, false),
                     new StepInfo(typeof(RdpSecret), nameof(RdpSecret.AutoLogin), Constants.Pages.ImportCsv.Rdp.AutoLogin, false),
-                    new StepInfo(typeof(RdpSecret), nameof(RdpSecret.RedirectClipboard), Constants.Pages.ImportCsv.Rdp.RedirectClipboard, false),
-                    new StepInfo(typeof(RdpSecret), nameof(RdpSecret.RedirectPrinter), Constants.Pages.ImportCsv.Rdp.RedirectPrinter, false),
+                    new StepInfo(typeof(RdpSecret), nameof(RdpSecret.IsLocalClipboardEnabled), Constants.Pages.ImportCsv.Rdp.RedirectClipboard, false),
+                    new StepInfo(typeof(RdpSecret), nameof(RdpSecret.IsLocalPrinterEnabled), Constants.Pages.ImportCsv.Rdp.RedirectPrinter, false),
                     new StepInfo(typeof(RdpSecret), nameof(RdpSecret.RedirectPorts), Constants.Pages.ImportCsv.Rdp.RedirectPorts, false),
-                    new StepInfo(typeof(RdpSecret), nameof(RdpSecret.RedirectSmartCards), Constants.Pages.ImportCsv.Rdp.RedirectSmartCards, false),
-                    new StepInfo(typeof(RdpSecret), nameof(RdpSecret.RedirectDrives), Constants.Pages.ImportCsv.Rdp.RedirectDrives, false),
+                    new StepInfo(typeof(RdpSecret), nameof(RdpSecret.IsLocalSmartCardsEnabled), Constants.Pages.ImportCsv.Rdp.RedirectSmartCards, false),
+                    new StepInfo(typeof(RdpSecret), nameof(RdpSecret.IsLocalDrivesEnabled), Constants.Pages.ImportCsv.Rdp.RedirectDrives, false),
                     new StepInfo(typeof(RdpSecret), nameof(RdpSecret.UseRestrictedAdmin), Constants.Pages.ImportCsv.Rdp.UseRestrictedAdmin, false),
                     new StepInfo(typeof(RdpSecret), nameof(RdpSecret.RemoteRestrictedAdminMode), Constants.Pages.ImportCsv.Rdp.RemoteRestrictedAdminMode, false),
                     new StepInfo(typeof(SshSecret), nameof(SshSecret.CredentialTypeId), Constants.Pages.ImportCsv.Ssh.CredentialTypeId, false),
-                    new StepInfo(typeof(SshSecret), nameof(SshSecret.PrivateKey), Constants.Pages.ImportCsv.Ssh.PrivateKey, false),
+                    new StepInfo(typeof(SshSecret), nameof(SshSecret.PrivateKeyFile), Constants.Pages.ImportCsv.Ssh.PrivateKey, false),
                     new StepInfo(typeof(SshSecret), nameof(SshSecret.Passphrase), Constants.Pages.ImportCsv.Ssh.Passphrase, false)
                 }
             }
