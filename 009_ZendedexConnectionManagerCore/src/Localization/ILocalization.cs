@@ -14,6 +14,9 @@ namespace Zendedex.ConnectionManager.Core.Localization
         IMvxLanguageBinder GetTextSource(Type type);
 
         string GetText(string resourceName, string key);
+
+        /// <summary>A text of the shared Strings group.</summary>
+        string this[string key] { get; }
         string GetValidationText(string key);
         string GetErrorMessageText(string key);
 

@@ -22,6 +22,8 @@ namespace Zendedex.ConnectionManager.Core.Localization
             return textProvider.GetText("Resources", typeName, key);
         }
 
+        public string this[string key] => GetText("Strings", key);
+
         public IMvxLanguageBinder GetTextSource(string typeName)
         {
             return new MvxLanguageBinder("Resources", typeName);

@@ -56,5 +56,33 @@ namespace Zendedex.ConnectionManager.Core.Managers
             };
             await _mvxNavigationService.Navigate<ErrorDialogViewModel, ErrorDialogRequest, bool>(request);
         }
+
+        public Task HandleException(Exception ex, bool showPopUp)
+        {
+            if (showPopUp)
+                return ProcessUnhandledException(ex);
+
+            _log.Error($"An exception has occured {ex}");
+            return Task.CompletedTask;
+        }
+
+        public Task ProcessException(Exception ex, bool fatalForApp = true)
+        {
+            return HandleException(ex, fatalForApp);
+        }
+
+        public Task ProcessExceptionWithPopup(Exception ex)
+        {
+            return ProcessUnhandledException(ex);
+        }
+
+        /// <summary>
+        /// Every message is shown as soon as it is processed (each dialog is awaited), so none is
+        /// left waiting to be dropped.
+        /// </summary>
+        public Task ClearAllProcessingMessages()
+        {
+            return Task.CompletedTask;
+        }
     }
 }

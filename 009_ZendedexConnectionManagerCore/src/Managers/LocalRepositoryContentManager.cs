@@ -89,6 +89,22 @@ namespace Zendedex.ConnectionManager.Core.Managers
             }
         }
 
+        /// <summary>
+        /// Shows the local repository's root again after its content changed (the explorer reloads it).
+        /// </summary>
+        private Task RouteBackToHome()
+        {
+            _messenger.Publish(new Messages.RepositoryFolderSelectedMessage(this, _exportImportLocalStorage.LocalRepositoryId, null, true, true));
+            return Task.CompletedTask;
+        }
+
+        /// <summary>Has the repository tree read the local repository's folders again.</summary>
+        private Task BuildRootRootAndSetRootFolder()
+        {
+            _messenger.Publish(new Messages.ExplorerFolderRefreshedMessage(this, _exportImportLocalStorage.LocalRepositoryId, null));
+            return Task.CompletedTask;
+        }
+
         private Task<SecretRepository> GetRepository(string repositoryId)
         {
             return Task.FromResult(SecretRepositoriesProvider.GetRepository(repositoryId));

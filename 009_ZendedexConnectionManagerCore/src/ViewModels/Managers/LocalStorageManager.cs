@@ -16,6 +16,7 @@ using Zendedex.ConnectionManager.Common.Interfaces;
 using Zendedex.ConnectionManager.Common.Interfaces.Repository;
 using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
+using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
 using Zendedex.ConnectionManager.Core.Localization;
 using Zendedex.ConnectionManager.Core.Managers;
 using Zendedex.ConnectionManager.ExternalStorage;
@@ -244,11 +245,10 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 // first ten paths; the list is copied once here, so an empty collection makes
                 // First() throw before anything is shown.
                 var request = ConfirmationRequest(items.ToList());
-                await _navigationService.Navigate<ConfirmationViewModel, NotificationRequest, bool>(request);
-                var result = request.Result;
+                var result = await _navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(request);
 
                 //if we didn't cancel
-                if (result.Data)
+                if (result)
                 {
                     // The secrets file is rewritten, and the view routed home, only when at least
                     // one secret delete call returned without throwing; deleting folders alone
@@ -281,9 +281,6 @@ namespace Zendedex.ConnectionManager.Core.Managers
                             Log.ErrorException("generic exception deleting item", ex);
                         }
                     }
-
-                    //update response from request pattern
-                    result.Success = true;
 
                     if (fileToDelete)
                     {
