@@ -150,7 +150,7 @@ namespace MvvmCross.Platforms.Wpf.Presenters
             }
 
             // A window whose last view is closed closes too.
-            if (contentControl is Window window && !(window is IMvxView mvxView && mvxView.ViewModel != null))
+            if (contentControl is Window window)
             {
                 FrameworkElementsDictionary.Remove(window);
                 window.Close();
