@@ -117,6 +117,35 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
         private RepositoryEntityViewModel _selectedFolder => _selectedNode as FolderViewModel;
 
+        private RepositoryEntityViewModel SelectedItem { get => SelectedNode; set => SelectedNode = value; }
+
+        private void SetSelectedItem(RepositoryEntityViewModel item) => SelectedNode = item;
+
+        private Task ImportConnectionsAsync(ImportFileType type) => ImportAsync(type);
+
+        /// <summary>Reads the selected node's level of the tree again.</summary>
+        private Task RefreshSelectedNodeAsync()
+        {
+            ReloadSelectedItem();
+            return Task.CompletedTask;
+        }
+
+        private Task LoadCurrentLevelAsync(RepositoryEntityViewModel node = null, bool force = false) => RefreshSelectedNodeAsync();
+
+        /// <summary>The pieces' user prompts go to the error manager's message dialog.</summary>
+        private UserPromptsToErrorManager UserPrompts => new UserPromptsToErrorManager(_errorProcessingManager);
+
+        private sealed class UserPromptsToErrorManager
+        {
+            private readonly IErrorProcessingManager _manager;
+
+            public UserPromptsToErrorManager(IErrorProcessingManager manager) => _manager = manager;
+
+            public Task ErrorMessage(string message) => _manager.ShowErrorMessageToUser(message);
+
+            public Task WarningMessage(string message) => _manager.ShowErrorMessageToUser(message);
+        }
+
         private bool CanRefreshRepository => _selectedNode is RepositoryViewModel repository && !repository.IsLocked;
     }
 }
