@@ -17,6 +17,9 @@ namespace Zendedex.ConnectionManager.Core.Localization
 
         /// <summary>A text of the shared Strings group.</summary>
         string this[string key] { get; }
+
+        /// <summary>A text of the shared Strings group, formatted with the arguments.</summary>
+        string Get(string key, params object[] args);
         string GetValidationText(string key);
         string GetErrorMessageText(string key);
 

@@ -24,6 +24,12 @@ namespace Zendedex.ConnectionManager.Core.Localization
 
         public string this[string key] => GetText("Strings", key);
 
+        public string Get(string key, params object[] args)
+        {
+            var text = this[key];
+            return args == null || args.Length == 0 ? text : string.Format(text, args);
+        }
+
         public IMvxLanguageBinder GetTextSource(string typeName)
         {
             return new MvxLanguageBinder("Resources", typeName);

@@ -84,5 +84,19 @@ namespace Zendedex.ConnectionManager.Core.Managers
         {
             return Task.CompletedTask;
         }
+
+        public async Task<bool> AskUser(string title, string message, string confirmButtonName, string cancelButtonName)
+        {
+            var response = await _mvxNavigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(
+                new NotificationRequest(title, null, message, null, confirmButtonName, cancelButtonName));
+            return response != null && response;
+        }
+
+        public async Task DisplayAlert(string title, string message, string confirmButtonName, string cancelButtonName, string alternateButtonName)
+        {
+            await _mvxNavigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(
+                new NotificationRequest(title, null, message, null, confirmButtonName,
+                    string.IsNullOrEmpty(cancelButtonName) ? null : cancelButtonName, alternateButtonName));
+        }
     }
 }

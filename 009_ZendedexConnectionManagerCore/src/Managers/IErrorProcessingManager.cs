@@ -23,5 +23,11 @@ namespace Zendedex.ConnectionManager.Core.Managers
 
         /// <summary>Drops the error messages still waiting to be shown.</summary>
         Task ClearAllProcessingMessages();
+
+        /// <summary>Asks the user a question; true when the user confirms.</summary>
+        Task<bool> AskUser(string title, string message, string confirmButtonName, string cancelButtonName);
+
+        /// <summary>Shows the user a message with the given buttons.</summary>
+        Task DisplayAlert(string title, string message, string confirmButtonName, string cancelButtonName, string alternateButtonName);
     }
 }

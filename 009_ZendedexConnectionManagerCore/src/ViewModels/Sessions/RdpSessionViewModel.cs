@@ -6,7 +6,7 @@ using MvvmCross.ViewModels;
 
 namespace Zendedex.ConnectionManager.Core.ViewModels.Sessions
 {
-    public class RdpSessionViewModel : SessionViewModelBase<CreateRdpSessionRequest, RdpSecret>, IRdpSessionViewModel
+    public class RdpSessionViewModel : SessionViewModelBase<CreateRdpSessionRequest, RdpSecret>, IRdpSessionViewModel, ILocalStorageViewModel
     {
         private RdpSecret _rdpSecret;
         private readonly ISessionNameProvider _sessionNameProvider;

@@ -13,7 +13,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels.Sessions
     /// View model for one SSH terminal tab; commands and keys are pushed to the view through
     /// interactions rather than sent from here.
     /// </summary>
-    public class SshSessionViewModel : SessionViewModelBase<CreateSshSessionRequest, SshSecret>, ISshSessionViewModel
+    public class SshSessionViewModel : SessionViewModelBase<CreateSshSessionRequest, SshSecret>, ISshSessionViewModel, ILocalStorageViewModel
     {
         private string _userName;
         private SshSecret _secret;
