@@ -120,7 +120,8 @@ namespace Zendedex.ConnectionManager.Tests.SecretServer
 
         /// <summary>
         /// A wrong password is refused at the token grant with the server's reason, the error the
-        /// connect dialog catches and shows (ConnectionErrorFromServerException).
+        /// connect dialog catches and shows (ConnectionErrorFromServerException); a token the server
+        /// no longer accepts gives the auth error the retrying connection catches to sign in again.
         /// </summary>
         [Fact]
         public async Task Sign_in_errors_surface_as_the_clients_errors()
@@ -130,6 +131,8 @@ namespace Zendedex.ConnectionManager.Tests.SecretServer
             var client = (SecretServerClient)Client(null);
 
             var refused = await Assert.ThrowsAsync<ConnectionErrorFromServerException>(() => container.Resolve<ISecretServerConnectionManager>().CreateOwnConnection(repository));
+            client.HttpClient = Http(server.Url, "expired");
+            await Assert.ThrowsAsync<RequestAuthErrorException>(() => client.GetTemplateRecords());
             client.HttpClient = Http($"http://127.0.0.1:{FreePort()}", null);
             var closed = await Assert.ThrowsAsync<RequestNetworkErrorException>(() => client.GetTokensAsync(UserName, Password));
 
