@@ -71,8 +71,8 @@ namespace Zendedex.ConnectionManager.Core.Managers
         /// <returns></returns>
         public async Task<SecretFolder> UpdateFolder(SecretFolder folder)
         {
-            var adapter = await RepositoryManager.CreateRepositoryAdapter(folder.RepositoryId).ConfigureAwait(false);
-            var repo = RepositoryManager.GetRepository(folder.RepositoryId);
+            var adapter = await RepositoryManager.CreateRepositoryAdapter(folder.SecretRepositoryId).ConfigureAwait(false);
+            var repo = RepositoryManager.GetRepository(folder.SecretRepositoryId);
 
             SecretFolder parentFolder = folder.ParentFolderId != null ? await adapter.GetFolder(folder.ParentFolderId) : null;
             // The edit dialog's target path puts the repository name before the parent's full

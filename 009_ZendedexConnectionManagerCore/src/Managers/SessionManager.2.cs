@@ -255,7 +255,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
             // Collects Ids before closing, so the dictionary is not enumerated while sessions are
             // removed from it.
             var sessionIds = this.c444db2db2595a6576bf0de01ea350899.Values
-                                     .Where(x => x.Secret.RepoId == repositoryId)
+                                     .Where(x => x.Secret.SecretRepositoryId == repositoryId)
                                      .Select(x => x.Id)
                                      .ToList();
 

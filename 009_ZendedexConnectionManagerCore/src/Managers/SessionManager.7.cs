@@ -86,7 +86,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
 
             // The guarded RDP case must stay above the plain RDP case; otherwise the external
             // handler option would never be reached.
-            switch (secretSession.Secret.SecretType)
+            switch (secretSession.Secret.Type)
             {
                 //ITS-1586 RDP as external app
                 case SecretType.RemoteDesktopLogon when AppConfiguration.RdpHandler == RdpHandlerOption.External:

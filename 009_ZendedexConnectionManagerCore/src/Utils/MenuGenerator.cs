@@ -22,11 +22,11 @@ namespace Zendedex.ConnectionManager.Core.Utils
    {
       public static async Task<List<SecretFolder>> GetSecretFolderHierarchyAsync(CancellationToken cancellationToken = default(CancellationToken))
       {
-         var nav = Mvx.IoCProvider.Resolve<INavigationService>();
+         var nav = Mvx.IoCProvider.Resolve<IInteractionService>();
 
          // An id of -1 marks the root as the settings level; the managed folder handler checks for
          // this value to pick its breadcrumb.
-         FolderDialogResponse response = await nav.ShowFolderDialog(new EditFolderRequest() { RootFolder = new SecretFolder() { id = -1, folderName = "" } }).ConfigureAwait(false);
+         FolderDialogResponse response = await nav.ShowDialogRequest(new EditFolderRequest() { RootFolder = new SecretFolder() { Id = "-1", Name = "" } }).ConfigureAwait(false);
 
          // A null or empty folder list yields null rather than an empty list, so callers must
          // check for null.
@@ -51,7 +51,7 @@ namespace Zendedex.ConnectionManager.Core.Utils
          var taskAdapters = Mvx.IoCProvider.Resolve<IEnumerable<ISecretRepositoryAdapter>>().ToList();
          foreach (var repositoryAdapter in taskAdapters)
          {
-            SecretFolder repositoryEntity = await repositoryAdapter.GetFolder(folderId).ConfigureAwait(false);
+            SecretFolder repositoryEntity = await repositoryAdapter.GetFolder(folderId?.ToString()).ConfigureAwait(false);
             resultsEntity.Add(repositoryEntity);
          }
          return resultsEntity;

@@ -231,7 +231,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             {
                 DependencyService.CopySecretPath(selectedItem.Entity.Name);
 
-                await UserInteraction.AlertAsync(Language.CopyAsShortcut(selectedItem.Entity.DisplayName), Language.Information);
+                await UserInteraction.AlertAsync(Language.CopyAsShortcut(selectedItem.Entity.Name), Language.Information);
             }
         }
 

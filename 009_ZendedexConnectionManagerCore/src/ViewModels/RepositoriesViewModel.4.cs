@@ -254,7 +254,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                             // items are still created.
                             vm.Repository.Rest.SecretFolderPost(new SecretFolder()
                             {
-                                FolderName = data.Text + " (" + data.DisplayName + ")",
+                                Name = data.Text + " (" + data.DisplayName + ")",
                                 ParentFolderId = vm.SecretFolderModel.Id
                             });
                         }
@@ -270,7 +270,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                     // exception leaves the method and the refresh after it is skipped.
                     vm.Repository.Rest.SecretFolderPost(new SecretFolder()
                     {
-                        FolderName = "(New Folder)",
+                        Name = "(New Folder)",
                         ParentFolderId = vm.SecretFolderModel.Id
                     });
                 }
@@ -298,7 +298,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                             //repository factory will call save
                             localStorage.Repository.CreateOrUpdate(new SecretFolder()
                             {
-                                FolderName = data.Text + " (" + data.DisplayName + ")",
+                                Name = data.Text + " (" + data.DisplayName + ")",
                                 ParentFolderId = localFolderId //selected item
                             });
                         }
@@ -330,7 +330,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                             //repository factory will call save
                             localStorage.Repository.CreateOrUpdate(new SecretFolder()
                             {
-                                FolderName = data.Text + " (" + data.DisplayName + ")",
+                                Name = data.Text + " (" + data.DisplayName + ")",
                                 ParentFolderId = localFolderId //selected item
                             });
                         }
@@ -340,7 +340,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                         //repository factory will call save
                         localStorage.Repository.CreateOrUpdate(new SecretFolder()
                         {
-                            FolderName = ConnectionManagerConstants.NewFolderName(),
+                            Name = ConnectionManagerConstants.NewFolderName(),
                             ParentFolderId = localFolderId //selected item
                         });
                     }

@@ -28,12 +28,12 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.Console
       {
          var menu = new ConsoleActionMenu("Managed Folders")
          {
-            BreadcrumbHeader = $"Edit Credentials - {request.RootFolder.folderName} - Managed Folders",
+            BreadcrumbHeader = $"Edit Credentials - {request.RootFolder.Name} - Managed Folders",
             ShowSearch = true,
          };
 
          // The -1 root id replaces the folder name in the breadcrumb with a settings label.
-         if (request.RootFolder.id == -1)
+         if (request.RootFolder.Id == "-1")
          {
             menu.BreadcrumbHeader = $"Edit Credentials - Settings - Managed Folders";
          }
@@ -85,7 +85,7 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.Console
             ConsoleActionMenu sub = new ConsoleActionMenu("Secret Folders to Add");
             foreach (var folder in results)
             {
-               sub.AddOption(folder.folderName, () => AddSelection(sub, menu, request, folder, cancellationToken));
+               sub.AddOption(folder.Name, () => AddSelection(sub, menu, request, folder, cancellationToken));
             }
          }
       }
@@ -98,8 +98,8 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.Console
          menu.Options.Remove(subMenu);
          // Removes any existing option with the same caption before adding it again, so a folder
          // is not listed twice.
-         menu.Options.Remove(menu.Options.FirstOrDefault(o => o.Caption == folder.folderName));
-         menu.AddOption(folder.folderName, () => SelectFolder(menu, request, folder, cancellationToken));
+         menu.Options.Remove(menu.Options.FirstOrDefault(o => o.Caption == folder.Name));
+         menu.AddOption(folder.Name, () => SelectFolder(menu, request, folder, cancellationToken));
          await menu.Show(true);
 
          return;
@@ -111,9 +111,9 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.Console
       /// </summary>
       private async Task SelectFolder(ConsoleActionMenu menu, FolderDialogRequest request, SecretFolder folders, CancellationToken cancellationToken)
       {
-         var subMenu = new ConsoleActionMenu($"{folders.folderName}")
+         var subMenu = new ConsoleActionMenu($"{folders.Name}")
          {
-            BreadcrumbHeader = $"Edit Credentials - {request.RootFolder.folderName} - {folders.folderName}"
+            BreadcrumbHeader = $"Edit Credentials - {request.RootFolder.Name} - {folders.Name}"
          };
 
          if (folders.isManaged)
@@ -132,14 +132,14 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.Console
       {
          // Finds the folder in the root's children by id; if no child has that id, FirstOrDefault
          // gives null and this line throws.
-         request.RootFolder.childFolders.FirstOrDefault(o => o.id == folders.id).isManaged = true;
+         request.RootFolder.childFolders.FirstOrDefault(o => o.id == folders.Id).isManaged = true;
          // Options are cleared so the action cannot be chosen again before the submenu is rebuilt.
          subMenu.Options.Clear();
          await subMenu.Show(true);
       }
       private async Task UnmanageFolder(ConsoleActionMenu subMenu, FolderDialogRequest request, SecretFolder folders, ConsoleActionMenu menu, CancellationToken cancellationToken)
       {
-         request.RootFolder.childFolders.FirstOrDefault(o => o.id == folders.id).isManaged = false;
+         request.RootFolder.childFolders.FirstOrDefault(o => o.id == folders.Id).isManaged = false;
          subMenu.Options.Clear();
          await subMenu.Show(true);
       }

@@ -29,7 +29,7 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.Console
       {
          var menu = new ConsoleActionMenu($"Rdp Connections")
          {
-            BreadcrumbHeader = $"Connections - {request.RootFolder.folderName}",
+            BreadcrumbHeader = $"Connections - {request.RootFolder.Name}",
             ShowSearch = true
          };
 

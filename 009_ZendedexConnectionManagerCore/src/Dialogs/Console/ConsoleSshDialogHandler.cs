@@ -29,7 +29,7 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.Console
       {
          var menu = new ConsoleActionMenu($"SSH Connections")
          {
-            BreadcrumbHeader = $"Connections - {request.RootFolder.folderName}",
+            BreadcrumbHeader = $"Connections - {request.RootFolder.Name}",
          };
          PopulateMenu(menu, request, request.RootFolder, cancellationToken);
 

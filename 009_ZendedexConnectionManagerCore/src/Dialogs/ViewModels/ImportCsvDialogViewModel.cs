@@ -74,7 +74,7 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
             {
                 SecretType.Generic, new[]
                 {
-                    new StepInfo(typeof(Secret), nameof(Secret.SecretType), Constants.Pages.ImportCsv.Common.SecretType, true),
+                    new StepInfo(typeof(Secret), nameof(Secret.Type), Constants.Pages.ImportCsv.Common.SecretType, true),
                     new StepInfo(typeof(SshSecret), nameof(SshSecret.Name), Constants.Pages.ImportCsv.Common.Name, true),
                     new StepInfo(typeof(SshSecret), nameof(SshSecret.ComputerName), Constants.Pages.ImportCsv.Common.Server, true),
                     new StepInfo(typeof(SshSecret), nameof(SshSecret.Port), Constants.Pages.ImportCsv.Common.Port, false),

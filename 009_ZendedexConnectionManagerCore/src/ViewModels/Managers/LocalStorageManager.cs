@@ -135,7 +135,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 //UI will request 2fa credentials.
                 try
                 {
-                    Log.Trace(@"Duplicating secret {SecretId} in {SecretFolderId}", secret.Id, secret.FolderId);
+                    Log.Trace(@"Duplicating secret {SecretId} in {SecretFolderId}", secret.Id, secret.ParentFolderId);
 
                     return await CreateSecret(secret).ConfigureAwait(false);
                 }
