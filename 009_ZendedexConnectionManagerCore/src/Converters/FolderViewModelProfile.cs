@@ -18,7 +18,7 @@ namespace Zendedex.ConnectionManager.Core.Converters
             this.CreateMap<SecretFolder, FolderViewModel>()
             .ForMember(d => d.Id, o => o.MapFrom(s => s.Id))
             .ForMember(d => d.LocalFolderId, o => o.MapFrom(s => s.SecretRepositoryId))
-            .ForMember(d => d.DisplayName, o => o.MapFrom(s => s.Name))
+            .ForMember(d => d.Name, o => o.MapFrom(s => s.Name))
             .ForMember(d => d.Entity, o => o.MapFrom(s => s))
             .ForMember(d => d.IsFavorite, o => o.MapFrom(s => s.IsFavorite))
             .ForMember(d => d.FolderPath, o => o.MapFrom(s => s.FolderPath))

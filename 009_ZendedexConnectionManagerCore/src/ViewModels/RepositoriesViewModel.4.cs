@@ -45,7 +45,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             // remote ones; for example local "B", remote "A" and local "C" order as B, C, A.
             var ordered = results
                 .OrderBy(n => n.Id.Contains(ConnectionManagerConstants.LocalConstant) ? 0 : 1)
-                .ThenBy(n => n.DisplayName);
+                .ThenBy(n => n.Name);
 
             // If the view model was already in Repositories it now appears twice, and IndexOf
             // returns the first match.
@@ -213,7 +213,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             }
             catch (Exception e)
             {
-                LogService.Exception(e);
+                LogService.ErrorException(e.Message, e);
                 UserPrompts.ErrorMessage($"Failed to import {type} file. Please verify you have used the correct {type}. Check the {Brand.Current.ReleaseName} Logs for details.");
             }
 
@@ -255,12 +255,12 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                             vm.Repository.Rest.SecretFolderPost(new SecretFolder()
                             {
                                 Name = data.Text + " (" + data.DisplayName + ")",
-                                ParentFolderId = vm.SecretFolderModel.Id
+                                ParentFolderId = vm.SecretFolder.Id
                             });
                         }
                         catch(Exception e)
                         {
-                            LogService.Exception(e);
+                            LogService.ErrorException(e.Message, e);
                         }
                     }
                 }
@@ -271,7 +271,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                     vm.Repository.Rest.SecretFolderPost(new SecretFolder()
                     {
                         Name = "(New Folder)",
-                        ParentFolderId = vm.SecretFolderModel.Id
+                        ParentFolderId = vm.SecretFolder.Id
                     });
                 }
                 // The tree is refreshed after every post is issued, and then completion of the
@@ -289,7 +289,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                 {
                     // Under a local folder, new folders take the selected folder's id as their
                     // parent.
-                    var localFolderId = fvm.SecretFolderModel.Id;
+                    var localFolderId = fvm.SecretFolder.Id;
 
                     if (arg is ICollection<IDataObject> dataObjects && dataObjects.Count > 0)
                     {

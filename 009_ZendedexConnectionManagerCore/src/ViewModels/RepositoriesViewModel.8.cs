@@ -1,4 +1,5 @@
 using MvvmCross.ViewModels;
+using MvvmCross.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;
