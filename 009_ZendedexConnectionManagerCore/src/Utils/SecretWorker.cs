@@ -28,7 +28,7 @@ namespace Zendedex.ConnectionManager.Core.Utils
             // or on an exception.
             using (await AppWaitState.CreateWaitState(_messenger))
             {
-                await Task.Run(async () => result = await adapter.Delete(entity, parent));
+                await Task.Run(async () => { await adapter.DeleteSecret(entity); result = entity; });
                 return result;
             }
         }

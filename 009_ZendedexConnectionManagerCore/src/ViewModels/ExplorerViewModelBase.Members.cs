@@ -23,6 +23,12 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         /// <summary>The platform checks read IsMacApp through the application settings.</summary>
         private IAppSettings PlatformUtilsWpf => appSettings;
 
+        // the pieces' own names for the explorer's fields
+        private Managers.ISessionManager _sessionManager => sessionManager;
+        private Managers.ISecretGroupManager _sshGroupManager => secretGroupManager;
+        private MvvmCross.Logging.IMvxLog LogService => log;
+        private MvvmCross.Logging.IMvxLog _logger => log;
+
         /// <summary>Key of the item to select when the content is loaded again.</summary>
         protected string InitialSelectedItemUniqueKey { get; set; }
 
