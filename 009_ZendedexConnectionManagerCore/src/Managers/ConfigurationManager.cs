@@ -390,8 +390,8 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 // secure mode is enabled.
                 if ((await _localStorage.IsLocalStorageSet().ConfigureAwait(false)))
                 {
-                    _userSettingsProvider.CurrentUserSettings.LocalStorageLocation = _appSettings.LocalStorageLocation;
-                    _userSettingsProvider.CurrentUserSettings.StoreLocalOnly = true;
+                    _userSettingsProvider.UserSettings.LocalStorageLocation = _appSettings.LocalStorageLocation;
+                    _userSettingsProvider.UserSettings.StoreLocalOnly = true;
                     await _userSettingsProvider.Save().ConfigureAwait(false);
                     await _exportImportLocalStorage.StoreUserSettingsAndRepositoriesSettingsInLocalStorage().ConfigureAwait(false);
                 }
