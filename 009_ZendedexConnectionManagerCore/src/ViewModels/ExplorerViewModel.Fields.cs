@@ -31,6 +31,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         // readable pieces (.4, .9)
         private string selectedRepositoryId { get => _selectedRepositoryId; set => _selectedRepositoryId = value; }
         private RepositoryViewModel repoValue => _repository;
+        private IRepositoryContentManager contentManager => ContentManager;
         private RepositoryViewModel repositoryViewModel => _repository;
         private readonly SemaphoreSlim folderSelectionLock = new SemaphoreSlim(1, 1);
         private RepositoryFolderSelectedMessage selectedFolderAndRepositoryKeys { get => _lastFolderSelectedMessage; set => _lastFolderSelectedMessage = value; }

@@ -63,6 +63,9 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         /// <summary>A secret launched without being stored in a repository.</summary>
         private bool IsAdHocSecret => selectedItem?.Entity != null && selectedItem.Entity.SecretRepositoryId == null;
 
+        /// <summary>Opens a session for the secret of the given item.</summary>
+        private Task Connect(RepositoryEntityViewModel item) => sessionManager.CreateSession((Common.Models.Secret)item.Entity);
+
         /// <summary>Loads the content again (with the current filter and sorting).</summary>
         private Task LoadEntitiesAsync() => UpdateContent(true);
     }
