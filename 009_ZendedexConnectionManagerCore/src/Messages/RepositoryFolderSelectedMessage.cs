@@ -7,7 +7,7 @@ namespace Zendedex.ConnectionManager.Core.Messages
         /// <summary>
         /// Both force flags default to false, so callers that omit them get an ordinary selection.
         /// </summary>
-        public RepositoryFolderSelectedMessage(object sender, string repositoryId, string folderId, bool forceFolderUpdate = false, bool forceRepositoryUpdate = false) : base(sender)
+        public RepositoryFolderSelectedMessage(object sender, string repositoryId = null, string folderId = null, bool forceFolderUpdate = false, bool forceRepositoryUpdate = false) : base(sender)
         {
             RepositoryId = repositoryId;
             FolderId = folderId;
