@@ -121,7 +121,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
             return fullSecret;
         }
 
-        private async Task<SecretFolder> InflateParentCredentialsFolder(SecretRepository repository, SecretFolder folder)
+        private async Task<SecretFolder> InflateParentCredentialsFolder(SecretRepository repository, SecretRepositoryEntity folder)
         {
             var adapter = await SecretRepositoriesProvider.CreateRepositoryAdapter(repository?.Id ?? folder.SecretRepositoryId).ConfigureAwait(false);
             return await GetSecretFolderEntityCredentialsAsync(adapter, folder).ConfigureAwait(false);
@@ -136,6 +136,85 @@ namespace Zendedex.ConnectionManager.Core.Managers
             if (reload)
                 await adapter.RefreshFoldersCache().ConfigureAwait(false);
             return await adapter.GetFolder(folder.Id).ConfigureAwait(false) ?? folder;
+        }
+
+        private async Task<List<SecretFolder>> ChildFolders(SecretFolder folder)
+        {
+            var adapter = await SecretRepositoriesProvider.CreateRepositoryAdapter(folder.SecretRepositoryId).ConfigureAwait(false);
+            return (await adapter.GetChildFolders(folder).ConfigureAwait(false) ?? Enumerable.Empty<SecretFolder>()).ToList();
+        }
+
+        private async Task<List<Secret>> ChildSecrets(SecretFolder folder)
+        {
+            var adapter = await SecretRepositoriesProvider.CreateRepositoryAdapter(folder.SecretRepositoryId).ConfigureAwait(false);
+            return (await adapter.GetChildSecrets(folder).ConfigureAwait(false) ?? Enumerable.Empty<Secret>()).ToList();
+        }
+
+        /// <summary>The folders beside this one (under its parent, or at the repository root).</summary>
+        private async Task<List<SecretFolder>> SiblingFolders(SecretFolder folder)
+        {
+            var adapter = await SecretRepositoriesProvider.CreateRepositoryAdapter(folder.SecretRepositoryId).ConfigureAwait(false);
+            var parent = folder.ParentFolderId != null ? await adapter.GetFolder(folder.ParentFolderId).ConfigureAwait(false) : null;
+            var siblings = parent != null ? await adapter.GetChildFolders(parent).ConfigureAwait(false) : await adapter.GetChildFolders().ConfigureAwait(false);
+            return (siblings ?? Enumerable.Empty<SecretFolder>()).ToList();
+        }
+
+        /// <summary>
+        /// Asks the user for the file to import (a backup or a CSV file) and opens it for reading;
+        /// cancelling the dialog cancels the import.
+        /// </summary>
+        private async Task<System.IO.Stream> OpenFileForReadAsync(Common.Constants.ImportFileType type)
+        {
+            var extension = type == Common.Constants.ImportFileType.BackUp ? ".json" : ".csv";
+            var response = await _navigationService.Navigate<Dialogs.ViewModels.SelectFileDialogViewModel, Dialogs.Interactions.SelectFileRequest, Dialogs.Interactions.SelectFileResponse>(
+                new Dialogs.Interactions.SelectFileRequest { FileExtensions = new List<string> { extension }, DefaultFileExtenison = extension }).ConfigureAwait(false);
+            if (response == null || !response.Result || response.Files == null || response.Files.Count == 0)
+                throw new OperationCanceledException();
+            return System.IO.File.OpenRead(response.Files[0]);
+        }
+
+        /// <summary>
+        /// Adds one connection per CSV row to the target folder: an SSH connection when the row's
+        /// type says SSH, a remote desktop connection otherwise. Gives, per row (by its name), whether
+        /// it was added.
+        /// </summary>
+        private async Task<Dictionary<string, bool>> ImportCsv(SecretFolder target, IEnumerable<dynamic> records)
+        {
+            var adapter = await SecretRepositoriesProvider.CreateRepositoryAdapter(target.SecretRepositoryId).ConfigureAwait(false);
+            var results = new Dictionary<string, bool>();
+            var row = 0;
+            foreach (IDictionary<string, object> record in records)
+            {
+                row++;
+                string Field(params string[] names) => names
+                    .Select(n => record.FirstOrDefault(p => string.Equals(p.Key?.Trim(), n, StringComparison.OrdinalIgnoreCase)).Value as string)
+                    .FirstOrDefault(v => !string.IsNullOrWhiteSpace(v))?.Trim();
+
+                var name = Field("Name", "SecretName") ?? $"Row {row}";
+                var host = Field("ComputerName", "Server", "Host", "Machine");
+                var isSsh = string.Equals(Field("Type", "SecretType"), "SSH", StringComparison.OrdinalIgnoreCase);
+                try
+                {
+                    if (string.IsNullOrEmpty(host))
+                        throw new FormatException("The row has no host.");
+
+                    Secret secret = isSsh
+                        ? (Secret)new SshSecret { ComputerName = host, Port = Field("Port"), UserName = Field("UserName", "Username", "User"), Password = Field("Password") }
+                        : new RdpSecret { ComputerName = host, Port = Field("Port"), UserName = Field("UserName", "Username", "User"), Password = Field("Password"), Domain = Field("Domain") };
+                    secret.Name = name;
+                    secret.SecretRepositoryId = target.SecretRepositoryId;
+                    secret.ParentFolderId = target.Id;
+                    await adapter.CreateSecret(secret).ConfigureAwait(false);
+                    results[name] = true;
+                }
+                catch (Exception ex)
+                {
+                    Log.ErrorException($"CSV row {row} could not be imported", ex);
+                    results[name] = false;
+                }
+            }
+
+            return results;
         }
 
         private async Task MoveItem(SecretRepositoryEntity entity, SecretFolder destinationFolder)

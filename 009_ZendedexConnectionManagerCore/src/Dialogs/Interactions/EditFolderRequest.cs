@@ -10,5 +10,7 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.Interactions
     {
         public List<SecretFolder> Folders { get; set; }
         public SecretFolder Folder { get; set; }
+        /// <summary>Where the folder sits (repository name and parent path), shown by the dialog.</summary>
+        public string TargetPath { get; set; }
     }
 }

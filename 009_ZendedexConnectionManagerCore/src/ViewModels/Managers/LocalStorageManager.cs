@@ -89,12 +89,12 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 Log.Trace(@"Getting parent credentials from folder {SecretId}", entity.Id);
                 // Personal entities have no parent folder to inherit credentials from, so null is
                 // returned for them.
-                if (!entity.IsPersonal)
+                if (entity.ParentFolderId != null)
                 {
                     // The repository is looked up by the locker source id, which may be null when
                     // the entity has no source.
-                    var rep = await GetRepository(entity.SecretLockerSource?.Id);
-                    return await InflateParentCredentialsFolder(rep, (SecretFolder) entity);
+                    var rep = await GetRepository(entity.SecretRepositoryId);
+                    return await InflateParentCredentialsFolder(rep, entity);
                 }
 
                 return null;
@@ -109,7 +109,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 //UI will request 2fa credentials.
                 try
                 {
-                    return await CreateSecret(secret).ConfigureAwait(false);
+                    return await CopySecret(null, secret).ConfigureAwait(false);
                 }
                 catch (Exception ex)
                 {
@@ -329,16 +329,16 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 //get full folder
                 var updatedFolder = await InflateFolder(folder);
 
-                var childLocalStorageFolders = updatedFolder.Folders;
-                var childLocalStorageSecrets = updatedFolder.Secrets;
+                var childLocalStorageFolders = await ChildFolders(updatedFolder);
+                var childLocalStorageSecrets = await ChildSecrets(updatedFolder);
 
                 // A rename is rejected when the new name matches, ignoring case, any child folder
                 // name or any sibling folder name under the parent.
                 var duplicateFolderNames = childLocalStorageFolders != null && childLocalStorageFolders.Any(g => g.Name.ToLower() == folder.Name.ToLower());
                 // The sibling check runs only when the parent has a name, and it casts the parent
                 // to a folder to read its children.
-                var duplicateFolderName = updatedFolder.Parent.Name != null && ((SecretFolder)updatedFolder.Parent).Folders
-                                             .Any(b => b.Name.ToLower() == folder.Name.ToLower());
+                var duplicateFolderName = (await SiblingFolders(updatedFolder))
+                                             .Any(b => b.Id != updatedFolder.Id && b.Name.ToLower() == folder.Name.ToLower());
 
                 if (duplicateFolderNames || duplicateFolderName)
                 {
@@ -373,8 +373,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                     {
                         //inflate from persisted local storage
                         var updatedFolder = await InflateFolder(folder);
-                        folder.Folders = updatedFolder.Folders;
-                        folder.Secrets = updatedFolder.Secrets;
+                        folder.Credentials = updatedFolder.Credentials;
                     }
                     else
                     {
@@ -385,14 +384,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                         var updatedItem = await InflateFullSecret(secret);
 
                         //update by reference
-                        secret.UnrestrictedFolderPermission = updatedItem.UnrestrictedFolderPermission;
-
-                        //secret specific
-                        secret.TemplateId = updatedItem.TemplateId;
-                        secret.SiteId = updatedItem.SiteId;
-                        secret.UnrestrictedSecretPermission = updatedItem.UnrestrictedSecretPermission;
-                        secret.Password = updatedItem.Password;
-                        secret.NotApplicableFields = updatedItem.NotApplicableFields;
+                        secret.Credentials = updatedItem.Credentials;
                         secret.Name = updatedItem.Name;
                     }
 
@@ -417,7 +409,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 if (type == ImportFileType.BackUp)
                 {
                     //build a stream reader to read in the file to import
-                    var reader = new StreamReader(await _externalStorageProvider.OpenFileForReadAsync().ConfigureAwait(false));
+                    var reader = new StreamReader(await OpenFileForReadAsync(type).ConfigureAwait(false));
                     var file =  await reader.ReadToEndAsync().ConfigureAwait(false);
                     //import file
                     Log.Trace(@"Importing backup file");
@@ -428,7 +420,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 else
                 {
                     //build a stream reader to read in the file to import
-                    var reader = new StreamReader(await _externalStorageProvider.OpenFileForReadAsync().ConfigureAwait(false));
+                    var reader = new StreamReader(await OpenFileForReadAsync(type).ConfigureAwait(false));
                     //get secrets from csv
                     using (var csv = new CsvReader(reader, System.Globalization.CultureInfo.InvariantCulture))
                     {
@@ -437,7 +429,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                         var records = csv.GetRecords<dynamic>();
 
                         //import csv
-                        var csvImportedSecrets = await _exportImportLocalStorage.ImportCsv(target, records).ConfigureAwait(false);
+                        var csvImportedSecrets = await ImportCsv(target, records).ConfigureAwait(false);
 
                         //log how many secrets parsed
                         Log.Info(@"Importing csv, total secrets: {SecretCount}, successful: {SuccessfullCount}", csvImportedSecrets.Count, csvImportedSecrets.Count(g => g.Value));
