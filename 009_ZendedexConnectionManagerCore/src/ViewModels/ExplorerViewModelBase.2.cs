@@ -57,7 +57,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             // oldest change comes first. The string has to match a column path that the grid
             // metadata and the sorting request use.
             sortColumn = "Dates.Modified";
-            this.localization = localization;
+            this.localizer = localization;
             this.secretManager = secretManager;
             this.sessionManager = sessionManager;
             sortDirection = ListSortDirection.Ascending;
@@ -94,7 +94,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             ConnectCommand = new MvxCommand(ConnectAction, () => CanConnect);
             FolderDoubleClickCommand = new MvxAsyncCommand(FolderDoubleClickAction);
             LaunchSecretCommand = new MvxCommand<SecretLauncher>(LaunchSecretAction);
-            DeleteSelectedItemCommand = new MvxCommand(DeleteSelectedItemAction, () => CanDelete);
+            DeleteSelectedItemCommand = new MvxCommand(DeleteSelectedItemAction, () => CanDelete());
             // Edit needs exactly one selected item as well as CanEdit. With zero or two or more
             // items it is disabled even when editing is allowed.
             EditSelectedItemCommand = new MvxCommand(EditSelectedItemAction, () => CanEdit && SelectedItems.Count == 1);

@@ -210,7 +210,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         {
             if (selectedItem is SecretServerSecretViewModel item)
             {
-                await svc.CheckInSecretAsync(Repository.Id, item.Id);
+                await secretManager.CheckinSecret((Common.Models.SecretServerSecret)item.Entity);
             }
 
             // The list is reloaded even when the selection is not a Secret Server secret and no

@@ -14,6 +14,9 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
     /// </summary>
     public abstract partial class ExplorerViewModelBase
     {
+        /// <summary>Loads the next page of the content (the request's offset is the number of items shown).</summary>
+        private async void LoadMoreAction() => await UpdateContent(false);
+
         private void MultiAddFavoriteAction(RepositoryEntityViewModel item) => Favorite(item);
 
         private void MultiRemoveFavoriteAction(RepositoryEntityViewModel item) => Unfavorite(item);

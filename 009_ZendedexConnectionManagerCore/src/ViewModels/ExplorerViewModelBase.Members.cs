@@ -26,8 +26,8 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         // the pieces' own names for the explorer's fields
         private Managers.ISessionManager _sessionManager => sessionManager;
         private Managers.ISecretGroupManager _sshGroupManager => secretGroupManager;
-        private MvvmCross.Logging.IMvxLog LogService => log;
-        private MvvmCross.Logging.IMvxLog _logger => log;
+        protected MvvmCross.Logging.IMvxLog LogService => log;
+        protected MvvmCross.Logging.IMvxLog _logger => log;
 
         /// <summary>Key of the item to select when the content is loaded again.</summary>
         protected string InitialSelectedItemUniqueKey { get; set; }
@@ -62,6 +62,24 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
         /// <summary>A secret launched without being stored in a repository.</summary>
         private bool IsAdHocSecret => selectedItem?.Entity != null && selectedItem.Entity.SecretRepositoryId == null;
+
+        // menu flags of the secret server secret's check-out, check-in and access request
+        public bool CheckOutMenuItemEnabled => IsSecretRequestable && !IsCheckedOut;
+        public bool CancelRequestMenuItemEnabled => IsSecretRequestable && IsCheckedOut;
+        public bool CheckInMenuItemEnabled => IsCheckInOn && IsCheckedOut && !IsCheckInPending;
+        public bool CheckOutMenuItemAsDefault => CheckOutMenuItemEnabled;
+        public bool CancelRequestMenuItemAsDefault => CancelRequestMenuItemEnabled && !CheckInMenuItemEnabled;
+
+        /// <summary>Unlocks the selected secret server secret with its access data and shows the new state.</summary>
+        private async void UnlockSecretAction()
+        {
+            var item = SelectedServerSecret;
+            if (item?.Entity is Common.Models.SecretServerSecret secret)
+            {
+                item.SecretData = await secretManager.UnlockSecret(secret, item.SecretData);
+                UpdateCommands();
+            }
+        }
 
         /// <summary>Opens a session for the secret of the given item.</summary>
         private Task Connect(RepositoryEntityViewModel item) => sessionManager.CreateSession((Common.Models.Secret)item.Entity);
