@@ -17,6 +17,10 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         /// <summary>Loads the next page of the content (the request's offset is the number of items shown).</summary>
         private async void LoadMoreAction() => await UpdateContent(false);
 
+        private void CreateSecretAction() => Create.Execute(null);
+
+        private void CreateSecretInCurrentFolderAction() => CreateInSelectedFolder.Execute(null);
+
         private void MultiAddFavoriteAction(RepositoryEntityViewModel item) => Favorite(item);
 
         private void MultiRemoveFavoriteAction(RepositoryEntityViewModel item) => Unfavorite(item);

@@ -81,6 +81,22 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             }
         }
 
+        // names the pieces use for the explorer's own members
+        private Managers.ISessionManager mainSecretViewModel => sessionManager;
+
+        private RepositoryEntityViewModel ToEntityViewModel(Common.Models.SecretRepositoryEntity entity) => ViewModelFromEntity(entity);
+
+        private RepositoryEntityViewModel ToEditedEntityViewModel(Common.Models.SecretRepositoryEntity entity) => ViewModelFromEntity(entity);
+
+        private void RemoveViewItem(RepositoryEntityViewModel item) => RemoveFromContent(item);
+
+        /// <summary>Makes the item the explorer's selected item.</summary>
+        private Task SelectItemInternal(RepositoryEntityViewModel item)
+        {
+            SelectedItem = item;
+            return Task.CompletedTask;
+        }
+
         /// <summary>Opens a session for the secret of the given item.</summary>
         private Task Connect(RepositoryEntityViewModel item) => sessionManager.CreateSession((Common.Models.Secret)item.Entity);
 
