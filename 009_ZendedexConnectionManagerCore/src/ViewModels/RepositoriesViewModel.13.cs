@@ -20,8 +20,8 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             try
             {
                 var folder = SelectedItem as FolderViewModel;
-                var repo = Repositories[folder.RepositoryId];
-                await ContentManager.DeleteItems(folder.SecretFolder);
+                var repo = _repositories[folder.RepositoryId];
+                await ContentManager.DeleteItems(new[] { folder.SecretFolder });
                 using (await AppWaitState.CreateWaitState(DeletingFolderMessage))
                 {
                     // The parent must be looked up before the model update, while the folder is

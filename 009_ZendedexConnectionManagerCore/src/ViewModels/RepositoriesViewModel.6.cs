@@ -22,7 +22,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             {
                 // If the lookup fails for an unknown repository id, the exception is caught below
                 // and shown as an error dialog.
-                var repository = Repositories[message.RepositoryId];
+                var repository = _repositories[message.RepositoryId];
                 var folder = await repository.GetFolderFormRepository(message.FolderId);
 
                 repository.UpdateModelByAddingFolder(folder);
@@ -41,7 +41,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         {
             try
             {
-                var repository = Repositories[message.RepositoryId];
+                var repository = _repositories[message.RepositoryId];
 
                 FolderViewModel folderVm = null;
 
@@ -75,7 +75,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
            try
            {
 
-               var repository = Repositories[message.RepositoryId];
+               var repository = _repositories[message.RepositoryId];
 
                var folderVm = repository.GetFolderViewModel(message.FolderId);
             

@@ -146,6 +146,17 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             public Task WarningMessage(string message) => _manager.ShowErrorMessageToUser(message);
         }
 
+        private const string DeletingFolderMessage = "Deleting folder...";
+
+        /// <summary>Makes the node the selected one and shows it in the explorer (expanding it when asked).</summary>
+        private async Task SelectItem(RepositoryEntityViewModel item, bool expand = false)
+        {
+            SelectedNode = item;
+            await TrackNodeExpansion(item, expand);
+        }
+
+        private IConfigurationManager _applicationSecurityService => _configurationManager;
+
         private bool CanRefreshRepository => _selectedNode is RepositoryViewModel repository && !repository.IsLocked;
     }
 }
