@@ -37,6 +37,8 @@ namespace Zendedex.ConnectionManager.Common.Constants
         IMC,
         Ad,
         None = UnknownMode,
-        unknown = UnknownMode
+        unknown = UnknownMode,
+        // Name the WPF program (005) uses.
+        Lock = Locked
     }
 }

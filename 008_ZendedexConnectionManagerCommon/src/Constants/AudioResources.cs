@@ -9,6 +9,8 @@ namespace Zendedex.ConnectionManager.Common.Constants
         Remote,
         Disabled,
         AllowAudioOutput = Local,
-        DisableAudio = Disabled
+        DisableAudio = Disabled,
+        // Name the WPF program (005) uses (AudioRedirectionMode 2: no sound).
+        Ignore = Disabled
     }
 }

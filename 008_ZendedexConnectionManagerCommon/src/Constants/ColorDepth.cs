@@ -8,6 +8,8 @@ namespace Zendedex.ConnectionManager.Common.Constants
         Depth15Bit = 15,
         Depth16Bit = 16,
         Depth24Bit = 24,
-        Depth32Bit = 32
+        Depth32Bit = 32,
+        // Name the WPF program (005) uses.
+        Bits24 = Depth24Bit
     }
 }

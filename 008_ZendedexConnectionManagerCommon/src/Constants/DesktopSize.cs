@@ -35,6 +35,8 @@ namespace Zendedex.ConnectionManager.Common.Constants
         Size3840x2160,
         Size7680x4320,
         // The secrets-server client's name (010) of the size that fits the screen.
-        FullScreen = Auto
+        FullScreen = Auto,
+        // Name the WPF program (005) uses.
+        CustomSize = Custom
     }
 }

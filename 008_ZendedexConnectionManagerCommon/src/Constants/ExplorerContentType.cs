@@ -26,6 +26,15 @@ namespace Zendedex.ConnectionManager.Common.Constants
         RepositoryList = 106,
         Search = 107,
         Secrets = 108,
-        Table = 109
+        Table = 109,
+        // Names the WPF program (005) uses.
+        Home = AllItems,
+        Repo = RepositoryList,
+        Secret = Secrets,
+        Locked = PasswordRequest,
+        Folder = 110,
+        Error = 111,
+        Disconnected = 112,
+        Configured = 113
     }
 }

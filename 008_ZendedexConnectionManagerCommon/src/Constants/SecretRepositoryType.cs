@@ -10,6 +10,8 @@ namespace Zendedex.ConnectionManager.Common.Constants
         SecretServer,
         // Names the core (009) uses.
         LocalRepository = Local,
-        IsExternalRepository = 100
+        IsExternalRepository = 100,
+        // Name the WPF program (005) uses.
+        LocalStorage = Local
     }
 }

@@ -39,6 +39,12 @@ namespace Zendedex.ConnectionManager.Common.Constants
         ExternalStorage = 107,
         Generic = 108,
         Login = 109,
-        RemoteAccessKit = 110
+        RemoteAccessKit = 110,
+        // Names the WPF program (005) uses.
+        General = Generic,
+        WebPassword = Web,
+        Local = 111,
+        Record = 112,
+        Video = 113
     }
 }

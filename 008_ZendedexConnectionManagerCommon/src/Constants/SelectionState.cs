@@ -11,6 +11,10 @@ namespace Zendedex.ConnectionManager.Common.Constants
         // Names the core (009) uses.
         NoSelection = None,
         FullSelection = All,
-        PartialSelection = Some
+        PartialSelection = Some,
+        // Names the WPF program (005) uses.
+        Selected = All,
+        SelectedPartial = Some,
+        Deselect = None
     }
 }

@@ -7,6 +7,9 @@ namespace Zendedex.ConnectionManager.Common.Constants
     {
         OnlyInFullscreen,
         OnRemoteComputer,
-        OnThisComputer
+        OnThisComputer,
+        // Names the WPF program (005) uses (KeyboardHookMode 2 and 1).
+        Default = OnlyInFullscreen,
+        RemoteServer = OnRemoteComputer
     }
 }
