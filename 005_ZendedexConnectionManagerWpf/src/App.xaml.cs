@@ -129,7 +129,7 @@ namespace Zendedex.ConnectionManager.Wpf
             splash.Show();
             // The splash screen stays up for at least five seconds before the update check starts.
             await Task.Delay(5000);
-            var updateOnStartup = Properties.Settings.Default.UpdateOnStartup;
+            var updateOnStartup = Wpf.Properties.Settings.Default.UpdateOnStartup;
             var performUpdate = true;
             // The setting defaults to checking for updates; a missing value or one that does not
             // parse as a bool keeps that default.

@@ -15,7 +15,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
-using Zendedex.ConnectionManager.Helpers;
 using Zendedex.ConnectionManager.Wpf.Attributes;
 using Zendedex.ConnectionManager.Wpf.Managers;
 using Zendedex.ConnectionManager.Wpf.UserControls;
@@ -97,8 +96,9 @@ namespace Zendedex.ConnectionManager.Wpf
             if (await base.ShowWindow(element, attribute, request))
             {
                 var window = element is Window ? element as Window : Application.Current.MainWindow;
+                return true;
             }
-            return await base.ShowWindow(element, attribute, request);
+            return false;
         }
 
         /// <summary>

@@ -111,14 +111,14 @@ namespace Zendedex.ConnectionManager.Wpf
                 DesktopSize = DesktopSize.Size1440x900,
                 ColorDepth = ColorDepth.Bits24,
                 Audio = AudioResources.Ignore,
-                Port = 3389
+                Port = "3389"
             },
             SshSettings = new SshSecret
             {
                 CharacterSet = "10646_ucs4",
                 Font = "Courier",
                 FontSize = 8,
-                Port = 22,
+                Port = "22",
                 TerminalColors = SshTerminalColors.DefaultPreset,
             },
             TabNamingSettings = new TabNamingSettings

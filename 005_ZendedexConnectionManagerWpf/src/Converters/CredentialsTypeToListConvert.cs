@@ -6,7 +6,6 @@ using Zendedex.ConnectionManager.Common.Models.Security;
 using System.Globalization;
 using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
 using Zendedex.ConnectionManager.Core.Localization;
-using Zendedex.ConnectionManager.Common.Models.Connections;
 using MvvmCross;
 
 namespace Zendedex.ConnectionManager.Wpf.Converters

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Windows.Data;
 using System.Windows.Media.Imaging;
-using Zendedex.ConnectionManager.Common.Extensions;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
 
 namespace Zendedex.ConnectionManager.Wpf.Converters

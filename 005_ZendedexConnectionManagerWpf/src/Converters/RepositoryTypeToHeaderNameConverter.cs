@@ -1,4 +1,3 @@
-using Zendedex.ConnectionManager.Common.Extensions;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
 using System;
 using System.Globalization;

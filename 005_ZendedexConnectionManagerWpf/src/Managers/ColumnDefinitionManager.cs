@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using MvvmCross.Base;
 using MvvmCross.ViewModels;
 using Zendedex.ConnectionManager.Common.Models;
+using Zendedex.ConnectionManager.Core;
 using Zendedex.ConnectionManager.Core.Managers;
 using Zendedex.ConnectionManager.Wpf.Models;
 using Zendedex.ConnectionManager.Wpf.Properties;

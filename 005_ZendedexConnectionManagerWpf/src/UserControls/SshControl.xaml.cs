@@ -23,10 +23,8 @@ using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
 using Zendedex.ConnectionManager.Core.Managers;
 using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
 using Zendedex.ConnectionManager.Core.Localization;
-using Zendedex.ConnectionManager.Plugins.Common;
 using Zendedex.ConnectionManager.Common;
 using Zendedex.ConnectionManager.Common.Models;
-using Zendedex.ConnectionManager.Common.Helpers;
 using Zendedex.ConnectionManager.Wpf.Utills;
 using CoreResources = Zendedex.ConnectionManager.Core.Resources;
 

@@ -20,7 +20,6 @@ using Zendedex.ConnectionManager.Core.Localization;
 using Zendedex.ConnectionManager.Core.Managers;
 using Zendedex.ConnectionManager.Core.ViewModels;
 using Zendedex.ConnectionManager.Core.ViewModels.Sessions;
-using Zendedex.ConnectionManager.Wpf.Controls;
 using Zendedex.ConnectionManager.Wpf.Managers;
 using Zendedex.ConnectionManager.Wpf.Models;
 using Zendedex.ConnectionManager.Wpf.Utills;

@@ -1,6 +1,8 @@
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using MvvmCross.Platforms.Wpf.Views;
+using Zendedex.ConnectionManager.Core.ViewModels;
 using Zendedex.ConnectionManager.Wpf.Attributes;
 
 namespace Zendedex.ConnectionManager.Wpf.Views
@@ -20,6 +22,17 @@ namespace Zendedex.ConnectionManager.Wpf.Views
         public ActiveSessionsView()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// While the tab shows, the screenshots of all its sessions are observed; once hidden, none.
+        /// </summary>
+        private void MvxWpfView_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if (ViewModel is ActiveSessionsViewModel viewModel)
+            {
+                viewModel.UpdateObservingSessions((bool)e.NewValue ? viewModel.Sessions.Select(s => s.SessionId).ToList() : null);
+            }
         }
     }
 }

@@ -16,7 +16,6 @@ using MvvmCross.Core;
 using MvvmCross.Platforms.Wpf.Views;
 using MvvmCross.ViewModels;
 using MvvmCross.Views;
-using Zendedex.ConnectionManager.Core.Enums;
 using Zendedex.ConnectionManager.Core.Interactions;
 using Zendedex.ConnectionManager.Core.ViewModels;
 using Zendedex.ConnectionManager.Wpf.Attributes;

@@ -15,7 +15,6 @@ using Zendedex.ConnectionManager.Core.Interactions;
 using Zendedex.ConnectionManager.Core.ViewModels;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
 using Zendedex.ConnectionManager.Wpf.Attributes;
-using Zendedex.ConnectionManager.Wpf.Common.Interactions;
 using Zendedex.ConnectionManager.Wpf.Interactions;
 using Zendedex.ConnectionManager.Wpf.Utills;
 

@@ -10,7 +10,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
-using Zendedex.ConnectionManager.Core.Helpers;
 using Zendedex.ConnectionManager.Core.Interactions;
 using Zendedex.ConnectionManager.Core.Managers;
 using Zendedex.ConnectionManager.Wpf.Interactions;
