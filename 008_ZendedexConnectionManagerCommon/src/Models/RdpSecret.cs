@@ -48,6 +48,16 @@ namespace Zendedex.ConnectionManager.Common.Models
         public bool IsRdpProxy { get; set; }
 
         /// <summary>
+        /// Logon and redirection options a CSV import can carry.
+        /// </summary>
+        public string LogonUserName { get; set; }
+        public string LogonType { get; set; }
+        public bool AutoLogin { get; set; }
+        public bool RedirectPorts { get; set; }
+        public bool UseRestrictedAdmin { get; set; }
+        public bool RemoteRestrictedAdminMode { get; set; }
+
+        /// <summary>
         ///     Nullsafe and empty-set safe SharedLocalDrives check
         /// </summary>
         public static bool SharedLocalDrivesEquals(string[] one, string[] other)

@@ -14,5 +14,11 @@ namespace Zendedex.ConnectionManager.Common.Models
         /// </summary>
         public bool IsBulkOpen { get { return BulkOpenContext != null;} }
         public BulkOpenContext BulkOpenContext { get; set; }
+
+        /// <summary>
+        /// Free text and tags of the connection, as a CSV import brings them.
+        /// </summary>
+        public string Description { get; set; }
+        public string Tags { get; set; }
     }
 }

@@ -53,6 +53,11 @@ namespace Zendedex.ConnectionManager.Common.Models
         public bool IsSshProxy { get; set; }
 
         /// <summary>
+        /// The kind of credentials a CSV import names for the connection.
+        /// </summary>
+        public string CredentialTypeId { get; set; }
+
+        /// <summary>
         /// Whether the object equals some other
         /// </summary>
         /// <param name="other"></param>

@@ -13,6 +13,13 @@ namespace Zendedex.ConnectionManager.Core.Constants
         public const string IncompatibleFolder = "The folder does not fit this import.";
     }
 
+    /// <summary>Text keys of the secret-access errors the server reports (AccessSecretError names).</summary>
+    public static class SecretAccessTextKeys
+    {
+        public const string AccessSecretError = "AccessSecretError";
+        public const string LocalizedValidationKeyPassphrase = "AccessSecretError";
+    }
+
     public static class ViewIdentifiers
     {
         public const string NotificationDialog = "NotificationDialog";

@@ -52,11 +52,11 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.Console
          , CancellationToken cancellationToken)
       {
          // Only direct children are listed; deeper folders are not walked.
-         foreach (var folder in rootFolder.childFolders)
+         foreach (var folder in rootFolder.ChildFolders)
          {
             // Each caption is followed by a "MANAGED" or "UNMANAGED" tag taken from the folder's
             // current flag.
-            menu.AddOption(folder.folderName, () => SelectFolder(menu, request, folder, cancellationToken), folder.isManaged ? "MANAGED" : "UNMANAGED");
+            menu.AddOption(folder.Name, () => SelectFolder(menu, request, folder, cancellationToken), folder.IsManaged ? "MANAGED" : "UNMANAGED");
          }
       }
 
@@ -94,7 +94,7 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.Console
       {
          // The chosen folder is added to the request's root folder, so the change is held in the
          // request itself.
-         request.RootFolder.childFolders.Add(folder);
+         request.RootFolder.ChildFolders.Add(folder);
          menu.Options.Remove(subMenu);
          // Removes any existing option with the same caption before adding it again, so a folder
          // is not listed twice.
@@ -116,7 +116,7 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.Console
             BreadcrumbHeader = $"Edit Credentials - {request.RootFolder.Name} - {folders.Name}"
          };
 
-         if (folders.isManaged)
+         if (folders.IsManaged)
          {
             subMenu.AddOption("Un-Manage", () => UnmanageFolder(subMenu, request, folders, menu, cancellationToken));
          }
@@ -132,14 +132,14 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.Console
       {
          // Finds the folder in the root's children by id; if no child has that id, FirstOrDefault
          // gives null and this line throws.
-         request.RootFolder.childFolders.FirstOrDefault(o => o.id == folders.Id).isManaged = true;
+         request.RootFolder.ChildFolders.FirstOrDefault(o => o.Id == folders.Id).IsManaged = true;
          // Options are cleared so the action cannot be chosen again before the submenu is rebuilt.
          subMenu.Options.Clear();
          await subMenu.Show(true);
       }
       private async Task UnmanageFolder(ConsoleActionMenu subMenu, FolderDialogRequest request, SecretFolder folders, ConsoleActionMenu menu, CancellationToken cancellationToken)
       {
-         request.RootFolder.childFolders.FirstOrDefault(o => o.id == folders.Id).isManaged = false;
+         request.RootFolder.ChildFolders.FirstOrDefault(o => o.Id == folders.Id).IsManaged = false;
          subMenu.Options.Clear();
          await subMenu.Show(true);
       }

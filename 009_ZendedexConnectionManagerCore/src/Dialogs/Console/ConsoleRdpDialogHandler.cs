@@ -44,14 +44,14 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.Console
       /// </summary>
       private void PopulateMenu(ActionMenu menu, RdpSecretRequest request, SecretFolder folder, CancellationToken cancellationToken)
       {
-         foreach (var sub in folder.childFolders)
+         foreach (var sub in folder.ChildFolders)
          {
-            ActionMenu subMenu = menu.AddOption($"{sub.folderName}", () => PopulateMenu(menu, request, sub, cancellationToken));
-            foreach (var rdpSecret in sub.secrets)
+            ActionMenu subMenu = menu.AddOption($"{sub.Name}", () => PopulateMenu(menu, request, sub, cancellationToken));
+            foreach (var rdpSecret in sub.Secrets)
             {
                // Every secret here is cast to RdpSecret, so a secret of any other type throws
                // InvalidCastException.
-               subMenu.AddOption(((RdpSecret)rdpSecret).title, () => Select(rdpSecret, cancellationToken));
+               subMenu.AddOption(((RdpSecret)rdpSecret).Name, () => Select(rdpSecret, cancellationToken));
             }
          }
       }

@@ -43,15 +43,15 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.Console
       /// </summary>
       private void PopulateMenu(ActionMenu menu, SshSecretRequest request, SecretFolder folder, CancellationToken cancellationToken)
       {
-         foreach (var sub in folder.childFolders)
+         foreach (var sub in folder.ChildFolders)
          {
-            ActionMenu subMenu = menu.AddOption($"{sub.folderName}", () => PopulateMenu(menu, request, sub, cancellationToken));
+            ActionMenu subMenu = menu.AddOption($"{sub.Name}", () => PopulateMenu(menu, request, sub, cancellationToken));
             
-            foreach (var sshSecret in sub.secrets)
+            foreach (var sshSecret in sub.Secrets)
             {
                // Every secret here is cast to SshSecret, so a secret of any other type throws
                // InvalidCastException.
-               subMenu.AddOption(((SshSecret)sshSecret).title, () => Select(sshSecret, cancellationToken));
+               subMenu.AddOption(((SshSecret)sshSecret).Name, () => Select(sshSecret, cancellationToken));
             }
          }
       }

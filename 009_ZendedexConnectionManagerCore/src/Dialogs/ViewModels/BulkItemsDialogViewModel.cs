@@ -316,6 +316,25 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
         }
 
         /// <summary>
+        /// The credential fields are shown while the credentials are being edited.
+        /// </summary>
+        public bool IsVisible => EditCredentials;
+
+        /// <summary>
+        /// The credential fields can be typed into while editing and the chosen type has fields
+        /// (typed-in user and password, or a picked vault secret).
+        /// </summary>
+        public bool IsEditable => EditCredentials && (CredentialType?.Value == CredentialsType.Embeded || CredentialType?.Value == CredentialsType.Explicit);
+
+        /// <summary>
+        /// Where the chosen credentials come from: the parent folder's path when inherited, the
+        /// picked vault secret's name when explicit.
+        /// </summary>
+        public string SelectedConnectionSecretPath =>
+            CredentialType?.Value == CredentialsType.Inherited ? ParentFolderCredentialsPath
+            : CredentialType?.Value == CredentialsType.Explicit ? SecretName?.Value : null;
+
+        /// <summary>
         /// The secure password.
         /// </summary>
         public SecureString SecurePassword

@@ -70,7 +70,7 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
             // otherwise BackupFile is empty and no restore takes place.
             if (appSettings.UseAltSelectAppModeUi)
             {
-                _backupFile = Path.Combine(_dataFolder, Common.Constants.LocalStorage.DatabaseFileName);
+                _backupFile = Path.Combine(_dataFolder, appSettings.LocalStorageFileName);
                 BackupFile = File.Exists(_backupFile) ? _backupFile : "";
             }
         }

@@ -180,7 +180,7 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
             object converted = null;
             // A failed conversion is only an error when there is text to convert or the field is
             // required, so an empty optional cell passes.
-            IsValidationError = !SampleValue.Convert(Type, true, ref converted) &&
+            IsValidationError = !SampleValue.Convert(Type, true, out converted) &&
                                 (SampleValue.Length > 0 || IsRequired);
 
             // When conversion yields a string, that form replaces the raw sample so the dialog

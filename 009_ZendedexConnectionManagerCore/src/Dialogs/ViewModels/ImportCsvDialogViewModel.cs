@@ -501,7 +501,7 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
 
         private void LoadMappingForCurrentValues()
         {
-            Mappings.ForEach(x => x.RefreshValue());
+            Mappings.ForEach(x => x.UpdateSampleValue());
 
             var result = ValidateModel(_validation);
 

@@ -17,9 +17,12 @@ using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
 using Zendedex.ConnectionManager.SecretServer.Models;
 using Zendedex.ConnectionManager.Core.Managers;
 using Zendedex.ConnectionManager.SecretServer.Constants;
+using Zendedex.ConnectionManager.Core.Utils;
 
 namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
 {
+    using Constants = Zendedex.ConnectionManager.Core.Constants.SecretAccessTextKeys;
+
     public class SecretCheckoutRequiredDialogViewModel : DialogWithValidationViewModelBase<UnlockSecretRequest, UnlockSecretResponse>
     {	
         bool busy;

@@ -22,6 +22,8 @@ using MvvmCross.ViewModels;
 
 namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
 {
+    using Constants = Zendedex.ConnectionManager.Core.Constants.SecretAccessTextKeys;
+
     /// <summary>
     /// Dialog that asks for the double-lock password of a secret, takes UnlockSecretRequest and
     /// returns UnlockSecretResponse. Result is false on cancel and true with the fetched data and

@@ -218,6 +218,35 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
         private readonly List<TEntity> Ones;
         private readonly string _placeholder;
         private readonly bool _required;
+        private readonly bool _optional;
+        private readonly bool _allowNull;
+
+        /// <summary>
+        /// Starts from the value the items share, or from mixedValue when they differ (a null item counts
+        /// as holding the default). The name is matched to the entity's property without spaces, a
+        /// leading "Selected" or "Is" and plural endings ("Credential Type" is CredentialsType,
+        /// SelectedDesktopSize is DesktopSize). When the items differ and usePlaceHolder is set, the name
+        /// is shown as the place holder.
+        /// </summary>
+        public BulkValue(MvxViewModel viewModel, TEntity one, List<TEntity> ones, string propertyName, bool optional,
+            bool required = false, bool usePlaceHolder = true, bool allowNull = false, TField mixedValue = default(TField))
+            : base(viewModel, propertyName, StartOf(one, ones, propertyName, mixedValue, out _))
+        {
+            One = one;
+            Ones = ones;
+            Property = FindProperty(one, ones, propertyName);
+            _optional = optional;
+            _required = required;
+            _allowNull = allowNull;
+            StartOf(one, ones, propertyName, mixedValue, out var mixed);
+            _placeholder = mixed && usePlaceHolder ? propertyName : null;
+        }
+
+        /// <summary>
+        /// The field is edited only when its group's switch in the dialog is on (device options, key
+        /// file, credentials).
+        /// </summary>
+        public bool Optional => _optional;
 
         public string PlaceHolder => _placeholder;
 
@@ -229,9 +258,9 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
             set
             {
                 // An empty string while the current value is null keeps null, and a default value
-                // restores the start value, so clearing a field undoes the edit rather than
+                // restores the start value (unless allowNull), so clearing a field undoes the edit rather than
                 // storing a blank.
-                CurrentValue = value as string == "" && CurrentValue == null ? CurrentValue : Equals(value, default(TField)) ? StartValue : value;
+                CurrentValue = value as string == "" && CurrentValue == null ? CurrentValue : Equals(value, default(TField)) && !_allowNull ? StartValue : value;
                 ViewModel.RaisePropertyChanged(Property.Name);
             }
         }
@@ -251,6 +280,53 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
             }
 
             Property.SetValue(One, CurrentValue);
+        }
+
+        private static TField StartOf(TEntity one, List<TEntity> ones, string propertyName, TField mixedValue, out bool mixed)
+        {
+            mixed = false;
+            var property = FindProperty(one, ones, propertyName);
+            if (property == null)
+            {
+                return mixedValue;
+            }
+
+            TField Read(TEntity entity) => entity == null ? default(TField) : (TField)property.GetValue(entity);
+
+            if (ones == null || ones.Count == 0)
+            {
+                return one == null ? mixedValue : Read(one);
+            }
+
+            var first = Read(ones[0]);
+            if (ones.Skip(1).All(o => Equals(Read(o), first)))
+            {
+                return first;
+            }
+
+            mixed = true;
+            return mixedValue;
+        }
+
+        private static PropertyInfo FindProperty(TEntity one, List<TEntity> ones, string propertyName)
+        {
+            var type = one?.GetType() ?? ones?.FirstOrDefault(o => o != null)?.GetType() ?? typeof(TEntity);
+            var property = type.GetProperty(propertyName.Replace(" ", ""));
+            if (property != null)
+            {
+                return property;
+            }
+
+            string Plain(string name)
+            {
+                name = name.Replace(" ", "");
+                if (name.StartsWith("Selected")) name = name.Substring("Selected".Length);
+                else if (name.StartsWith("Is")) name = name.Substring("Is".Length);
+                return System.Text.RegularExpressions.Regex.Replace(name, "s(?=[A-Z]|$)", "");
+            }
+
+            var wanted = Plain(propertyName);
+            return type.GetProperties().FirstOrDefault(p => Plain(p.Name) == wanted);
         }
     }
 }
