@@ -13,9 +13,10 @@ namespace Zendedex.ConnectionManager.Wpf.Resources
 
         public override void GetResourceStream(string resourcePath, Action<Stream> streamAction)
         {
-            // Takes an absolute pack URI; a path not found in the application's resources gives a
-            // null result and fails before streamAction runs.
-            streamAction(System.Windows.Application.GetResourceStream(new Uri(resourcePath)).Stream);
+            // Takes a pack URI, absolute or relative to the application (the texts come as
+            // "en/<file>.json"); a path not found in the application's resources fails before
+            // streamAction runs.
+            streamAction(System.Windows.Application.GetResourceStream(new Uri(resourcePath, UriKind.RelativeOrAbsolute)).Stream);
         }
     }
 }
