@@ -27,7 +27,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         private async Task TrackNodeExpansion(object node, bool expand)
         {
             SelectedNode = node as RepositoryEntityViewModel;
-            UpdateCommandStates();
+            UpdatePossibilities();
 
             if (node == null)
                 return;
@@ -112,13 +112,13 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
                 //Add it to the tree via our custom object.
                 if (folderViewModel == null)
-                    DetermineNodePath(repo);
+                    OnExpandTreeViewNodeInteractionResult(repo);
                 else
-                    DetermineNodePath(folderViewModel);
+                    OnExpandTreeViewNodeInteractionResult(folderViewModel);
 
                 // Runs after the repository model and node path are updated, so the new folder is
                 // added under its parent.
-                AddFolderUnderParent(model);
+                OnSelectTreeViewNodeInteractionResult(model);
 
                 // Selects the new folder so it becomes the current node.
                 await TrackNodeExpansion(model, false);

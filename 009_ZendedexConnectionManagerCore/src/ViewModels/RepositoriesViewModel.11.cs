@@ -40,7 +40,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                     // The branch must be replaced before it is selected and refreshed.
                     repositoryService.UpdateModelByUpdatingFolder(folder, updatedFolder);
                     SelectItem(updatedFolder);
-                    await RefreshItemAsync(updatedFolder, true);
+                    await TrackNodeExpansion(updatedFolder, true);
                 }
             }
             catch (OperationCanceledException)

@@ -91,20 +91,20 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                     // skips it and relies on the reload below.
                     if (message.HasFolders)
                     {
-                        await HandleBulkCommandCompleted(message);
+                        await UpdateTreeAfterBulkCommand(message);
                     }
 
                     // A null folder means the repository itself was the paste target, so that node
                     // is reloaded instead.
                     if (targetFolder != null)
                     {
-                        PrepareReload(targetFolder);
-                        await ReloadChildren(targetFolder, false);
+                        SetSelectedItem(targetFolder);
+                        await TrackNodeExpansion(targetFolder, false);
                     }
                     else
                     {
-                        PrepareReload(repository);
-                        await ReloadChildren(repository, false);
+                        SetSelectedItem(repository);
+                        await TrackNodeExpansion(repository, false);
                     }
                 }
             }

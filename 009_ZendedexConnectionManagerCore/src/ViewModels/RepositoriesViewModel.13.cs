@@ -33,12 +33,12 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                     // takes the selection.
                     if (parent == null)
                     {
-                        RefreshItem(repo);
+                        OnExpandTreeViewNodeInteractionResult(repo);
                         await SelectItem(repo, false);
                     }
                     else
                     {
-                        RefreshItem(parent);
+                        OnExpandTreeViewNodeInteractionResult(parent);
                         await SelectItem(parent, false);
                     }
 

@@ -38,7 +38,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                     {
                         SecretRepositoryEntity secretRepositoryEntity = null;
 
-                        await Task.Run(async () => secretRepositoryEntity = await CurrentRepository.SetFavoriteAsync(isFavorite));
+                        await Task.Run(async () => secretRepositoryEntity = await _favoriteSecrets.Favorite(SelectedItemDetails.Entity, isFavorite));
 
                         // Copies the server's answer into the displayed item instead of replacing
                         // it, so existing bindings see the new values.
@@ -53,8 +53,8 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                         // The bulk call runs off the UI thread; resultList is read only after the
                         // awaited task completes, so it is set before use.
                         await Task.Run(async () => resultList = await (isFavorite
-                                ? _secretServerBulk.BulkMarkFavorites(selectedSecrets.Item2)
-                                : _secretServerBulk.BulkUnmarkFavorites(selectedSecrets.Item2)).ConfigureAwait(false));
+                                ? _favoriteSecrets.Favorite(selectedSecrets.Item1, true)
+                                : _favoriteSecrets.Favorite(selectedSecrets.Item1, false)).ConfigureAwait(false));
 
                         var repositoryEntities = resultList.ToList();
 

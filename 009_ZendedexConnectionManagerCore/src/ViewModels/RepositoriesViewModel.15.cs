@@ -6,6 +6,7 @@ using System.Transactions;
 using Autofac;
 using MvvmCross.Commands;
 using MvvmCross.Localization;
+using MvvmCross.Logging;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using Zendedex.ConnectionManager.Common.Models;
@@ -39,26 +40,16 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                 AutoConnectRepository(repository);
 
                 //no folder data is loaded yet for this repository
-                await ShowContainer(repository, false);
+                await SelectItem(repository, false);
             }
             else
             {
-                SelectSidebarNode(message.SidebarNodeModel);
+                OnSelectSidebarNodeInteractionResult(message.SidebarNodeModel);
             }
         }
 
         #endregion
         #region OnPasswordChangeActionMessage
-
-        /// <summary>
-        /// Passwords the change action.
-        /// </summary>
-        private async void PasswordChangeAction()
-        {
-            // A new, empty SshSecret is passed, so the dialog starts with no existing secret
-            // selected.
-            await OpenPasswordChange(new SshSecret());
-        }
 
         #endregion
 
@@ -84,7 +75,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                 {
                     //open notification saying there are no secrets
                     await _navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(
-                        new NotificationRequest(Token.dialogs.NoSecretsMessage, null, button1Text: Token.General.Cancel)).ConfigureAwait(false);
+                        new NotificationRequest(Token.dialogs.NoSecretsMessage, null, confirmButtonName: Token.General.Cancel)).ConfigureAwait(false);
                 }
                 else
                 {
@@ -109,8 +100,8 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                         // running. Because OpenSshGroup's task is wrapped by ConfigureAwait inside
                         // Task.Run, its faults are not observed here.
                         await Task.WhenAny(
-                            Task.Run(() => ConnectionManager.OpenSshGroup(secrets, _selectedFolder.Entity.Name).ConfigureAwait(false)),
-                            Task.Run(async () => { await Cache.LogMessage($"User opened a folder for {secrets.Count} secret(s)").ConfigureAwait(false); })
+                            Task.Run(() => _secretGroupManager.OpenSshGroup(secrets, _selectedFolder.Entity.Name).ConfigureAwait(false)),
+                            Task.Run(() => _log.Info($"User opened a folder for {secrets.Count} secret(s)"))
                         );
                     }
                 }
@@ -135,13 +126,13 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             {
                 //open notification saying there are no secrets
                 await _navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(
-                    new NotificationRequest(Token.dialogs.NoSecretsMessage, null, button1Text: Token.General.Cancel)).ConfigureAwait(false);
+                    new NotificationRequest(Token.dialogs.NoSecretsMessage, null, confirmButtonName: Token.General.Cancel)).ConfigureAwait(false);
             }
             else
             {
                 // Opens every secret without the multi-session confirmation that FolderListBy asks
                 // for.
-                await ConnectionManager.OpenSshGroup(secrets, secretFolder.Name);
+                await _secretGroupManager.OpenSshGroup(secrets, secretFolder.Name);
             }
         }
 

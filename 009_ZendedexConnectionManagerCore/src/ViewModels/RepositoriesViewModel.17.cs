@@ -34,62 +34,6 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
         #region Messages
         /// <summary>
-        /// Pins the selected repository or folder to quick access inside a wait state, then updates
-        /// the list, the indexer and listeners.
-        /// </summary>
-        private async Task ItemPinned()
-        {
-            using (await AppWaitState.CreateWaitState(_waitStateOwner))
-            {
-                if (_selectedEntity is RepositoryViewModel repository)
-                {
-                    var repositoryIndex = Repositories.IndexOf(repository);
-                    if (repositoryIndex != -1)
-                    {
-                        RepositoryViewModel updatedRepository = null;
-                        // Pinning runs on a worker thread so the UI stays responsive; the result
-                        // is applied back here after the await.
-                        await Task.Run(async () =>
-                        {
-                            updatedRepository = await repository.PinToQuickAccess();
-                        });
-                        // The await on Task.Run lets the collection change meanwhile, so the index
-                        // is looked up again; if the repository was removed during pinning,
-                        // nothing is replaced or announced.
-                        repositoryIndex = Repositories.IndexOf(repository);
-                        if (repositoryIndex != -1)
-                        {
-                            Repositories[Repositories.IndexOf(repository)] = updatedRepository;
-
-                            RepositoryIndexer[updatedRepository.Id] = updatedRepository;
-
-                            NotifyRepositoryUpdated(updatedRepository);
-
-                            NotifyRepositoryItemPinned(updatedRepository);
-                        }
-                    }
-                }
-                else if (_selectedEntity is FolderViewModel folder)
-                {
-                    // The folder's owning repository is found through the indexer by id, so the
-                    // folder must belong to an indexed repository.
-                    repository = RepositoryIndexer[folder.RepositoryId];
-
-                    RepositoryViewModel updatedRepository = null;
-                    await Task.Run(async () =>
-                    {
-                        updatedRepository = await repository.PinToQuickAccess(folder);
-                    });
-
-                    // Only the folder inside the existing repository view model is updated; the
-                    // repository entry in the list is not replaced.
-                    repository.UpdateModelByUpdatingFolder(folder, updatedRepository);
-
-                    NotifyRepositoryUpdated(updatedRepository);
-                }
-            }
-        }
-        /// <summary>
         /// Async void handler, so every exception is caught here; cancellations and unpublished
         /// connections are ignored silently, anything else is shown to the user and logged.
         /// </summary>
@@ -133,7 +77,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         {
             try
             {
-                await ReloadEntity(_selectedEntity);
+                await ReloadEntity(_selectedNode);
             }
             catch (OperationCanceledException)
             {

@@ -34,7 +34,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
             // Only folder entries are reloaded here; non-folder entries in the import result get
             // no tree update in this method.
-            var folders = obj.ImportResult.Where(it => it.IsFolder).ToList();
+            var folders = obj.ImportResult.Where(it => it is SecretFolder).ToList();
             foreach (var folder in folders)
             {
                 var  exists = repositoryViewModel.TryGetFolderViewModel(folder.Id, out var folderViewModel);
@@ -57,16 +57,16 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             // when the message had no folder id.
             if (addedFolderViewModel != null)
             {
-                RepositorySelectedCommand(addedFolderViewModel);
-                ShowFolderView(addedFolderViewModel);
-                await SelectedItemChanged(addedFolderViewModel, false);
+                SetSelectedItem(addedFolderViewModel);
+                OnSelectTreeViewNodeInteractionResult(addedFolderViewModel);
+                await TrackNodeExpansion(addedFolderViewModel, false);
 
             }
             else
             {
-                RepositorySelectedCommand(repositoryViewModel);
-                ShowFolderView(repositoryViewModel);
-                await SelectedItemChanged(repositoryViewModel, false);
+                SetSelectedItem(repositoryViewModel);
+                OnSelectTreeViewNodeInteractionResult(repositoryViewModel);
+                await TrackNodeExpansion(repositoryViewModel, false);
             }
         }
 
@@ -91,7 +91,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                 case ItemCommandType.Copy:
                     foreach (var addedOrUpdatedFolder in result.AddedOrUpdatedFolders)
                     {
-                        await LoadFolderTreeFromRepository(repositoryViewModel, addedOrUpdatedFolder);
+                        await ReloadFolderToUpdateRepositoryViewModel(repositoryViewModel, addedOrUpdatedFolder);
                     }
                     break;
                 // A cut removes the source folders first and then loads the targets, so the tree
@@ -100,7 +100,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                     result.DeletedFolders.ForEach(f => repositoryViewModel.UpdateModelByDeletingFolder(f.Id));
                     foreach (var addedOrUpdatedFolder in result.AddedOrUpdatedFolders)
                     {
-                        await LoadFolderTreeFromRepository(repositoryViewModel, addedOrUpdatedFolder);
+                        await ReloadFolderToUpdateRepositoryViewModel(repositoryViewModel, addedOrUpdatedFolder);
                     }
 
                     break;

@@ -120,25 +120,25 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             UpdateCommandsInteraction = new MvxInteraction<UpdateCommandsRequest>();
 
             //support for  Import/Export
-            _localStorageLoadedToken = _messenger.SubscribeOnMainThread<LocalStorageLoadedMessage>(OnLocalStorageLoadedMessage);
+            _localStorageLoadedToken = _messenger.SubscribeOnMainThread<LocalStorageLoadedMessage>(SetSelectedRepositoryBasedOnStorageConfiguration);
             _localStorageUnloadedToken = _messenger.SubscribeOnMainThread<LocalStorageUnloadedMessage>(OnLocalStorageUnloadedMessage);
 
             //support for repository explorer
-            _explorerFolderCreatedToken = _messenger.SubscribeOnMainThread<ExplorerFolderCreatedMessage>(OnExplorerFolderCreatedMessage);
+            _explorerFolderCreatedToken = _messenger.SubscribeOnMainThread<ExplorerFolderCreatedMessage>(CreateAndAddFolder);
             _explorerFolderDeletedToken = _messenger.SubscribeOnMainThread<ExplorerFolderDeletedMessage>(OnExplorerFolderDeletedMessage);
-            _explorerFolderRefreshedToken = _messenger.SubscribeOnMainThread<ExplorerFolderRefreshedMessage>(OnExplorerFolderRefreshed);
+            _explorerFolderRefreshedToken = _messenger.SubscribeOnMainThread<ExplorerFolderRefreshedMessage>(ExplorerFolderRefreshed);
             _navigateToFolderToken = _messenger.SubscribeOnMainThread<NavigateToFolderMessage>(NavigateToFolder);
             _masterMenuItemSelectedToken = _messenger.SubscribeOnMainThread<MasterMenuItemSelectedMessage>(HandleMasterMenuItemSelectedMessageAsync);
-            _explorerFolderRenamedToken = _messenger.SubscribeOnMainThread<ExplorerFolderRenamedMessage>(OnExplorerFolderRenamedMessage);
+            _explorerFolderRenamedToken = _messenger.SubscribeOnMainThread<ExplorerFolderRenamedMessage>(CreateAndUpdateFolder);
 
             //support for repository and store
-            _repositoryCreatedToken = _messenger.SubscribeOnMainThread<RepositoryCreatedMessage>(OnRepositoryCreatedMessage);
+            _repositoryCreatedToken = _messenger.SubscribeOnMainThread<RepositoryCreatedMessage>(RepositoryCreatedMessageHandler);
             _repositoryLockedToken = _messenger.SubscribeOnMainThread<RepositoryLockedMessage>(OnRepositoryLockedMessage);
             _repositoryUnlockingStartedToken = _messenger.SubscribeOnMainThread<RepositoryUnlockingStartedMessage>(OnRepositoryUnlockingStartedMessage);
             _repositoryUnlockingCanceledToken = _messenger.SubscribeOnMainThread<RepositoryUnlockingCanceledMessage>(OnRepositoryUnlockingCanceledMessage);
-            _repositoryUnlockedToken = _messenger.SubscribeOnMainThread<RepositoryUnlockedMessage>(OnRepositoryUnlocked);
-            _repositoryConnectionSettingsChangedToken = _messenger.SubscribeOnMainThread<RepositoryConnectionSettingsChangedMessage>(OnRepositoryConnectionSettingsChanged);
-            _repositoryDeletedToken = _messenger.SubscribeOnMainThread<RepositoryDeletedMessage>(OnRepositoryDeletedMessage);
+            _repositoryUnlockedToken = _messenger.SubscribeOnMainThread<RepositoryUnlockedMessage>(Handle);
+            _repositoryConnectionSettingsChangedToken = _messenger.SubscribeOnMainThread<RepositoryConnectionSettingsChangedMessage>(Handle);
+            _repositoryDeletedToken = _messenger.SubscribeOnMainThread<RepositoryDeletedMessage>(RepositoryDeletedMessageHandler);
             _signinCanceledToken = _messenger.SubscribeOnMainThread<SigninCanceledMessage>(OnSigninCanceledMessage);
             _clearLocalCredentialsToken = _messenger.SubscribeOnMainThread<ClearLocalCredentialsMessage>(OnClearLocalCredentialsMessage);
             _importCompletedToken = _messenger.SubscribeOnMainThread<ImportCompletedMessage>(OnImportCompleted);

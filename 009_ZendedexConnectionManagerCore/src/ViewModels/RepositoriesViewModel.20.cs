@@ -58,7 +58,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                     // credentials skips this step.
                     if (bulkMessage.HasFolders)
                     {
-                        await RefreshVisibleRelational(bulkMessage);
+                        await UpdateTreeAfterBulkCommand(bulkMessage);
                     }
 
                     // The paste target stays selected and is shown again: the folder if one was
@@ -66,12 +66,12 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                     if (folderViewModel != null)
                     {
                         SetSelectedItem(folderViewModel);
-                        await Explore(folderViewModel, false);
+                        await TrackNodeExpansion(folderViewModel, false);
                     }
                     else
                     {
                         SetSelectedItem(repository);
-                        await Explore(repository, false);
+                        await TrackNodeExpansion(repository, false);
                     }
                 }
             }

@@ -141,37 +141,9 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
 		#region Event handlers
 
-		/// <summary>
-		/// The work is synchronous; the await only satisfies the async signature.
-		/// </summary>
-		private async void OnExplorerFolderCreatedMessage(ExplorerFolderCreatedMessage message)
-		{
-			SelectTreeViewNode(cf02df6402b51cd355e9cea14ee688554[message.RepositoryId].CreateFolder(message));
-
-			await Task.CompletedTask;
-		}
-
 		private void OnExplorerFolderDeletedMessage(ExplorerFolderDeletedMessage message)
 		{
 			cf02df6402b51cd355e9cea14ee688554[message.RepositoryId].UpdateModelByDeletingFolder(message.FolderId);
-		}
-
-		private async void OnExplorerFolderRenamedMessage(ExplorerFolderRenamedMessage message)
-		{
-			// Finds the renamed folder by repository id and folder id across all repositories. If
-			// nothing matches, the rename is ignored.
-			var folder = (from repVm in Repositories
-						  from folderVm in repVm.Folders
-						  where folderVm.RepositoryId == message.RepositoryId && folderVm.NodeModel.FolderId == message.FolderId
-						  select folderVm)
-						  .FirstOrDefault();
-
-			if (folder != null)
-			{
-				folder.Name = message.FolderName;
-			}
-
-			await Task.CompletedTask;
 		}
 
 		/// <summary>
@@ -200,14 +172,6 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 			}
 		}
 
-		private async void OnLocalStorageLoadedMessage(LocalStorageLoadedMessage message)
-		{
-			var orderedRepositories = await RestoreRepositoriesAsync();
-
-			InvokeOnMainThread(() => { Repositories = orderedRepositories.ToMvxObservableCollection(); });
-
-		}
-
         /// <summary>
         /// Resets the counter, clears the tree and publishes an empty folder selection, so
         /// listeners drop their current selection.
@@ -224,45 +188,6 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 		private void OnSigninCanceledMessage(SigninCanceledMessage message)
 		{
 			IsAppInLockedMode = true;
-		}
-
-		private async Task<List<RepositoryViewModel>> RestoreRepositoriesAsync()
-		{
-			var repositories = new List<RepositoryViewModel>();
-			// A missing store file is treated the same as having no repositories.
-			var futureRepositories = await _fileStorage.ReadEntityAsync<List<SecretRepositoryEntity>>() ?? new List<SecretRepositoryEntity>();
-
-			foreach (var repository in futureRepositories)
-			{
-				var repositoryViewModel = cc75f14f003a56deced92c92f4a1834e0.Map<RepositoryViewModel>(repository);
-
-				// Locked repositories keep the stored mapping. Unlocked ones are replaced with the
-				// current repository fetched from the repository service.
-				if (repositoryViewModel.IsLocked)
-				{
-					repositories.Add(repositoryViewModel);
-					// The map is written on the main thread, so it may still be unfilled when this
-					// method returns.
-					InvokeOnMainThread(() => cf02df6402b51cd355e9cea14ee688554[repositoryViewModel.Id] = repositoryViewModel);
-				}
-				else
-				{
-					var actualRepositoryResult = c27062a40e871cdab7625cc3f257e89d2.GetRepository(repository.Id);
-					var actualRepository = cc75f14f003a56deced92c92f4a1834e0.Map<RepositoryViewModel>(actualRepositoryResult);
-
-					repositories.Add(actualRepository);
-					InvokeOnMainThread(() => cf02df6402b51cd355e9cea14ee688554[actualRepository.Id] = actualRepository);
-
-					// Reselects the node if it was the previously selected repository, so the
-					// selection points at the new instance.
-					if (SelectedNode is RepositoryViewModel repoVm && repoVm.Id == repository.Id)
-						SelectTreeViewNodeInteraction.Raise(new SelectTreeViewNodeRequest { NodeViewModel = actualRepository });
-				}
-			}
-
-			// Counts the stored repositories that have no unlock password.
-			c92d19fa55f74fde24fa4844cfedd5b45 = futureRepositories.Count(x=>x.UnlockPassword == null);
-            return repositories;
 		}
 
 		private void OnExpandTreeViewNodeInteractionResult(FolderViewModel obj)
@@ -369,23 +294,6 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 			{
 				OnSelectTreeViewNodeInteractionResult(emptyRepository);
 			}
-		}
-
-		private async void OnRepositoryDeletedMessage(RepositoryDeletedMessage message)
-		{
-			var repositories = await PopulateFullRepositoriesToMap();
-
-			// An empty result leaves the current tree unchanged instead of clearing it.
-			if (repositories.Any())
-				InvokeOnMainThread(() => { Repositories = repositories.ToMvxObservableCollection(); });
-		}
-
-		private async void OnRepositoryCreatedMessage(RepositoryCreatedMessage obj)
-		{
-			var repositories = await PopulateFullRepositoriesToMap();
-
-			if (repositories.Any())
-				InvokeOnMainThread(() => { Repositories = repositories.ToMvxObservableCollection(); });
 		}
 
 		#endregion

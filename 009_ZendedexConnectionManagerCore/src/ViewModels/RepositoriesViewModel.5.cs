@@ -23,23 +23,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         private void OnClearLocalCredentialsMessage(ClearLocalCredentialsMessage message)
         {
             var localRepository = cf02df6402b51cd355e9cea14ee688554.Values.Where(r => r.IsLocalRepository).FirstOrDefault();
-            localRepository.OnClearLocalCredentialsMessageAsync();
-        }
-
-        /// <summary>
-        /// Filter the secret list for the treeview view
-        /// </summary>
-        private async void OnExplorerBulkCommandCompletedMessageAsync(ExplorerBulkCommandCompletedMessage message)
-        {
-            // After a bulk action there may be no selection yet, so the local repository is loaded
-            // first to give FilterCommand a target.
-            if (SelectedRepository == null) {
-
-                await LoadLocalRepository();
-            }
-
-            // Passes false to FilterCommand when re-filtering after the bulk action completes.
-            SelectedRepository.FilterCommand.Execute(false);
+            localRepository.SanitizeAllFolderCredentials();
         }
 
         /// <summary>
@@ -156,25 +140,9 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             return CanCreateSecret;
         }
 
-        private async void OnLocalStorageProfileLoadedMessageAsync(LocalStorageLoadedMessage message)
-        {
-            // The message is ignored while the configuration is locked, so the subscription stays
-            // active for a later load.
-            if (Configuration.IsConfigurationUnlocked)
-            {
-                // Unsubscribing before loading means the local repository loads only once, even if
-                // more load messages arrive.
-                MessageHub.Unsubscribe<LocalStorageLoadedMessage>(lsLoadedSubscriptionToken);
-
-                // Loading runs through the dispatcher so that repository state is updated on the
-                // dispatcher's thread.
-                await  Dispatcher.DispatchAsync(async () => await LoadLocalRepository());
-            }
-        }
-
         private void OnCopyPasteCommandChangedMessage(CopyPasteCommandChangedMessage message)
         {
-            RefreshSelectedRepository();
+            UpdatePossibilities();
         }
     }
 }

@@ -99,20 +99,5 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             await RefreshRepositories();
         }
 
-        private async Task<List<RepositoryViewModel>> BuildAllRepositories()
-        {
-            var vmList = new List<RepositoryViewModel>();
-            // Repositories are built one at a time, so the list keeps the order returned by
-            // GetAllRepositories.
-            foreach (var repositoryViewModel in await GetAllRepositories())
-            {
-               var builder = new RepositoryModelBuilder(repositoryViewModel);
-                // Accept must return a Task<RepositoryViewModel>, or the cast throws
-                // InvalidCastException.
-                vmList.Add(await (Task<RepositoryViewModel>) repositoryViewModel.Accept(repositoryViewModel, builder));
-            }
-
-            return vmList;
-        }
     }
 }

@@ -113,7 +113,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                 
                 // The insertion index is computed before the repository is inserted, so the list
                 // keeps its sorted order.
-                var indexToInsertAt = AddRepositoryInSortedOrder(repositoryViewModel);
+                var indexToInsertAt = GetCollectionViewModelIndex(repositoryViewModel);
 
                 Repositories.Insert(indexToInsertAt, repositoryViewModel);
                 // The indexer overwrites an existing entry with the same id instead of throwing.
@@ -123,7 +123,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                 SelectRepository(repositoryViewModel);
 
                 // Expand repository folder nodes
-                ExpandFolders(repositoryViewModel);
+                OnExpandTreeViewNodeInteractionResult(repositoryViewModel);
             }
             catch (OperationCanceledException)
             {

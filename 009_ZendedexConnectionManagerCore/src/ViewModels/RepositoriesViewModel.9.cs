@@ -69,9 +69,9 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                 if (isSelected)
                 {
                     //Must reselect if already selected
-                    LoadRepositoryAsync(mappedModel);
+                    await SelectItem(mappedModel);
                 }
-                LoadFolderTreeFromRepository(mappedModel);
+                OnExpandTreeViewNodeInteractionResult(mappedModel);
                 await RaisePropertyChanged(nameof(Repositories));
             }
             catch (OperationCanceledException)  { }
@@ -99,7 +99,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                 RepositoryViewModel updatedViewModel = null;
                 await Task.Run(async () =>
                 {
-                    updatedViewModel = message.RepositoryViewModel;
+                    updatedViewModel = _mapper.Map<RepositoryViewModel>(_externalStorageRepository.GetRepository(message.RepositoryId));
                     await updatedViewModel.ConnectToRepository();
                     await updatedViewModel.LoadFolderTreeFromRepository();
                 });
@@ -108,7 +108,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                 // before the updated view model replaces the old one in the list.
                 var selectedRepository = _repositoryData.Values.Where(x => x.IsSelected).FirstOrDefault();
                 if (selectedRepository != null)
-                    LoadRepositoryAsync(selectedRepository);
+                    await SelectItem(selectedRepository);
                 else
                     _messenger.Publish(new RepositoryFolderSelectedMessage(this, null, null, false, false));
 
@@ -116,7 +116,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                 // IndexOf gives -1 and the indexer throws into the general catch below.
                 Repositories[Repositories.IndexOf(existingViewModel)] = updatedViewModel;
                 _repositoryData[updatedViewModel.Id] = updatedViewModel;
-                LoadFolderTreeFromRepository(updatedViewModel);
+                OnExpandTreeViewNodeInteractionResult(updatedViewModel);
             }
             catch (OperationCanceledException) { }
             catch (ConnectionCanceledByUserException) { }

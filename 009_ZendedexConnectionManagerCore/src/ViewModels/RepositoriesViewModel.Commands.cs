@@ -123,6 +123,9 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
         private Task ImportConnectionsAsync(ImportFileType type) => ImportAsync(type);
 
+        /// <summary>Imports the chosen file type into the selected folder through its repository's content manager.</summary>
+        private Task ImportAsync(ImportFileType type) => ContentManagerOnImportFileRequested(type);
+
         /// <summary>Reads the selected node's level of the tree again.</summary>
         private Task RefreshSelectedNodeAsync()
         {

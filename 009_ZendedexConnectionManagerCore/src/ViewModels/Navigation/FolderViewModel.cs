@@ -66,5 +66,14 @@ namespace Zendedex.ConnectionManager.Core.ViewModels.Navigation
                 RaisePropertyChanged(() => Folders);
             }
         }
+
+        /// <summary>The mapping profile's name for the repository id the folder belongs to.</summary>
+        public string LocalFolderId { get => RepositoryId; set => RepositoryId = value; }
+
+        /// <summary>The mapping profile's name for the folder model the node shows.</summary>
+        public SecretFolder Self { get => SecretFolder; set => SecretFolder = value; }
+
+        /// <summary>The parent node; the mapping leaves it unset (the repository node finds parents by id).</summary>
+        public FolderViewModel Parent { get; set; }
     }
 }
