@@ -135,20 +135,6 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
         private Task LoadCurrentLevelAsync(RepositoryEntityViewModel node = null, bool force = false) => RefreshSelectedNodeAsync();
 
-        /// <summary>The pieces' user prompts go to the error manager's message dialog.</summary>
-        private UserPromptsToErrorManager UserPrompts => new UserPromptsToErrorManager(_errorProcessingManager);
-
-        private sealed class UserPromptsToErrorManager
-        {
-            private readonly IErrorProcessingManager _manager;
-
-            public UserPromptsToErrorManager(IErrorProcessingManager manager) => _manager = manager;
-
-            public Task ErrorMessage(string message) => _manager.ShowErrorMessageToUser(message);
-
-            public Task WarningMessage(string message) => _manager.ShowErrorMessageToUser(message);
-        }
-
         private const string DeletingFolderMessage = "Deleting folder...";
 
         /// <summary>Makes the node the selected one and shows it in the explorer (expanding it when asked).</summary>
