@@ -29,5 +29,8 @@ namespace Zendedex.ConnectionManager.Common.Models
         /// Client setting.  Per-user per-entity setting controlling whether to mark this item as a favorite
         /// </summary>
         public bool IsFavorite { get; set; }
+
+        /// <summary>True for a folder entry (the explorer's pieces ask every entity).</summary>
+        public bool IsFolder => this is SecretFolder;
     }
 }

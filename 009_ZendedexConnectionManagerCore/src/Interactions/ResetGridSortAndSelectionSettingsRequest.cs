@@ -5,5 +5,7 @@ namespace Zendedex.ConnectionManager.Core.Interactions
     /// </summary>
     public class ResetGridSortAndSelectionSettingsRequest
     {
+        /// <summary>The repository whose content the grid is about to show.</summary>
+        public string RepositoryId { get; set; }
     }
 }

@@ -9,5 +9,8 @@ namespace Zendedex.ConnectionManager.Core.Interactions
     {
         public string SortColumn { get; set; }
         public ListSortDirection SortDirection { get; set; }
+
+        /// <summary>Set by the explorer once the entities were loaded again in the new order.</summary>
+        public bool IsEntitiesReloaded { get; set; }
     }
 }

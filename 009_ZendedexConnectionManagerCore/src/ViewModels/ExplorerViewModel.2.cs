@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using MvvmCross.ViewModels;
+using MvvmCross.Logging;
 using MvvmCross.Plugin.Messenger;
 using Zendedex.ConnectionManager.Common.Models;
 using System.Threading.Tasks;
@@ -69,14 +70,12 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
            
             var request = CreateRequest();
 
-            request.IncludeLinks = true;
-            request.IncludeSecretReport = false;           
                        
-            var result = await entityManager.GetRepositoryEntities(request);            
+            var result = await Repository.Adapter.GetEntities(request);            
            
             // Item3 of the manager's result is passed on as the count that decides the
             // loading-more item; Item2 is not used.
-            return new Tuple<List<RepositoryEntityViewModel>, int>(result.Item1.Select(e => ViewModelFromEntity(e)).ToList(), result.Item3);
+            return new Tuple<List<RepositoryEntityViewModel>, int>(result.Entities.Select(e => ViewModelFromEntity(e)).ToList(), result.TotalCount);
         }
 
         /// <summary>
@@ -89,12 +88,10 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
             var request = CreateRequest();
 
-            request.IncludeLinks = false;
-            request.IncludeSecretReport = false;
 
-            var result = await entityManager.GetLatestRepositoryEntities(request);
+            var result = await Repository.Adapter.GetEntities(request);
 
-            return new Tuple<List<RepositoryEntityViewModel>, int>(result.Item1.Select(e => ViewModelFromEntity(e)).ToList(), result.Item3);
+            return new Tuple<List<RepositoryEntityViewModel>, int>(result.Entities.Select(e => ViewModelFromEntity(e)).ToList(), result.TotalCount);
         }    
                 
         /// <summary>
@@ -124,7 +121,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             }
             catch (Exception ex)
             {
-                await LogService.LogError(ex).ConfigureAwait(true);
+                LogService.Error($"{ex}");
 
                 await UserInteraction.AlertAsync(Language.UserMessageGettingSecretNameListFailed, Language.UserMessageGettingSecretNameListFailedTitle);
 
@@ -141,7 +138,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         void ResetExplorer()
         { 
             ItemsCount = 0;
-            sortColumn = RepositoryEntitySortColumn.Name;
+            sortColumn = RepositoryEntitySortColumn.Name.ToString();
             NeedToSelectLoadingItems = false;
             sortDirection = ListSortDirection.Ascending;
             c323af117c6e205efabad998dcd8f3392 = default(SecretRepositoryEntityConnectionType);
@@ -150,7 +147,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             Content.Clear();
             textForFiltering = "";
             // The title depends on the state just cleared, so it is refreshed after the reset.
-            RaisePropertyChanged(nameof(ViewTitleText));
+            RaisePropertyChanged(nameof(Text));
             // Also tells the view to drop its own grid sort and selection, which the fields above
             // do not cover.
             ResetGridSortAndSelectionSettingsInteraction.Raise(new ResetGridSortAndSelectionSettingsRequest());
@@ -229,7 +226,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         { 
             if (selectedItem != null)
             {
-                DependencyService.CopySecretPath(selectedItem.Entity.Name);
+                await copyPasteManager.Copy(new List<SecretRepositoryEntity> { selectedItem.Entity });
 
                 await UserInteraction.AlertAsync(Language.CopyAsShortcut(selectedItem.Entity.Name), Language.Information);
             }

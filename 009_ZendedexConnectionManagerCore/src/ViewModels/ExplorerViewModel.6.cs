@@ -72,8 +72,8 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                         // Setting the backing field and raising the change by hand preselects the
                         // first type, or null on an empty list; ConnectionTypes is assigned after
                         // that.
-                        selectedConnectionType = data.FirstOrDefault();
-                        await RaisePropertyChanged(nameof(SelectedConnectionType));
+                        _currentSecretRepositoryEntityConnectionType = data.FirstOrDefault();
+                        await RaisePropertyChanged(nameof(CurrentConnectionType));
                         ConnectionTypes = data;
                     }
                 }

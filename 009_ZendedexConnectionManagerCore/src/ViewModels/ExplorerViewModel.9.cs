@@ -42,14 +42,14 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                         var folder = selectedItem as FolderViewModel ?? Folder;
 
                         // The move runs on a worker thread so the wait indicator stays responsive.
-                        var movedEntities = (await Task.Run(() => contentManager.MoveEntities(sourceEntities, folder.SecretFolder))).ToList();
+                        var movedEntities = (await Task.Run(() => contentManager.MoveItems(folder.SecretFolder, sourceEntities))).ToList();
 
                         if (folder == this.Folder)
                         {
                             // Ordering by IsTopLevel puts false before true, so a non-top-level
                             // entity is preferred, then the name that sorts last; the view scrolls
                             // to it.
-                            var shiftEntity = movedEntities.OrderBy(x => x.IsTopLevel).ThenByDescending(c => c.Name)
+                            var shiftEntity = movedEntities.OrderBy(x => x.ParentFolderId == null).ThenByDescending(c => c.Name)
                                 .FirstOrDefault();
                             await ReloadContentToShowEntity(shiftEntity, true);
                         }

@@ -213,8 +213,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
         private async Task SaveCurrentConnectionType(SecretRepositoryEntityConnectionType secretRepositoryEntityConnectionType)
         {
-            _userSettingsProvider.SetApplicationSetting(ApplicationSetting.CurrentSecretRepositoryEntityConnectionType, secretRepositoryEntityConnectionType.Name);
-            await _userSettingsProvider.TrySaveToStorage();
+            await UpdateSecrets(secretRepositoryEntityConnectionType);
         }
 
         protected override Task UpdateContent(bool clear = false)
@@ -223,7 +222,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             {
                 // Without a provider or a repository list there is nothing to show, and the
                 // existing content is left as it is.
-                if (repositoriesProvider == null || repositoriesProvider.Repositories == null)
+                if (repositoriesProvider == null || repositoriesProvider.GetRepositories() == null)
                 {
                     return;
                 }
@@ -237,7 +236,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                     content.Clear();
                 }
                 
-                foreach (RepositoryViewModel repo in repositoriesProvider.Repositories)
+                foreach (RepositoryViewModel repo in mapper.Map<IEnumerable<RepositoryViewModel>>(repositoriesProvider.GetRepositories()))
                 {
                     // Existing entries are kept and only missing repositories are appended, so a
                     // refresh without clear keeps the current items and their state.
@@ -295,23 +294,12 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                     var hold = folderSelectedmessage;
                     _repositorySelectedMessages.Push(folderSelectedmessage);
 
-                    if (hold.ItemSource != null)
-                    {
-                        // Counts one outstanding read only for server-hosted folders; the catch
-                        // block subtracts the same amount, so the increment and decrement must
-                        // stay symmetric.
-                        Repository.WebService.OutstandingReadRequests += hold.ItemSource.IsSecretServer ? 1 : 0;
-                        await SetRepositoryToView(Repository);
+                    await SelectFolder(hold);
 
-                        await ResetScreenAppearanceForSelectedEntity(hold.ItemSource);
-                        var fullTreeItemSource =
-                            (SecretRepositoryEntityViewModel) repositoriesProvider.GetEntity(hold.ItemSource.Id,
-                                hold.ItemSource.RepositoryId);
-                        // Stores the folder from the full repository tree rather than the
-                        // message's item, because the full entity is what ToFolder needs to
-                        // rebuild the path on the next start.
-                        _userSettingsProvider.SetApplicationSetting(ApplicationSetting.LastSelectedFolder, fullTreeItemSource.ToFolder());
-                        await _userSettingsProvider.TrySaveToStorage();
+                    if (hold.FolderId != null)
+                    {
+                        // Keeps the last folder selected, so the view can come back to it.
+                        _lastFolderSelectedMessage = hold;
                     }
 
                     _selectedRepositoryId = hold.RepositoryId;
@@ -319,19 +307,16 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                     // Shared menu commands get false for anything but a server-hosted vault; for a
                     // server vault they get true when no folder is selected or the manager is
                     // paused.
-                    if (secretManager.Repository == null || !secretManager.Repository.ServerType.IsSecretServer())
-                        _sharedCommands.UpdatePossibilities(false);
+                    if (Repository == null || !Repository.IsSecretServerRepository)
+                        UpdateCommands(false);
                     else
-                        _sharedCommands.UpdatePossibilities(hold.ItemSource == null || secretManager.Paused);
+                        UpdateCommands(hold.FolderId == null || Repository.IsLocked);
                 }
             }
             catch (Exception ex)
             {
                 _logger.Error(ex.Message, ex);
                 await errorProcessingManager.ProcessException(ex);
-                // Undoes the read counted before SetRepositoryToView, so a failed selection does
-                // not leave the counter raised.
-                Repository.WebService.OutstandingReadRequests -= folderSelectedmessage.ItemSource.IsSecretServer ? 1 : 0;
             }
             finally
             {
@@ -350,10 +335,6 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                         {
                             isAlreadyQueued = true;
                             break;
-                        }
-                        if (oldMessage.ItemSource != null)
-                        {
-                            Repository.WebService.OutstandingReadRequests += oldMessage.ItemSource.IsSecretServer ? 1 : 0;
                         }
                     }
 
@@ -377,7 +358,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         {
             return TryExecute(async () =>
             {
-                if (selectedEntity is SecretRepositoryEntityViewModel)
+                if (selectedEntity is FolderViewModel)
                 {
                     ExpandTreeNodeForSelectedEntity(selectedEntity);
                     await FetchContentData(selectedEntity);

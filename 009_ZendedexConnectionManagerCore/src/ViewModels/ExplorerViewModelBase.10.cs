@@ -122,7 +122,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                 {
                     var noSecretsDialogResponse = await navigationService
                         .Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(
-                            new NotificationRequest(Resource.Messages.NoSecretsHaveBeenFoundAtTheSpecifiedPath, label: Resource.Notifications.Ok)).ConfigureAwait(false);
+                            new NotificationRequest(Resource.Messages.NoSecretsHaveBeenFoundAtTheSpecifiedPath, confirmButtonName: Resource.Notifications.Ok)).ConfigureAwait(false);
 
                 }
 

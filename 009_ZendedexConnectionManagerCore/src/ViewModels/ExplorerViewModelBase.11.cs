@@ -66,7 +66,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         {
 
             // Busy stays set for the whole unlock, so the wait state covers the slowest step.
-            AppWaitState = AppWaitState.Busy;
+            var appWaitState = await AppWaitState.CreateWaitState(appWaitStateManager);
 
             try
             {
@@ -78,14 +78,14 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
                 // Ready is set only after the unlock returns and DownloadTransfer has been
                 // assigned.
-                AppWaitState = AppWaitState.Ready;
+                appWaitState.Dispose();
 
             }
             catch (Exception ex)
             {
                 // Any exception from the unlock leaves the view in the Error state, and
                 // DownloadTransfer keeps its previous value.
-                AppWaitState = AppWaitState.Error;
+                appWaitState.Dispose();
             }
         }
     }

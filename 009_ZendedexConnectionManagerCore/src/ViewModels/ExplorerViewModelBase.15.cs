@@ -63,7 +63,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                         var selectedModel = pasteObjects.OrderBy(x => !x.IsFolder).ThenByDescending(x => x.Name).FirstOrDefault(); // select the first location after paste.
                         await ReloadContentToShowEntity(selectedModel, true);
                     }
-                    else if(items.Any(x => x == selectedItem))
+                    else if(items.Any(x => x == selectedItem?.Entity))
                     {
                         // When a cut item was the selection but the target is another folder,
                         // refresh the current view so the moved item disappears.

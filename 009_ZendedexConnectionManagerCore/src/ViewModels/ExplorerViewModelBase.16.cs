@@ -60,12 +60,12 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         public ICommand AccessRequest => new MvxCommand(async () =>
         {
             // Throws if the selection is not a SecretServerSecretViewModel.
-            var dialogResult = await ContentManager.SecretAccessRequest(((SecretServerSecretViewModel)selectedItem).Entity, Repository.Repository, ((SecretServerSecretViewModel)selectedItem).Entity.PermissionFetchErrored);
+            var dialogResult = await secretManager.AccessSecretWizard(((SecretServerSecretViewModel)selectedItem).Entity as SecretServerSecret);
             // The view reloads only when the dialog reports a completed request, so a cancelled
             // request changes nothing.
-            if (dialogResult == AppWaitState.ActivityComplete)
+            if (dialogResult != null)
             {
-                await RefreshItems(true, true);
+                await ReloadContentToShowEntity(dialogResult, true);
             }
         });
 

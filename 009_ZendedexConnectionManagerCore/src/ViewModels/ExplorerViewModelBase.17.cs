@@ -65,7 +65,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             // Items that are not SecretRepositoryEntity become null entries. This keeps both lists
             // the same length and aligned by index; for example, three view models give three
             // entity slots.
-            var entityModels = viewModels.Select(e => e as SecretRepositoryEntity).ToList();
+            var entityModels = viewModels.Select(e => e?.Entity).ToList();
 
             return new Tuple<List<SecretRepositoryEntity>, List<RepositoryEntityViewModel>>(entityModels, viewModels.ToList());
         }

@@ -34,7 +34,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                 {
                     isLoading = true;
 
-                    var result = await Repository.SetFavorite
+                    var result = await favoriteSecretsProvider.Favorite
                     (
                         viewModel.Entity,
                         isFavorite
@@ -72,7 +72,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
                     // Publishes only after the reload, so listeners see a folder whose content
                     // already includes the new group.
-                    var result = await Repository.CreateSshGroup(Folder.Id, appDialogs);
+                    var result = await CreateSshGroup(Folder);
 
                     await UpdateContent(true);
 
@@ -99,14 +99,11 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
                     // Copying sets CutCopyType and cutting sets MoveType, so the paste that
                     // follows knows whether the source items stay.
-                    copyPasteManager.EntendedType = isCopying ? ExtendedPasteType.CutCopyType
-                                                              : ExtendedPasteType.MoveType;
+                    await (isCopying ? copyPasteManager.Copy(entities)
+                                                              : copyPasteManager.Cut(entities));
                                                               // Records whether the source is a personal folder
                                                               // and which repository it came from, for the later
                                                               // paste.
-                                                              copyPasteManager.SetSourceData(entities,
-                                                              Folder.Type == FolderType.Personal,
-                                                              Repository.Id);
                     // Only copying publishes FolderCutCopyMessage; cutting publishes nothing here.
                     if (isCopying) messenger.Publish(new FolderCutCopyMessage(this));
                     isLoading = false;

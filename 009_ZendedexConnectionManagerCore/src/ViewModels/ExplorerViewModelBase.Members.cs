@@ -102,5 +102,44 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
         /// <summary>Loads the content again (with the current filter and sorting).</summary>
         private Task LoadEntitiesAsync() => UpdateContent(true);
+
+        /// <summary>The tree's selected items, as the delete and connect pieces read them.</summary>
+        private ExplorerViewModelBase TreeItems => this;
+
+        /// <summary>The selected entities (and their view models) of the grid or the tree.</summary>
+        private Task<System.Tuple<List<Common.Models.SecretRepositoryEntity>, List<RepositoryEntityViewModel>>> GetItemsStructure() => GetItemsForBulkCommand();
+
+        /// <summary>The secrets of the selection, the contents of selected folders included, that match the filter.</summary>
+        private Task<List<Common.Models.Secret>> FetchChildSecrets(System.Func<Common.Models.Secret, bool> predicate) => GetTreeViewItemsInSelectedFolder(predicate);
+
+        /// <summary>The data of the last secret unlocked for its attachments to be downloaded.</summary>
+        private SecretServer.Models.SecretData DownloadTransfer { get; set; }
+
+        /// <summary>The grid items ticked or selected, as the bulk commands take them.</summary>
+        private async Task<List<RepositoryEntityViewModel>> GetListOfSelectedGridItems() => (await GetSelectedEntities()).Item2;
+
+        /// <summary>Reads the access state (ACL) of a secret server secret and copies it onto its view model.</summary>
+        private async Task UpdatePermissionForAccess(SecretServerSecretViewModel item)
+        {
+            item.SecretData = await secretManager.AccessSecret(item.Entity as Common.Models.SecretServerSecret);
+            mapper.Map(item.SecretData, item);
+        }
+
+        /// <summary>The secrets of the current selection as a request result (ProcessResult reads it).</summary>
+        private Task<Interactions.EntityResponse> Result => GetSelectionResponse();
+
+        private async Task<Interactions.EntityResponse> GetSelectionResponse()
+        {
+            var items = await GetItemsForBulkCommand();
+            return new Interactions.EntityResponse { Status = RequestStatus.Success, Secrets = items.Item1.OfType<Common.Models.Secret>().ToList() };
+        }
+
+        /// <summary>Opens an SSH group holding the secrets of the folder, named after it; gives the folder's id and name.</summary>
+        private async Task<(string id, string name)> CreateSshGroup(FolderViewModel folder)
+        {
+            var secrets = await ContentManager.GetSecretsInFolder(folder.SecretFolder);
+            await secretGroupManager.OpenSshGroup(secrets, folder.SecretFolder.Name);
+            return (folder.Id, folder.SecretFolder.Name);
+        }
     }
 }
