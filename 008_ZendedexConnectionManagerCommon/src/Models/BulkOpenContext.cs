@@ -16,5 +16,10 @@ namespace Zendedex.ConnectionManager.Common.Models
         /// Null means the bulk open cannot be cancelled.
         /// </summary>
         public CancellationToken? CancellationToken { get; set; }
+        /// <summary>
+        /// True opens the records one after another without the session manager's throttle of
+        /// seven concurrent openings.
+        /// </summary>
+        public bool Expedite { get; set; }
     }
 }

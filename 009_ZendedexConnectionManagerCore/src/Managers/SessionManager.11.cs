@@ -79,8 +79,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
 
                     await _navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(
                         new NotificationRequest(R.v2_7_growl_notification_window_title_warning,
-                            message.Message,
-                            stateKey: message.Session.SessionId));
+                            message.Message) { Tag = message.Session.SessionId });
                 }
             }
             catch (Exception ex)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using MvvmCross.Logging;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
@@ -119,7 +120,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 }
                 else
                 {
-                    _logger.Log(EventType.Trace,
+                    _logger.Trace(
                         $"There session ended but cannot find session view model, session id {message.Session.SessionId}");
                 }
 

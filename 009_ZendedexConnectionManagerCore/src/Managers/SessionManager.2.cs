@@ -47,94 +47,9 @@ namespace Zendedex.ConnectionManager.Core.Managers
             return adapter;
         }
 
-        private async Task<ISessionViewModel> CreateSession(SecretServerSecret secret, string repoId)
-        {
-            var adapter = GetAdapter(repoId);
-
-            var repo = this.c27062a40e871cdab7625cc3f257e89d2.GetRepository(repoId);
-            // Makes this repository current before the secret value is fetched and the session is
-            // opened.
-            this.c27062a40e871cdab7625cc3f257e89d2.SetCurrentRepository(repoId);
-
-            
-            // The password is fetched through the adapter only when it is missing, so secrets that
-            // already carry one skip that call.
-            if (secret.Password == null)
-            {
-                await adapter.GetSecretValue(secret);
-            }
-
-            // With no launcher given, the launcher is looked up from the secret, and no Active
-            // Directory domain is passed to server resolution.
-            var secretSession = await this.CreateSession(secret, null, null);
-
-            return await this.CreateSession(secretSession, secret);
-        }
-
-        private async Task<ISessionViewModel> CreateSession(ISecretSession s, SecretServerSecret secret)
-        {
-            
-
-            // Each view model gets a fresh GUID Id, unrelated to any Id the underlying session
-            // has.
-            var session = new SecretSessionViewModel(
-                    this, c14ef810fc98178e41f69f7479d39fe04, Guid.NewGuid().ToString(), s, secret);
-
-            // The view model is registered before it is returned, so it shows up in GetSessions as
-            // soon as the caller gets it.
-            await this.AddSessionToRepository(session)             
-                       .ConfigureAwait(false);
-           
-            return session;
-        }        
-
         private Task<ISecretSession> CreateSession(ProtocolHandlerSecret secret)
         {
             return c14ef810fc98178e41f69f7479d39fe04.OpenSession(secret);
-        }
-
-        private async Task<ISecretSession> CreateSession(SecretServerSecret secret, SecretLauncher launcher = null, string activeDirectoryDomain = null)
-        {
-            var s = default(ISecretSession);
-
-            // A launcher already in hand is reused by copying its key into the secret and
-            // initializing it again, so only the launcher's own requirements are asked for.
-            if (launcher == null)
-            {
-                // attempt to find a launcher if not specified
-                launcher = await c14ef810fc98178e41f69f7479d39fe04.GetLauncher(secret);
-            }
-            else
-            {
-                // if we've already launched use the same launcher, this should 
-                // prompt only for MFA items that are required from launcher requirements
-                secret.TemplateType = launcher.LauncherKey;
-
-                await c14ef810fc98178e41f69f7479d39fe04.InitializeSecret(secret, true);
-            }
-
-
-            if (secret is RemoteDesktopServerSecret remoteDesktop)
-            {
-                // Opening on the first available server is turned on only when the secret has a
-                // domain name.
-                remoteDesktop.OpenOnFirstAvailableServer = remoteDesktop.DomainName.HasText();
-                remoteDesktop.SelectedServerAddress = await c14ef810fc98178e41f69f7479d39fe04
-                                                                        .ResolveFirstAvailableServer(
-                                                                                hostAddress: remoteDesktop.ServerAddress,
-                                                                                alternateServerAddresses: remoteDesktop.AlternateServerAddresses,
-                                                                                activeDirectoryDomain: activeDirectoryDomain);
-            }
-
-            // The launcher's key is used as the template Id. When the launcher has no requirement
-            // values, null is passed rather than an empty list.
-            s = await this.c14ef810fc98178e41f69f7479d39fe04.OpenSession(
-                    secretTemplateId: launcher.LauncherKey,
-                    requirements: launcher.RequirementValues?.ToList(),
-                    secretItems: secret);
-
-
-            return s;
         }
 
         private string GetSessionId()
@@ -184,8 +99,8 @@ namespace Zendedex.ConnectionManager.Core.Managers
             // while, say, in a reason MFA dialog
             // hence, there can only be one opened at a time
             Mvx.IoCProvider
-                .Resolve<IApplicationMessenger>()
-                .Publish(new MvxUserInteractionMessage(true));
+                .Resolve<IMvxMessenger>()
+                .Publish(new MvxUserInteractionMessage(this, true));
         }
 
         public void ReleaseSessionToUserInterraction()
@@ -233,7 +148,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
             else
             {
                 // Closing an Id that is not present is an error, not a no-op.
-                throw new SecretServerSessionException($"No session with Id '{sessionId}' currently exists");
+                throw new InvalidOperationException($"No session with Id '{sessionId}' currently exists");
             }
         }
 
@@ -256,7 +171,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
             // removed from it.
             var sessionIds = this.c444db2db2595a6576bf0de01ea350899.Values
                                      .Where(x => x.Secret.SecretRepositoryId == repositoryId)
-                                     .Select(x => x.Id)
+                                     .Select(x => x.SessionId)
                                      .ToList();
 
             foreach (var session in sessionIds)
@@ -275,11 +190,24 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 // A new underlying session is opened from the same secret. The view model is not
                 // replaced here; it is published together with the old Id for listeners to swap
                 // in.
-                var clonedSession = await this.CreateSession(session.Secret);
+                if (session is ISecretSessionViewModel secretSessionViewModel)
+                {
+                    // The same launcher and prompt value are used again for the new server session.
+                    var previous = secretSessionViewModel.SecretSession;
+                    var clonedSession = previous.SecretServerSecret is ProtocolHandlerSecret protocolHandlerSecret
+                        ? await this.CreateSession(protocolHandlerSecret)
+                        : await this.c14ef810fc98178e41f69f7479d39fe04.OpenSession(
+                            this.c27062a40e871cdab7625cc3f257e89d2.GetRepository(previous.SecretServerSecret.SecretRepositoryId) as SecretServerRepository,
+                            previous.SecretServerSecret, previous.Launcher, previous.PromptFieldValue);
+                    clonedSession.SessionId = sessionId;
 
-                Mvx.IoCProvider
-                   .Resolve<IApplicationMessenger>()
-                   .Publish(new RecreateSessionMessage(this, sessionId, clonedSession));
+                    // The view model takes the new session in place of the old one.
+                    await secretSessionViewModel.RecreateSession(clonedSession);
+                }
+                else
+                {
+                    await session.RecreateSession();
+                }
             }
         }
 
@@ -290,7 +218,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
         private async void OnSessionWarning(Zendedex.ConnectionManager.SecretServer.Messages.WarningSecretServerSessionMessage message)
         {
             await this.SetSessionStatus(
-                                            message.SessionId, 
+                                            message.Session.SessionId, 
                                             ViewModels.Sessions.SessionStatus.Idle);
         }
 
@@ -300,7 +228,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
         private async void OnSessionInactivity(Zendedex.ConnectionManager.SecretServer.Messages.InactivitySecretServerSessionMessage message)
         {
             await this.SetSessionStatus(
-                                            message.SessionId, 
+                                            message.Session.SessionId, 
                                             ViewModels.Sessions.SessionStatus.Reconnect);
         }
 
@@ -310,7 +238,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
         private async void OnSessionEnd(Zendedex.ConnectionManager.SecretServer.Messages.EndSecretServerSessionMessage message)
         {
             await this.SetSessionStatus(
-                                            message.SessionId, 
+                                            message.Session.SessionId, 
                                             ViewModels.Sessions.SessionStatus.Inactive);
         }
 

@@ -19,7 +19,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
 
         public async Task BulkCreateSessions(IEnumerable<Secret> secrets, BulkOpenContext bulkOpenContext = null)
         {
-            var clonedSecrets = secrets.Select(x => x.CloneValueType()).ToList();
+            var clonedSecrets = secrets.Select(x => MapSecret(x)).ToList();
 
             // Starts at -1 so the first Increment returns 0 and the first launch gets no delay.
             // The third launch gets 2, which means 20 ms, or 340 ms on Mac.
@@ -101,7 +101,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 await _bulkOpenNotificationLock.WaitAsync().ConfigureAwait(false);
                 try
                 {
-                    var launchString = string.Format(_translationService.GetErrorMessageText("Launch_X_of_X_Template"),
+                    var launchString = string.Format(_localization.Get("Launch_X_of_X_Template"),
                     clonedSecrets.Count, opened, fail, denied, inconclusive);
 
                     var request = new NotificationRequest("BulkOpenNotificationTitle", launchString, "BulkOpenNotificationConfirm", null, "BulkOpenNotificationIcon", null, null);

@@ -28,7 +28,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                     // Runs before the view model loads, so a locked configuration fails without
                     // opening any screen.
                     await EnsureConfigurationReady(secret);
-                    var launchOption = GetLaunchOption();
+                    var launchOption = GetSessionId();
                     viewModel = _mvxViewModelLoader.LoadViewModel(new MvvmCross.ViewModels.MvxViewModelInstanceRequest(typeof(StartSessionViewModel)), null, null) as StartSessionViewModel;
 
                     var response = await _navigationService.Navigate(viewModel, new StartSessionRequest(secret, launchOption, secret?.BulkOpenContext?.Group)).ConfigureAwait(false);
@@ -36,23 +36,23 @@ namespace Zendedex.ConnectionManager.Core.Managers
                     // screen.
                     if (secret.Type == SecretType.RemoteAccessKit)
                     {
-                        await UpdateRakSessionData(secret as RecentSecret, launchOption).ConfigureAwait(false);
+                        await EndOpenSecretSessionAsync(secret as RecentSecret, launchOption).ConfigureAwait(false);
                     }
                     else
                     {
-                        await AddSessionData(secret, launchOption).ConfigureAwait(false);
+                        await OpenSession(secret, launchOption).ConfigureAwait(false);
                     }
                 }
                 catch (LocalStorage.Exceptions.EntityNotFoundException)
                 {
-                    await _navigationService.Navigate<Dialogs.ViewModels.NotifyDialogViewModel, Dialogs.Interactions.NotificationRequest, Dialogs.Interactions.NotificationResponse>(new Dialogs.Interactions.NotificationRequest("Secret has been been deleted", subTitle: "Secret Manager")).ConfigureAwait(false);
+                    await _navigationService.Navigate<Dialogs.ViewModels.NotifyDialogViewModel, Dialogs.Interactions.NotificationRequest, Dialogs.Interactions.NotificationResponse>(new Dialogs.Interactions.NotificationRequest("Secret has been been deleted", argument: "Secret Manager")).ConfigureAwait(false);
                     // Turns a deleted secret into cancellation after the user has been told, and
                     // the outer catch still closes the screen.
                     throw new OperationCanceledException();
                 }
                 catch (SecretServer.Exceptions.SecretServerEntityNotFoundException)
                 {
-                    await _navigationService.Navigate<Dialogs.ViewModels.NotifyDialogViewModel, Dialogs.Interactions.NotificationRequest, Dialogs.Interactions.NotificationResponse>(new Dialogs.Interactions.NotificationRequest("Secret has been been deleted", subTitle: "Secret Manager")).ConfigureAwait(false);
+                    await _navigationService.Navigate<Dialogs.ViewModels.NotifyDialogViewModel, Dialogs.Interactions.NotificationRequest, Dialogs.Interactions.NotificationResponse>(new Dialogs.Interactions.NotificationRequest("Secret has been been deleted", argument: "Secret Manager")).ConfigureAwait(false);
                     throw new OperationCanceledException();
                 }
             }

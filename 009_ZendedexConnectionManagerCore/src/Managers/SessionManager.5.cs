@@ -13,7 +13,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
     public partial class SessionManager : ISessionManager
     {
 
-        private async Task OpenSession(Secret secret, string directLoginType)
+        private async Task<ISessionViewModel> OpenSession(Secret secret, string directLoginType)
         {
             ISessionViewModel session;
             switch (secret.Type)
@@ -23,7 +23,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                     session = await CreateSessionFromDirectLogin(secret, directLoginType).ConfigureAwait(false);
                     break;
                 case SecretType.SecretServer:
-                    session = await CreateSessionFromSecretServer(secret as SecretServerSecret, directLoginType).ConfigureAwait(false);
+                    session = await Display(secret as SecretServerSecret, directLoginType).ConfigureAwait(false);
                     break;
                 default:
                     // Record kinds other than RDP, SSH and SecretServer are rejected.
@@ -32,7 +32,8 @@ namespace Zendedex.ConnectionManager.Core.Managers
 
             // Runs only after the session screen has been navigated to, since each create path
             // awaits its navigation.
-            await OnSessionCreated(directLoginType, session, secret).ConfigureAwait(false);
+            await CreateSecretSession(directLoginType, session, secret).ConfigureAwait(false);
+            return session;
         }
 
         private async Task<ISessionViewModel> CreateSession(Secret secret, string directLoginType)

@@ -18,6 +18,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
 	using Zendedex.ConnectionManager.Core.ViewModels;
 	using Zendedex.ConnectionManager.Core.ViewModels.Sessions;
 	using Zendedex.ConnectionManager.SecretServer;
+	using Zendedex.ConnectionManager.SecretServer.Constants;
 	using Zendedex.ConnectionManager.SecretServer.Exceptions;
 	using Zendedex.ConnectionManager.SecretServer.Models;
 	using SecretLauncher = Zendedex.ConnectionManager.Common.Models.SecretLauncher;
@@ -73,7 +74,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
 			// The session id is set after the session is created, so LogSession inside the inner
 			// open sees the id the session was created with, not this one.
 			session.SessionId = sessionId;
-			ISessionViewModel viewModel = await GetSessionViewModel(session, secretServerSecret).ConfigureAwait(false);
+			ISessionViewModel viewModel = await LaunchSessionAsync(session, secretServerSecret).ConfigureAwait(false);
 
 			return viewModel;
 		}
@@ -144,21 +145,18 @@ namespace Zendedex.ConnectionManager.Core.Managers
 				return null;
 			}
 
-			// A case-insensitive match between known prompt fields and the secret's fields picks
-			// the launch-method dialog; otherwise the generic launcher dialog is shown. A
-			// dismissed dialog yields a null template.
-			if (PromptFields.Any(pf => secret.PromptFields.Any(sf => string.Compare(pf, sf, true) == 0)))
-			{
-				return (await _navigationService.Navigate<SelectLaunchMethodDialogViewModel, NotificationRequest, NotificationResponse>(
-					new NotificationRequest(secret.PromptFields, UserInteractions.WhichLaunchMethod,
-						secretServerSecret.Name),
-					null, CancellationToken.None))?.MagicWordResponse;
-			}
-
-			return (await _navigationService.Navigate<WhichLauncherDialogViewModel, NotificationRequest, NotificationResponse>(
-				new NotificationRequest(UserInteractions.WhichLauncher, null, null,
-					null, UserInteractions.Cancel),
-				null, CancellationToken.None))?.MagicWordResponse;
+			// The launcher's prompt field is asked for in the launcher prompt dialog. A dismissed
+			// dialog yields a null template.
+			var response = await _navigationService.Navigate<LauncherPromptFieldValueDialogViewModel, LauncherPromptFieldValueRequest, LauncherPromptFieldValueResponse>(
+				new LauncherPromptFieldValueRequest
+				{
+					FieldName = selectedLauncher.PromptFieldName,
+					IsMultiValueField = selectedLauncher.IsMultivaluePromptField,
+					Values = selectedLauncher.PromptFieldSupportedValues,
+					CategorizedValues = selectedLauncher.PromptFieldCategorizedValues,
+				},
+				null, CancellationToken.None);
+			return response != null && response.Result ? response.Value : null;
 		}
 
 	}

@@ -13,6 +13,7 @@ using Zendedex.ConnectionManager.Core.Exceptions;
 using Zendedex.ConnectionManager.Core.ViewModels;
 using Zendedex.ConnectionManager.Core.ViewModels.Sessions;
 using Zendedex.ConnectionManager.SecretServer;
+using Zendedex.ConnectionManager.SecretServer.Constants;
 using Zendedex.ConnectionManager.SecretServer.Models;
 
 namespace Zendedex.ConnectionManager.Core.Managers
@@ -60,14 +61,14 @@ namespace Zendedex.ConnectionManager.Core.Managers
             {
                 // Protocol handler secrets need a session created on Secret Server before anything
                 // can be displayed.
-                secretSession = await StartProtocolHandlerSession(protocolHandler).ConfigureAwait(false);
+                secretSession = await CreateSession(protocolHandler).ConfigureAwait(false);
             }
             else
             {
                 // Both optional arguments are passed as null, so no extra values go into a normal
                 // session start.
                 secretSession =
-                    await StartSecretSession(secret as Common.Models.SecretServerSecret, null, null).ConfigureAwait(false);
+                    await InternalOpenSession(secret, secret as Common.Models.SecretServerSecret).ConfigureAwait(false);
             }
 
             //set the identifier to get track of which viewmodel matches which 
@@ -75,89 +76,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
 
             _log.Debug($"Display secretSessionId: {secretSession.SecretServerSessionId} sessionId: {secretSession.SessionId}");
 
-            return await OpenSession(secretSession, secret as Common.Models.SecretServerSecret).ConfigureAwait(false);
-        }
-
-        private async Task<ISessionViewModel> OpenSession(
-            ISecretSession secretSession,
-            Common.Models.SecretServerSecret secret)
-        {
-            ISessionViewModel sessionViewModel;
-
-            // The guarded RDP case must stay above the plain RDP case; otherwise the external
-            // handler option would never be reached.
-            switch (secretSession.Secret.Type)
-            {
-                //ITS-1586 RDP as external app
-                case SecretType.RemoteDesktopLogon when AppConfiguration.RdpHandler == RdpHandlerOption.External:
-
-                    sessionViewModel = await OpenExternalApplication(secretSession, secret);
-                    break;
-                case SecretType.RemoteDesktopLogon:
-                    {
-                        //ITS-1589 make bulkopenSecretName parameter
-                        var bulkOpenSecretRequest =
-                            new MvxViewModelInstanceRequest(typeof(SecretServerRdpSessionViewModel))
-                            {
-                                ViewModelInstance = new SecretServerRdpSessionViewModel(
-                                    secretSession,
-                                    secret.IsBulkOpen,
-                                    secret.Name,
-                                    AppConfiguration.ClosePreviousSessionForEachConnection,
-                                    AppConfiguration.SessionReconnectRetryCount,
-                                    AppConfiguration.SessionReconnectDelay)
-                            };
-                        // A failed load is only logged; the instance built above is still
-                        // returned.
-                        if (ViewModelLoader?.TryLoad(bulkOpenSecretRequest) != true)
-                        {
-                            MvxLog.Instance.Error(
-                                $"Failed to load view model: {bulkOpenSecretRequest.ViewModelType}");
-                        }
-
-                        sessionViewModel =
-                            bulkOpenSecretRequest.ViewModelInstance as SecretServerRdpSessionViewModel;
-                        break;
-                    }
-                case SecretType.Ssh:
-                    {
-                        //ITS-1588 make bulkopenSecretName parameter
-                        var bulkOpenSecretRequest =
-                            new MvxViewModelInstanceRequest(typeof(SecretServerSshSessionViewModel))
-                            {
-                                ViewModelInstance = new SecretServerSshSessionViewModel(
-                                    secretSession,
-                                    secret.IsBulkOpen,
-                                    secret.Name)
-                            };
-                        // A failed load is only logged; the instance built above is still
-                        // returned.
-                        if (ViewModelLoader?.TryLoad(bulkOpenSecretRequest) != true)
-                        {
-                            MvxLog.Instance.Error(
-                                $"Failed to load view model: {bulkOpenSecretRequest.ViewModelType}");
-                        }
-
-                        sessionViewModel =
-                            bulkOpenSecretRequest.ViewModelInstance as SecretServerSshSessionViewModel;
-                        break;
-                    }
-                // Every secret type other than RDP and SSH opens as an external application.
-                default:
-                    sessionViewModel = await OpenExternalApplication(secretSession, secret);
-                    break;
-            }
-
-            // The external application path can return null, so the server session id is copied
-            // only when a view model exists.
-            if (sessionViewModel != null)
-            {
-                MvxLog.Instance.Debug(
-                    $"Setting sessionViewModel SecretServerSessionId to {secretSession.SecretServerSessionId}");
-                sessionViewModel.SecretServerSessionId = secretSession.SecretServerSessionId;
-            }
-
-            return sessionViewModel;
+            return await LaunchSessionAsync(secretSession, secret as Common.Models.SecretServerSecret).ConfigureAwait(false);
         }
 
         public async Task<string> DisplayPasswordPrompt(Common.Models.Secret secret, Common.Models.SecretServerSecret secretBasic, SecretLauncher launcherSecret)

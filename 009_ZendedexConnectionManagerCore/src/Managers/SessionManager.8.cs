@@ -96,7 +96,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 // repositories are read directly through their adapter.
                 if (recentSecret.IsSecretServerSecret())
                 {
-                    secret = await DialogService.AccessSecretWizard(new SecretServerSecret
+                    secret = await _secretServerService.AccessSecretWizard(new SecretServerSecret
                     {
                         SecretRepositoryId = recentSecret.SecretRepositoryId,
                         Id = recentSecret.Id,
@@ -110,7 +110,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                     // none is cached for that id.
                     if (!AdapterMap.TryGetValue(recentSecret.SecretRepositoryId, out var repositoryAdapter))
                     {
-                        repositoryAdapter = FactorySecretRepositoryAdapter(recentSecret.SecretRepositoryId);
+                        repositoryAdapter = GetAdapter(recentSecret.SecretRepositoryId);
                     }
 
                     secret = await repositoryAdapter.GetSecret(recentSecret.Id).ConfigureAwait(false);
@@ -119,7 +119,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
 
                 // Only reached when the secret was found, so the bulk menu is never touched for a
                 // deleted secret.
-                await DisableBulkMenu(secret, sessionId).ConfigureAwait(false);
+                await OpenSession(secret, sessionId).ConfigureAwait(false);
             }
             catch (EntityNotFoundException)
             {

@@ -5,7 +5,9 @@ using MvvmCross.Logging;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
+using Zendedex.ConnectionManager.Common.Interfaces;
 using Zendedex.ConnectionManager.Common.Interfaces.Repository;
+using Zendedex.ConnectionManager.Common.Interfaces.RecentSecrets;
 using Zendedex.ConnectionManager.Core.ViewModels.Sessions;
 using Zendedex.ConnectionManager.SecretServer;
 
@@ -44,6 +46,32 @@ namespace Zendedex.ConnectionManager.Core.Managers
         private IAppWaitStateManager _appState => _appWaitStateManager;
         private IAppWaitStateManager _waitStateService => _appWaitStateManager;
         private IErrorProcessingManager DialogService => _errorProcessingManager;
+        private IErrorProcessingManager appNotificationService => _errorProcessingManager;
+        private IMvxViewModelLoader _mvxCurrentRequest => _viewModelLoader;
+        private IMvxViewModelLoader MvxViewModelLoader => _viewModelLoader;
+        private IMvxNavigationService MvxNavigationService => _navigationService;
+        private IMvxNavigationService _viewDispatcher => _navigationService;
+        private IAppWaitStateManager _stageUiThread => _appWaitStateManager;
+        private ConcurrentDictionary<string, ISessionViewModel> _secretServerSessions => _sessions;
+        private ConcurrentDictionary<string, ISecretRepositoryAdapter> AdapterMap => _repos;
+        private ISecretSessionManager _secretMapper => _secretSessionManager;
+        private ISecretSessionManager sessionFactory => _secretSessionManager;
+        private ISecretSessionManager _sessionManagerServiceFactory => _secretSessionManager;
+        private ISecretSessionManager _connectionDataManager => _secretSessionManager;
+        private ISecretServerSecretManager _secretServerService => _secretServerSecretManager;
+        private ISecretRepositoriesProvider _loginService => _secretRepositoriesProvider;
+        private ILocalRepositoryContentManager _credentialManager => _localSecretManager;
+        private IRecentSecretProvider _recentSecretManager => _recentSecretProvider;
+        private IRecentSecretProvider UserInteractionHandling => _recentSecretProvider;
+        private IConfigurationManager _protocolHandlerConfigurationManager => _configurationManager;
+        private IAppSettings _platformService => _appSettings;
+        private SemaphoreSlim _concurrentBulkOpens => _throttlingSemaphore;
+
+        /// <summary>
+        /// Read by the end-of-session handler (.12). Nothing in this model marks a settings page as
+        /// active, so it stays false: the handler raises the wait state and closes the view.
+        /// </summary>
+        private bool _settingsActive;
 
         // the readable name of the obfuscated piece's session lock (kept from the left-out variant .14)
         private readonly SemaphoreSlim _sessionSemaphore = new SemaphoreSlim(1);

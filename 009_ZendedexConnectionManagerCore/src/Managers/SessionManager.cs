@@ -8,6 +8,7 @@ using Zendedex.ConnectionManager.Common.Constants;
 using Zendedex.ConnectionManager.Common.Interfaces;
 using Zendedex.ConnectionManager.Common.Interfaces.RecentSecrets;
 using Zendedex.ConnectionManager.Common.Models;
+using Zendedex.ConnectionManager.Common.Models.Security;
 using Zendedex.ConnectionManager.SecretServer;
 using Autofac;
 using AutoMapper;
@@ -90,9 +91,9 @@ namespace Zendedex.ConnectionManager.Core.Managers
             // The MvvmCross messenger holds subscriptions weakly by default, so the tokens are
             // kept in fields to keep these handlers alive for the manager's lifetime. All handlers
             // run on the main thread.
-            _endSecretServerSessionToken = messenger.SubscribeOnMainThread<EndSecretServerSessionMessage>(OnEndSecretServerSessionMessage);
-            _warningSecretServerSessionMessageToken = messenger.SubscribeOnMainThread<WarningSecretServerSessionMessage>(OnWarningSecretServerSessionMessage);
-            _inactivitySecretServerSessionMessageToken = messenger.SubscribeOnMainThread<InactivitySecretServerSessionMessage>(OnInactivitySecretServerSessionMessage);
+            _endSecretServerSessionToken = messenger.SubscribeOnMainThread<EndSecretServerSessionMessage>(OnEndSecretServerSession);
+            _warningSecretServerSessionMessageToken = messenger.SubscribeOnMainThread<WarningSecretServerSessionMessage>(OnWarningSessionMessage);
+            _inactivitySecretServerSessionMessageToken = messenger.SubscribeOnMainThread<InactivitySecretServerSessionMessage>(Handle);
             _repositoryLockedToken = messenger.SubscribeOnMainThread<RepositoryLockedMessage>(OnRepositoryLocked);
             _repositoryDeleteMessageToken = messenger.SubscribeOnMainThread<RepositoryDeletedMessage>(OnRepositoryDeletedMessage);
             _localStorageUnloadedMessageToken = messenger.SubscribeOnMainThread<LocalStorageUnloadedMessage>(OnLocalStorageUnloadedMessage);
@@ -141,11 +142,11 @@ namespace Zendedex.ConnectionManager.Core.Managers
 
             foreach (var secret in secrets)
             {
-                if(bulkOpenContext.Stop)
+                if(bulkOpenContext?.CancellationToken?.IsCancellationRequested == true)
                 {
                     break;
                 }
-                else if(bulkOpenContext.Expedite)
+                else if(bulkOpenContext?.Expedite == true)
                 {
                     // Expedite skips the throttle entirely.
                     await CreateSession(secret);
@@ -160,7 +161,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                     {
                         // Stop is checked again after the wait, because the user may have stopped
                         // the bulk open while this iteration was blocked.
-                        if (bulkOpenContext.Stop)
+                        if (bulkOpenContext?.CancellationToken?.IsCancellationRequested == true)
                         {
                             _log.Debug($"Bulk launch stopped before opening {secret.Name}");
                             break;
@@ -218,10 +219,11 @@ namespace Zendedex.ConnectionManager.Core.Managers
             // Get an elevated privilege secret if one is specified
             Secret elevatedPrivilegeSecret = null;
             // Guid.Empty means no elevated privilege secret is configured.
-            if (secret.ElevatedPrivilegeSecretId != Guid.Empty)
+            // (In this model the elevated privilege secret is the one the secret's credentials name.)
+            if (secret.Credentials is SecretServerCredentials elevatedPrivilegeCredentials)
             {
-                _log.Debug($"Attempting to get elevated privilege session for secret id {secret.ElevatedPrivilegeSecretId}");
-                elevatedPrivilegeSecret = await GetSecret(secret.SourceId, secret.ElevatedPrivilegeSecretId);
+                _log.Debug($"Attempting to get elevated privilege session for secret id {elevatedPrivilegeCredentials.SecretId}");
+                elevatedPrivilegeSecret = await GetSecret(elevatedPrivilegeCredentials.SecretRepositoryId, elevatedPrivilegeCredentials.SecretId);
             }
 
             // Use the session secret if no elevated privilege secret
@@ -238,7 +240,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
         {
             _log.Debug($"Activating secret terrerium");
 
-            var openIfAlreadyClosed = _configurationManager.IsOpenSessionIfAlreadyClosedEnabled();
+            var openIfAlreadyClosed = AppConfiguration.ClosePreviousSessionForEachConnection;
 
             // An open session for this secret id is reused and brought to the front, unless the
             // configuration asks for a new session. In that case the new view model replaces the
@@ -249,9 +251,9 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 // The entry may have been removed since ContainsKey was checked, so existing can
                 // be null here.
                 _sessions.TryGetValue(secret.Id, out var existing);
-                await _navigationService.Navigate(existing);
+                await _navigationService.Navigate(existing as IMvxViewModel);
                 
-                _recentSecretProvider.Add(secret);
+                _recentSecretProvider.CreateRecentSecret(_mapper.Map<RecentSecret>(secret));
                 _log.Debug($"End creating session");
 
                 return;
@@ -259,10 +261,10 @@ namespace Zendedex.ConnectionManager.Core.Managers
 
             // Set busy state
             _log.Debug($"Starting loading ({secret.Name}).");
-            await _appWaitStateManager.SetStatus(true, _localization.Get("Session_OpeningSession", secret.Name));
+            var waitState = await _appWaitStateManager.ActivateAppWaitState();
 
             // Load secret session view model
-            var viewModel = await GetSessionViewModel(secret, elevatedPrivilegeSecret);
+            var viewModel = await OpenSession(secret, secret.Id);
 
             if (viewModel is ISecretSessionViewModel secretSessionViewModel)
             {
@@ -272,56 +274,21 @@ namespace Zendedex.ConnectionManager.Core.Managers
 
             _log.Debug($"Navigating to view model {viewModel.GetType().FullName} for secret {secret.Name}");
             _log.Debug($"End status message for navigating to view model.");
+            await _appWaitStateManager.RestoreAppState(waitState);
             _log.Debug($"Secret session allocated.");
             // This is keyed by secret id, so at most one session per secret is tracked and a later
             // open overwrites the earlier entry.
             _sessions.AddOrUpdate(secret.Id, viewModel, (s, model) => viewModel);
 
             // Add to recent secret collection
-            _recentSecretProvider.Add(secret);
+            _recentSecretProvider.CreateRecentSecret(_mapper.Map<RecentSecret>(secret));
 
             // Log trace this telemetry
-            await viewModel.TelemetryHelper.LogTraceConnect();
+            _log.Trace($"Session connected for secret {secret.Name}");
             _log.Debug($"End creating session");
         }
 
-        private async Task<ISessionViewModel> GetSessionViewModel(Secret secret, string computerName)
-        {
-            var parameters =
-               new Dictionary<string, object>() { { nameof(secret), secret }, { nameof(computerName), computerName } };
-
-            // The view model is chosen by the launcher type, not by the secret type. A null
-            // launcher or an unlisted type throws ArgumentOutOfRangeException.
-            switch (secret.Launcher?.Type)
-            {
-                case SecretType.ExternalStorage:
-                    {
-                        return await _navigationService.Navigate<ExternalFileCommandSessionViewModel, Dictionary<string, object>, ISessionViewModel>(parameters);
-                    }
-
-                case SecretType.FileAttachmentSecret:
-                    {
-                        return await _navigationService.Navigate<LocalFileCommandSessionViewModel, Dictionary<string, object>, ISessionViewModel>(parameters);
-                    }
-
-                case SecretType.SimpleFileEditorSecret:
-                    {
-                        return await _navigationService.Navigate<SimpleFileEditorSessionViewModel, Dictionary<string, object>, ISessionViewModel>(parameters);
-                    }
-
-                case SecretType.ExternalSecret:
-                    {
-                        return await _navigationService.Navigate<ExternalCommandSessionViewModel, Dictionary<string, object>, ISessionViewModel>(parameters);
-                    }
-
-                default:
-                    {
-                        throw new ArgumentOutOfRangeException($"No available session view model for the secret type {secret.Type}");
-                    }
-            }
-        }
-
-        private async Task<Secret> GetSecret(Guid sourceId, Guid secretId)
+        private async Task<Secret> GetSecret(string sourceId, string secretId)
         {
             // Local storage is checked first, then external storage, and any other source id is
             // treated as a Secret Server source.
@@ -329,27 +296,27 @@ namespace Zendedex.ConnectionManager.Core.Managers
             {
                 // This point is reached only when sourceId equals LocalStorageSourceId, so an
                 // empty id here means no local source has been set up.
-                if (AppSettings.LocalStorageSourceId == Guid.Empty)
+                if (string.IsNullOrEmpty(AppSettings.LocalStorageSourceId))
                 {
                     throw new ArgumentException($"No local storage source id found on source. {AppSettings.LocalStorageName}");
                 }
 
-                return await _localSecretManager.GetLocalSecret(secretId);
+                return await GetAdapter(sourceId).GetSecret(secretId);
             }
 
             if (sourceId == AppSettings.ExternalDefaultSourceId)
             {
-                if (AppSettings.ExternalDefaultSourceId == Guid.Empty)
+                if (string.IsNullOrEmpty(AppSettings.ExternalDefaultSourceId))
                 {
                     throw new ArgumentException($"No external storage source id found on source. {AppSettings.ExternalDefaultStorageName}");
                 }
-                var externalSecret = await _localSecretManager.GetLocalExternalSecret(secretId);
+                var externalSecret = await GetAdapter(sourceId).GetSecret(secretId);
                 return externalSecret;
             }
 
             // The Secret Server secret is loaded through a brokered stub that carries only the id,
             // source and a TemplateId of -1.
-            return await _secretServerSecretManager.LoadSecret((Secret)new SsSecret { Id = secretId.ToString(), TemplateId = -1, BrokeredSecret = true, SecretServerSourceId = sourceId});
+            return await _secretServerSecretManager.AccessSecretWizard(new SecretServerSecret { Id = secretId, SecretRepositoryId = sourceId });
         }
 
         private string GetComputerName(Secret secret)
@@ -496,40 +463,6 @@ namespace Zendedex.ConnectionManager.Core.Managers
         #endregion
         #region EventHandlers
 
-        private void OnEndSecretServerSessionMessage(EndSecretServerSessionMessage endSecretServerSessionMessage)
-        {
-            var reason = endSecretServerSessionMessage.Reason.ToString();
-            // Data must be a SegotEvaluationException. A SessionEndReason in its Data dictionary
-            // takes precedence over the message's own reason for logging.
-            var exception = (SegotEvaluationException)endSecretServerSessionMessage.Data;
-            if (exception.Data.Contains("SessionEndReason"))
-            {
-                reason = ((SessionEndReason) exception.Data["SessionEndReason"]).ToString();
-            }
-            _log.Info($"Requested end of secret server session because {reason}");
-
-            // This is not awaited, so the main-thread handler returns at once. Any failure inside
-            // EndSecretServerSession is not observed here.
-            _ =  _secretSessionManager.EndSecretServerSession(endSecretServerSessionMessage.Reason, exception);
-        }
-
-        private void OnWarningSecretServerSessionMessage(WarningSecretServerSessionMessage secretServerSessionWarningMessage)
-        {
-            _log.Debug($"Received secret server session warning message");
-
-            // The alert is fire-and-forget, so the handler does not block the main thread while
-            // the dialog is shown.
-            _ = _errorProcessingManager.DisplayAlert(_localization.Get("Session_Expiring"), secretServerSessionWarningMessage.Message, _localization.Get("Ok"), "", null);
-        }
-
-        private void OnInactivitySecretServerSessionMessage(InactivitySecretServerSessionMessage secretServerSessionInactivityMessage)
-        {
-            _log.Debug($"Received secret server session warning message");
-
-            // Inactivity messages extend the lease instead of ending the session.
-            _secretSessionManager.ExtendSessionLease();
-        }
-
         private void OnRepositoryLocked(RepositoryLockedMessage msg)
         {
             _log.Debug($"Received message that repository has been locked");
@@ -575,7 +508,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 if (view != null && view.ViewModel is ILocalStorageViewModel localStorageViewModel)
                 {
                     _log.Debug($"{nameof(OnLocalStorageUnloadedMessage)}> Closing localStorageSession");
-                    _navigationService.Close(localStorageViewModel, CancellationToken.None);
+                    _navigationService.Close(localStorageViewModel as IMvxViewModel, CancellationToken.None);
                 }
             }
         }

@@ -125,7 +125,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels.Sessions
                 ExternalApplicationSecret.MacProcessName.Split('/');
 
             var response = await _navigationService.Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(
-                new ConfirmationRequest(Properties.Resources.ExternalAppCloseDialogMessage, path.LastOrDefault(), path.Length > 1 ? path : null, null));
+                new ConfirmationRequest(Properties.Resources.ExternalAppCloseDialogMessage, path.LastOrDefault(), path.Length > 1 ? string.Join(isWin ? "\\" : "/", path) : null, null));
 
             // The session is closed only when the user confirms; declining leaves it open.
             if (response)

@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Concurrent;
+using System.Threading.Tasks;
+using MvvmCross.Logging;
+using MvvmCross.ViewModels;
+using Zendedex.ConnectionManager.Common.Models;
+using Zendedex.ConnectionManager.Core.ViewModels.Sessions;
+using Zendedex.ConnectionManager.SecretServer;
+
+namespace Zendedex.ConnectionManager.Core.Managers
+{
+    /// <summary>
+    /// Members the session manager's pieces call and no piece declares, written from their callers.
+    /// </summary>
+    public partial class SessionManager
+    {
+        private readonly ConcurrentDictionary<string, SessionStatus> _sessionStatuses = new ConcurrentDictionary<string, SessionStatus>();
+
+        /// <summary>
+        /// Records a session's status (.2). An opened session is brought to the front (.11
+        /// NavigateToSession); a connected client is reported to the server session and announced
+        /// (.10 CreateSession(sessionId)).
+        /// </summary>
+        private async Task SetSessionStatus(string sessionId, SessionStatus status)
+        {
+            _sessionStatuses[sessionId] = status;
+            switch (status)
+            {
+                case SessionStatus.OpenedSession:
+                    await NavigateToSession(sessionId);
+                    break;
+                case SessionStatus.ConnectedClient:
+                    await CreateSession(sessionId);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Opens the SSH session view for a connection whose credentials are a public key (.5).
+        /// </summary>
+        private async Task<ISessionViewModel> CreateSshSession(Secret secret, string sessionId)
+        {
+            var sshSessionViewModel = _viewModelLoader.LoadViewModel(new MvxViewModelInstanceRequest(typeof(SshSessionViewModel)), null) as SshSessionViewModel;
+            await _navigationService.Navigate(sshSessionViewModel, new CreateSshSessionRequest(secret as SshSecret, sessionId, secret.BulkOpenContext?.Group)).ConfigureAwait(false);
+            return sshSessionViewModel;
+        }
+
+        /// <summary>
+        /// The password a connection carries (.7 DisplayPasswordPrompt), null for kinds without one.
+        /// </summary>
+        private static string GetSecretPassword(Secret secret)
+        {
+            switch (secret)
+            {
+                case RdpSecret rdpSecret:
+                    return rdpSecret.Password;
+                case SshSecret sshSecret:
+                    return sshSecret.Password;
+                case SecretServerSecret secretServerSecret:
+                    return secretServerSecret.Password;
+                default:
+                    return null;
+            }
+        }
+
+        /// <summary>
+        /// Logs which launched connection a server session opened for which entry (.6).
+        /// </summary>
+        private void LogSession(ISecretSession session, Secret secret, Secret launchedSecret)
+        {
+            _log.Debug($"Secret Server Session Id: {session.SecretServerSessionId}. Session Id: {session.SessionId}. Secret: {secret?.Name} ({secret?.Type}), launched as {launchedSecret?.Type} on {session.ComputerName}");
+        }
+
+        /// <summary>
+        /// Checks a server entry back in once its session closes (.9).
+        /// </summary>
+        private async Task VerifyCheckInIfNecessary(ISecretSession secretSession)
+        {
+            if (secretSession?.SecretServerSecret != null && !(secretSession.SecretServerSecret is ProtocolHandlerSecret))
+            {
+                await _secretServerSecretManager.CheckinSecret(secretSession.SecretServerSecret).ConfigureAwait(false);
+            }
+        }
+    }
+}
