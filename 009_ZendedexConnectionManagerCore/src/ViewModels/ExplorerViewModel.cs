@@ -326,9 +326,8 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                 {
                     _repositorySelectedMessages.TryPop(out var message);
                     var isAlreadyQueued = false;
-                    // Enumeration runs from newest to oldest. Older messages for other
-                    // repositories are each counted as a read before the loop stops at the first
-                    // one from the popped message's repository.
+                    // Enumeration runs from newest to oldest and stops at the first older
+                    // message from the popped message's repository.
                     foreach (var oldMessage in _repositorySelectedMessages)
                     {
                         if (oldMessage.RepositoryId == message.RepositoryId)

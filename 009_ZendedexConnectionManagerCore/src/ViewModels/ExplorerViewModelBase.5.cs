@@ -97,13 +97,11 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                 {
                     isLoading = true;
 
-                    // Copying sets CutCopyType and cutting sets MoveType, so the paste that
-                    // follows knows whether the source items stay.
+                    // Copying keeps the source items and cutting moves them, so the paste that
+                    // follows knows whether the source items stay (the copy-paste manager records
+                    // the command with the entries).
                     await (isCopying ? copyPasteManager.Copy(entities)
-                                                              : copyPasteManager.Cut(entities));
-                                                              // Records whether the source is a personal folder
-                                                              // and which repository it came from, for the later
-                                                              // paste.
+                                     : copyPasteManager.Cut(entities));
                     // Only copying publishes FolderCutCopyMessage; cutting publishes nothing here.
                     if (isCopying) messenger.Publish(new FolderCutCopyMessage(this));
                     isLoading = false;
