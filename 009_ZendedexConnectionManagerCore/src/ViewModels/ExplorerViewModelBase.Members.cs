@@ -115,8 +115,8 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         /// <summary>The data of the last secret unlocked for its attachments to be downloaded.</summary>
         private SecretServer.Models.SecretData DownloadTransfer { get; set; }
 
-        /// <summary>The grid items ticked or selected, as the bulk commands take them.</summary>
-        private async Task<List<RepositoryEntityViewModel>> GetListOfSelectedGridItems() => (await GetSelectedEntities()).Item2;
+        /// <summary>The grid items ticked (multi-selected), as the bulk commands take them.</summary>
+        private Task<List<RepositoryEntityViewModel>> GetListOfSelectedGridItems() => Task.FromResult(content.Where(i => i.IsMultiSelected).ToList());
 
         /// <summary>Reads the access state (ACL) of a secret server secret and copies it onto its view model.</summary>
         private async Task UpdatePermissionForAccess(SecretServerSecretViewModel item)
