@@ -251,7 +251,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 // The entry may have been removed since ContainsKey was checked, so existing can
                 // be null here.
                 _sessions.TryGetValue(secret.Id, out var existing);
-                await _navigationService.Navigate(existing as IMvxViewModel);
+                await NavigateToSession(existing?.SessionId ?? secret.Id);
                 
                 _recentSecretProvider.CreateRecentSecret(_mapper.Map<RecentSecret>(secret));
                 _log.Debug($"End creating session");
@@ -263,10 +263,20 @@ namespace Zendedex.ConnectionManager.Core.Managers
             _log.Debug($"Starting loading ({secret.Name}).");
             var waitState = await _appWaitStateManager.ActivateAppWaitState();
 
-            // Load secret session view model
-            var viewModel = await OpenSession(secret, secret.Id);
+            // Load secret session view model; the busy state ends even when opening fails.
+            ISessionViewModel viewModel;
+            try
+            {
+                viewModel = await OpenSession(secret, secret.Id);
+            }
+            finally
+            {
+                await _appWaitStateManager.RestoreAppState(waitState);
+            }
 
-            if (viewModel is ISecretSessionViewModel secretSessionViewModel)
+            // A session launched through a secrets server already carries the connection and
+            // credentials the server gave it, so only other secret sessions are updated here.
+            if (viewModel is ISecretSessionViewModel secretSessionViewModel && !(secret is SecretServerSecret))
             {
                 _log.Debug($"Updating secret session");
                 UpdateSecretSession(secretSessionViewModel.SecretSession, secret, elevatedPrivilegeSecret);
@@ -274,14 +284,13 @@ namespace Zendedex.ConnectionManager.Core.Managers
 
             _log.Debug($"Navigating to view model {viewModel.GetType().FullName} for secret {secret.Name}");
             _log.Debug($"End status message for navigating to view model.");
-            await _appWaitStateManager.RestoreAppState(waitState);
             _log.Debug($"Secret session allocated.");
             // This is keyed by secret id, so at most one session per secret is tracked and a later
             // open overwrites the earlier entry.
             _sessions.AddOrUpdate(secret.Id, viewModel, (s, model) => viewModel);
 
-            // Add to recent secret collection
-            _recentSecretProvider.CreateRecentSecret(_mapper.Map<RecentSecret>(secret));
+            // Add to recent secret collection: done by OpenSession (CreateSecretSession), with the
+            // session's start time and without protocol handler secrets.
 
             // Log trace this telemetry
             _log.Trace($"Session connected for secret {secret.Name}");
