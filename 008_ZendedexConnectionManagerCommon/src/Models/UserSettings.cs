@@ -11,6 +11,11 @@ namespace Zendedex.ConnectionManager.Common.Models
         public RdpSecret RdpSettings { get; set; }
         public SshSecret SshSettings { get; set; }
         public TabNamingSettings TabNamingSettings { get; set; }
+        // Kept for the configuration (009 ConfigurationManager): where the local storage lies, whether
+        // the settings stay local only, and whether a reconnect goes straight to the unlocked screen.
+        public string LocalStorageLocation { get; set; }
+        public bool StoreLocalOnly { get; set; }
+        public bool NavigateToUnlockedScreenAfterReconnect { get; set; }
         /// <summary>
         /// Field-by-field equality over the settings a user can change. Other, both RdpSettings and
         /// both SshSettings must be non-null or this throws. TabNamingSettings may be null on

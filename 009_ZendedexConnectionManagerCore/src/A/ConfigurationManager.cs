@@ -55,13 +55,13 @@ namespace Zendedex.ConnectionManager.Core.Managers
 
                 // Item2 false, or a declined confirmation, stops the move and leaves the current
                 // data folder in effect.
-                if (!storageState.Item2 || !await ConfirmExistingStorageAsync(dataFolder, false).ConfigureAwait(false))
+                if (!storageState.Item2 || !await ConfirmDataFolderChangeAsync(dataFolder, false).ConfigureAwait(false))
                 {
                     return;
                 }
             }
 
-            if (await TryUseDataFolderAsync(dataFolder).ConfigureAwait(false))
+            if (await MoveLocalConfigFiles(dataFolder).ConfigureAwait(false))
             {
                 // The setting is changed only after TryUseDataFolderAsync succeeds, so a failed
                 // attempt keeps the old folder.

@@ -113,7 +113,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 // Matching is by Url among SecretServer-type repositories only; if several share
                 // the Url, only the first one found is overwritten.
                 var existingSecretServerRepo = _secretRepositoriesProvider.GetRepositories()
-                    .Where(s => s.Type == SecretRepositoryType.SecretServer).FirstOrDefault(ssServer => ssServer.Url == ss.Url);
+                    .Where(s => s.Type == SecretRepositoryType.SecretServer).FirstOrDefault(ssServer => (ssServer as SecretServerRepository)?.Url == ss.Url);
 
                 if (existingSecretServerRepo != null)
                 {

@@ -41,7 +41,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
 
             // With no vault server linked yet, the create form is shown first, and the list dialog
             // opens only if that form succeeds.
-            if (!canOpenSecretServerDailog && !await LoadSecretServer())
+            if (!canOpenSecretServerDailog && !await AddSecretServerRepository())
             {
                 return;
             }
@@ -54,11 +54,11 @@ namespace Zendedex.ConnectionManager.Core.Managers
 
                 if (secretServerConfigResponse?.OpenCreateSecretServerDialog == true)
                 {
-                    var createConfigResult = await LoadSecretServer();
+                    var createConfigResult = await AddSecretServerRepository();
                 }
                 else if (secretServerConfigResponse?.OpenEditSecretServerDialog == true)
                 {
-                    await PopulateSecretServerFormWithRepository(secretServerConfigResponse.RepositoryId);
+                    await EditSecretServerRepository(secretServerConfigResponse.RepositoryId);
                 }
                 else
                 {
@@ -96,7 +96,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                     }
                     break;
                 case DataFormatType.CanLoadExcelStorage:
-                    await LoadExcelStorage(isStartup).ConfigureAwait(false);
+                    await LoadLocalStorage(isStartup).ConfigureAwait(false);
                     break;
                 // Any other format falls back to the local-storage loader.
                 default:
@@ -108,11 +108,11 @@ namespace Zendedex.ConnectionManager.Core.Managers
             // unlocked.
             if (IsConfigurationUnlocked)
             {
-                EvaluateSupportTiles();
+                SetUserSettings();
 
                 if (wasNewConfigFileCreated)
                 {
-                    AddRepository(repository);
+                    SetRepositoryConfiguration(repository);
                 }
                 Messenger.Publish(new LocalStorageLoadedMessage(this));
             }

@@ -60,7 +60,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                     // leaves the current settings as they are.
                     if (!(bool)notification)
                     {
-                        await InitializeUserDataLocation(response.DataFolder, true).ConfigureAwait(false);
+                        await SwitchToLocalStorage(response.DataFolder).ConfigureAwait(false);
                     }
                 }
                 else
@@ -68,11 +68,11 @@ namespace Zendedex.ConnectionManager.Core.Managers
                     // Copy saves the settings to the new folder. Otherwise they are moved there.
                     if (response.Copy)
                     {
-                        await SaveConfigSettings(response.DataFolder).ConfigureAwait(false);
+                        await MoveLocalConfigFiles(response.DataFolder).ConfigureAwait(false);
                     }
                     else
                     {
-                        await MoveConfigSettings(response.DataFolder).ConfigureAwait(false);
+                        await SetDataStorageLocation(response.DataFolder).ConfigureAwait(false);
                     }
                 }
             }

@@ -33,7 +33,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
             {
                 // HasLocalData decides both steps independently: the folder can be switched to,
                 // imported from, both, or neither.
-                var (alreadyExists, containsOldData) = await HasLocalData(localStorageFile).ConfigureAwait(false);
+                var (alreadyExists, containsOldData) = await InspectExistingStorageAsync(localStorageFile).ConfigureAwait(false);
                 if (alreadyExists)
                 {
                     await SwitchToLocalStorage(directoryPath).ConfigureAwait(false);
@@ -72,7 +72,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 new NotificationRequest(Strings.DataStorageDialog, _connectionsAppState.AppDataFolder,
                     Strings.keepGoing, Strings.PathUpdatedMessage, Constants.ViewIdentifiers.NotificationDialog)).ConfigureAwait(false);
             // Reloading waits until the user dismisses the notification.
-            await LoadData(false).ConfigureAwait(false);
+            await SetInitialConfiguration(false).ConfigureAwait(false);
         }
         
         private async Task<bool> ClearLocalConfigFiles(string directoryPath)

@@ -39,7 +39,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 await Task.Run(() =>
                 {
                     Backup.Open(backUp);
-                    Backup.Extract(Storage.GetApplicationPath());
+                    Backup.Extract(_appSettings.AppDataFolder);
                     // Close is skipped if Open or Extract throws, so the archive is not closed on
                     // the failure path.
                     Backup.Close();

@@ -59,7 +59,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                         .ContinueWith(t => _applicationManager.EnableApplication());
                 break;
                 case ApplicationMode.Unlocked:
-                    await LockUnlockLocalVault(true, deleting);
+                    await LoginLocalStorage(deleting);
                 break;
             }
         }
@@ -117,7 +117,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                     // published.
                     response.Repository.IsLocked = false;
 
-                    var repository = await _repositoryManager.UpdateSecretServerConnectionAndApplySettings(response.Repository);
+                    var repository = await SecretServerManager.UpdateSecretServerConnectionAndApplySettings(response.Repository);
                     await _connectionManager.PublishConnection(repository, response.Connection);
 
                     // The created-repository message is published while a wait state is held;

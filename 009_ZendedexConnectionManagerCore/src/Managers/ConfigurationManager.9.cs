@@ -33,7 +33,10 @@ namespace Zendedex.ConnectionManager.Core.Managers
                     _userStorageManager.UpdateRepository(repository);
 
                     //clear repository from cache
-                    _ssManager.RemoveRepositoryFromCache(repositoryId, async () => { });
+                    if (repository is SecretServerRepository secretServer)
+                    {
+                        await _connectionManager.UnpublishConnection(secretServer).ConfigureAwait(false);
+                    }
 
                     deleted = true;
                 }).ConfigureAwait(false);

@@ -4,6 +4,8 @@ using MvvmCross.Plugin.Messenger;
 using Zendedex.ConnectionManager.Common;
 using Zendedex.ConnectionManager.Common.Interfaces;
 using Zendedex.ConnectionManager.Common.Interfaces.Repository;
+using Zendedex.ConnectionManager.Common.Interfaces.Security;
+using Zendedex.ConnectionManager.Core.ProtocolHandler;
 using Zendedex.ConnectionManager.Core.Localization;
 using Zendedex.ConnectionManager.LocalStorage;
 using Zendedex.ConnectionManager.SecretServer;
@@ -53,7 +55,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
         private ISecretServerConnectionManager _connectionManager => _secretServerConnectionManager;
         private ISecretServerConnectAssistance SecretServerManager => _secretServerConnectAssistance;
         private ISecretServerConnectAssistance _ssManager => _secretServerConnectAssistance;
-        private IUserSettingsProvider _userSettingsManager => _userSettingsProvider;
+        private ILocalStorageFacade _userSettingsManager => _localStorage;
         private IValidation _validation => _validationService;
         private IAppSettings _applicationSettings => _appSettings;
         private IAppSettings _appService => _appSettings;
@@ -65,5 +67,16 @@ namespace Zendedex.ConnectionManager.Core.Managers
         private IAppWaitStateManager _openingConfigMessage => _appWaitStateManager;
         private ILocalStorageFacade _localstorageManager => _localStorage;
         private ILocalStorageFacade _localStorageService => _localStorage;
+        private IOneTimeLaunchOptionsManager _repositoryFileManager => _oneTimeLaunchOptionsManager;
+        private IOneTimeLaunchOptionsManager _localVaultFileService => _oneTimeLaunchOptionsManager;
+        private IAppWaitStateManager waitStateService => _appWaitStateManager;
+        private IAppWaitStateManager _AppContext => _appWaitStateManager;
+        private ConfigurationManager _applicationManager => this;
+        private string[] CompatabilityFiles => AllSettingsFiles;
+        // The stores kept in the data folder, unloaded when the folder changes so they are read
+        // again from the new one.
+        private IPublicKeyFingerprintStorageManager _externalToolService => _publicKeyFingerprintStorageManager;
+        private ITlsValidationBypassProvider _externalStorageFactory => _tlsValidationBypassProvider;
+        private ISecretServerUrlApprovalManager _secretServerFactory => _secretServerUrlApprovalManager;
     }
 }

@@ -28,6 +28,14 @@ namespace Zendedex.ConnectionManager.Core.Managers
     using Zendedex.ConnectionManager.SecretServer;
     using Zendedex.ConnectionManager.SecretServer.Exceptions;
     using Zendedex.ConnectionManager.SecretServer.Messages;
+    using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
+    // The configuration pages this manager opens, joined to the dialogs that do their jobs.
+    using ConfigurationRepositoryTypeViewModel = Zendedex.ConnectionManager.Core.Dialogs.ViewModels.SelectApplicationModeDialogViewModel;
+    using ConfigurationRepositorySettingsSecretServerViewModel = Zendedex.ConnectionManager.Core.Dialogs.ViewModels.ConnectSecretServerDialogViewModel;
+    using ConfigurationRepositorySettingsViewModel = Zendedex.ConnectionManager.Core.Dialogs.ViewModels.ConfigurationSecretServersDialogViewModel;
+    using ConfigurationPageViewModel = Zendedex.ConnectionManager.Core.Dialogs.ViewModels.ConfigurationSecretServersDialogViewModel;
+    using ConfigurationUnlockViewModel = Zendedex.ConnectionManager.Core.Dialogs.ViewModels.LoginLocalStorageDialogViewModel;
+    using ConfigurationSettingsSelectStorageLocationViewModel = Zendedex.ConnectionManager.Core.Dialogs.ViewModels.SelectUserDataLocationDialogViewModel;
     
     /// <summary>
     /// Handles configuration operations
@@ -137,7 +145,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
         {
             // Secure mode is applied before ApplicationMode is read, so the mode checks below run
             // against the settings just loaded.
-            await _userSettingsProvider.SetSecureMode();
+            await SetSecureMode();
     
             // LocationNotSelected is resolved here into a concrete mode. With a stored location it
             // becomes WaitForUnlockLocalStorage when encryption is on, otherwise
@@ -145,15 +153,15 @@ namespace Zendedex.ConnectionManager.Core.Managers
             // NoRepositoriesConfigured.
             if (_appSettings.ApplicationMode == ApplicationMode.LocationNotSelected)
             {
-                await _exportImportLocalStorage.ValidateDataLocationExists();
+                await ValidateDataLocationExists();
     
-                if (_appSettings.LocalStorageLocation != null)
+                if (LocalStorageLocation != null)
                 {
                     // The stored location is checked before the mode is switched, so a failure
                     // here leaves the mode at LocationNotSelected.
-                    await _exportImportLocalStorage.ValidateLocalStorageLocation(
-                        _appSettings.LocalStorageLocation);
-                    _appSettings.ApplicationMode = _appSettings.EncryptedModeEnabled
+                    await ValidateLocalStorageLocation(
+                        LocalStorageLocation);
+                    _appSettings.ApplicationMode = EncryptedModeEnabled
                         ? ApplicationMode.WaitForUnlockLocalStorage
                         : ApplicationMode.LoadConfigurationFromLocalStorage;
                 }
@@ -165,7 +173,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
     
             // The repository is applied on every path, including when the mode was already decided
             // before this call.
-            await SetRepository(_appSettings.ActiveRepository).ConfigureAwait(false);
+            await SetRepository(_repository.ActiveRepository).ConfigureAwait(false);
         }
     
         /// <summary>
@@ -175,7 +183,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
         {
             // Initialization is set only when no user settings exist yet. If settings exist, the
             // current mode is left unchanged.
-            if (!await _userSettingsProvider.GetExistsAsync().ConfigureAwait(false))
+            if (!await GetExistsAsync().ConfigureAwait(false))
             {
                 _appSettings.ApplicationMode = ApplicationMode.Initialization;
             }
@@ -207,7 +215,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 // the app falls back to Initialization. In both cases processing stops here.
                 if (_appSettings.ApplicationMode == ApplicationMode.UserLocked)
                 {
-                    if (!await _userSettingsProvider.IsSecureModePasswordSet().ConfigureAwait(false))
+                    if (!await IsSecureModePasswordSet().ConfigureAwait(false))
                     {
                         _appSettings.ApplicationMode = ApplicationMode.Initialization;
                     }
@@ -232,7 +240,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 }
     
                 // validates connected repository
-                if (_secretServerConnectionManager.ConnectedSecretServer != null)
+                if (ConnectedSecretServer != null)
                 {                
                     // Redirect user to unlock configuration if repository is locked
                     if ((await _repository.GetActiveRepository().ConfigureAwait(false)).Locked)
@@ -317,7 +325,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
             {
                 // The order of these checks matters. A live server connection or a waiting or
                 // locked mode ends the check before any navigation happens.
-                if (_secretServerConnectionManager.ConnectedSecretServer != null)
+                if (ConnectedSecretServer != null)
                 {
                     return;
                 }
@@ -345,7 +353,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
     
                 // There is no in-memory location and no persisted one, so there is nowhere to load
                 // configuration from. The user is locked and sent to choose a repository type.
-                if (_appSettings.LocalStorageLocation == null && !await _localStorage.IsLocalStorageSet().ConfigureAwait(false))
+                if (LocalStorageLocation == null && !await IsLocalStorageSet().ConfigureAwait(false))
                 {
                     _appSettings.ApplicationMode = ApplicationMode.UserLocked;
                     _navigationService.Navigate<ConfigurationRepositoryTypeViewModel>();
@@ -388,16 +396,16 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 // When local storage is in use, the location and the local-only flag are saved
                 // first. The settings and repositories are then copied into that storage, before
                 // secure mode is enabled.
-                if ((await _localStorage.IsLocalStorageSet().ConfigureAwait(false)))
+                if ((await IsLocalStorageSet().ConfigureAwait(false)))
                 {
-                    _userSettingsProvider.UserSettings.LocalStorageLocation = _appSettings.LocalStorageLocation;
+                    _userSettingsProvider.UserSettings.LocalStorageLocation = LocalStorageLocation;
                     _userSettingsProvider.UserSettings.StoreLocalOnly = true;
-                    await _userSettingsProvider.Save().ConfigureAwait(false);
-                    await _exportImportLocalStorage.StoreUserSettingsAndRepositoriesSettingsInLocalStorage().ConfigureAwait(false);
+                    await _userSettingsProvider.SaveUserSettings(_userSettingsProvider.UserSettings).ConfigureAwait(false);
+                    await _exportImportLocalStorage.UpdateSecretsFile().ConfigureAwait(false);
                 }
     
                 _logger.Info("Enabling secure mode");
-                await _userSettingsProvider.EnableSecureMode();
+                await EnableSecureMode();
                 // Pending commits are read before CheckDatabaseConnection, because that call may
                 // change the mode or disable databases.
                 var pendingChanges =
@@ -406,7 +414,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 await CheckDatabaseConnection(redirectIfNoDatabasesSet: true).ConfigureAwait(false);
                 // Without a connection, pending commits or a shared location there is nothing to
                 // re-establish, so enabling stops here.
-                if (_secretServerConnectionManager.ConnectedSecretServer == null && !pendingChanges && !_appSettings.LocalStorageLocation.IsSharedLocation())
+                if (ConnectedSecretServer == null && !pendingChanges && !LocalStorageLocation.IsSharedLocation())
                 {
                     return;
                 }
@@ -422,25 +430,25 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 // Redirect to unlocked screen if repository already unlocked
                 if (!(await _repository.GetActiveRepository().ConfigureAwait(false)).Locked)
                 {
-                    if (_secretServerConnectionManager.ConnectedSecretServer != null)
+                    if (ConnectedSecretServer != null)
                     {
                         // The active repository is captured before disconnecting. The finally
                         // block restores it as active whether the reconnect succeeds or fails.
                         var selectedRepository = _repository.ActiveRepository;
-                        await _secretServerConnectionManager.DisconnectFromServer().ConfigureAwait(false);
+                        await DisconnectFromServer().ConfigureAwait(false);
     
                         // A null from CheckConnectionEncryptionRequired throws
                         // MissingMemberException. The outer catch reports it, and in that case the
                         // active repository is not restored.
-                        if (_secretServerConnectAssistance.CheckConnectionEncryptionRequired() ??throw new MissingMemberException("CheckConnectionEncryptionRequired was null"))
+                        if (CheckConnectionEncryptionRequired() ??throw new MissingMemberException("CheckConnectionEncryptionRequired was null"))
                         {
                             try
                             {
-                                await ShowConfigurationPage(await _secretServerConnectAssistance.Connect()).ConfigureAwait(false);
+                                await ShowConfigurationPage(await Connect()).ConfigureAwait(false);
     
                                 // Only external repository types announce the change of keyed
                                 // secrets to subscribers.
-                                if (selectedRepository.RepositoryType.IsExternalRepository())
+                                if (selectedRepository.RepositoryType != SecretRepositoryType.Local)
                                 {
                                     _mvxMessenger.Publish(
                                         new KeyediSecretsChangeMessage(this,
@@ -493,7 +501,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 _logger.Info("Disabling secure mode");
                 // Secure mode is turned off before the restriction change is published, so
                 // subscribers read the new state.
-                _userSettingsProvider.DisableSecureMode();
+                await DisableSecureMode();
                 _mvxMessenger.Publish(new RestrictionsToConfigurationChangedMessage(this));
                 _navigationService.Navigate<ConfigurationUnlockViewModel>();
             }
@@ -511,7 +519,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
             try
             {
                 // Any failure while applying the repository is reported and not rethrown.
-                await SetRepository(_appSettings.ActiveRepository).ConfigureAwait(false);
+                await SetRepository(_repository.ActiveRepository).ConfigureAwait(false);
             }
             catch (Exception ex)
             {
@@ -548,19 +556,19 @@ namespace Zendedex.ConnectionManager.Core.Managers
         {
             // Host-name validation runs first, and its result is read back from the validation
             // service by the level's description.
-            _secretServerConnectAssistance.RunValidation(ValidationLevel.ConnectionHostName);
+            RunValidation(ValidationLevel.ConnectionHostName, settingsUrl);
             var saleableLevelValidation =
-                _validationService[ValidationLevel.ConnectionHostName.GetEnumDescription()];
+                _validationResults[ValidationLevel.ConnectionHostName.GetEnumDescription()];
     
             // The approved-domain cache is consulted only when encrypted mode is off or host-name
             // validation produced a result. Otherwise the dialog decides.
-            if (!_appSettings.UseEncryptedMode || saleableLevelValidation != null)
+            if (!EncryptedModeEnabled || saleableLevelValidation != null)
             {                 
-                UserUrlApprovalModel userUrlApprovalInfo;
-                userUrlApprovalInfo = await _userSettingsProvider.LoadUserSettingsSecureAsync()
+                UserSettings userUrlApprovalInfo;
+                userUrlApprovalInfo = await LoadUserSettingsSecureAsync()
                     .ConfigureAwait(false);
     
-                if (_secretServerConnectAssistance.CheckConnectionEncryptionRequired() ?? throw new MissingMemberException("CheckConnectionEncryptionRequired was null"))
+                if (CheckConnectionEncryptionRequired() ?? throw new MissingMemberException("CheckConnectionEncryptionRequired was null"))
                 {
                     // Approval is matched by domain, not by full URL, so any URL on an approved
                     // domain passes without a dialog.
@@ -583,9 +591,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
             {
                 // The dialog's result becomes the approval result. This call returns only when the
                 // dialog closes.
-                result = await _navigationService.Navigate<ConfigurationUrlApprovalViewModel,
-                        UserUrlApprovalConfigurationModel>(
-                        new UserUrlApprovalConfigurationModel() { HostUrl = settingsUrl })
+                result = await _secretServerUrlApprovalManager.ProcessSecretServerUrlApproval(settingsUrl)
                     .ConfigureAwait(false);
             }
     
@@ -611,46 +617,46 @@ namespace Zendedex.ConnectionManager.Core.Managers
     
             // The wait state covers only the first background connect, not the dialogs or the
             // final connect below.
-            _appWaitStateManager.StartWait();
+            var waitState = await _appWaitStateManager.ActivateAppWaitState().ConfigureAwait(false);
     
             var activeRepo = await _repository.GetActiveRepository().ConfigureAwait(false);
     
             // connect on async thread
-            await Task.Run(async () => await _secretServerConnectAssistance
-                    .Connect(forceLoginPromptOnAuthentication, activeRepo.ConnectionTimeoutInSeconds, failOnDatabaseConnectionIssue:true))
+            await Task.Run(async () => await Connect(forceLoginPromptOnAuthentication, failOnDatabaseConnectionIssue:true))
                 .ConfigureAwait(false);
     
-            _appWaitStateManager.StopWait();
+            await _appWaitStateManager.RestoreAppState(waitState).ConfigureAwait(false);
     
-            if (_secretServerConnectAssistance.CheckConnectionEncryptionRequired() ?? throw new MissingMemberException("CheckConnectionEncryptionRequired was null"))
+            if (CheckConnectionEncryptionRequired() ?? throw new MissingMemberException("CheckConnectionEncryptionRequired was null"))
             {
                 // The approved fingerprint is saved only when encryption is required for the
                 // connection.
-                _secretServerConnectionManager.SaveApprovedFingerprint();
+                // The approved TLS errors of the server are saved where the user approves them
+                // (TlsValidatonManager -> ITlsValidationBypassProvider.RememberBypassedErrors).
             }
     
             // Disconnecting due to "Is Unlocked" logic
-            await _secretServerConnectionManager.DisconnectFromServer().ConfigureAwait(false);
+            await DisconnectFromServer().ConfigureAwait(false);
             _appSettings.ApplicationMode = activeRepo.ApplicationMode;
-            await _secretServerConnectAssistance.ShowConnectionPage();
+            await ShowConnectionPage();
             // An empty connection prompts the user. The connection page is overridden only when
             // the user chooses to continue; either way the connect below still runs.
-            if (_secretServerConnectAssistance.IsConnectionEmpty)
+            if (IsConnectionEmpty)
             {
                 var proceed =
-                    await _navigationService.ShowQuestionDialog(
+                    await ShowQuestionDialog(
                         Strings.Get(nameof(Strings.ConfigurationSecretServerConnectionWarning)),
                         x => { }, Strings.Get(Strings.ContinueButton)).ConfigureAwait(false);
                 if (proceed)
                 {
-                    await _secretServerConnectAssistance.OverrideConnectionPage().ConfigureAwait(false);
+                    await OverrideConnectionPage().ConfigureAwait(false);
                 }
             }
             // This second connect omits failOnDatabaseConnectionIssue, unlike the first.
-            await _secretServerConnectAssistance.Connect(forceLoginPromptOnAuthentication, activeRepo.ConnectionTimeoutInSeconds).ConfigureAwait(false);
+            await Connect(forceLoginPromptOnAuthentication).ConfigureAwait(false);
     
             // check if everything saved to/retrieved from db
-            return _secretServerConnectionManager.ConnectedSecretServer != null;
+            return ConnectedSecretServer != null;
         }
     
         /// <summary>
@@ -672,16 +678,16 @@ namespace Zendedex.ConnectionManager.Core.Managers
     
             // Any existing server connection is dropped first, so the connect below always starts
             // from a disconnected state.
-            if (_secretServerConnectionManager.ConnectedSecretServer != null)
+            if (ConnectedSecretServer != null)
             {
                 _logger.Info("Disconnecting from previously connected repository");
-                await _secretServerConnectionManager.DisconnectFromServer().ConfigureAwait(false);
+                await DisconnectFromServer().ConfigureAwait(false);
             }
     
             // With cloud storage, a repository that is not stored in local storage is not
             // connected. The user is locked and sent to repository settings.
-            if (await _exportImportLocalStorage.CheckIfStorageLocationIsCloud(
-                    _localStorage.GetStorageLocation()).ConfigureAwait(false))
+            if (await CheckIfStorageLocationIsCloud(
+                    LocalStorageLocation).ConfigureAwait(false))
             {
                 if (!await _repository.CheckIfStorageLocalStorage(repositorySettings.DatabaseId).ConfigureAwait(false))
                 {
@@ -728,7 +734,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                     if (await UpdateAppSettingsAndConnectToDb(_repository.ActiveRepositoryId, forceLoginPromptOnAuthentication).ConfigureAwait(false))
                     {
                         // If feature flag is enabled skip login after reconnect
-                        var settings = await _userSettingsProvider.LoadUserSettingsSecureAsync().ConfigureAwait(false);
+                        var settings = await LoadUserSettingsSecureAsync().ConfigureAwait(false);
                         
                         // When NavigateToUnlockedScreenAfterReconnect is off, the user is locked
                         // again and must unlock even though the connection succeeded.
@@ -768,7 +774,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 }
                 else
                 {
-                    await SetRepository(_appSettings.ActiveRepository).ConfigureAwait(false);
+                    await SetRepository(_repository.ActiveRepository).ConfigureAwait(false);
                 }
             }
             catch (Exception ex)
@@ -778,7 +784,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 if (ex is SecretServerCertificateRuleException)
                 {
                     await _errorProcessingManager.ProcessExceptionWithPopup(ex).ConfigureAwait(false);
-                    await SetRepository(_appSettings.ActiveRepository).ConfigureAwait(false);
+                    await SetRepository(_repository.ActiveRepository).ConfigureAwait(false);
                 }
                 else
                 {

@@ -109,7 +109,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 _appSettings.IsSavingCredentialsForLocalSecretsAllowed)
             {
                 var response = await _navigationService
-                    .Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(new ConfirmationRequest(_localization.SavingSecretsConfirmationMessage));
+                    .Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(new ConfirmationRequest(_localization["SavingSecretsConfirmationMessage"]));
 
                 // Declining does not skip the clear. Unless one of the throws below ends the call,
                 // credentials are still wiped and saving is turned off.
@@ -123,7 +123,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                     }
 
                     var result = await _navigationService
-                        .Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(new ConfirmationRequest(_localization.DeleteLocalRepositoryWarning));
+                        .Navigate<NotifyDialogViewModel, NotificationRequest, NotificationResponse>(new ConfirmationRequest(_localization["DeleteLocalRepositoryWarning"]));
                     // If the second prompt is declined, execution falls through to the clear
                     // below, the same as accepting the first prompt.
                     if (result)
