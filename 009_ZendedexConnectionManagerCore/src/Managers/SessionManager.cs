@@ -325,7 +325,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
 
             // The Secret Server secret is loaded through a brokered stub that carries only the id,
             // source and a TemplateId of -1.
-            return await _secretServerSecretManager.AccessSecretWizard(new SecretServerSecret { Id = secretId, SecretRepositoryId = sourceId });
+            return await GetAdapter(sourceId).GetSecret(secretId);
         }
 
         private string GetComputerName(Secret secret)
