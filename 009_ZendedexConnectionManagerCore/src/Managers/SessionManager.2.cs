@@ -196,9 +196,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                     var previous = secretSessionViewModel.SecretSession;
                     var clonedSession = previous.SecretServerSecret is ProtocolHandlerSecret protocolHandlerSecret
                         ? await this.CreateSession(protocolHandlerSecret)
-                        : await this.c14ef810fc98178e41f69f7479d39fe04.OpenSession(
-                            this.c27062a40e871cdab7625cc3f257e89d2.GetRepository(previous.SecretServerSecret.SecretRepositoryId) as SecretServerRepository,
-                            previous.SecretServerSecret, previous.Launcher, previous.PromptFieldValue);
+                        : await this.OpenSecretSession(previous.SecretServerSecret, previous.Launcher, previous.PromptFieldValue);
                     clonedSession.SessionId = sessionId;
 
                     // The view model takes the new session in place of the old one.

@@ -52,6 +52,9 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 {
                     throw new SecretAccessDeniedException();
                 }
+
+                // The rebuilt secret takes its launchers from the access result.
+                ((Common.Models.SecretServerSecret)secret).Launchers = accessResult.Launchers;
             }
 
             ISecretSession secretSession;
@@ -68,7 +71,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 // Both optional arguments are passed as null, so no extra values go into a normal
                 // session start.
                 secretSession =
-                    await InternalOpenSession(secret, secret as Common.Models.SecretServerSecret).ConfigureAwait(false);
+                    await OpenSecretSession(secret as Common.Models.SecretServerSecret, null, null).ConfigureAwait(false);
             }
 
             //set the identifier to get track of which viewmodel matches which 

@@ -32,7 +32,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
             var secretType = secretSession.Secret.Type;
             switch (secretType)
             {
-                case SecretType.RdpFile:
+                case SecretType.Rdp:
                 {
                     var sessionViewModelRequest = new MvxViewModelInstanceRequest(typeof(SecretServerRdpSessionViewModel));
                     // The view model is loaded first so the same instance can be both navigated to
@@ -49,7 +49,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
 
                     return recentRdpSessionViewModel;
                 }
-                case SecretType.PuttyFile:
+                case SecretType.Ssh:
                 {
                     var sessionViewModelRequest = new MvxViewModelInstanceRequest(typeof(SecretServerSshSessionViewModel));
                     var recentSshSessionViewModel = MvxViewModelLoader.LoadViewModel(sessionViewModelRequest,null) as SecretServerSshSessionViewModel;
@@ -63,7 +63,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
 
                     return recentSshSessionViewModel;
                 }
-                case SecretType.ExteranlAppFile:
+                case SecretType.ExternalApplication:
                 {
                     var sessionViewModelRequest = new MvxViewModelInstanceRequest(typeof(SecretServerExternalAppSessionViewModel));
                     var recentAppSessionViewModel = MvxViewModelLoader.LoadViewModel(sessionViewModelRequest,null) as SecretServerExternalAppSessionViewModel;

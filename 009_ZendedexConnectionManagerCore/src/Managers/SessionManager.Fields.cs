@@ -67,6 +67,11 @@ namespace Zendedex.ConnectionManager.Core.Managers
         private IAppSettings _platformService => _appSettings;
         private SemaphoreSlim _concurrentBulkOpens => _throttlingSemaphore;
 
+        // the left-out piece .14's names, read by OpenSecretSession
+        private ISecretRepositoriesProvider ConnectionSessionStore => _secretRepositoriesProvider;
+        private ISecretSessionManager SecretServerProvider => _secretSessionManager;
+        private IMvxNavigationService NavigationHandler => _navigationService;
+
         /// <summary>
         /// Read by the end-of-session handler (.12). Nothing in this model marks a settings page as
         /// active, so it stays false: the handler raises the wait state and closes the view.
