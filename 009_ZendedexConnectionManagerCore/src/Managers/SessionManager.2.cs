@@ -140,7 +140,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
 
                 // If closing throws, the session stays in the dictionary and the exception reaches
                 // the caller.
-                await session.CloseSession();
+                await this.CloseSession(session);
 
                 // if closing is successful, remove it from the active session list
                 _ = this.c444db2db2595a6576bf0de01ea350899.TryRemove(sessionId, out _);

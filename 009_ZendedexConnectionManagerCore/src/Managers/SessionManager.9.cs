@@ -47,6 +47,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 await session.CloseSession();
                 if (session is ISecretSessionViewModel secretSession)
                 {
+                    await CloseSecretSession(secretSession.SecretSession);
                     await VerifyCheckInIfNecessary(secretSession.SecretSession);
                 }
             }

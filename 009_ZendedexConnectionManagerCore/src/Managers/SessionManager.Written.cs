@@ -72,13 +72,18 @@ namespace Zendedex.ConnectionManager.Core.Managers
         }
 
         /// <summary>
-        /// Checks a server entry back in once its session closes (.9).
+        /// Checks a server entry back in once its session closes (.9), when the server reports it
+        /// checked out by this user.
         /// </summary>
         private async Task VerifyCheckInIfNecessary(ISecretSession secretSession)
         {
             if (secretSession?.SecretServerSecret != null && !(secretSession.SecretServerSecret is ProtocolHandlerSecret))
             {
-                await _secretServerSecretManager.CheckinSecret(secretSession.SecretServerSecret).ConfigureAwait(false);
+                var secretData = await _secretServerSecretManager.AccessSecret(secretSession.SecretServerSecret).ConfigureAwait(false);
+                if (secretData.IsCheckedOutByMe)
+                {
+                    await _secretServerSecretManager.CheckinSecret(secretSession.SecretServerSecret).ConfigureAwait(false);
+                }
             }
         }
     }

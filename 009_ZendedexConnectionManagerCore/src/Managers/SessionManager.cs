@@ -482,8 +482,9 @@ namespace Zendedex.ConnectionManager.Core.Managers
             {
                 _log.Debug($"Received message that repository has been locked > Unloading session");
 
-                var view = localStorageSession as IMvxView;
-                _navigationService.Close(view.ViewModel, CancellationToken.None);
+                // The stored sessions are the view models themselves; closing one also closes its tab.
+                var view = localStorageSession as ISessionViewModel;
+                _ = CloseSession(view.SessionId);
             }
         }
 
@@ -494,13 +495,13 @@ namespace Zendedex.ConnectionManager.Core.Managers
             foreach (var localStorageSession in localStorageSessions)
             {
                 _log.Debug($"{nameof(OnRepositoryDeletedMessage)}> Found local storage session");
-                var view = localStorageSession as IMvxView;
+                var view = localStorageSession as ISessionViewModel;
                 // Only sessions whose view exposes a local-storage view model are closed. Anything
                 // else is skipped without error.
-                if (view != null && view.ViewModel is ILocalStorageViewModel localStorageViewModel)
+                if (view != null && view is ILocalStorageViewModel localStorageViewModel)
                 {
                     _log.Debug($"{nameof(OnRepositoryDeletedMessage)}> Close localStorageSession");
-                    _navigationService.Close(localStorageViewModel as IMvxViewModel, CancellationToken.None);
+                    _ = CloseSession(view.SessionId);
                 }
             }
         }
@@ -513,11 +514,11 @@ namespace Zendedex.ConnectionManager.Core.Managers
             foreach (var localStorageSession in localStorageSessions)
             {
                 _log.Debug($"{nameof(OnLocalStorageUnloadedMessage)}> Found local storage session");
-                var view = localStorageSession as IMvxView;
-                if (view != null && view.ViewModel is ILocalStorageViewModel localStorageViewModel)
+                var view = localStorageSession as ISessionViewModel;
+                if (view != null && view is ILocalStorageViewModel localStorageViewModel)
                 {
                     _log.Debug($"{nameof(OnLocalStorageUnloadedMessage)}> Closing localStorageSession");
-                    _navigationService.Close(localStorageViewModel as IMvxViewModel, CancellationToken.None);
+                    _ = CloseSession(view.SessionId);
                 }
             }
         }
