@@ -36,6 +36,25 @@ namespace Zendedex.ConnectionManager.Core.Managers
         }
 
         /// <summary>
+        /// Opens one secret of a bulk open (BulkOpenSessions): for this open the secret carries the
+        /// bulk context, so its session joins the context's group and a bulk open asks nothing; the
+        /// secret's own context is put back afterwards.
+        /// </summary>
+        private async Task CreateSession(Secret secret, BulkOpenContext bulkOpenContext)
+        {
+            var previousContext = secret.BulkOpenContext;
+            secret.BulkOpenContext = bulkOpenContext;
+            try
+            {
+                await CreateSession(secret);
+            }
+            finally
+            {
+                secret.BulkOpenContext = previousContext;
+            }
+        }
+
+        /// <summary>
         /// Opens the SSH session view for a connection whose credentials are a public key (.5).
         /// </summary>
         private async Task<ISessionViewModel> CreateSshSession(Secret secret, string sessionId)

@@ -149,7 +149,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 else if(bulkOpenContext?.Expedite == true)
                 {
                     // Expedite skips the throttle entirely.
-                    await CreateSession(secret);
+                    await CreateSession(secret, bulkOpenContext);
                 }
                 else
                 {
@@ -168,7 +168,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                         }
 
                         // Open next session
-                        await CreateSession(secret);
+                        await CreateSession(secret, bulkOpenContext);
                     }
                     catch (Exception ex)
                     {
