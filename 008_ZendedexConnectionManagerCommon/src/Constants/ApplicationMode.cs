@@ -38,7 +38,7 @@ namespace Zendedex.ConnectionManager.Common.Constants
         Ad,
         None = UnknownMode,
         unknown = UnknownMode,
-        // Name the WPF program (005) uses.
-        Lock = Locked
+        // Name the WPF program (005) uses for the mode --locked starts in (AppStart sets Silent).
+        Lock = Silent
     }
 }
