@@ -55,7 +55,13 @@ namespace Zendedex.ConnectionManager.Core.ViewModels.Sessions
         {
             SecretSession = secretSession;
             Connection = secretSession?.Secret as TConnection;
-            return RecreateSession();
+            var recreated = RecreateSession();
+            // The view reconnects with the new session's connection data.
+            RecreateSecretSessionInteraction.Raise(Connection);
+            return recreated;
         }
+
+        /// <summary>Raised with the connection data of the new server session when the tab's session is recreated.</summary>
+        public MvxInteraction<TConnection> RecreateSecretSessionInteraction { get; } = new MvxInteraction<TConnection>();
     }
 }
