@@ -110,7 +110,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                     // none is cached for that id.
                     if (!AdapterMap.TryGetValue(recentSecret.SecretRepositoryId, out var repositoryAdapter))
                     {
-                        repositoryAdapter = GetAdapter(recentSecret.SecretRepositoryId);
+                        repositoryAdapter = await _secretRepositoriesProvider.CreateRepositoryAdapter(recentSecret.SecretRepositoryId).ConfigureAwait(false);
                     }
 
                     secret = await repositoryAdapter.GetSecret(recentSecret.Id).ConfigureAwait(false);

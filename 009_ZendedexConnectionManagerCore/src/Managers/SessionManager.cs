@@ -310,7 +310,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                     throw new ArgumentException($"No local storage source id found on source. {AppSettings.LocalStorageName}");
                 }
 
-                return await GetAdapter(sourceId).GetSecret(secretId);
+                return await (await _secretRepositoriesProvider.CreateRepositoryAdapter(sourceId)).GetSecret(secretId);
             }
 
             if (sourceId == AppSettings.ExternalDefaultSourceId)
@@ -319,13 +319,13 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 {
                     throw new ArgumentException($"No external storage source id found on source. {AppSettings.ExternalDefaultStorageName}");
                 }
-                var externalSecret = await GetAdapter(sourceId).GetSecret(secretId);
+                var externalSecret = await (await _secretRepositoriesProvider.CreateRepositoryAdapter(sourceId)).GetSecret(secretId);
                 return externalSecret;
             }
 
             // The Secret Server secret is loaded through a brokered stub that carries only the id,
             // source and a TemplateId of -1.
-            return await GetAdapter(sourceId).GetSecret(secretId);
+            return await (await _secretRepositoriesProvider.CreateRepositoryAdapter(sourceId)).GetSecret(secretId);
         }
 
         private string GetComputerName(Secret secret)
