@@ -24,5 +24,15 @@ namespace Zendedex.ConnectionManager.Core.Managers
         Task DisableEncryptedMode();
         Task EnableEncryptedMode();
         Task LoadUserSettings();
+
+        // The chains the class's pieces hold, for their starters (the menu and the app start):
+        /// <summary>Opens the global session settings dialog (unlocking first when locked).</summary>
+        Task UpdateGlobalSettings();
+        /// <summary>Opens the list of vault servers (add, edit, remove).</summary>
+        Task PowerOff();
+        /// <summary>Loads the data folder's storage; publishes LocalStorageLoadedMessage once unlocked.</summary>
+        Task SetInitialConfiguration(bool isStartup);
+        /// <summary>First run: the application-mode dialog, then the unencrypted storage or the vault login.</summary>
+        Task SelectApplicationMode(bool deleting);
     }
 }
