@@ -35,7 +35,6 @@ namespace Zendedex.ConnectionManager.Core.Managers
     using ConfigurationRepositorySettingsViewModel = Zendedex.ConnectionManager.Core.Dialogs.ViewModels.ConfigurationSecretServersDialogViewModel;
     using ConfigurationPageViewModel = Zendedex.ConnectionManager.Core.Dialogs.ViewModels.ConfigurationSecretServersDialogViewModel;
     using ConfigurationUnlockViewModel = Zendedex.ConnectionManager.Core.Dialogs.ViewModels.LoginLocalStorageDialogViewModel;
-    using ConfigurationSettingsSelectStorageLocationViewModel = Zendedex.ConnectionManager.Core.Dialogs.ViewModels.SelectUserDataLocationDialogViewModel;
     
     /// <summary>
     /// Handles configuration operations
@@ -537,8 +536,11 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 _logger.Info("Showing select storage location page");
                 // The restriction change is published after navigation is requested, so the new
                 // page receives it.
-                _navigationService.Navigate<ConfigurationSettingsSelectStorageLocationViewModel>();
+                // The select-storage-location page is the data-location dialog, whose choice
+                // UpdateApplicationMode carries out.
+                var selectingLocation = UpdateApplicationMode();
                 _mvxMessenger.Publish(new RestrictionsToConfigurationChangedMessage(this));
+                await selectingLocation.ConfigureAwait(false);
             }
             catch (Exception ex)
             {
