@@ -125,6 +125,12 @@ namespace Zendedex.ConnectionManager.Core
             {
                 _messengerHub.Publish(new AppExitInSilentModeMessage(this));
             }
+            else
+            {
+                // The data folder's storage is loaded at start; it releases the main views
+                // (LocalStorageLoadedMessage) once the configuration is unlocked.
+                await Mvx.IoCProvider.Resolve<IConfigurationManager>().SetInitialConfiguration(true);
+            }
         }
 
         /// <summary>Processes the command line arguments.</summary>

@@ -102,7 +102,7 @@ namespace Zendedex.ConnectionManager.Core.Commands
         public IMvxCommand SelectApplicationModeCommand => _selectApplicationModeCommand ?? (_selectApplicationModeCommand = new MvxCommand(async () => await SelectApplicationMode()));
         private async Task SelectApplicationMode()
         {
-            await _configurationManager.SelectApplicationMode();
+            await _configurationManager.SelectApplicationMode(false);
             RefreshCommands();
         }
 

@@ -128,12 +128,12 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
             ConfigurationsCommand = new MvxCommand(async () =>
             {
-                await _configurationManager.ProcessConfiguration();
+                await _configurationManager.PowerOff();
             });
 
             GlobalSettingsCommand = new MvxCommand(async () =>
             {
-                await _configurationManager.ProcessGlobalSettings();
+                await _configurationManager.UpdateGlobalSettings();
             });
 
             _localStorateLoadedToken = messenger.SubscribeOnMainThread<LocalStorageLoadedMessage>(async (message) =>
