@@ -58,7 +58,7 @@ namespace Zendedex.ConnectionManager.Core.Services
                     FieldValidation = new FieldValidation(),
                     DuplicateSecretValidation = new DuplicateSecretValidation()
                 };
-                await new CsvFolderProvider(Mapper.Instance, options).BuildAsync(request, storageInfo);
+                await new CsvFolderProvider(_mapper, options).BuildAsync(request, storageInfo);
             }
             else
             {
@@ -84,12 +84,12 @@ namespace Zendedex.ConnectionManager.Core.Services
                 // then throws NullReferenceException.
                 switch (secret.Type)
                 {
-                    case Constants.SecretType.Rdp:
+                    case Common.Constants.SecretType.Rdp:
                         var rdpSecret = secret as RdpSecret;
                         rdpSecret!.UserName = credentials.UserName;
                         rdpSecret.Password = credentials.Password;
                         break;
-                    case Constants.SecretType.Ssh:
+                    case Common.Constants.SecretType.Ssh:
                         var sshSecret = secret as SshSecret;
                         sshSecret!.UserName = credentials.UserName;
                         sshSecret.Password = credentials.Password;
@@ -173,12 +173,12 @@ namespace Zendedex.ConnectionManager.Core.Services
             // first.
             switch (secret.Type)
             {
-                case Constants.SecretType.Rdp:
+                case Common.Constants.SecretType.Rdp:
                     var rdpSecret = secret as RdpSecret;
                     rdpSecret!.UserName = credentials.UserName;
                     rdpSecret.Password = credentials.Password;
                     break;
-                case Constants.SecretType.Ssh:
+                case Common.Constants.SecretType.Ssh:
                     var sshSecret = secret as SshSecret;
                     sshSecret!.UserName = credentials.UserName;
                     sshSecret.Password = credentials.Password;

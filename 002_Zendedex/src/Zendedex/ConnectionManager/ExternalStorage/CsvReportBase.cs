@@ -21,6 +21,8 @@ namespace Zendedex.ConnectionManager.ExternalStorage
         private const string FailedReportSuffix = "_failed.csv";
         private const string DefaultsReportSuffix = "_defaults.csv";
 
+        public PasswordProtection PasswordProtection { get; } = new PasswordProtection();
+
         /// <summary>
         /// Header row of the report, or null to write none.
         /// </summary>

@@ -12,5 +12,10 @@ namespace Zendedex.ConnectionManager.ExternalStorage
         /// </summary>
         Task CreateFailedImportReport(string filePath, CsvFile storageSettings, IExternalStorageContent contentWithReport, ImportResult importResult);
         Task CreateDefaultsReport(string filePath, CsvFile storageSettings, IExternalStorageContent contentWithReport, ImportResult importResult);
+
+        /// <summary>
+        /// Makes the access key of the entries an import writes (BuildSecretService).
+        /// </summary>
+        PasswordProtection PasswordProtection { get; }
     }
 }
