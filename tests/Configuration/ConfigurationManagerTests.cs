@@ -1,9 +1,8 @@
-// Pending: the tests project does not reference the Core (009) yet. Once it does (one ProjectReference line),
-// rename this file to ConfigurationManagerTests.cs; it passes under Mono against the Core as of this commit.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using AutoMapper;
 using Autofac;
@@ -17,54 +16,59 @@ using MvvmCross.Navigation;
 using MvvmCross.Plugin.Json;
 using MvvmCross.Plugin.JsonLocalization;
 using MvvmCross.Plugin.Messenger;
+using MvvmCross.Presenters;
 using MvvmCross.ViewModels;
+using Newtonsoft.Json;
 using Xunit;
 using Zendedex.ConnectionManager.Common.Constants;
 using Zendedex.ConnectionManager.Common.Interfaces;
+using Zendedex.ConnectionManager.Common.Interfaces.FavoriteSecrets;
 using Zendedex.ConnectionManager.Common.Interfaces.Repository;
 using Zendedex.ConnectionManager.Common.Interfaces.Security;
 using Zendedex.ConnectionManager.Common.Messages;
 using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.Core.Config;
+using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
+using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
 using Zendedex.ConnectionManager.Core.Localization;
 using Zendedex.ConnectionManager.Core.Managers;
 using Zendedex.ConnectionManager.Core.Messages;
+using Zendedex.ConnectionManager.Core.ViewModels;
 using Zendedex.ConnectionManager.LocalStorage;
 using Zendedex.ConnectionManager.Wpf.Managers;
 
 namespace Zendedex.ConnectionManager.Tests.Configuration
 {
     /// <summary>
-    /// The configuration manager as the program joins it: resolved from a container built from the
-    /// core's modules (with the local storage and server modules they bring), beside what the
-    /// program's setup registers (app settings, log, messenger, navigation, DPAPI encryption, wait
-    /// state). The data folder is a temp folder.
+    /// The core's jobs as the program joins them: a container built as AppSetup builds it (the core's
+    /// modules with the local storage and server modules they bring; its WPF services replaced by small
+    /// doubles: app settings, wait state, watchdog, the view presenter), then the framework services
+    /// registered as MvxWpfSetup registers them (log, view model loader, messenger, navigation, the
+    /// core's App and its start, the presenter, the English texts). The data folder is a temp folder.
     /// </summary>
+    [Collection("LocalStorage")]
     public sealed class ConfigurationManagerTests : IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "cfg009-" + Guid.NewGuid().ToString("N"));
         private readonly IContainer _container;
         private readonly TestAppSettings _appSettings;
+        private readonly TestPresenter _presenter = new TestPresenter();
+        private readonly Func<JsonSerializerSettings> _previousJsonDefaults;
 
         public ConfigurationManagerTests()
         {
             var builder = new ContainerBuilder();
             builder.RegisterInstance(_appSettings = new TestAppSettings { AppDataFolder = _folder }).As<IAppSettings>();
-            builder.RegisterType<Log4NetLogProvider>().As<IMvxLogProvider>().SingleInstance();
-            builder.RegisterType<MvxMessengerHub>().As<IMvxMessenger>().SingleInstance();
-            builder.RegisterType<MvxJsonConverter>().As<IMvxJsonConverter>().SingleInstance();
-            builder.RegisterType<EncryptionAlgorythm>().As<IEncryptionAlgorythm>().SingleInstance();
-            builder.RegisterType<MvxViewModelLoader>().As<IMvxViewModelLoader>().SingleInstance();
-            builder.RegisterType<MvxNavigationService>().As<IMvxNavigationService>().SingleInstance();
-            var texts = new TextProviderBuilder();
-            texts.LoadResources("en");
-            builder.RegisterInstance(texts.TextProvider).As<IMvxTextProvider>();
             builder.RegisterType<TestWaitStateManager>().As<IAppWaitStateManager>().SingleInstance();
-            builder.RegisterModule(new CoreModule());
+            builder.RegisterType<TestWatchDogManager>().As<IWatchDogManager>().SingleInstance();
+            builder.RegisterType<EncryptionAlgorythm>().As<IEncryptionAlgorythm>().SingleInstance();
+            builder.RegisterType<MvxJsonConverter>().As<IMvxJsonConverter>().SingleInstance();
             builder.RegisterModule(new LocalizationModule());
             builder.RegisterModule(new ValidationModule());
-            // The external storage's profiles read their property names from the absent text table
-            // (hidden strings); the mapper is built from the other profiles.
+            builder.RegisterModule(new CoreModule());
+            // The program's mapper can't be built in-process: the external storage's (002) profiles
+            // read their property names from the absent text table in their type initializers (hidden
+            // strings). The mapper is built from the local storage's (007) and the core's profiles.
             builder.Register(c => new MapperConfiguration(cfg =>
             {
                 foreach (var type in new[] { typeof(ILocalStorageFacade).Assembly, typeof(CoreModule).Assembly }
@@ -75,7 +79,28 @@ namespace Zendedex.ConnectionManager.Tests.Configuration
                 }
             })).SingleInstance();
             _container = builder.Build();
-            new AutofacMvxIocProvider(_container);
+            var ioc = new AutofacMvxIocProvider(_container);
+            // MvxSetup: log, then loader, messenger, navigation, the app (its Initialize registers
+            // the app start), the view presenter, and last the texts (AppSetup.InitializeLastChance).
+            ioc.RegisterSingleton<IMvxLogProvider>(new Log4NetLogProvider());
+            var loader = new MvxViewModelLoader();
+            ioc.RegisterSingleton<IMvxViewModelLoader>(loader);
+            ioc.RegisterSingleton<IMvxMessenger>(new MvxMessengerHub());
+            ioc.RegisterSingleton<IMvxNavigationService>(new MvxNavigationService(loader));
+            var app = ioc.IoCConstruct<global::Zendedex.ConnectionManager.Core.App>();
+            ioc.RegisterSingleton<IMvxApplication>(app);
+            app.Initialize();
+            ioc.RegisterSingleton<IMvxViewPresenter>(_presenter);
+            _previousJsonDefaults = JsonConvert.DefaultSettings;
+            JsonConvert.DefaultSettings = () => new JsonSerializerSettings
+            {
+                Converters = new List<JsonConverter> { new MvxEnumJsonConverter() },
+                DateFormatHandling = DateFormatHandling.IsoDateFormat,
+                TypeNameHandling = TypeNameHandling.All
+            };
+            var texts = new TextProviderBuilder();
+            texts.LoadResources("en");
+            ioc.RegisterSingleton(texts.TextProvider);
         }
 
         private IConfigurationManager Configuration => _container.Resolve<IConfigurationManager>();
@@ -152,25 +177,48 @@ namespace Zendedex.ConnectionManager.Tests.Configuration
         }
 
         [Fact]
-        public async Task StartWithAPreRegisteredServerAddsItAndReleasesTheViews()
+        public async Task AppStartShowsTheMainViewLoadsTheStorageAndReleasesTheViews()
         {
             await CreateStorageAsync();
             await _container.Resolve<ILocalStorageFacade>().CloseDataFile();
+            // Left by an earlier start with --ssurl.
             var launchOptions = _container.Resolve<IOneTimeLaunchOptionsManager>();
             launchOptions.CreateNewRepositoryFile(new SecretServerRepository { Name = "vault", Url = "https://vault.example/SecretServer" });
             var loaded = 0;
-            var token = _container.Resolve<IMvxMessenger>().Subscribe<LocalStorageLoadedMessage>(m => loaded++);
+            var token = Mvx.IoCProvider.Resolve<IMvxMessenger>().Subscribe<LocalStorageLoadedMessage>(m => loaded++);
 
-            await Configuration.SetInitialConfiguration(true);
+            await Mvx.IoCProvider.Resolve<IMvxAppStart>().StartAsync(new string[0]);
 
+            Assert.IsType<MainViewModel>(Assert.Single(_presenter.Shown));
             Assert.Equal(ApplicationMode.Local, _appSettings.ApplicationMode);
+            Assert.Equal(1, loaded);
             var server = Assert.IsType<SecretServerRepository>(Assert.Single(
                 _container.Resolve<ISecretRepositoriesProvider>().GetRepositories(SecretRepositoryType.SecretServer)));
             Assert.Equal("https://vault.example/SecretServer", server.Url);
             Assert.True(server.IsLocked);
             Assert.False(launchOptions.CheckNewRepositoryFile(out _));
-            Assert.Equal(1, loaded);
+            Assert.True(Configuration.IsConfigurationUnlocked);
             GC.KeepAlive(token);
+        }
+
+        [Fact]
+        public async Task AStartWithAOneTimeOptionWritesItAndExitsWithoutLoadingTheStorage()
+        {
+            await CreateStorageAsync();
+            await _container.Resolve<ILocalStorageFacade>().CloseDataFile();
+            var messenger = Mvx.IoCProvider.Resolve<IMvxMessenger>();
+            var published = new List<string>();
+            var loadedToken = messenger.Subscribe<LocalStorageLoadedMessage>(m => published.Add("loaded"));
+            var exitToken = messenger.Subscribe<AppExitInSilentModeMessage>(m => published.Add("exit"));
+
+            await Mvx.IoCProvider.Resolve<IMvxAppStart>().StartAsync(new[] { "--ssurl", "https://vault.example/SecretServer", "--ssname", "vault" });
+
+            Assert.Equal(new[] { "exit" }, published);
+            Assert.Equal(ApplicationMode.UnknownMode, _appSettings.ApplicationMode);
+            Assert.True(_container.Resolve<IOneTimeLaunchOptionsManager>().CheckNewRepositoryFile(out var server));
+            Assert.Equal(new[] { "vault", "https://vault.example/SecretServer" }, new[] { server.Name, server.Url });
+            GC.KeepAlive(loadedToken);
+            GC.KeepAlive(exitToken);
         }
 
         [Fact]
@@ -189,6 +237,110 @@ namespace Zendedex.ConnectionManager.Tests.Configuration
             Assert.True(repositories.GetRepository(server.Id).IsLocked);
             Assert.Equal(new[] { server.Id }, deleted);
             GC.KeepAlive(token);
+        }
+
+        [Fact]
+        public async Task ProtocolHandlerFilesOfThisProcessAreReadCheckedAndRemoved()
+        {
+            await CreateStorageAsync();
+            _appSettings.ApplicationProcessId = 4120;
+            _appSettings.AllowedDomains.Add("vault.example");
+            Directory.CreateDirectory(_appSettings.ProtocolHandlerFolder);
+            void Request(int processId, string json) => File.WriteAllText(
+                Path.Combine(_appSettings.ProtocolHandlerFolder, $"{processId}_{Guid.NewGuid()}{ProtocolHandlerDefines.ProtocolHandlerFileExtension}"), json);
+            Request(4120, "{\"url\":\"http://vault.example/SecretServer/secrets\",\"apiVersion\":\"1\"}");
+            Request(4120, "{\"url\":\"https://vault.example/SecretServer\",\"token\":\"x\"}");
+            Request(4120, "{\"url\":\"https://other.example/SecretServer\"}");
+            Request(77, "{\"url\":\"http://vault.example/SecretServer\"}");
+            _presenter.Confirm = false;
+
+            var handler = _container.Resolve<IProtocolHandlerManager>();
+            for (var i = 0; i < 100 && (_presenter.Dialogs.Count < 2 || Directory.GetFiles(_appSettings.ProtocolHandlerFolder).Any()); i++)
+            {
+                await Task.Delay(100);
+            }
+            await Task.Delay(300);
+            try
+            {
+                await handler.Stop();
+            }
+            catch (OperationCanceledException)
+            {
+            }
+
+            // Every file is removed; the unknown key is asked about (declined: dropped), the other host
+            // and the other process's file show nothing, and the plain one reaches the TLS check with
+            // its secrets address versioned (plain HTTP: refused with a notice).
+            Assert.Empty(Directory.GetFiles(_appSettings.ProtocolHandlerFolder));
+            Assert.Equal(new[] { "HTTP Security Notification: http://vault.example/SecretServer/api/v1/secrets", "Warning: token" },
+                _presenter.Dialogs.Select(d => d.Title + ": " + d.Argument).OrderBy(t => t).ToArray());
+        }
+
+        [Fact]
+        public async Task FavoritesAreGatheredFromTheUnlockedRepositories()
+        {
+            var (adapter, localId) = await OpenLocalRepositoryAsync();
+            var repositories = _container.Resolve<ISecretRepositoriesProvider>();
+            var vault = repositories.CreateRepository(new SecretServerRepository { Name = "vault", Url = "https://vault.example/SecretServer" });
+            vault.IsLocked = true;
+            repositories.UpdateRepository(vault);
+            var secrets = new List<SecretRepositoryEntity>();
+            foreach (var name in new[] { "web01", "db01", "app01" })
+            {
+                secrets.Add(await adapter.CreateSecret(new RdpSecret { Name = name, SecretRepositoryId = localId, ComputerName = name + ".corp" }));
+            }
+            var favorites = _container.Resolve<IFavoriteSecretsProvider>();
+
+            await favorites.Favorite(secrets, true);
+            await favorites.Favorite(secrets[1], false);
+
+            var request = new GetEntitiesRequest { SortColumn = "Name", SortDirection = System.ComponentModel.ListSortDirection.Ascending, PageSize = 1 };
+            var page = await favorites.GetFavorites(request);
+            Assert.Equal(2, page.TotalCount);
+            Assert.Equal("app01", Assert.Single(page.Entities).Name);
+            request.FilterText = "web";
+            Assert.Equal("web01", Assert.Single((await favorites.GetFavorites(request)).Entities).Name);
+            request.Folder = new SecretFolder { SecretRepositoryId = localId };
+            await Assert.ThrowsAsync<ArgumentException>(() => favorites.GetFavorites(request));
+        }
+
+        [Fact]
+        public async Task LocalContentIsCopiedMovedAndDeletedInTheLocalStorage()
+        {
+            var (adapter, localId) = await OpenLocalRepositoryAsync();
+            var servers = await adapter.CreateFolder(new SecretFolder { Name = "Servers", SecretRepositoryId = localId });
+            var archive = await adapter.CreateFolder(new SecretFolder { Name = "Archive", SecretRepositoryId = localId });
+            var web = await adapter.CreateSecret(new RdpSecret { Name = "web01", SecretRepositoryId = localId, ParentFolderId = servers.Id, ComputerName = "web01.corp" });
+            var db = await adapter.CreateSecret(new SshSecret { Name = "db01", SecretRepositoryId = localId, ParentFolderId = servers.Id, ComputerName = "db01.corp" });
+            var content = _container.Resolve<ILocalRepositoryContentManager>();
+
+            Assert.Empty(await content.CopyItems(archive, new[] { web }));
+            Assert.Empty(await content.MoveItems(archive, new[] { db }));
+            Assert.Equal(new[] { "db01", "web01" }, (await content.GetSecretsInFolder(archive)).Select(s => s.Name));
+            Assert.Equal(new[] { "web01" }, (await content.GetSecretsInFolder(servers)).Select(s => s.Name));
+
+            // Deleting asks first: declined keeps the item, confirmed removes it.
+            _presenter.Confirm = false;
+            await content.DeleteItems(new[] { web });
+            _presenter.Confirm = true;
+            await content.DeleteItems(new SecretRepositoryEntity[] { servers });
+            Assert.Equal(new[] { "Archive" }, (await adapter.GetChildFolders()).Select(f => f.Name));
+            Assert.Equal(new[] { "1 items were copied successfully", "1 items were moved successfully", "web01", @"My computer\Servers" },
+                _presenter.Shown.OfType<ErrorDialogViewModel>().Select(d => d.Message.Split('\r', '\n')[0])
+                    .Concat(_presenter.Dialogs.Select(d => d.Argument)).ToArray());
+        }
+
+        /// <summary>The local repository of a new encrypted storage (an unencrypted one has none), unlocked, and its adapter.</summary>
+        private async Task<(ISecretRepositoryAdapter, string)> OpenLocalRepositoryAsync()
+        {
+            Directory.CreateDirectory(_folder);
+            var facade = _container.Resolve<ILocalStorageFacade>();
+            await facade.Load(_folder);
+            await facade.CreateEncrypted(_folder, "Correct horse 1", "My computer");
+            var repositories = _container.Resolve<ISecretRepositoriesProvider>();
+            var localId = repositories.GetRepositories(SecretRepositoryType.Local).Single().Id;
+            Assert.True(await repositories.UnlockRepository(localId));
+            return (await repositories.CreateRepositoryAdapter(localId), localId);
         }
 
         /// <summary>
@@ -212,6 +364,7 @@ namespace Zendedex.ConnectionManager.Tests.Configuration
         {
             _container.Dispose();
             Mvx.IoCProvider = null;
+            JsonConvert.DefaultSettings = _previousJsonDefaults;
             try
             {
                 Directory.Delete(_folder, true);
@@ -219,6 +372,51 @@ namespace Zendedex.ConnectionManager.Tests.Configuration
             catch (IOException)
             {
             }
+        }
+
+        /// <summary>
+        /// Plays the WPF presenter (AppPresenter): keeps what is shown, answers the notify dialogs as
+        /// told (keeping their requests) and closes the other dialogs as their views' close button does.
+        /// </summary>
+        private sealed class TestPresenter : IMvxViewPresenter
+        {
+            private static readonly FieldInfo RequestField = typeof(DialogViewModelBase<NotificationRequest, NotificationResponse>)
+                .GetField("request", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            public List<IMvxViewModel> Shown { get; } = new List<IMvxViewModel>();
+            public List<NotificationRequest> Dialogs { get; } = new List<NotificationRequest>();
+            public bool Confirm { get; set; } = true;
+
+            public Task<bool> Show(MvxViewModelRequest request)
+            {
+                var viewModel = ((MvxViewModelInstanceRequest)request).ViewModelInstance;
+                lock (Shown)
+                {
+                    Shown.Add(viewModel);
+                    if (viewModel is NotifyDialogViewModel notify)
+                        Dialogs.Add((NotificationRequest)RequestField.GetValue(notify));
+                }
+                if (viewModel is NotifyDialogViewModel dialog)
+                    (Confirm ? dialog.ConfirmCommand : dialog.CancelCommand).Execute(null);
+                else if (viewModel is ICloseDialog closable)
+                    closable.CloseDialogCommand.Execute(null);
+                return Task.FromResult(true);
+            }
+
+            public Task<bool> ChangePresentation(MvxPresentationHint hint) => Task.FromResult(true);
+
+            public void AddPresentationHintHandler<THint>(Func<THint, Task<bool>> action) where THint : MvxPresentationHint
+            {
+            }
+
+            public Task<bool> Close(IMvxViewModel toClose) => Task.FromResult(true);
+        }
+
+        private sealed class TestWatchDogManager : IWatchDogManager
+        {
+            public Task Start() => Task.CompletedTask;
+
+            public Task Stop() => Task.CompletedTask;
         }
 
         private sealed class TestWaitStateManager : AppWaitStateManagerBase
@@ -250,12 +448,12 @@ namespace Zendedex.ConnectionManager.Tests.Configuration
             public bool FrequentScreenShots => false;
             public bool IsMacApp => false;
             public bool IsAppium { get; set; }
-            public int ApplicationProcessId => 0;
+            public int ApplicationProcessId { get; set; }
             public bool UseAltSelectAppModeUi => false;
             public bool IsAppInLockedMode => false;
             public int SSUrlVerificationType => 0;
             public bool SSHttpsCheckEnabled => true;
-            public List<string> AllowedDomains => new List<string>();
+            public List<string> AllowedDomains { get; } = new List<string>();
             public bool DisableCheckCertificateRevocationList => false;
             public bool IsSavingCredentialsForLocalSecretsAllowed { get; set; } = true;
         }

@@ -29,9 +29,9 @@ namespace Zendedex.ConnectionManager.Tests.Core
     /// The core's rules that run without the WPF layer, through a container built as the program's
     /// setup builds it: CoreModule, LocalizationModule and ValidationModule, the core's English texts
     /// read through the resource loader, the text provider registered after the container as
-    /// AppSetup does. (The favorites and local-content jobs need the program's IMapper, whose
-    /// configuration takes 002's import profiles: RdpSecretProfile reads a hidden string in its type
-    /// initializer, so those jobs stop there and have no test here.)
+    /// AppSetup does. (The favorites and local-content jobs need an IMapper; the program's takes 002's
+    /// import profiles, whose type initializers read hidden strings, so they are tested in
+    /// ConfigurationManagerTests with a mapper built from the 007 and core profiles only.)
     /// </summary>
     [Collection("LocalStorage")]
     public class CoreRulesTests : IDisposable
@@ -103,6 +103,34 @@ namespace Zendedex.ConnectionManager.Tests.Core
                 weak.Errors.Select(e => e.ErrorMessage).OrderBy(m => m).ToArray());
             var mismatch = validation.Validate(new LocalStoragePassword { Password = "abc1!xyz", ConfirmPassword = "abc1!xyZ" });
             Assert.Equal("The passwords do not match.", Assert.Single(mismatch.Errors).ErrorMessage);
+        }
+
+        [Fact]
+        public void Validation_HostAndSecretServer_ReportTheirEnglishTexts()
+        {
+            var validation = _container.Resolve<IValidation>();
+
+            Assert.True(validation.Validate(new Host { ComputerName = "host01", Port = "3389" }).IsValid);
+            Assert.Equal(new[] { "The host name is not valid.", "The port is not valid." },
+                validation.Validate(new Host { ComputerName = "bad host!", Port = "port" }).Errors.Select(e => e.ErrorMessage).ToArray());
+
+            // Cookie sign-in needs no user name or password; the URL must be absolute.
+            var server = new SecretServerRepository { Name = "vault", Url = "https://vault.example/SecretServer", AuthType = SecretServerAuthType.Cookie };
+            Assert.True(validation.Validate(server).IsValid);
+            server.Url = "vault.example/SecretServer";
+            Assert.Equal("The secret server URL is not valid.", Assert.Single(validation.Validate(server).Errors).ErrorMessage);
+            server.Url = "https://vault.example/SecretServer";
+            server.AuthType = SecretServerAuthType.Web;
+            server.Password = new string('x', 129);
+            Assert.Equal(new[] { nameof(SecretServerRepository.Password), nameof(SecretServerRepository.UserName) },
+                validation.Validate(server).Errors.Select(e => e.PropertyName).Distinct().OrderBy(p => p).ToArray());
+            Assert.Contains("The password is too long.", validation.Validate(server).Errors.Select(e => e.ErrorMessage));
+            // A passcode for the quick button: 4 to 8 digits.
+            server = new SecretServerRepository { Name = "vault", Url = "https://vault.example/SecretServer", UserName = "admin", Password = "pw",
+                AuthType = SecretServerAuthType.UsernamePassword, TwoFactorAuthType = SecretServerTwoFactorAuthType.PassCode, PinCode = "123456" };
+            Assert.True(validation.Validate(server).IsValid);
+            server.PinCode = "12";
+            Assert.Equal(nameof(SecretServerRepository.PinCode), Assert.Single(validation.Validate(server).Errors).PropertyName);
         }
 
         [Fact]

@@ -62,7 +62,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
             }
 
             var host = uri.GetComponents(UriComponents.SchemeAndServer, UriFormat.Unescaped);
-            var urlValue = $"{uri.GetComponents(UriComponents.SchemeAndServer, UriFormat.Unescaped)}{uri.GetComponents(UriComponents.Path, UriFormat.Unescaped)}";
+            var urlValue = $"{uri.GetComponents(UriComponents.SchemeAndServer, UriFormat.Unescaped)}{uri.GetComponents(UriComponents.Path | UriComponents.KeepDelimiter, UriFormat.Unescaped)}";
 
             if (!string.Equals(uri.Scheme, Uri.UriSchemeHttps, StringComparison.OrdinalIgnoreCase))
             {

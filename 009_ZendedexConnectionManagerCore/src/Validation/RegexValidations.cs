@@ -19,7 +19,7 @@ namespace Zendedex.ConnectionManager.Core.Validation
         /// entries.
         /// </summary>
         public static Regex[][] HostExpressions = new Regex[][] { new Regex[2], new Regex[3], new Regex[1] };
-        public static string PinCodeExpression = @"\s{4}(?![^:])((:)(?=" + PortExpression + @"$)" + PortExpression + @"|)";
+        public static string PinCodeExpression = @"[0-9\s]{4,8}(?![^:])((:)(?=" + PortExpression + @"$)" + PortExpression + @"|)";
         public static Regex PortRegExpression;
         static RegexValidations()
         {
