@@ -8,6 +8,10 @@ namespace Zendedex.ConnectionManager.Core.Constants
         ContextTabColor,
         RdpSessionTabColor,
         SshSessionTabColor,
-        ExternalAppSessionTabColor
+        ExternalAppSessionTabColor,
+        Red,
+        Green,
+        Blue,
+        Orange
     }
 }

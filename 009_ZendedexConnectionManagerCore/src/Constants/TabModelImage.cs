@@ -10,6 +10,12 @@ namespace Zendedex.ConnectionManager.Core.Constants
         ActiveSessions,
         RecentConnections,
         SharedSecrets,
-        Explorer
+        Explorer,
+        Avb,
+        Ssh,
+        Telnet,
+        Rdp,
+        Vnc,
+        Video
     }
 }

@@ -49,6 +49,12 @@ namespace Zendedex.ConnectionManager.Core
         public static string Get(string key) => CoreText.Get(nameof(Strings), key);
 
         public static string I18n(string key) => Get(key);
+
+        public static class ColumnDefinitions
+        {
+            // The root (repositories) list shows one column, the grid's first: the entry's name.
+            public const string FolderPath = nameof(Managers.GridSecretItem.Name);
+        }
     }
 
     /// <summary>Looks a text up through the registered ILocalization, falling back to the key.</summary>
@@ -87,6 +93,7 @@ namespace Zendedex.ConnectionManager.Core
         public const string ServiceConnectionLocked = "The connection to the service is locked.";
         public const string UnhandledExceptionalMessageFormat = TplResources.UnhandledExceptionalMessageFormat;
         public const string YourSecretApprovalHasExpired = "Your approval to access this secret has expired.";
+        public const string PublicKeyFingerprintMessageTile = "The server's host key is not known. Do you trust this key?";
 
         public static string Get(string key) => CoreText.Get(nameof(Resources), key);
 
