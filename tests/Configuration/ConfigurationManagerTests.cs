@@ -254,7 +254,7 @@ namespace Zendedex.ConnectionManager.Tests.Configuration
             Request(77, "{\"url\":\"http://vault.example/SecretServer\"}");
             _presenter.Confirm = false;
 
-            var handler = _container.Resolve<IProtocolHandlerManager>();
+            var handler = _container.Resolve<ConnectionManager.Core.Managers.IProtocolHandlerManager>();
             for (var i = 0; i < 100 && (_presenter.Dialogs.Count < 2 || Directory.GetFiles(_appSettings.ProtocolHandlerFolder).Any()); i++)
             {
                 await Task.Delay(100);
