@@ -297,31 +297,5 @@ namespace Zendedex.ConnectionManager.Tests.ExternalStorage
             }
         }
 
-        /// <summary>The Windows app's settings as far as the storages read them.</summary>
-        private sealed class TestAppSettings : IAppSettings
-        {
-            public ApplicationMode ApplicationMode { get; set; }
-            public DataFormatType StorageMode { get; set; }
-            public string AppDataFolder { get; set; }
-            public string AppSharedDataFolder { get; }
-            public string LocalStorageFileName { get; }
-            public string AppSettingsFileName { get; }
-            public string ApprovedSsUrlStorageFileName { get; }
-            public string PublicKeyFingerprintStorageFileName { get; }
-            public string TlsValidationBypassStorageFileName { get; }
-            public string ProtocolHandlerFolder { get; }
-            public UserSettings DefaultUserSettings { get; }
-            public bool FrequentScreenShots { get; }
-            public bool IsMacApp => false;
-            public bool IsAppium { get; set; }
-            public int ApplicationProcessId { get; }
-            public bool UseAltSelectAppModeUi { get; }
-            public bool IsAppInLockedMode { get; }
-            public int SSUrlVerificationType { get; }
-            public bool SSHttpsCheckEnabled { get; }
-            public List<string> AllowedDomains { get; }
-            public bool DisableCheckCertificateRevocationList { get; }
-            public bool IsSavingCredentialsForLocalSecretsAllowed { get; set; }
-        }
     }
 }

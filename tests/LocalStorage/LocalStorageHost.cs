@@ -98,39 +98,8 @@ namespace Zendedex.ConnectionManager.Tests.LocalStorage
             Directory.Delete(Folder, true);
         }
 
-        /// <summary>The Windows app's settings as far as the local storage reads them.</summary>
-        private sealed class TestAppSettings : IAppSettings
-        {
-            public ApplicationMode ApplicationMode { get; set; }
-            public DataFormatType StorageMode { get; set; }
-            public string AppDataFolder { get; set; }
-            public string AppSharedDataFolder { get; }
-            public string LocalStorageFileName => "LocalStorage.dat";
-            public string AppSettingsFileName => "Settings.dat";
-            public string ApprovedSsUrlStorageFileName { get; }
-            public string PublicKeyFingerprintStorageFileName { get; }
-            public string TlsValidationBypassStorageFileName { get; }
-            public string ProtocolHandlerFolder { get; }
-            public UserSettings DefaultUserSettings => new UserSettings
-            {
-                RdpSettings = new RdpSecret { AutoExpand = true, Port = "3389" },
-                SshSettings = new SshSecret { Font = "Courier", FontSize = 8, Port = "22" },
-                TabNamingSettings = new TabNamingSettings { DisplayServerNameBeforeSecretName = true }
-            };
-            public bool FrequentScreenShots { get; }
-            public bool IsMacApp => false;
-            public bool IsAppium { get; set; }
-            public int ApplicationProcessId { get; }
-            public bool UseAltSelectAppModeUi { get; }
-            public bool IsAppInLockedMode { get; }
-            public int SSUrlVerificationType { get; }
-            public bool SSHttpsCheckEnabled { get; }
-            public List<string> AllowedDomains { get; }
-            public bool DisableCheckCertificateRevocationList { get; }
-            public bool IsSavingCredentialsForLocalSecretsAllowed { get; set; } = true;
-        }
 
-        /// <summary>Stands for the Core's validation (009, not built yet): every item is valid.</summary>
+        /// <summary>Stands for the Core's validation, which these tests leave out: every item is valid.</summary>
         private sealed class AcceptingValidation : IValidation
         {
             public ValidationResult Validate<T>(T instance) => new ValidationResult();
