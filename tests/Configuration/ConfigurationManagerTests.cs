@@ -40,68 +40,17 @@ using Zendedex.ConnectionManager.Wpf.Managers;
 namespace Zendedex.ConnectionManager.Tests.Configuration
 {
     /// <summary>
-    /// The core's jobs as the program joins them: a container built as AppSetup builds it (the core's
-    /// modules with the local storage and server modules they bring; its WPF services replaced by small
-    /// doubles: app settings, wait state, watchdog, the view presenter), then the framework services
-    /// registered as MvxWpfSetup registers them (log, view model loader, messenger, navigation, the
-    /// core's App and its start, the presenter, the English texts). The data folder is a temp folder.
+    /// The configuration manager's jobs, and the app start, through the core as the program joins it (<see cref="CoreHost"/>).
     /// </summary>
     [Collection("LocalStorage")]
     public sealed class ConfigurationManagerTests : IDisposable
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "cfg009-" + Guid.NewGuid().ToString("N"));
-        private readonly IContainer _container;
-        private readonly TestAppSettings _appSettings;
-        private readonly TestPresenter _presenter = new TestPresenter();
-        private readonly Func<JsonSerializerSettings> _previousJsonDefaults;
+        private readonly CoreHost _host = new CoreHost();
 
-        public ConfigurationManagerTests()
-        {
-            var builder = new ContainerBuilder();
-            builder.RegisterInstance(_appSettings = new TestAppSettings { AppDataFolder = _folder }).As<IAppSettings>();
-            builder.RegisterType<TestWaitStateManager>().As<IAppWaitStateManager>().SingleInstance();
-            builder.RegisterType<TestWatchDogManager>().As<IWatchDogManager>().SingleInstance();
-            builder.RegisterType<EncryptionAlgorythm>().As<IEncryptionAlgorythm>().SingleInstance();
-            builder.RegisterType<MvxJsonConverter>().As<IMvxJsonConverter>().SingleInstance();
-            builder.RegisterModule(new LocalizationModule());
-            builder.RegisterModule(new ValidationModule());
-            builder.RegisterModule(new CoreModule());
-            // The program's mapper can't be built in-process: the external storage's (002) profiles
-            // read their property names from the absent text table in their type initializers (hidden
-            // strings). The mapper is built from the local storage's (007) and the core's profiles.
-            builder.Register(c => new MapperConfiguration(cfg =>
-            {
-                foreach (var type in new[] { typeof(ILocalStorageFacade).Assembly, typeof(CoreModule).Assembly }
-                             .SelectMany(assembly => assembly.GetTypes())
-                             .Where(t => t.BaseType == typeof(Profile) && !t.IsAbstract))
-                {
-                    cfg.AddProfile((Profile)Activator.CreateInstance(type, true));
-                }
-            })).SingleInstance();
-            _container = builder.Build();
-            var ioc = new AutofacMvxIocProvider(_container);
-            // MvxSetup: log, then loader, messenger, navigation, the app (its Initialize registers
-            // the app start), the view presenter, and last the texts (AppSetup.InitializeLastChance).
-            ioc.RegisterSingleton<IMvxLogProvider>(new Log4NetLogProvider());
-            var loader = new MvxViewModelLoader();
-            ioc.RegisterSingleton<IMvxViewModelLoader>(loader);
-            ioc.RegisterSingleton<IMvxMessenger>(new MvxMessengerHub());
-            ioc.RegisterSingleton<IMvxNavigationService>(new MvxNavigationService(loader));
-            var app = ioc.IoCConstruct<global::Zendedex.ConnectionManager.Core.App>();
-            ioc.RegisterSingleton<IMvxApplication>(app);
-            app.Initialize();
-            ioc.RegisterSingleton<IMvxViewPresenter>(_presenter);
-            _previousJsonDefaults = JsonConvert.DefaultSettings;
-            JsonConvert.DefaultSettings = () => new JsonSerializerSettings
-            {
-                Converters = new List<JsonConverter> { new MvxEnumJsonConverter() },
-                DateFormatHandling = DateFormatHandling.IsoDateFormat,
-                TypeNameHandling = TypeNameHandling.All
-            };
-            var texts = new TextProviderBuilder();
-            texts.LoadResources("en");
-            ioc.RegisterSingleton(texts.TextProvider);
-        }
+        private string _folder => _host.Folder;
+        private IContainer _container => _host.Container;
+        private TestAppSettings _appSettings => _host.AppSettings;
+        private CoreHost.TestPresenter _presenter => _host.Presenter;
 
         private IConfigurationManager Configuration => _container.Resolve<IConfigurationManager>();
 
@@ -330,100 +279,10 @@ namespace Zendedex.ConnectionManager.Tests.Configuration
                     .Concat(_presenter.Dialogs.Select(d => d.Argument)).ToArray());
         }
 
-        /// <summary>The local repository of a new encrypted storage (an unencrypted one has none), unlocked, and its adapter.</summary>
-        private async Task<(ISecretRepositoryAdapter, string)> OpenLocalRepositoryAsync()
-        {
-            Directory.CreateDirectory(_folder);
-            var facade = _container.Resolve<ILocalStorageFacade>();
-            await facade.Load(_folder);
-            await facade.CreateEncrypted(_folder, "Correct horse 1", "My computer");
-            var repositories = _container.Resolve<ISecretRepositoriesProvider>();
-            var localId = repositories.GetRepositories(SecretRepositoryType.Local).Single().Id;
-            Assert.True(await repositories.UnlockRepository(localId));
-            return (await repositories.CreateRepositoryAdapter(localId), localId);
-        }
+        private Task<(ISecretRepositoryAdapter, string)> OpenLocalRepositoryAsync() => _host.OpenLocalRepositoryAsync();
 
-        /// <summary>
-        /// An unencrypted local storage in the data folder (it is written in the background).
-        /// </summary>
-        private async Task CreateStorageAsync()
-        {
-            Directory.CreateDirectory(_folder);
-            var facade = _container.Resolve<ILocalStorageFacade>();
-            await facade.Load(_folder);
-            await facade.CreateUnencrypted(_folder);
-            var file = Path.Combine(_folder, _appSettings.LocalStorageFileName);
-            for (var i = 0; i < 100 && !(File.Exists(file) && new FileInfo(file).Length > 0); i++)
-            {
-                await Task.Delay(50);
-            }
-            await Task.Delay(300);
-        }
+        private Task CreateStorageAsync() => _host.CreateStorageAsync();
 
-        public void Dispose()
-        {
-            _container.Dispose();
-            Mvx.IoCProvider = null;
-            JsonConvert.DefaultSettings = _previousJsonDefaults;
-            try
-            {
-                Directory.Delete(_folder, true);
-            }
-            catch (IOException)
-            {
-            }
-        }
-
-        /// <summary>
-        /// Plays the WPF presenter (AppPresenter): keeps what is shown, answers the notify dialogs as
-        /// told (keeping their requests) and closes the other dialogs as their views' close button does.
-        /// </summary>
-        private sealed class TestPresenter : IMvxViewPresenter
-        {
-            private static readonly FieldInfo RequestField = typeof(DialogViewModelBase<NotificationRequest, NotificationResponse>)
-                .GetField("request", BindingFlags.NonPublic | BindingFlags.Instance);
-
-            public List<IMvxViewModel> Shown { get; } = new List<IMvxViewModel>();
-            public List<NotificationRequest> Dialogs { get; } = new List<NotificationRequest>();
-            public bool Confirm { get; set; } = true;
-
-            public Task<bool> Show(MvxViewModelRequest request)
-            {
-                var viewModel = ((MvxViewModelInstanceRequest)request).ViewModelInstance;
-                lock (Shown)
-                {
-                    Shown.Add(viewModel);
-                    if (viewModel is NotifyDialogViewModel notify)
-                        Dialogs.Add((NotificationRequest)RequestField.GetValue(notify));
-                }
-                if (viewModel is NotifyDialogViewModel dialog)
-                    (Confirm ? dialog.ConfirmCommand : dialog.CancelCommand).Execute(null);
-                else if (viewModel is ICloseDialog closable)
-                    closable.CloseDialogCommand.Execute(null);
-                return Task.FromResult(true);
-            }
-
-            public Task<bool> ChangePresentation(MvxPresentationHint hint) => Task.FromResult(true);
-
-            public void AddPresentationHintHandler<THint>(Func<THint, Task<bool>> action) where THint : MvxPresentationHint
-            {
-            }
-
-            public Task<bool> Close(IMvxViewModel toClose) => Task.FromResult(true);
-        }
-
-        private sealed class TestWatchDogManager : IWatchDogManager
-        {
-            public Task Start() => Task.CompletedTask;
-
-            public Task Stop() => Task.CompletedTask;
-        }
-
-        private sealed class TestWaitStateManager : AppWaitStateManagerBase
-        {
-            protected override Task ActivateAppWaitStateOnTargetPlatform() => Task.CompletedTask;
-
-            protected override Task DeactivateAppWaitStateOnTargetPlatform() => Task.CompletedTask;
-        }
+        public void Dispose() => _host.Dispose();
     }
 }
