@@ -59,16 +59,32 @@ namespace Zendedex.ConnectionManager.Wpf.Views.Dialogs
         {
             //hack to force the callback to wait until the view has been displayed
             await System.Threading.Tasks.Task.Delay(200);
-            // Save and folder modes throw before any command runs, so neither select nor cancel is
-            // executed.
+            // Save and folder modes answer as the open mode does: the chosen path, as a list of one,
+            // goes to SelectFilesCommand, anything else to CancelCommand.
             if (this.IsFileSaveDialog)
             {
-
-                throw new NotImplementedException();
+                SaveFileDialog saveFile = new SaveFileDialog();
+                saveFile.Filter = CreateFileFilter();
+                if (saveFile.ShowDialog() == true)
+                {
+                    this.SelectFilesCommand.Execute(new List<string> { saveFile.FileName });
+                    return;
+                }
+                this.CancelCommand.Execute();
+                return;
             }
             if (this.IsSelectDirectories)
             {
-                throw new NotImplementedException();
+                using (var folderDialog = new System.Windows.Forms.FolderBrowserDialog())
+                {
+                    if (folderDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                    {
+                        this.SelectFilesCommand.Execute(new List<string> { folderDialog.SelectedPath });
+                        return;
+                    }
+                }
+                this.CancelCommand.Execute();
+                return;
             }
 
             OpenFileDialog openFile = new OpenFileDialog();

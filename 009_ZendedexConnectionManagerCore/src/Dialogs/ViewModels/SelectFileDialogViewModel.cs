@@ -150,9 +150,9 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
 
             var labelList = new List<string>();
 
-            // The null-conditional covers only request; a null FileExtensions list still throws
-            // here. Any null request throws below when request.FileExtensions is read.
-            request?.FileExtensions.ForEach(i =>
+            // A folder request names no extensions, so a null list adds no labels. Any null
+            // request throws below when request.FileExtensions is read.
+            request?.FileExtensions?.ForEach(i =>
             {
                 string extensionDisplayName;
                 // Lookup is case-sensitive and needs the dot, so ".RDP" or "rdp" is rejected.
