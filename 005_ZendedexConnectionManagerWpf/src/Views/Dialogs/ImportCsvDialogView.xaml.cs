@@ -5,6 +5,7 @@ namespace Zendedex.ConnectionManager.Wpf.Views.Dialogs
     using MvvmCross.Platforms.Wpf.Presenters.Attributes;
     using Microsoft.Win32;
     using System.Windows.Controls;
+    using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
 
     [MvxWindowPresentation(Identifier = nameof(ImportCsvDialogView), Modal = true)]
     public partial class ImportCsvDialogView
@@ -29,6 +30,16 @@ namespace Zendedex.ConnectionManager.Wpf.Views.Dialogs
             {
                 var selectedPath = openFileDialog.FileName;
                 this.tb_csvFile.Text = selectedPath;
+            }
+        }
+
+        private void Delimiter_Checked(object sender, RoutedEventArgs e)
+        {
+            // The checked radio button names the delimiter; rbComma is checked while the window is
+            // built, before the view model is there.
+            if (DataContext is ImportCsvDialogViewModel viewModel)
+            {
+                viewModel.Delimeter = sender == rbTab ? "\t" : sender == rbSemicolon ? ";" : ",";
             }
         }
 
