@@ -30,7 +30,8 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
             IAppWaitStateManager appWaitStateManager) 
             : base(navigationService, localization, appWaitStateManager)
         {
-            SetPasswordCommand = new MvxCommand<SecureString>(s => SecurePassword = s);
+            // Goes through Password, which also records whether a password was entered for Continue.
+            SetPasswordCommand = new MvxCommand<SecureString>(s => Password = new NetworkCredential(string.Empty, s).Password);
             // Continue is allowed only when the user name has non-whitespace text and either a
             // password was entered or the login does not need one.
             ContinueCommand = new MvxCommand(async () => await FinishDialog(new ConfirmUsernamePasswordResponse

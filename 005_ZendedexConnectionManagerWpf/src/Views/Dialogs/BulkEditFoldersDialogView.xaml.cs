@@ -1,0 +1,24 @@
+using System.Windows;
+using MvvmCross.Platforms.Wpf.Presenters.Attributes;
+using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
+
+namespace Zendedex.ConnectionManager.Wpf.Views.Dialogs
+{
+    /// <summary>
+    /// Changes the fields several items share; the password box hands its secure text to the view
+    /// model.
+    /// </summary>
+    [MvxWindowPresentation(Identifier = nameof(BulkEditFoldersDialogView), Modal = true)]
+    public partial class BulkEditFoldersDialogView : DialogViewBase
+    {
+        public BulkEditFoldersDialogView()
+        {
+            InitializeComponent();
+        }
+
+        private void PasswordBox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            (DataContext as BulkEditFoldersDialogViewModel)?.SetPasswordCommand.Execute(PasswordBox.SecurePassword);
+        }
+    }
+}

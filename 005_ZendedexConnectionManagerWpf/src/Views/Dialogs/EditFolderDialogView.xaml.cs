@@ -1,0 +1,23 @@
+using System.Windows;
+using MvvmCross.Platforms.Wpf.Presenters.Attributes;
+using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
+
+namespace Zendedex.ConnectionManager.Wpf.Views.Dialogs
+{
+    /// <summary>
+    /// The folder's name and credentials; the password box hands its secure text to the view model.
+    /// </summary>
+    [MvxWindowPresentation(Identifier = nameof(EditFolderDialogView), Modal = true)]
+    public partial class EditFolderDialogView : DialogViewBase
+    {
+        public EditFolderDialogView()
+        {
+            InitializeComponent();
+        }
+
+        private void PasswordBox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            (DataContext as EditFolderDialogViewModel)?.SetPasswordCommand.Execute(PasswordBox.SecurePassword);
+        }
+    }
+}

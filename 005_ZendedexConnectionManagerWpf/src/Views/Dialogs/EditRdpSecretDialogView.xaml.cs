@@ -1,0 +1,24 @@
+using System.Windows;
+using MvvmCross.Platforms.Wpf.Presenters.Attributes;
+using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
+
+namespace Zendedex.ConnectionManager.Wpf.Views.Dialogs
+{
+    /// <summary>
+    /// An RDP connection's fields, credentials and session options; the password box hands its
+    /// secure text to the view model.
+    /// </summary>
+    [MvxWindowPresentation(Identifier = nameof(EditRdpSecretDialogView), Modal = true)]
+    public partial class EditRdpSecretDialogView : DialogViewBase
+    {
+        public EditRdpSecretDialogView()
+        {
+            InitializeComponent();
+        }
+
+        private void PasswordBox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            (DataContext as EditRdpSecretDialogViewModel)?.SetPasswordCommand.Execute(PasswordBox.SecurePassword);
+        }
+    }
+}
