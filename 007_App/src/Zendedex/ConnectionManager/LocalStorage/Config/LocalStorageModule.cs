@@ -77,8 +77,8 @@ namespace Zendedex.ConnectionManager.LocalStorage.Config
             builder.RegisterType<LocalStorageExporter>().As<IExportImportLocalStorage>().SingleInstance();
             // This is registered by name, with the Local repository type's string as the key, and
             // it has no single-instance lifetime, so each resolve by that key creates a new
-            // adapter.
-            builder.RegisterType<App.LocalStorage.LocalStorage>().Named<ISecretRepositoryAdapter>(SecretRepositoryType.Local.ToString());
+            // adapter. Registered unnamed too, so the enumeration of all adapters holds it.
+            builder.RegisterType<App.LocalStorage.LocalStorage>().Named<ISecretRepositoryAdapter>(SecretRepositoryType.Local.ToString()).As<ISecretRepositoryAdapter>();
         }
     }
 }

@@ -38,8 +38,8 @@ namespace Zendedex.ConnectionManager.SecretServer.Config
             builder.RegisterType<SessionRecorder>().As<ISecretScreenshotAdapter>().InstancePerLifetimeScope();
             builder.RegisterType<ElapsedTimer>().As<ISecretExpiryTracker>().InstancePerLifetimeScope();
             // Registered by name, so callers resolve this adapter with the repository type's name
-            // as the key.
-            builder.RegisterType<SecretServerRepositoryAdapter>().Named<ISecretRepositoryAdapter>(SecretRepositoryType.SecretServer.ToString());
+            // as the key, and unnamed, so the enumeration of all adapters holds it.
+            builder.RegisterType<SecretServerRepositoryAdapter>().Named<ISecretRepositoryAdapter>(SecretRepositoryType.SecretServer.ToString()).As<ISecretRepositoryAdapter>();
         }
         private static void LoadMappingProfiles(ContainerBuilder builder)
         {
