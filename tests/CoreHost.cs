@@ -70,18 +70,7 @@ namespace Zendedex.ConnectionManager.Tests
             builder.RegisterModule(new LocalizationModule());
             builder.RegisterModule(new ValidationModule());
             builder.RegisterModule(new CoreModule());
-            // The program's mapper can't be built in-process: the external storage's (002) profiles
-            // read their property names from the absent text table in their type initializers (hidden
-            // strings). The mapper is built from the local storage's (007) and the core's profiles.
-            builder.Register(c => new MapperConfiguration(cfg =>
-            {
-                foreach (var type in new[] { typeof(ILocalStorageFacade).Assembly, typeof(CoreModule).Assembly }
-                             .SelectMany(assembly => assembly.GetTypes())
-                             .Where(t => t.BaseType == typeof(Profile) && !t.IsAbstract))
-                {
-                    cfg.AddProfile((Profile)Activator.CreateInstance(type, true));
-                }
-            })).SingleInstance();
+            RegisterMapper(builder);
             _container = builder.Build();
             var ioc = new AutofacMvxIocProvider(_container);
             // MvxSetup: log, then loader, messenger, navigation, the app (its Initialize registers
@@ -105,6 +94,24 @@ namespace Zendedex.ConnectionManager.Tests
             var texts = new TextProviderBuilder();
             texts.LoadResources("en");
             ioc.RegisterSingleton(texts.TextProvider);
+        }
+
+        /// <summary>
+        /// The program's mapper can't be built in-process: the external storage's (002) profiles
+        /// read their property names from the absent text table in their type initializers (hidden
+        /// strings). The mapper is built from the local storage's (007) and the core's profiles.
+        /// </summary>
+        internal static void RegisterMapper(ContainerBuilder builder)
+        {
+            builder.Register(c => new MapperConfiguration(cfg =>
+            {
+                foreach (var type in new[] { typeof(ILocalStorageFacade).Assembly, typeof(CoreModule).Assembly }
+                             .SelectMany(assembly => assembly.GetTypes())
+                             .Where(t => t.BaseType == typeof(Profile) && !t.IsAbstract))
+                {
+                    cfg.AddProfile((Profile)Activator.CreateInstance(type, true));
+                }
+            })).SingleInstance();
         }
 
         /// <summary>The local repository of a new encrypted storage (an unencrypted one has none), unlocked, and its adapter.</summary>
