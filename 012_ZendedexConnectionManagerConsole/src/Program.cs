@@ -23,6 +23,8 @@ using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
 using Zendedex.ConnectionManager.Core.Services.Interfaces;
 using Zendedex.ConnectionManager.Core.Utils;
 using Zendedex.ConnectionManager.LocalStorage;
+using Zendedex.ConnectionManager.Wpf;
+using Zendedex.ConnectionManager.Wpf.Managers;
 
 namespace Zendedex.ConnectionManager.Console
 {
@@ -40,15 +42,15 @@ namespace Zendedex.ConnectionManager.Console
 
         /// <summary>
         /// The core's container as the WPF program's AppSetup builds it, from the same modules, with
-        /// console services in place of its WPF ones, the framework services the storage takes (log,
+        /// its non-WPF services (settings, encryption), the framework services the storage takes (log,
         /// messenger), the interaction service and the console dialog handlers it resolves; then the
         /// JSON defaults AppSetup sets last. <paramref name="replace"/> may register over them.
         /// </summary>
         internal static IContainer Start(Action<ContainerBuilder> replace = null)
         {
             var builder = new ContainerBuilder();
-            builder.RegisterType<ConsoleAppSettings>().As<IAppSettings>().SingleInstance();
-            builder.RegisterType<ConsoleEncryptionAlgorythm>().As<IEncryptionAlgorythm>().SingleInstance();
+            builder.RegisterType<AppSettings>().As<IAppSettings>().SingleInstance();
+            builder.RegisterType<EncryptionAlgorythm>().As<IEncryptionAlgorythm>().SingleInstance();
             builder.RegisterModule(new LocalizationModule());
             builder.RegisterModule(new ValidationModule());
             builder.RegisterModule(new CoreModule());
