@@ -1158,7 +1158,7 @@ namespace Zendedex.ConnectionManager.Wpf.Views
         /// <summary>
         /// Repositories on the secret server are unlocked on double click when the command allows
         /// it. Any other entity goes to FolderDoubleClickCommand, and the properties panel is
-        /// hidden when it is a folder.
+        /// hidden when it is a folder; a connection is opened.
         /// </summary>
         private void ProcessDoubleClick(CustomDataGridRow row)
         {
@@ -1190,6 +1190,11 @@ namespace Zendedex.ConnectionManager.Wpf.Views
                     if (repoItem.IsFolder)
                     {
                         HideProperties();
+                    }
+                    else if (repoItem is SecretViewModel && model.ConnectCommand.CanExecute())
+                    {
+                        // A connection row opens its session, as the Connect button does.
+                        model.ConnectCommand.Execute();
                     }
                 }
             }
