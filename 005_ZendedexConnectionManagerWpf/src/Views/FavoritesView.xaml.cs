@@ -76,7 +76,7 @@ namespace Zendedex.ConnectionManager.Wpf.Views
         private List<RepositoryEntityViewModel> multiSelectItems;
         private int initialShiftIndexSelection;
         private int prevIndex = -1;
-        private string viewName;
+        private string viewName = Constants.TransitionNames.MyFavoritesListName;
         private string prevViewName;
         private string prevLastColumn;
         private bool mainWindowSizeChanged;
@@ -466,6 +466,12 @@ namespace Zendedex.ConnectionManager.Wpf.Views
                         }
                     }
                 }
+            }
+            else if (originalSource is DataGridCell && ExplorerGrid.SelectedItem is SecretViewModel
+                     && ExplorerGrid.DataContext is FavoritesViewModel model && model.ConnectCommand.CanExecute())
+            {
+                // A connection row opens its session, as the Connect button does.
+                model.ConnectCommand.Execute();
             }
         }
 

@@ -399,6 +399,12 @@ namespace Zendedex.ConnectionManager.Wpf.Views
                     }
                 }
             }
+            else if (obj is DataGridCell && ExplorerGrid.SelectedItem is SecretViewModel
+                     && ExplorerGrid.DataContext is SharedSecretsViewModel model && model.ConnectCommand.CanExecute())
+            {
+                // A connection row opens its session, as the Connect button does.
+                model.ConnectCommand.Execute();
+            }
         }
 
         private void ExplorerGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
