@@ -46,19 +46,19 @@ namespace Zendedex.ConnectionManager.Core.Commands
         private readonly MvxSubscriptionToken _folderSelectedToken;
 
         IMvxCommand _createFolderCommand;
-        public IMvxCommand CreateFolderCommand { get => _createFolderCommand; set { _createFolderCommand = value ?? _notImplemented; RaisePropertyChanged("=>"); } }
+        public IMvxCommand CreateFolderCommand { get => _createFolderCommand; set { _createFolderCommand = value ?? _notImplemented; RaisePropertyChanged(nameof(CreateFolderCommand)); } }
 
         IMvxCommand _deleteSelectedItemCommand;
-        public IMvxCommand DeleteSelectedItemCommand { get => _deleteSelectedItemCommand; set { _deleteSelectedItemCommand = value ?? _notImplemented; RaisePropertyChanged("=>=>"); } }
+        public IMvxCommand DeleteSelectedItemCommand { get => _deleteSelectedItemCommand; set { _deleteSelectedItemCommand = value ?? _notImplemented; RaisePropertyChanged(nameof(DeleteSelectedItemCommand)); } }
 
         IMvxCommand _cutCommand;
-        public IMvxCommand CutCommand { get => _cutCommand; set { _cutCommand = value ?? _notImplemented; RaisePropertyChanged("=>"); } }
+        public IMvxCommand CutCommand { get => _cutCommand; set { _cutCommand = value ?? _notImplemented; RaisePropertyChanged(nameof(CutCommand)); } }
 
         IMvxCommand _copyCommand;
-        public IMvxCommand CopyCommand { get => _copyCommand; set { _copyCommand = value ?? _notImplemented; RaisePropertyChanged("=>"); } }
+        public IMvxCommand CopyCommand { get => _copyCommand; set { _copyCommand = value ?? _notImplemented; RaisePropertyChanged(nameof(CopyCommand)); } }
 
         IMvxCommand _pasteCommand;
-        public IMvxCommand PasteCommand { get => _pasteCommand; set { _pasteCommand = value ?? _notImplemented; RaisePropertyChanged("=>=>"); } }
+        public IMvxCommand PasteCommand { get => _pasteCommand; set { _pasteCommand = value ?? _notImplemented; RaisePropertyChanged(nameof(PasteCommand)); } }
 
         IMvxCommand _createRdpSecretCommand;
         public IMvxCommand CreateRdpSecretCommand { get => _createRdpSecretCommand; }
@@ -67,10 +67,10 @@ namespace Zendedex.ConnectionManager.Core.Commands
         public IMvxCommand CreateSshSecretCommand { get => _createSshSecretCommand; }
 
         IMvxCommand _createRdpSecretInRepositoryTreeCommand;
-        public IMvxCommand CreateRdpSecretInRepositoryTreeCommand { get => _createRdpSecretInRepositoryTreeCommand; set { _createRdpSecretInRepositoryTreeCommand = value ?? _notImplemented; RaisePropertyChanged("=>"); } }
+        public IMvxCommand CreateRdpSecretInRepositoryTreeCommand { get => _createRdpSecretInRepositoryTreeCommand; set { _createRdpSecretInRepositoryTreeCommand = value ?? _notImplemented; RaisePropertyChanged(nameof(CreateRdpSecretInRepositoryTreeCommand)); } }
 
         IMvxCommand _createSshSecretInRepositoryTreeCommand;
-        public IMvxCommand CreateSshSecretInRepositoryTreeCommand { get => _createSshSecretInRepositoryTreeCommand; set { _createSshSecretInRepositoryTreeCommand = value ?? _notImplemented; RaisePropertyChanged("=>"); } }
+        public IMvxCommand CreateSshSecretInRepositoryTreeCommand { get => _createSshSecretInRepositoryTreeCommand; set { _createSshSecretInRepositoryTreeCommand = value ?? _notImplemented; RaisePropertyChanged(nameof(CreateSshSecretInRepositoryTreeCommand)); } }
 
         IMvxCommand _unlockApplicationCommand;
         /// <summary>
@@ -128,7 +128,7 @@ namespace Zendedex.ConnectionManager.Core.Commands
         }
 
         IMvxCommand _createSecretCommand;
-        public IMvxCommand CreateSecretCommand { get => _createSecretCommand; set { _createSecretCommand = value ?? _notImplemented; RaisePropertyChanged("=>=>"); } }
+        public IMvxCommand CreateSecretCommand { get => _createSecretCommand; set { _createSecretCommand = value ?? _notImplemented; RaisePropertyChanged(nameof(CreateSecretCommand)); } }
 
         /// <summary>
         /// Constructor
