@@ -16,6 +16,7 @@ using MvvmCross.Navigation;
 using MvvmCross.Plugin.Json;
 using MvvmCross.Plugin.JsonLocalization;
 using MvvmCross.Plugin.Messenger;
+using MvvmCross.Plugin.ResourceLoader;
 using MvvmCross.Presenters;
 using MvvmCross.ViewModels;
 using Newtonsoft.Json;
@@ -67,6 +68,8 @@ namespace Zendedex.ConnectionManager.Tests
             builder.RegisterType<TestWatchDogManager>().As<IWatchDogManager>().SingleInstance();
             builder.RegisterType<EncryptionAlgorythm>().As<IEncryptionAlgorythm>().SingleInstance();
             builder.RegisterType<MvxJsonConverter>().As<IMvxJsonConverter>().SingleInstance();
+            // The texts the WPF program reads from its resources (NativeResourceLoader), read here from the core's.
+            builder.RegisterInstance<IMvxResourceLoader>(new MvxEmbeddedResourceLoader(typeof(CoreModule).Assembly));
             builder.RegisterModule(new LocalizationModule());
             builder.RegisterModule(new ValidationModule());
             builder.RegisterModule(new CoreModule());

@@ -46,6 +46,11 @@ namespace Zendedex.ConnectionManager.Core.Localization
 				viewModels["ErrorMessages"] = "ErrorMessages";
 				viewModels["Strings"] = "Strings";
 
+				// Groups read by name elsewhere: the core's managers and profiles, the WPF views and converters.
+				foreach (var group in new[] { "Localization", "LocalRepositoryContentManager", "SecretWithRequiredCommentView", "UnlockReasonFieldName", "ConnectedFrom",
+					"ExplorerView", "SessionToolbarServiceProvider.TabHintTitle", "it_seems_you_are_running_in_fullscreen_mode", "Translations", "Status", "TrayIcon_newConnection" })
+					viewModels[group] = group;
+
 				return viewModels;
 			}
 		}
