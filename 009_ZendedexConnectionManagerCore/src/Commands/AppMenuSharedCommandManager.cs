@@ -77,24 +77,25 @@ namespace Zendedex.ConnectionManager.Core.Commands
         /// Created lazily on first access. CanExecute reads ApplicationMode each time it is
         /// queried, so the UI re-enables the command only after RaiseCanExecuteChanged.
         /// </summary>
-        public IMvxCommand UnlockApplicationCommand => _unlockApplicationCommand ?? (_unlockApplicationCommand = new MvxCommand(async () => await UnlockApplication(), () => _appSettings.ApplicationMode == ApplicationMode.Locked));
+        public IMvxCommand UnlockApplicationCommand => _unlockApplicationCommand ?? (_unlockApplicationCommand = new MvxCommand(async () => await UnlockApplication(), () => _appSettings.IsAppInLockedMode));
         private async Task UnlockApplication() => await _configurationManager.UnlockConfiguration();
 
         private IMvxCommand _enableEncryptedModeCommand;
-        public IMvxCommand EnableEncryptedModeCommand => _enableEncryptedModeCommand ?? (_enableEncryptedModeCommand = new MvxCommand(async () => await EnableEncryptedMode(), () => _appSettings.ApplicationMode == ApplicationMode.LocalFile));
+        public IMvxCommand EnableEncryptedModeCommand => _enableEncryptedModeCommand ?? (_enableEncryptedModeCommand = new MvxCommand(async () => await EnableEncryptedMode(), () => _appSettings.ApplicationMode == ApplicationMode.Local || _appSettings.ApplicationMode == ApplicationMode.StandAlone));
         private async Task EnableEncryptedMode()
         {
-            await _configurationManager.EnableEncryptedMode();
+            // The unencrypted storage the command needs is loaded, so it is switched.
+            await _configurationManager.TransitionApplicationToEncryptedMode(false, true);
             // The mode change alters which of the enable and disable commands can run, so their
             // CanExecute is re-raised after the awaited call completes.
             RefreshCommands();
         }
 
         private IMvxCommand _disableEncryptedModeCommand;
-        public IMvxCommand DisableEncryptedModeCommand => _disableEncryptedModeCommand ?? (_disableEncryptedModeCommand = new MvxCommand(async () => await DisableEncryptedMode(), () => _appSettings.ApplicationMode == ApplicationMode.Memory));
+        public IMvxCommand DisableEncryptedModeCommand => _disableEncryptedModeCommand ?? (_disableEncryptedModeCommand = new MvxCommand(async () => await DisableEncryptedMode(), () => _appSettings.ApplicationMode == ApplicationMode.Unlocked));
         private async Task DisableEncryptedMode()
         {
-            await _configurationManager.DisableEncryptedMode();
+            await _configurationManager.ExitApplicationFromEncryptedMode(true);
             RefreshCommands();
         }
 

@@ -78,5 +78,12 @@ namespace Zendedex.ConnectionManager.Core.Managers
         private IPublicKeyFingerprintStorageManager _externalToolService => _publicKeyFingerprintStorageManager;
         private ITlsValidationBypassProvider _externalStorageFactory => _tlsValidationBypassProvider;
         private ISecretServerUrlApprovalManager _secretServerFactory => _secretServerUrlApprovalManager;
+        // the encrypted-mode piece taken from the left-out .4
+        private IMvxNavigationService NavigationService => _navigationService;
+        private IAppSettings ApplicationConfigurationService => _appSettings;
+        private IExportImportLocalStorage LocalStorageService => _exportImportLocalStorage;
+        private ILocalStorageFacade SecurityService => _localStorage;
+        private IErrorProcessingManager GlobalAlertService => _errorProcessingManager;
+        private IAppWaitStateManager ExportToCsvText => _appWaitStateManager;
     }
 }

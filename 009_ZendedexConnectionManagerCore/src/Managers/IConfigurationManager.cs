@@ -34,5 +34,9 @@ namespace Zendedex.ConnectionManager.Core.Managers
         Task SetInitialConfiguration(bool isStartup);
         /// <summary>First run: the application-mode dialog, then the unencrypted storage or the vault login.</summary>
         Task SelectApplicationMode(bool deleting);
+        /// <summary>Encrypted mode: confirmation (unless confirmed), the master password, the switch and a notice.</summary>
+        Task TransitionApplicationToEncryptedMode(bool isConfirmed, bool storageExists);
+        /// <summary>Leaving encrypted mode: confirmation, a backup of the local connections, the reset.</summary>
+        Task ExitApplicationFromEncryptedMode(bool isRequestedByUser = false);
     }
 }

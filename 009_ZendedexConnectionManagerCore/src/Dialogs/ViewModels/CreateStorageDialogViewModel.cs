@@ -61,9 +61,9 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
             _dataFolder = appSettings.AppDataFolder;
             _model = new LocalStoragePassword();
             _exportImportLocalStorage = exportImportLocalStorage;
-            // In every mode except UpgradePassword a new store is created in DataFolder; in
-            // UpgradePassword mode the existing store is re-encrypted with the new password.
-            CreateNew = appSettings.ApplicationMode != Common.Constants.ApplicationMode.UpgradePassword;
+            // A new store is created in DataFolder unless one is loaded (encrypted mode switches it)
+            // or in UpgradePassword mode: the loaded store is then encrypted with the new password.
+            CreateNew = appSettings.ApplicationMode != Common.Constants.ApplicationMode.UpgradePassword && !localStorage.IsLocalStorageLoaded;
             HasCancelButton = appSettings.ApplicationMode != Common.Constants.ApplicationMode.Manage;
 
             // A backup is offered only when the database file already exists in the data folder;
