@@ -125,10 +125,11 @@ namespace Zendedex.ConnectionManager.Core
             {
                 _messengerHub.Publish(new AppExitInSilentModeMessage(this));
             }
-            else
+            else if (!Mvx.IoCProvider.Resolve<IAppSettings>().IsAppInLockedMode)
             {
                 // The data folder's storage is loaded at start; it releases the main views
-                // (LocalStorageLoadedMessage) once the configuration is unlocked.
+                // (LocalStorageLoadedMessage) once the configuration is unlocked. A locked start
+                // (--locked) stays locked: the storage opens when the menu's unlock runs.
                 await Mvx.IoCProvider.Resolve<IConfigurationManager>().SetInitialConfiguration(true);
             }
         }

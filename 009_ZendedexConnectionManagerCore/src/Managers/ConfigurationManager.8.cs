@@ -9,6 +9,7 @@ using Zendedex.ConnectionManager.Common.Messages;
 using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
 using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
+using Zendedex.ConnectionManager.Core.Messages;
 using Zendedex.ConnectionManager.Core.Utils;
 using Zendedex.ConnectionManager.SecretServer.Exceptions;
 
@@ -79,10 +80,15 @@ namespace Zendedex.ConnectionManager.Core.Managers
 
             if (!result.Result)
             {
-                // A failed login either switches to creating a new vault or simply returns,
-                // leaving the mode unchanged.
+                // A failed login either switches to creating a new vault or leaves the app
+                // locked (the views are told), to be unlocked later from the menu.
                 if (result.NeedCreateLocalStorage)
                    await CreateLocalStorage(deleting);
+                else
+                {
+                    _applicationSettings.ApplicationMode = ApplicationMode.Lock;
+                    _messenger.Publish(new SigninCanceledMessage(this));
+                }
 
                 return;
             }

@@ -131,11 +131,13 @@ namespace Zendedex.ConnectionManager.Core.Managers
         }
     
         /// <summary>
-        /// Returns true if configuration unlocked
+        /// Returns true if configuration unlocked: its storage is loaded and the app is not locked
+        /// (a locked start, or a login closed without the password).
         /// </summary>
         public bool IsConfigurationUnlocked =>
             _appSettings.ApplicationMode != ApplicationMode.UserLocked &&
-            _appSettings.ApplicationMode != ApplicationMode.UsingOtp;
+            _appSettings.ApplicationMode != ApplicationMode.UsingOtp &&
+            !_appSettings.IsAppInLockedMode && _localStorage.IsLocalStorageLoaded;
     
         /// <summary>
         /// Loads user settings
@@ -283,6 +285,15 @@ namespace Zendedex.ConnectionManager.Core.Managers
         /// </summary>
         public async Task UnlockConfiguration()
         {
+            // A locked app (a --locked start, or a login closed without the password) opens its
+            // storage now as the start does: an encrypted one asks for its master password.
+            if (_appSettings.IsAppInLockedMode)
+            {
+                _appSettings.ApplicationMode = ApplicationMode.UnknownMode;
+                await SetInitialConfiguration(false).ConfigureAwait(false);
+                return;
+            }
+
             try
             {
                 // The mode changes only when the unlock returns true. A false result leaves

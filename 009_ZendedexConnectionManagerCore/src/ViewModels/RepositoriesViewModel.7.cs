@@ -23,6 +23,13 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
     {
         public override async void ViewAppearing()
         {
+            // Before the storage is loaded (a first-run or login dialog still open, a locked app)
+            // the tree is filled when LocalStorageLoadedMessage comes (.6).
+            if (!_configurationManager.IsConfigurationUnlocked)
+            {
+                return;
+            }
+
             // Only the first caller proceeds; while _gettingRepositories stays 1, later
             // appearances return at once instead of reloading.
             if (1 == Interlocked.CompareExchange(ref _gettingRepositories, 1, 0))
