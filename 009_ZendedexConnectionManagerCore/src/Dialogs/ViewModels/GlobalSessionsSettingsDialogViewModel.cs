@@ -29,7 +29,7 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
     public class GlobalSessionsSettingsDialogViewModel :
         DialogWithValidationViewModelBase<GlobalUserSettingsDialogRequest, DialogResultResponse>, IValueContainer
     {
-        private const int MaxFontSize = 72;
+        internal const int MaxFontSize = 72;
         private readonly IAppSettings _appSettings;
         private readonly IMapper _mapper;
         private readonly ISessionManager _sessionManager;
