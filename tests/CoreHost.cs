@@ -66,6 +66,7 @@ namespace Zendedex.ConnectionManager.Tests
             builder.RegisterType<TestWaitStateManager>().As<IAppWaitStateManager>().SingleInstance();
             builder.RegisterType<TestWatchDogManager>().As<IWatchDogManager>().SingleInstance();
             builder.RegisterType<EncryptionAlgorythm>().As<IEncryptionAlgorythm>().SingleInstance();
+            builder.RegisterType<BrowserManager>().As<IBrowserManager>().SingleInstance();
             builder.RegisterType<MvxJsonConverter>().As<IMvxJsonConverter>().SingleInstance();
             builder.RegisterModule(new LocalizationModule());
             builder.RegisterModule(new ValidationModule());

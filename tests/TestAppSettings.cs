@@ -22,7 +22,7 @@ namespace Zendedex.ConnectionManager.Tests
         public UserSettings DefaultUserSettings => new UserSettings
         {
             RdpSettings = new RdpSecret { AutoExpand = true, Port = "3389" },
-            SshSettings = new SshSecret { Font = "Courier", FontSize = 8, Port = "22" },
+            SshSettings = new SshSecret { Font = "Courier", FontSize = 8, Port = "22", TerminalColors = SshTerminalColors.DefaultPreset },
             TabNamingSettings = new TabNamingSettings { DisplayServerNameBeforeSecretName = true }
         };
         public bool FrequentScreenShots => false;
@@ -30,7 +30,7 @@ namespace Zendedex.ConnectionManager.Tests
         public bool IsAppium { get; set; }
         public int ApplicationProcessId { get; set; }
         public bool UseAltSelectAppModeUi => false;
-        public bool IsAppInLockedMode => false;
+        public bool IsAppInLockedMode => ApplicationMode == ApplicationMode.Lock;
         public int SSUrlVerificationType => 0;
         public bool SSHttpsCheckEnabled => true;
         public List<string> AllowedDomains { get; } = new List<string>();
