@@ -67,6 +67,7 @@ namespace Zendedex.ConnectionManager.Tests
             builder.RegisterType<TestWaitStateManager>().As<IAppWaitStateManager>().SingleInstance();
             builder.RegisterType<TestWatchDogManager>().As<IWatchDogManager>().SingleInstance();
             builder.RegisterType<EncryptionAlgorythm>().As<IEncryptionAlgorythm>().SingleInstance();
+            builder.RegisterType<BrowserManager>().As<IBrowserManager>().SingleInstance();
             builder.RegisterType<MvxJsonConverter>().As<IMvxJsonConverter>().SingleInstance();
             // The texts the WPF program reads from its resources (NativeResourceLoader), read here from the core's.
             builder.RegisterInstance<IMvxResourceLoader>(new MvxEmbeddedResourceLoader(typeof(CoreModule).Assembly));
