@@ -141,7 +141,8 @@ namespace Zendedex.ConnectionManager.Tests.Configuration
 
             Assert.True(Configuration.IsConfigurationUnlocked);
             Assert.Equal(new[] { "vault" }, repositories.GetRepositories(SecretRepositoryType.SecretServer).Select(r => r.Name));
-            Assert.Single(repositories.GetRepositories(SecretRepositoryType.Local));
+            // The new local repository is named by its text, not by its key.
+            Assert.Equal("Local repository", Assert.Single(repositories.GetRepositories(SecretRepositoryType.Local)).Name);
         }
 
         [Fact]

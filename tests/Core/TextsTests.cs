@@ -26,26 +26,7 @@ namespace Zendedex.ConnectionManager.Tests.Core
         private readonly CoreHost _host = new CoreHost();
 
         [Fact]
-        public async Task EnablingEncryptedModeNamesTheNewLocalRepositoryWithItsText()
-        {
-            _host.Presenter.Answer = viewModel =>
-            {
-                if (!(viewModel is CreateStorageDialogViewModel dialog))
-                    return false;
-                dialog.SetPasswordCommand.Execute("Correct-horse-1".ToSecureString());
-                dialog.SetConfirmPasswordCommand.Execute("Correct-horse-1".ToSecureString());
-                dialog.CreateStorageCommand.Execute(null);
-                return true;
-            };
-
-            await _host.Container.Resolve<IConfigurationManager>().EnableEncryptedMode();
-
-            var local = _host.Container.Resolve<ISecretRepositoriesProvider>().GetRepositories(SecretRepositoryType.Local);
-            Assert.Equal("Local repository", Assert.Single(local).Name);
-        }
-
-        [Fact]
-        public async Task ALockedStartAsksForThePasswordInWords()
+        public async Task AStartWithAnEncryptedStorageAsksForThePasswordInWords()
         {
             await _host.OpenLocalRepositoryAsync();
             await _host.Container.Resolve<ILocalStorageFacade>().CloseDataFile();
@@ -67,7 +48,7 @@ namespace Zendedex.ConnectionManager.Tests.Core
                 return true;
             };
 
-            await Mvx.IoCProvider.Resolve<IMvxAppStart>().StartAsync(new[] { "--locked" });
+            await Mvx.IoCProvider.Resolve<IMvxAppStart>().StartAsync(new string[0]);
 
             Assert.Equal("The password is not correct.", wrongPasswordMessage);
             Assert.Equal(new[] { "Connection Manager", "Unlock local storage" }, _host.Presenter.Shown.Select(TitleOf).OrderBy(t => t).ToArray());
