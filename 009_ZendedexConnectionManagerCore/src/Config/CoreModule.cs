@@ -116,8 +116,14 @@ namespace Zendedex.ConnectionManager.Core.Config
                     return complexMapper;
                 });
 
-            // One mapper shared app-wide, created from the configuration resolved at that moment.
-            builder.Register(c => c.Resolve<MapperConfiguration>().CreateMapper())
+            // One mapper shared app-wide, created from the configuration resolved at that moment;
+            // the node view models that the profiles construct through the service locator come
+            // from the container.
+            builder.Register(c =>
+                {
+                    var context = c.Resolve<IComponentContext>();
+                    return c.Resolve<MapperConfiguration>().CreateMapper(context.Resolve);
+                })
                 .As<IMapper>().SingleInstance();
         }
     }

@@ -48,13 +48,6 @@ namespace Zendedex.ConnectionManager.Core
         public static string NewFolderName() => "New Folder";
     }
 
-    public static class KnownSecretTypes
-    {
-        public const SecretType RDP = SecretType.Rdp;
-        public const SecretType SSH = SecretType.Ssh;
-        public const SecretType Folder = SecretType.Any;
-    }
-
     public static class SecretServerConstants
     {
         public static class LogMessages

@@ -14,6 +14,7 @@ namespace Zendedex.ConnectionManager.Core.Converters
         {
             //Source & destination
             CreateMap<SecretRepository, RepositoryViewModel>()
+                .ConstructUsingServiceLocator()
                 .ForMember(destination => destination.Id, member => member.MapFrom(source => source.Id))
                 .ForMember(destination => destination.Name, member => member.MapFrom(source => source.Name))
                 .ForMember(destination => destination.IsAutoload, member => member.MapFrom(source => source.IsAutoload))

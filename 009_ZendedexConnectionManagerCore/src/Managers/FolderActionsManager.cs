@@ -57,9 +57,9 @@ namespace Zendedex.ConnectionManager.Core.Managers
             // end of the using block ends the busy indicator.
             using (await AppWaitState.CreateWaitState(Localize(Models.LocalizationContentKeys.FoldersWaitMessageKey)))
             {
-                // The saved folder replaces the dialog's folder, so the caller receives what the
+                // The created folder replaces the dialog's folder, so the caller receives what the
                 // adapter returned rather than the unsaved dialog result.
-                await Task.Run(async () => folder = await adapter.UpdateFolder(folder).ConfigureAwait(false));
+                await Task.Run(async () => folder = await adapter.CreateFolder(folder).ConfigureAwait(false));
             }
             return folder;
         }

@@ -51,6 +51,11 @@ namespace Zendedex.ConnectionManager.Core.Managers
             where T : StorageSettings
             => Import(folder, settings, path, defaultsFile, reportsProvider);
 
+        // EditSecretsAsync's names (its left-out SecretViewModel's)
+        private ISecretRepositoriesProvider _secretRepositoryProvider => SecretRepositoriesProvider;
+        private IUserSettingsProvider _appSession => _userSettings;
+        private IMvxMessenger _messengerService => _messenger;
+
         // SecretsView / SecretRepositoryAdapter names
         private IExternalStorageProvider _importReportsService => _externalStorageProvider;
         private IMvxNavigationService _userNavigation => _navigationService;
@@ -160,17 +165,20 @@ namespace Zendedex.ConnectionManager.Core.Managers
         }
 
         /// <summary>
-        /// Asks the user for the file to import (a backup or a CSV file) and opens it for reading;
-        /// cancelling the dialog cancels the import.
+        /// Asks the user for the file to import (a backup or the program's own file, else a CSV
+        /// file) and opens it for reading; cancelling the dialog cancels the import.
         /// </summary>
-        private async Task<System.IO.Stream> OpenFileForReadAsync(Common.Constants.ImportFileType type)
+        private async Task<System.IO.Stream> OpenFileForReadAsync(Common.Constants.ImportFileType type) =>
+            System.IO.File.OpenRead(await SelectFileToReadAsync(type).ConfigureAwait(false));
+
+        private async Task<string> SelectFileToReadAsync(Common.Constants.ImportFileType type)
         {
-            var extension = type == Common.Constants.ImportFileType.BackUp ? ".json" : ".csv";
+            var extension = type == Common.Constants.ImportFileType.BackUp || type == Common.Constants.ImportFileType.Json ? ".json" : ".csv";
             var response = await _navigationService.Navigate<Dialogs.ViewModels.SelectFileDialogViewModel, Dialogs.Interactions.SelectFileRequest, Dialogs.Interactions.SelectFileResponse>(
                 new Dialogs.Interactions.SelectFileRequest { FileExtensions = new List<string> { extension }, DefaultFileExtenison = extension }).ConfigureAwait(false);
             if (response == null || !response.Result || response.Files == null || response.Files.Count == 0)
                 throw new OperationCanceledException();
-            return System.IO.File.OpenRead(response.Files[0]);
+            return response.Files[0];
         }
 
         /// <summary>

@@ -22,13 +22,9 @@ namespace Zendedex.ConnectionManager.Core.Validation
                 .NotEmpty()
                 .WithMessage(localization.GetValidationText(ValidationTextKeys.RequiredName));
 
-            // Each Matches call is a separate check. WithMessage applies only to the last one, so
-            // the other checks report FluentValidation's default message.
+            // A name needs a letter or a digit; one made of other characters only is refused.
             RuleFor(p => p.Name)
-                .Matches(RegexValidations.PinCodeExpression)
-                .Matches(RegexValidations.HostExpressions[0][0])
                 .Matches(RegexValidations.HostExpressions[1][0])
-                .Matches(RegexValidations.HostExpressions[2][0])
                 .WithMessage(localization.GetValidationText(ValidationTextKeys.InvalidCharacters));
 
             // Length treats a null name as passing, so a missing name is reported only by the

@@ -218,6 +218,11 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
         protected override Task UpdateContent(bool clear = false)
         {
+            // An open repository shows its current folder's content, filtered by the search text
+            // and read page by page; without one the repositories are listed.
+            if (Repository != null)
+                return RefreshContentAsync(clear);
+
             return FakeTask.Yield(() =>
             {
                 // Without a provider or a repository list there is nothing to show, and the
@@ -256,8 +261,11 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
         protected override Task<GetEntitiesResult> GetEntities(GetEntitiesRequest request)
         {
-            // The explorer pane does not load entities itself; it returns one placeholder entity
-            // carrying the initial explorer message.
+            if (Repository != null)
+                return GetEntitiesAsync(request);
+
+            // Without an open repository there are no entities; one placeholder entity carries the
+            // initial explorer message.
             return Task.FromResult(new GetEntitiesResult {
                 Entities = new List<SecretRepositoryEntity>() {
                     new SecretRepositoryEntity() {
@@ -277,41 +285,40 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         private async Task RepositoryTreeSelectedItemChanged(
             RepositoryFolderSelectedMessage folderSelectedmessage)
         {
+            // While a selection is being processed, later selections are only stacked; the
+            // finally block below replays the newest one once the current pass ends, so rapid
+            // clicks collapse into the latest selection instead of running concurrently.
+            if (_repositorySelectedMessages.Count > 0)
+            {
+                _repositorySelectedMessages.Push(folderSelectedmessage);
+                return;
+            }
+
             try
             {
-                // While a selection is being processed, later selections are only stacked; the
-                // finally block below replays the newest one once the current pass ends, so rapid
-                // clicks collapse into the latest selection instead of running concurrently.
-                if (_repositorySelectedMessages.Count > 0)
+                // The first message is pushed too, so the stack count stays above zero for the
+                // whole pass and any message arriving meanwhile takes the stacking branch
+                // above.
+                var hold = folderSelectedmessage;
+                _repositorySelectedMessages.Push(folderSelectedmessage);
+
+                await SelectFolder(hold);
+
+                if (hold.FolderId != null)
                 {
-                    _repositorySelectedMessages.Push(folderSelectedmessage);
+                    // Keeps the last folder selected, so the view can come back to it.
+                    _lastFolderSelectedMessage = hold;
                 }
+
+                _selectedRepositoryId = hold.RepositoryId;
+
+                // Shared menu commands get false for anything but a server-hosted vault; for a
+                // server vault they get true when no folder is selected or the manager is
+                // paused.
+                if (Repository == null || !Repository.IsSecretServerRepository)
+                    UpdateCommands(false);
                 else
-                {
-                    // The first message is pushed too, so the stack count stays above zero for the
-                    // whole pass and any message arriving meanwhile takes the stacking branch
-                    // above.
-                    var hold = folderSelectedmessage;
-                    _repositorySelectedMessages.Push(folderSelectedmessage);
-
-                    await SelectFolder(hold);
-
-                    if (hold.FolderId != null)
-                    {
-                        // Keeps the last folder selected, so the view can come back to it.
-                        _lastFolderSelectedMessage = hold;
-                    }
-
-                    _selectedRepositoryId = hold.RepositoryId;
-
-                    // Shared menu commands get false for anything but a server-hosted vault; for a
-                    // server vault they get true when no folder is selected or the manager is
-                    // paused.
-                    if (Repository == null || !Repository.IsSecretServerRepository)
-                        UpdateCommands(false);
-                    else
-                        UpdateCommands(hold.FolderId == null || Repository.IsLocked);
-                }
+                    UpdateCommands(hold.FolderId == null || Repository.IsLocked);
             }
             catch (Exception ex)
             {
@@ -338,7 +345,9 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                     }
 
                     // A replay is skipped when an older stacked message names the same repository,
-                    // so a repeated click on one vault does not reload it twice.
+                    // so a repeated click on one vault does not reload it twice. The replay starts
+                    // a new pass with an empty stack.
+                    _repositorySelectedMessages = new ConcurrentStack<RepositoryFolderSelectedMessage>();
                     if (!isAlreadyQueued)
                     {
                         await RepositoryTreeSelectedItemChanged(message);
@@ -377,8 +386,17 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             await RepositoryTreeSelectedItemChanged(folderSelectedmessage);
         }
         
-        private void OnSecretRepositoryLockedMessage(RepositoryLockedMessage selectedItemChangedMessage)
+        /// <summary>
+        /// The repository shown is read again when it locks: its secrets go, and a locked
+        /// repository shows no folder, only its password request.
+        /// </summary>
+        private async void OnSecretRepositoryLockedMessage(RepositoryLockedMessage selectedItemChangedMessage)
         {
+            if (selectedItemChangedMessage.RepositoryId != _selectedRepositoryId)
+                return;
+
+            await ClearSecrets();
+            await FetchRepositoryDataAsync(selectedRepository);
         }
 
         private async void repositoryUnlockedMessageHandler(RepositoryUnlockedMessage selectedItemChangedMessage)

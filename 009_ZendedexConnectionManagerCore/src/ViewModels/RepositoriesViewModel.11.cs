@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using MvvmCross.Logging;
 using Zendedex.ConnectionManager.Common.Models;
@@ -22,7 +24,9 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             {
                 var folder = _selectedItem as FolderViewModel;
                 var repositoryService = _repositoryServices[folder.RepositoryId];
-                var editedFolder = await ContentManager.EditFolder(folder.SecretFolder);
+                // The folder is edited in its dialog; a cancelled dialog edits nothing.
+                var editedFolder = (await ContentManager.EditItems(new List<SecretRepositoryEntity> { folder.SecretFolder })).FirstOrDefault()
+                    ?? throw new OperationCanceledException();
 
                 // The busy indicator only covers reloading and reselecting, not the edit dialog.
                 using (await AppWaitState.CreateWaitState(_waitStateOwner))

@@ -5,6 +5,7 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.Interactions
     {
         public const string RDPFileExtension = "Remote Desktop files (*.rdp)";
         public const string CSVFileExtension = "CSV files (*.csv)";
+        public const string JsonFileExtension = "Connection files (*.json)";
         public const string PowershellScriptExtension = "PowerShell scripts (*.ps1)";
         public const string BashShellScriptExtension = "Shell scripts (*.sh)";
         public const string VaultSSHKeyFileExtension = "SSH key files (*.key)";

@@ -22,6 +22,7 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
         {
             { ".rdp", SelectFileStrings.RDPFileExtension },
             { ".csv", SelectFileStrings.CSVFileExtension },
+            { ".json", SelectFileStrings.JsonFileExtension },
             { ".ps1", SelectFileStrings.PowershellScriptExtension },
             { ".vsh", SelectFileStrings.VaultSSHKeyFileExtension },
             { ".sh", SelectFileStrings.BashShellScriptExtension },

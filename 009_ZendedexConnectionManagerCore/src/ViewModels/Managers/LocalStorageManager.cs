@@ -263,6 +263,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                             if (secretRepositoryEntity is SecretFolder folder)
                             {
                                 await DeleteFolder(folder).ConfigureAwait(false); ;
+                                _messenger.Publish(new Messages.ExplorerFolderDeletedMessage(this, folder.SecretRepositoryId, folder.Id));
                             }
                             else
                             {
@@ -361,7 +362,8 @@ namespace Zendedex.ConnectionManager.Core.Managers
 
         public override async Task<List<SecretRepositoryEntity>> EditItems(List<SecretRepositoryEntity> items)
         {
-            return await CallServiceOnMainThread(async () =>
+            // The items read again from the storage are edited in their dialogs and saved.
+            return await EditSecretsAsync(await CallServiceOnMainThread(async () =>
             {
                 var editedItems = new List<SecretRepositoryEntity>();
                 //inflate full folders to copy over role/user permissions
@@ -394,7 +396,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 }
 
                 return editedItems;
-            }, _appWaitStateManager);
+            }, _appWaitStateManager));
         }
 
 
@@ -402,18 +404,18 @@ namespace Zendedex.ConnectionManager.Core.Managers
         {
             await CallServiceOnMainThread(async () =>
             {
-                Log.Trace(@"Editing folder {SecretFolderId}", target.Id);
+                Log.Trace(@"Editing folder {SecretFolderId}", target?.Id);
 
-                // A backup is read whole into a string and handed to the backup importer; any
+                // A backup or the program's own file (as the export writes it) is imported from the
+                // chosen file into the target folder, and the tree reads the folders again; any
                 // other type is parsed as CSV.
-                if (type == ImportFileType.BackUp)
+                if (type == ImportFileType.BackUp || type == ImportFileType.Json)
                 {
-                    //build a stream reader to read in the file to import
-                    var reader = new StreamReader(await OpenFileForReadAsync(type).ConfigureAwait(false));
-                    var file =  await reader.ReadToEndAsync().ConfigureAwait(false);
+                    var file = await SelectFileToReadAsync(type).ConfigureAwait(false);
                     //import file
                     Log.Trace(@"Importing backup file");
-                    await _exportImportLocalStorage.Import(file).ConfigureAwait(false);
+                    await _exportImportLocalStorage.Import(file, target).ConfigureAwait(false);
+                    await BuildRootRootAndSetRootFolder();
                     await RouteBackToHome().ConfigureAwait(false);
                     Log.Trace(@"Importing backup file successful");
                 }

@@ -1,4 +1,3 @@
-using Zendedex.ConnectionManager.Common.Constants;
 using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
 using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
@@ -8,9 +7,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace Zendedex.ConnectionManager.Core.ViewModels
+namespace Zendedex.ConnectionManager.Core.Managers
 {
-    internal partial class SecretViewModel : ViewModelBase
+    /// <summary>
+    /// Editing local items through their dialogs, taken from a second SecretViewModel that stood out
+    /// of the build (its only member); EditItems hands the items it reads again to it.
+    /// </summary>
+    internal partial class LocalRepositoryContentManager
     {
         /// <summary>
         /// Edits a mixed selection in three groups (remote desktop, shell, folders); each non-empty
@@ -38,21 +41,16 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
             var updatedItems = new List<SecretRepositoryEntity>();
 
-            // These casts assume an entry's Secret matches its SecretType; a mismatch throws
-            // InvalidCastException.
             var rdpSecrets = selectedItems
-                .FindAll(x => x.SecretType == KnownSecretTypes.RDP)
-                .Select(x => (RdpSecret)x.Secret)
+                .OfType<RdpSecret>()
                 .ToList();
 
             var sshSecrets = selectedItems
-                .FindAll(x => x.SecretType == KnownSecretTypes.SSH)
-                .Select(x => (SshSecret)x.Secret)
+                .OfType<SshSecret>()
                 .ToList();
 
             var folders = selectedItems
-                .FindAll(x => x.SecretType == KnownSecretTypes.Folder)
-                .Select(x => x.Folder)
+                .OfType<SecretFolder>()
                 .ToList();
 
             List<Secret> secrets = null;

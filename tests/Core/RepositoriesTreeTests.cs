@@ -1,0 +1,181 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using MvvmCross;
+using MvvmCross.Navigation;
+using MvvmCross.ViewModels;
+using Xunit;
+using Zendedex.ConnectionManager.Common.Constants;
+using Zendedex.ConnectionManager.Common.Interfaces.Repository;
+using Zendedex.ConnectionManager.Common.Models;
+using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
+using Zendedex.ConnectionManager.Core.ViewModels;
+using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
+
+namespace Zendedex.ConnectionManager.Tests.Core
+{
+    /// <summary>
+    /// The repositories tree as a user meets it, through the core as the program joins it (<see cref="CoreHost"/>):
+    /// the tree shown with an encrypted local storage, its commands run, their dialogs answered.
+    /// </summary>
+    [Collection("LocalStorage")]
+    public sealed class RepositoriesTreeTests : IDisposable
+    {
+        private readonly CoreHost _host = new CoreHost();
+
+        [Fact]
+        public async Task Folders_CreatedThroughTheTreeShowInItAndAreStored()
+        {
+            var (adapter, _) = await _host.OpenLocalRepositoryAsync();
+            var (tree, local) = await TreeSteps.ShowAsync(_host);
+
+            await CreateFolderAsync(tree, "Servers");
+            await TreeSteps.Until(() => local.Folders.Count == 1);
+            var servers = local.Folders.Single();
+            Assert.Same(servers, tree.SelectedNode);
+            await CreateFolderAsync(tree, "Web servers");
+            await TreeSteps.Until(() => servers.Folders.Count == 1);
+
+            Assert.Equal(new[] { "Servers", "Web servers" }, new[] { servers.Name, servers.Folders.Single().Name });
+            var stored = Assert.Single(await adapter.GetChildFolders());
+            Assert.Equal("Web servers", Assert.Single(await adapter.GetChildFolders(stored)).Name);
+        }
+
+        [Fact]
+        public async Task Folder_WithAnEmptyOrSymbolOnlyNameIsRefused()
+        {
+            var (adapter, _) = await _host.OpenLocalRepositoryAsync();
+            var (tree, local) = await TreeSteps.ShowAsync(_host);
+            var checkedNames = new List<bool>();
+            _host.Presenter.Answer = vm => TreeSteps.Fill<CreateFolderDialogViewModel>(vm, dialog =>
+            {
+                dialog.Name = "";
+                checkedNames.Add(dialog.ConfirmCommand.CanExecute(null));
+                dialog.Name = "***";
+                dialog.ConfirmCommand.Execute(null);
+                checkedNames.Add(dialog.HasErrors);
+                dialog.CancelCommand.Execute(null);
+            });
+
+            tree.CreateFolderCommand.Execute(null);
+            await TreeSteps.Until(() => checkedNames.Count == 2);
+            await Task.Delay(300);
+
+            Assert.Equal(new[] { false, true }, checkedNames);
+            Assert.Empty(local.Folders);
+            Assert.Empty(await adapter.GetChildFolders());
+        }
+
+        [Fact]
+        public async Task Folder_IsRenamedThroughItsDialog()
+        {
+            var (adapter, localId) = await _host.OpenLocalRepositoryAsync();
+            var folder = await adapter.CreateFolder(new SecretFolder { Name = "Servers", SecretRepositoryId = localId });
+            var (tree, local) = await TreeSteps.ShowAsync(_host);
+            tree.SelectNodeCommand.Execute(local.Folders.Single());
+            _host.Presenter.Answer = vm => TreeSteps.Fill<EditFolderDialogViewModel>(vm, dialog =>
+            {
+                Assert.Equal("Servers", dialog.Name);
+                dialog.Name = "Web servers";
+                dialog.ConfirmCommand.Execute(null);
+            });
+
+            Assert.True(tree.EditFolderCommand.CanExecute(null));
+            tree.EditFolderCommand.Execute(null);
+            await TreeSteps.Until(() => local.Folders.Single().Name == "Web servers");
+
+            Assert.Equal("Web servers", local.Folders.Single().Name);
+            Assert.Equal("Web servers", (await adapter.GetFolder(folder.Id)).Name);
+        }
+
+        [Fact]
+        public async Task OwnFormatFile_ExportedFromAFolderIsImportedIntoAnother()
+        {
+            var (adapter, localId) = await _host.OpenLocalRepositoryAsync();
+            var servers = await adapter.CreateFolder(new SecretFolder { Name = "Servers", SecretRepositoryId = localId });
+            await adapter.CreateFolder(new SecretFolder { Name = "Archive", SecretRepositoryId = localId });
+            await adapter.CreateSecret(new RdpSecret { Name = "web01", SecretRepositoryId = localId, ParentFolderId = servers.Id, ComputerName = "web01.corp" });
+            var (tree, local) = await TreeSteps.ShowAsync(_host);
+            var file = Path.Combine(_host.Folder, "servers.json");
+            _host.Presenter.Answer = vm => TreeSteps.Fill<ExportEntityDialogViewModel>(vm, dialog =>
+            {
+                dialog.ExportPath = file;
+                dialog.ExportCommand.Execute(null);
+            }) || TreeSteps.Fill<SelectFileDialogViewModel>(vm, dialog => dialog.SelectFilesCommand.Execute(new List<string> { file }));
+
+            tree.SelectNodeCommand.Execute(local.Folders.Single(f => f.Name == "Servers"));
+            tree.ExportSelectedItemCommand.Execute(null);
+            await TreeSteps.Until(() => File.Exists(file));
+            var archive = local.Folders.Single(f => f.Name == "Archive");
+            tree.SelectNodeCommand.Execute(archive);
+            tree.ImportFromJsonCommand.Execute(null);
+            // The tree reads the local repository's folders again.
+            await TreeSteps.Until(() => local.Folders.Single(f => f.Name == "Archive").Folders.Count == 1);
+
+            Assert.Equal("Servers", local.Folders.Single(f => f.Name == "Archive").Folders.Single().Name);
+            var imported = Assert.Single(await adapter.GetChildFolders(archive.SecretFolder));
+            var secret = Assert.IsType<RdpSecret>(Assert.Single(await adapter.GetChildSecrets(imported)));
+            Assert.Equal(new[] { "web01", "web01.corp" }, new[] { secret.Name, secret.ComputerName });
+        }
+
+        private async Task CreateFolderAsync(RepositoriesViewModel tree, string name)
+        {
+            _host.Presenter.Answer = vm => TreeSteps.Fill<CreateFolderDialogViewModel>(vm, dialog =>
+            {
+                dialog.Name = name;
+                dialog.ConfirmCommand.Execute(null);
+            });
+            Assert.True(tree.CreateFolderCommand.CanExecute(null));
+            var selected = tree.SelectedNode;
+            tree.CreateFolderCommand.Execute(null);
+            await TreeSteps.Until(() => tree.SelectedNode != selected);
+        }
+
+        public void Dispose() => _host.Dispose();
+    }
+
+    /// <summary>The steps the tests of the tree and the explorer share.</summary>
+    internal static class TreeSteps
+    {
+        /// <summary>
+        /// Shows the tree as the master view does (navigated, its view loaded) and selects the local
+        /// repository's node, as the view does when the tree asks it to.
+        /// </summary>
+        public static async Task<(RepositoriesViewModel, RepositoryViewModel)> ShowAsync(CoreHost host)
+        {
+            await Mvx.IoCProvider.Resolve<IMvxNavigationService>().Navigate<RepositoriesViewModel>();
+            var tree = host.Presenter.Shown.OfType<RepositoriesViewModel>().Single();
+            tree.ViewLoadedCommand.Execute(null);
+            // The explorer it opens shows no repository yet.
+            await Until(() => Explorer(host)?.ContentType == ExplorerContentType.Empty);
+            var local = tree.Repositories.Single();
+            tree.SelectNodeCommand.Execute(local);
+            await Until(() => Explorer(host)?.Repository != null);
+            return (tree, local);
+        }
+
+        /// <summary>The explorer the tree showed last.</summary>
+        public static ExplorerViewModel Explorer(CoreHost host)
+        {
+            lock (host.Presenter.Shown)
+                return host.Presenter.Shown.OfType<ExplorerViewModel>().LastOrDefault();
+        }
+
+        /// <summary>Fills in a dialog of the given type as the user would; false for any other view model.</summary>
+        public static bool Fill<T>(IMvxViewModel viewModel, Action<T> fill)
+        {
+            if (!(viewModel is T dialog))
+                return false;
+            fill(dialog);
+            return true;
+        }
+
+        public static async Task Until(Func<bool> condition)
+        {
+            for (var i = 0; i < 100 && !condition(); i++)
+                await Task.Delay(50);
+        }
+    }
+}
