@@ -22,7 +22,7 @@ namespace Zendedex.ConnectionManager.Tests
         public UserSettings DefaultUserSettings => new UserSettings
         {
             RdpSettings = new RdpSecret { AutoExpand = true, Port = "3389" },
-            SshSettings = new SshSecret { Font = "Courier", FontSize = 8, Port = "22" },
+            SshSettings = new SshSecret { Font = "Courier", FontSize = 8, Port = "22", TerminalColors = SshTerminalColors.DefaultPreset },
             TabNamingSettings = new TabNamingSettings { DisplayServerNameBeforeSecretName = true }
         };
         public bool FrequentScreenShots => false;

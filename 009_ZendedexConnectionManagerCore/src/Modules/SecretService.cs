@@ -21,9 +21,8 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 ? await adapter.GetFolder(secret.ParentFolderId)
                 : null;
             var newSecret = await CreateSecret(secret, sourceSecretFolder).ConfigureAwait(false);            
-            // The copy is already made here, so the wait state only covers returning the finished
-            // result.
-            using (await AppWaitState.CreateWaitState(messenger)) return await Task.Run(() => newSecret);
+            // The secret the dialog returns is stored under the wait state.
+            using (await AppWaitState.CreateWaitState(messenger)) return await Task.Run(() => adapter.CreateSecret(newSecret));
         }  
     }
 }

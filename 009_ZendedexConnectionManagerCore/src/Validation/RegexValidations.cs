@@ -28,7 +28,8 @@ namespace Zendedex.ConnectionManager.Core.Validation
             var numeric = @"0-9";
             var hyphen = @"\-";
             var all = @".";
-            var portCaptureExpression = @"(?=" + PortExpression + @"$)";
+            // As in the pin code expression: the host's last character, then an optional ":port".
+            var portCaptureExpression = @"[" + alphaNumeric + @"](?![^:])((:)(?=" + PortExpression + @"$)" + PortExpression + @"|)";
             var ipsToRegexes = new[]
             {
                 new[] { @"\[(^(?::[$])?(?:[" + alphaNumeric + @"](?:[" + alphaNumeric + hyphen + @"]{0,61}[" + alphaNumeric + @"])?\.)+[" + alpha + @"]{2,6}$)(?:\])(?='[:" + numeric + @"]')?", @"(?!^[\[$])" },

@@ -58,7 +58,8 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             }
             else
             {
-                selectedItems.Add(SelectedItem);
+                // A multi-select leaves no single item: its list is taken instead.
+                selectedItems.AddRange(SelectedItem == null && SelectedItems != null ? SelectedItems : new List<RepositoryEntityViewModel> { SelectedItem });
             }
             
             var viewModels = selectedItems as IList<RepositoryEntityViewModel> ?? selectedItems.ToList();

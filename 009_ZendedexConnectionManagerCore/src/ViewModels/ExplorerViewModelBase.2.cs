@@ -95,9 +95,9 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             FolderDoubleClickCommand = new MvxAsyncCommand(FolderDoubleClickAction);
             LaunchSecretCommand = new MvxCommand<SecretLauncher>(LaunchSecretAction);
             DeleteSelectedItemCommand = new MvxCommand(DeleteSelectedItemAction, () => CanDelete());
-            // Edit needs exactly one selected item as well as CanEdit. With zero or two or more
-            // items it is disabled even when editing is allowed.
-            EditSelectedItemCommand = new MvxCommand(EditSelectedItemAction, () => CanEdit && SelectedItems.Count == 1);
+            // Edit needs a selection as well as CanEdit: the single item (a plain click leaves the
+            // list unset) or the listed items, which are edited together.
+            EditSelectedItemCommand = new MvxCommand(EditSelectedItemAction, () => CanEdit && SelectedItems?.Count != 0);
             // Cancelling an access request needs the secret to be requestable and also checked
             // out. If either condition is false, the command stays disabled.
             CancelSecretAccessRequestCommand = new MvxCommand(CancelSecretAccessRequestAction, () => IsSecretRequestable && IsCheckedOut);

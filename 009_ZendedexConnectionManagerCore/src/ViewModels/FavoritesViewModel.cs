@@ -51,6 +51,9 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
         public override TabModelImage? Image => TabModelImage.Favorites;
 
+        /// <summary>The page opens with the first page of the favorites.</summary>
+        public override Task Initialize() => UpdateContent(true);
+
         protected override async Task UpdateContent(bool clear = false)
         {
             var me = this;

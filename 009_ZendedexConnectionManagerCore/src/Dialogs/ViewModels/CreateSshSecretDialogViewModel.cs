@@ -156,8 +156,8 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
             CharacterSets = Encoding.GetEncodings().Select(info => info.DisplayName).OrderBy(characterSet => characterSet).ToArray();
 
             CustomColors = new Value<SshTerminalColors, bool>(this, nameof(CustomColors), Edit && effectiveSshSecret.TerminalColors != null, OnCustomColorsChanged);
-            DefaultPresetColors = new ContainerValue<SshTerminalColors, string>(appSettings.IsMacApp, this, "PresetName", defaultPresetColors, SshTerminalColors.PresetNames.ToList(), true, null, null);
-            PresetColors = new ContainerValue<SshTerminalColors, string>(appSettings.IsMacApp, this, "PresetName", presetColors, SshTerminalColors.PresetNames.ToList(), true, new Action<int>(i =>
+            DefaultPresetColors = new ContainerValue<SshTerminalColors, string>(appSettings.IsMacApp, this, nameof(SshTerminalColors.PresetColors), defaultPresetColors, SshTerminalColors.PresetNames.ToList(), true, null, null);
+            PresetColors = new ContainerValue<SshTerminalColors, string>(appSettings.IsMacApp, this, nameof(SshTerminalColors.PresetColors), presetColors, SshTerminalColors.PresetNames.ToList(), true, new Action<int>(i =>
             {
                 // Index 0 means "custom" and keeps the current colors. A positive index i maps to
                 // Presets[i - 1] because of that offset, so index 1 is the first preset. A
