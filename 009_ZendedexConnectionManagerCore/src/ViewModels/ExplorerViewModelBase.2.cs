@@ -102,8 +102,9 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             // out. If either condition is false, the command stays disabled.
             CancelSecretAccessRequestCommand = new MvxCommand(CancelSecretAccessRequestAction, () => IsSecretRequestable && IsCheckedOut);
             // Export runs if either CanExport or CanCopy is set. It needs fewer than two selected
-            // items, so an empty selection passes, and the action has to cope with having no item.
-            ExportSelectedItemCommand = new MvxCommand(ExportSelectedItemAction, () => (CanExport || CanCopy) && SelectedItems.Count < 2);
+            // items (a plain click leaves the list unset), so an empty selection passes, and the
+            // action has to cope with having no item.
+            ExportSelectedItemCommand = new MvxCommand(ExportSelectedItemAction, () => (CanExport || CanCopy) && (SelectedItems?.Count ?? 0) < 2);
             // MvxCommand does not await the import. The lambda is async void, so an exception
             // thrown after the first await does not come back through the command, and the view
             // does not wait for the import to finish.
