@@ -171,7 +171,7 @@ namespace Zendedex.ConnectionManager.Tests.Configuration
         }
 
         [Fact]
-        public async Task DeletingAServerLocksItAndAnnouncesTheDeletion()
+        public async Task DeletingAServerRemovesItAndAnnouncesTheDeletion()
         {
             Directory.CreateDirectory(_folder);
             await CreateStorageAsync();
@@ -183,7 +183,7 @@ namespace Zendedex.ConnectionManager.Tests.Configuration
 
             await Configuration.DeleteSecretServer(server.Id);
 
-            Assert.True(repositories.GetRepository(server.Id).IsLocked);
+            Assert.False(repositories.ContainsRepository(server.Id));
             Assert.Equal(new[] { server.Id }, deleted);
             GC.KeepAlive(token);
         }

@@ -25,21 +25,10 @@ namespace Zendedex.ConnectionManager.Core.Managers
 
                 // Storage and cache work runs off the calling thread; ConfigureAwait(false) means
                 // the code after it may resume on a pool thread.
-                await Task.Run(async () =>
-                {
-                    var repository = _userStorageManager.GetRepository(repositoryId);
-
-                    repository.IsLocked = true;
-                    _userStorageManager.UpdateRepository(repository);
-
-                    //clear repository from cache
-                    if (repository is SecretServerRepository secretServer)
-                    {
-                        await _connectionManager.UnpublishConnection(secretServer).ConfigureAwait(false);
-                    }
-
-                    deleted = true;
-                }).ConfigureAwait(false);
+                // The deletion unpublishes the server's connection and removes it from storage.
+                var deletion = new RepositoryDeletion { Owner = this, RepositoryId = repositoryId };
+                await Task.Run(deletion.DeleteAsync).ConfigureAwait(false);
+                deleted = deletion.Deleted;
             }
             catch (Exception ex)
             {
