@@ -36,7 +36,11 @@ namespace Zendedex.ConnectionManager.Core
         public const string SecretsUrlEnding = "/secrets";
         public const string SecretsUrlEndingPrefix = "/api/v";
         public const string SecretsUrlEndingPostFix = "/secrets";
-        public const string AdvanceHttpsRedirection = "https://";
+        /// <summary>
+        /// A loopback address, redirected to the name a local server's certificate carries; any
+        /// other https address is left as it is.
+        /// </summary>
+        public const string AdvanceHttpsRedirection = "https://127.0.0.1";
         public const string AdvanceLocalHostHttpsRedirection = "https://localhost";
     }
 

@@ -183,7 +183,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                                 protocolReq.Url = protocolReq.Url.Replace(ApplicationConstants.AdvanceHttpsRedirection, ApplicationConstants.AdvanceLocalHostHttpsRedirection);
                                 protocolReq.BypassHttpsErrors = tlsResult.BypassHttpsErrors;
 
-                                await _sessionManager.CreateSession(protocolReq).ConfigureAwait(false);
+                                await _sessionManager.StartSession(protocolReq).ConfigureAwait(false);
                             }
                         }
                         catch (Exception ex)

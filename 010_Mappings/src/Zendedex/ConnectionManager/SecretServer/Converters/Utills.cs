@@ -39,12 +39,12 @@ namespace Zendedex.ConnectionManager.SecretServer.Converters
                 secretType = SecretType.ProtocolHandler;      
             else if (ss64LauncherTypeId == RdpLaunchTypeId ||
                     !string.IsNullOrEmpty(ss64LauncherType) && 
-                    ss64LauncherType.Contains(SecretType.Rdp.ToString()))
+                    ss64LauncherType.Contains(nameof(SecretType.Rdp)))
                 secretType = SecretType.Rdp;
             else if (ss64LauncherTypeId == SshLaunchTypeId || //Pam SSH
                     ss64LauncherTypeId == AsaLaunchTypeId || //Pam Application Account
                     !string.IsNullOrEmpty(ss64LauncherType) && 
-                        ss64LauncherType.Contains(SecretType.Ssh.ToString()))
+                        ss64LauncherType.Contains(nameof(SecretType.Ssh)))
             {
                 secretType = SecretType.Ssh;
             }
