@@ -71,8 +71,14 @@ namespace SecretServerStandIn
         public int StatusUpdates { get; set; }
         public List<byte[]> Screenshots { get; } = new List<byte[]>();
         public List<byte[]> Segments { get; } = new List<byte[]>();
+        /// <summary>How much of each segment changed since the one before, as the client reported it.</summary>
+        public List<int> ImageDifferentials { get; } = new List<int>();
         public bool RecordingComplete { get; set; }
+        /// <summary>The session ended: by the client (EndSession), or by whoever seeds the stand-in (a terminated session).</summary>
         public bool Ended { get; set; }
+        /// <summary>A warning the session's status carries, with StatusMessage as its text (set by whoever seeds the stand-in).</summary>
+        public bool Warning { get; set; }
+        public string StatusMessage { get; set; }
     }
 
     public class StandInSecret

@@ -44,10 +44,12 @@ namespace SecretServerStandIn
                 launch.ImageIv = aes.IV;
             }
             string Field(string slug) => secret.Fields.FirstOrDefault(f => f.Slug == slug)?.Value;
+            var machine = Field("machine") ?? (string)args["promptFieldValue"];
             launch.ArgumentsJson = new JObject
             {
                 ["Username"] = Field("username"), ["Password"] = Field("password"),
-                ["Machine"] = Field("machine") ?? (string)args["promptFieldValue"], ["Host"] = Field("host"),
+                // An RDP launcher reads its target as Computer, the others as Machine.
+                ["Machine"] = machine, ["Computer"] = machine, ["Host"] = Field("host"),
                 ["WinProcessName"] = launcher.ProcessName, ["Admin"] = "false",
                 ["record"] = launcher.IsRecorded, ["hideRecordingIndicator"] = false, ["sessionkey"] = launch.SessionKey
             }.ToString(Newtonsoft.Json.Formatting.None);
@@ -96,7 +98,10 @@ namespace SecretServerStandIn
                     var launch = Launches.FirstOrDefault(l => l.SessionKey == Value("sessionKey"));
                     if (launch == null) return NotFound("session");
                     launch.StatusUpdates++;
-                    return (200, SoapResult(operation, "UpdateStatusResult", new SessionStatusResult { IsTerminate = launch.Ended }));
+                    return (200, SoapResult(operation, "UpdateStatusResult", new SessionStatusResult
+                    {
+                        IsTerminate = launch.Ended, IsWarning = launch.Warning, ErrorMessage = launch.StatusMessage
+                    }));
                 }
                 case "EndSession":
                 {
@@ -112,6 +117,7 @@ namespace SecretServerStandIn
                     if (launch == null) return NotFound("launch");
                     var image = Decrypt(Convert.FromBase64String(Value(operation == "PostCurrentScreenshot" ? "imageContents" : "contents")), launch.ImageKey, Convert.FromBase64String(Value("iv")));
                     (operation == "PostCurrentScreenshot" ? launch.Screenshots : launch.Segments).Add(image);
+                    if (operation == "PostEncodedSegment") launch.ImageDifferentials.Add(int.Parse(Value("imageDifferential")));
                     return (200, SoapResult(operation, null, null));
                 }
                 case "SessionRecordingComplete":

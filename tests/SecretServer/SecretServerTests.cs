@@ -262,7 +262,8 @@ namespace Zendedex.ConnectionManager.Tests.SecretServer
             Assert.Equal("console.exe", opened.ProcessName);
             Assert.Equal("administrator", opened.UserName);
             Assert.Equal(launch.SessionKey, session.SecretServerSessionId);
-            Assert.Equal(1, launch.StatusUpdates);
+            // Read at registration and with the connected client's frame.
+            Assert.Equal(2, launch.StatusUpdates);
             Assert.Equal(new byte[] { 1, 2, 3 }, launch.Screenshots.Single());
             Assert.Equal(new byte[] { 1, 2, 3 }, launch.Segments.Single());
             Assert.True(launch.RecordingComplete);

@@ -2,6 +2,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Windows.Media;
+using Zendedex.ConnectionManager.SecretServer;
 using Zendedex.ConnectionManager.SecretServer.Models;
 using Zendedex.ImageDifference;
 
@@ -25,8 +26,9 @@ namespace Zendedex.ConnectionManager.Wpf.Video
         private readonly BitmapInvoker invoker = new BitmapInvoker();
         private WriteableBitmapHandle previousFrame;
 
-        public VideoSegment CreateSegment(Bitmap screenshot)
+        public VideoSegment CreateSegment(byte[] image)
         {
+            using (var screenshot = new Bitmap(new MemoryStream(image)))
             using (var frame = screenshot.Clone(new Rectangle(0, 0, screenshot.Width, screenshot.Height), System.Drawing.Imaging.PixelFormat.Format32bppArgb))
             {
                 var currentFrame = ImageManipulation.CreateWriteableBitmap(ImageManipulation.GetBitmapSource(invoker, frame, Formats));

@@ -7,12 +7,14 @@ using System.Threading.Tasks;
 using Autofac;
 using AutoMapper;
 using MvvmCross.Base;
+using MvvmCross.Plugin.Messenger;
 using Zendedex.ConnectionManager.Common;
 using Zendedex.ConnectionManager.Common.Constants;
 using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.SecretServer;
 using Zendedex.ConnectionManager.SecretServer.Constants;
 using Zendedex.ConnectionManager.SecretServer.Exceptions;
+using Zendedex.ConnectionManager.SecretServer.Messages;
 using Zendedex.ConnectionManager.SecretServer.Models.SecretServer;
 using Zendedex.ConnectionManager.SecretServer.Models.SoapService;
 
@@ -23,13 +25,26 @@ namespace Mappings
         private readonly ILifetimeScope lifetimeScope;
         private readonly IMapper mapper;
         private readonly IMvxJsonConverter jsonConverter;
+        private readonly IMvxMessenger messenger;
+
+        /// <summary>
+        /// Minutes the user has to answer the inactivity question before the session is closed.
+        /// </summary>
+        private const int InactivityAnswerMinutes = 1;
+
+        /// <summary>
+        /// The last status the server gave for each running session, so a change is announced once.
+        /// </summary>
+        private readonly ConcurrentDictionary<string, SessionStatusResultV2> statuses
+            = new ConcurrentDictionary<string, SessionStatusResultV2>();
         
         private readonly ConcurrentDictionary<string, ILaunchedSecretSession> sessions 
         
             = new ConcurrentDictionary<string, ILaunchedSecretSession>();
         
-        public SecretSessionManager( ILifetimeScope lifetimeScope,  IMapper mapper,  IMvxJsonConverter  jsonConverter )
+        public SecretSessionManager( ILifetimeScope lifetimeScope,  IMapper mapper,  IMvxJsonConverter  jsonConverter, IMvxMessenger messenger )
         {
+            this.messenger = messenger;
             this.lifetimeScope = lifetimeScope;
             this.mapper = mapper;
             this.jsonConverter =  jsonConverter ;
@@ -52,6 +67,34 @@ namespace Mappings
 
             var screenshotAdapter = launchedSession.Scope.Resolve<ISecretScreenshotAdapter>();
             await  screenshotAdapter.SaveScreenshot( screenshotProvider );
+            await PublishSessionStatus(launchedSession).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Asks the server how the running session stands and announces what changed: the end of
+        /// the session (the server terminated it), or a warning. A warning without a text for a
+        /// launch with an inactivity timeout is the server's notice that the session is idle.
+        /// </summary>
+        private async Task PublishSessionStatus(ILaunchedSecretSession session)
+        {
+            var soapClient = session.Scope.Resolve<ISecretSoapClient>();
+            var status = await soapClient.GetSessionStatus(session.SecretServerSessionId).ConfigureAwait(false);
+            statuses.TryGetValue(session.SecretServerSessionId, out var previous);
+            statuses[session.SecretServerSessionId] = status;
+
+            var inactivityMinutes = session.LauncherArguments?.InactivityTimeoutMinutes ?? 0;
+            if (status.IsTerminate && previous?.IsTerminate != true)
+            {
+                messenger.Publish(new EndSecretServerSessionMessage(this, session, status.ErrorMessage));
+            }
+            else if (status.IsWarning && previous?.IsWarning != true && string.IsNullOrEmpty(status.ErrorMessage) && inactivityMinutes > 0)
+            {
+                messenger.Publish(new InactivitySecretServerSessionMessage(this, session, inactivityMinutes, InactivityAnswerMinutes));
+            }
+            else if (status.IsWarning && previous?.IsWarning != true)
+            {
+                messenger.Publish(new WarningSecretServerSessionMessage(this, session, status.ErrorMessage));
+            }
         }
 
         public async Task CloseSession(ISecretSession session)
@@ -68,10 +111,18 @@ namespace Mappings
                 await screenshotAdapter.StopCapture().ConfigureAwait(false);
 
                 var soapClient = remoteMgmtSession.Scope.Resolve<ISecretSoapClient>();
+                statuses.TryRemove(session.SecretServerSessionId, out _);
+                try
+                {
+                    // The server ends its session (EndSession) before the client lets go of it.
+                    await soapClient.CloseSession(session.SecretServerSessionId).ConfigureAwait(false);
+                }
+                finally
+                {
+                    soapClient.Disconnect();
 
-                soapClient.Disconnect();
-
-                remoteMgmtSession.Scope.Dispose();
+                    remoteMgmtSession.Scope.Dispose();
+                }
             }
         }
 

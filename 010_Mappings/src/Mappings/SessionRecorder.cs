@@ -4,14 +4,16 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using MvvmCross.Logging;
 using Zendedex.ConnectionManager.SecretServer;
+using Zendedex.ConnectionManager.SecretServer.Models;
 
 namespace Mappings
 {
     /// <summary>
     /// The screenshot and recording adapter of one launched session: it posts the session's current
     /// screenshot to the server's session service and, when the launcher asks for recording, each
-    /// screenshot as a numbered recording segment, then ends the recording when capture stops. The
-    /// images are encrypted with the session's symmetric key and a fresh IV per post.
+    /// screenshot as a recording segment with how much of it changed since the previous one (the
+    /// platform's video segment provider measures it), then ends the recording when capture stops.
+    /// The images are encrypted with the session's symmetric key and a fresh IV per post.
     /// </summary>
     internal class SessionRecorder : ISecretScreenshotAdapter
     {
@@ -19,11 +21,18 @@ namespace Mappings
         private readonly ISecretSoapClient soapClient;
         private readonly ISecretExpiryTracker timer;
         private readonly IMvxLog log;
+        private readonly IVideoSegmentProvider videoSegmentProvider;
         private int fileNumber;
         private bool capturing;
 
-        public SessionRecorder(ILaunchedSecretSession session, ISecretSoapClient soapClient, ISecretExpiryTracker timer, IMvxLogProvider logProvider)
+        /// <summary>
+        /// Without a platform (no video segment provider registered) the frames are posted as they
+        /// come, each counted as wholly changed.
+        /// </summary>
+        public SessionRecorder(ILaunchedSecretSession session, ISecretSoapClient soapClient, ISecretExpiryTracker timer, IMvxLogProvider logProvider,
+            IVideoSegmentProvider videoSegmentProvider = null)
         {
+            this.videoSegmentProvider = videoSegmentProvider;
             this.session = session;
             this.soapClient = soapClient;
             this.timer = timer;
@@ -50,14 +59,17 @@ namespace Mappings
                 return;
             }
 
-            var chunk = Encrypt(image);
+            var videoSegment = videoSegmentProvider?.CreateSegment(image)
+                ?? new VideoSegment { Content = image, LatestScreenshotJpeg = image, ImageDifferential = 100 };
+            var chunk = Encrypt(videoSegment.LatestScreenshotJpeg);
             var guid = session.LaunchedSecretData.SoapServiceGuid;
             await soapClient.SubmitLauncherKeys(guid, chunk.Item1, chunk.Item2).ConfigureAwait(false);
 
             if (session.SessionRecordingRequired)
             {
-                var segment = new RecordingChunk { FileNumber = fileNumber++, ImageDifferential = 0, Ticks = timer.ExpiryTicks, Data = chunk.Item2 };
-                await soapClient.SubmitLauncherData(guid, chunk.Item1, segment.Data, segment.Ticks, segment.FileNumber).ConfigureAwait(false);
+                var content = Encrypt(videoSegment.Content);
+                var segment = new RecordingChunk { FileNumber = fileNumber++, ImageDifferential = videoSegment.ImageDifferential, Ticks = timer.ExpiryTicks, Data = content.Item2 };
+                await soapClient.SubmitLauncherData(guid, content.Item1, segment.Data, segment.Ticks, segment.ImageDifferential).ConfigureAwait(false);
             }
         }
 

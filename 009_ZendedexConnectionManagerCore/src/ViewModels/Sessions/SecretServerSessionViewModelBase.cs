@@ -1,4 +1,7 @@
+using System;
 using System.Threading.Tasks;
+using MvvmCross;
+using MvvmCross.Logging;
 using MvvmCross.ViewModels;
 using Zendedex.ConnectionManager.Common.Interfaces;
 using Zendedex.ConnectionManager.Common.Models;
@@ -40,11 +43,34 @@ namespace Zendedex.ConnectionManager.Core.ViewModels.Sessions
             Connection = request.Connection;
         }
 
+        /// <summary>The server records the session when its launcher asks for it.</summary>
+        public override bool IsVideoRecording => SecretSession?.SessionRecordingRequired == true;
+
         /// <summary>Takes a screenshot of the session's view and gives it (the last one when a capture is running).</summary>
         object IScreenshotProvider.CreateScreenshot()
         {
-            CreateScreenshot();
+            if (updateScreenshotsTask == null)
+            {
+                CreateScreenshot();
+            }
             return ScreenShot;
+        }
+
+        /// <summary>
+        /// Each frame of the screenshot loop goes to the server session's recorder (its current
+        /// screenshot and, when recording, a segment), which also reads the session's status. A
+        /// frame the server doesn't take is only logged: the loop goes on.
+        /// </summary>
+        protected override async Task SaveScreenshot()
+        {
+            try
+            {
+                await Mvx.IoCProvider.Resolve<ISecretSessionManager>().UpdateSessionClientConnected(SecretSession, this).ConfigureAwait(false);
+            }
+            catch (Exception ex) when (!(ex is OperationCanceledException))
+            {
+                Mvx.IoCProvider.Resolve<IMvxLogProvider>().GetLogFor(GetType()).Warn($"Session {SessionId}: frame not recorded ({ex.Message})");
+            }
         }
 
         /// <summary>

@@ -321,6 +321,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels.Sessions
                         : (isVideoRecording || screenshotsClientsManager.AreClientsForSession(SessionId)))
                     {
                         CreateScreenshot();
+                        await SaveScreenshot().ConfigureAwait(false);
                     }
 
                     // The token is read on every pass, so it is whatever cancelTokenSource holds
@@ -334,6 +335,11 @@ namespace Zendedex.ConnectionManager.Core.ViewModels.Sessions
                 //Do nothing
             }
         }
+
+        /// <summary>
+        /// Hands the loop's frame on; sessions launched through a server record it there.
+        /// </summary>
+        protected virtual Task SaveScreenshot() => Task.CompletedTask;
 
         #endregion //Update Screenshots
 
