@@ -314,6 +314,11 @@ namespace Mappings
             {
                 return;
             }
+            else if (response.StatusCode == HttpStatusCode.Forbidden)
+            {
+                // A refused token: the auth error the retrying connection signs in again on.
+                await HandleResponseErrorsAsync(response).ConfigureAwait(false);
+            }
             else
             {
                 string originalContent = await response.Content.ReadAsStringAsync();
