@@ -62,7 +62,8 @@ namespace App.Import
 
             // Top-level servers are mapped first, so they come out before any server that sits
             // inside a group.
-            foreach (var server in rdcManData?.File?.Servers)
+            // A file without top-level servers (or groups) reads no list for them.
+            foreach (var server in rdcManData?.File?.Servers ?? new List<Server>())
             {
                 var mergedServer = ProcessServer(server, root, rdcManData);
                 // The whole file is passed to the mapping so profile-level data can be looked up
@@ -72,7 +73,7 @@ namespace App.Import
                 _rows.Add(row);
             }
 
-            ProcessGroups(rdcManData?.File?.Groups, root, rdcManData);
+            ProcessGroups(rdcManData?.File?.Groups ?? new List<Group>(), root, rdcManData);
 
             foreach (var server in _serversList)
             {
@@ -107,7 +108,7 @@ namespace App.Import
                 }
 
                 //Make copy of servers list in group
-                var servers = group.Servers?.ToList();
+                var servers = group.Servers?.ToList() ?? new List<Server>();
                 // Servers in this group are mapped before recursing, so output order is a
                 // depth-first walk with each group's own servers ahead of its subgroups.
                 foreach (var server in servers)
