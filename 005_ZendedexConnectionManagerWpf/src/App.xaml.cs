@@ -322,8 +322,9 @@ namespace Zendedex.ConnectionManager.Wpf
 
         private void ApplySharedSettings()
         {
+            // Where the --logo and --logocollapsed start options put the images (OneTimeLaunchOptionsManager).
             var sharedSettingsFolder =
-                Path.Combine(MvvmCross.Mvx.IoCProvider.GetSingleton<IAppSettings>().AppSharedDataFolder, "shared-settings");
+                Path.Combine(MvvmCross.Mvx.IoCProvider.GetSingleton<IAppSettings>().AppSharedDataFolder, "Assets");
             var sharedAppLogoPath = Path.Combine(sharedSettingsFolder, "logo.png");
             // Any failure to read an image leaves the current logo resources in place.
             try
@@ -337,7 +338,7 @@ namespace Zendedex.ConnectionManager.Wpf
                     Resources["CollapsedLogo"] = Resources["AppLogo"];
                 }
 
-                var sharedAppCollapsedLogo = Path.Combine(sharedSettingsFolder, "logo-collapsed.png");
+                var sharedAppCollapsedLogo = Path.Combine(sharedSettingsFolder, "logo_collapsed.png");
                 if (File.Exists(sharedAppCollapsedLogo))
                 {
                     var logoImage = new System.Windows.Media.Imaging.BitmapImage(new Uri(sharedAppCollapsedLogo, UriKind.Absolute));
