@@ -59,7 +59,8 @@ namespace Zendedex.ConnectionManager.Tests
         public TestAppSettings AppSettings => _appSettings;
         public TestPresenter Presenter => _presenter;
 
-        public CoreHost()
+        /// <param name="register">Registrations a test puts in place of the program's (parts that can't run here).</param>
+        public CoreHost(Action<ContainerBuilder> register = null)
         {
             var builder = new ContainerBuilder();
             builder.RegisterInstance(_appSettings = new TestAppSettings { AppDataFolder = _folder }).As<IAppSettings>();
@@ -72,16 +73,17 @@ namespace Zendedex.ConnectionManager.Tests
             builder.RegisterModule(new CoreModule());
             // The program's mapper can't be built in-process: the external storage's (002) profiles
             // read their property names from the absent text table in their type initializers (hidden
-            // strings). The mapper is built from the local storage's (007) and the core's profiles.
+            // strings). The mapper is built from the local storage's (007), the server client's (010) and the core's profiles.
             builder.Register(c => new MapperConfiguration(cfg =>
             {
-                foreach (var type in new[] { typeof(ILocalStorageFacade).Assembly, typeof(CoreModule).Assembly }
+                foreach (var type in new[] { typeof(ILocalStorageFacade).Assembly, typeof(global::Zendedex.ConnectionManager.SecretServer.Config.SecretServerModule).Assembly, typeof(CoreModule).Assembly }
                              .SelectMany(assembly => assembly.GetTypes())
                              .Where(t => t.BaseType == typeof(Profile) && !t.IsAbstract))
                 {
                     cfg.AddProfile((Profile)Activator.CreateInstance(type, true));
                 }
             })).SingleInstance();
+            register?.Invoke(builder);
             _container = builder.Build();
             var ioc = new AutofacMvxIocProvider(_container);
             // MvxSetup: log, then loader, messenger, navigation, the app (its Initialize registers
