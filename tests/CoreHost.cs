@@ -60,7 +60,8 @@ namespace Zendedex.ConnectionManager.Tests
         public TestAppSettings AppSettings => _appSettings;
         public TestPresenter Presenter => _presenter;
 
-        public CoreHost()
+        /// <param name="register">Registrations a test puts in place of the program's (parts that can't run here).</param>
+        public CoreHost(Action<ContainerBuilder> register = null)
         {
             var builder = new ContainerBuilder();
             builder.RegisterInstance(_appSettings = new TestAppSettings { AppDataFolder = _folder }).As<IAppSettings>();
@@ -75,6 +76,7 @@ namespace Zendedex.ConnectionManager.Tests
             builder.RegisterModule(new ValidationModule());
             builder.RegisterModule(new CoreModule());
             RegisterMapper(builder);
+            register?.Invoke(builder);
             _container = builder.Build();
             var ioc = new AutofacMvxIocProvider(_container);
             // MvxSetup: log, then loader, messenger, navigation, the app (its Initialize registers
@@ -103,13 +105,13 @@ namespace Zendedex.ConnectionManager.Tests
         /// <summary>
         /// The program's mapper can't be built in-process: the external storage's (002) profiles
         /// read their property names from the absent text table in their type initializers (hidden
-        /// strings). The mapper is built from the local storage's (007) and the core's profiles.
+        /// strings). The mapper is built from the local storage's (007), the server client's (010) and the core's profiles.
         /// </summary>
         internal static void RegisterMapper(ContainerBuilder builder)
         {
             builder.Register(c => new MapperConfiguration(cfg =>
             {
-                foreach (var type in new[] { typeof(ILocalStorageFacade).Assembly, typeof(CoreModule).Assembly }
+                foreach (var type in new[] { typeof(ILocalStorageFacade).Assembly, typeof(global::Zendedex.ConnectionManager.SecretServer.Config.SecretServerModule).Assembly, typeof(CoreModule).Assembly }
                              .SelectMany(assembly => assembly.GetTypes())
                              .Where(t => t.BaseType == typeof(Profile) && !t.IsAbstract))
                 {
