@@ -91,7 +91,7 @@ namespace Zendedex.ConnectionManager.Tests.Core
         }
 
         [Fact]
-        public async Task OwnFormatFile_ExportedFromAFolderIsImportedIntoAnother()
+        public async Task OwnFormatFile_ExportedFromAFolderIsImportedIntoAnother_AndTheRepositoryIsBackedUp()
         {
             var (adapter, localId) = await _host.OpenLocalRepositoryAsync();
             var servers = await adapter.CreateFolder(new SecretFolder { Name = "Servers", SecretRepositoryId = localId });
@@ -118,6 +118,24 @@ namespace Zendedex.ConnectionManager.Tests.Core
             var imported = Assert.Single(await adapter.GetChildFolders(archive.SecretFolder));
             var secret = Assert.IsType<RdpSecret>(Assert.Single(await adapter.GetChildSecrets(imported)));
             Assert.Equal(new[] { "web01", "web01.corp" }, new[] { secret.Name, secret.ComputerName });
+
+            // The repository node exports the whole repository: the backup of the local connections.
+            file = Path.Combine(_host.Folder, "backup.json");
+            tree.SelectNodeCommand.Execute(local);
+            Assert.True(tree.ExportSelectedItemCommand.CanExecute(null));
+            tree.ExportSelectedItemCommand.Execute(null);
+            await TreeSteps.Until(() =>
+            {
+                try
+                {
+                    return File.ReadAllText(file).Contains("Archive");
+                }
+                catch (IOException)
+                {
+                    return false;
+                }
+            });
+            Assert.Contains("Archive", File.ReadAllText(file));
         }
 
         private async Task CreateFolderAsync(RepositoriesViewModel tree, string name)

@@ -72,7 +72,9 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
         private bool CanEditFolder => CanModify && _selectedNode is FolderViewModel;
 
-        private bool CanExport => CanCopy;
+        // A local folder exports itself; a single local repository node exports the whole repository (ExportSelectedItem
+        // passes no folder then): the backup of the local connections.
+        private bool CanExport => CanCopy || CanAdd;
 
         private bool CanConnect => _selectedNode != null;
 
