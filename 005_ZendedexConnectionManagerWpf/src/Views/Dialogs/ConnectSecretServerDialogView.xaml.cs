@@ -1,8 +1,7 @@
 using System.Windows;
 using MvvmCross.Platforms.Wpf.Presenters.Attributes;
+using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
 using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
-using Zendedex.ConnectionManager.Core.Interactions;
-using Zendedex.ConnectionManager.Wpf.Interactions;
 
 namespace Zendedex.ConnectionManager.Wpf.Views.Dialogs
 {
@@ -14,20 +13,12 @@ namespace Zendedex.ConnectionManager.Wpf.Views.Dialogs
     [MvxWindowPresentation(Identifier = nameof(ConnectSecretServerDialogView), Modal = true)]
     public partial class ConnectSecretServerDialogView : DialogViewBase
     {
-        private readonly ModelToDialogInteraction<ConnectSecretServerDialogView, ConnectSecretServerDialogViewModel, UpdateCommandsRequest> reloadWebInteraction;
+        private readonly object reloadWebInteraction;
 
         public ConnectSecretServerDialogView()
         {
             InitializeComponent();
-            reloadWebInteraction = new ModelToDialogInteraction<ConnectSecretServerDialogView, ConnectSecretServerDialogViewModel, UpdateCommandsRequest>(this, model => model.ReloadWebInteraction, request =>
-            {
-                var model = (ConnectSecretServerDialogViewModel)DataContext;
-                loginBrowser.SSUrl = model.SSUrl;
-                loginBrowser.RedirectURLSuffixes = model.URLSuffixes;
-                loginBrowser.SetBypassCert(model.BypassCert);
-                loginBrowser.SetBrowserUrl(model.LoginUrl);
-            });
-            loginBrowser.OnTokenReceived += (sender, token) => Dispatcher.Invoke(() => (DataContext as ConnectSecretServerDialogViewModel)?.SetTokenCommand.Execute(token));
+            reloadWebInteraction = SecretServerLoginBrowser.Join<SecretServerDialogRequest>(this, loginBrowser);
             // Once the page has loaded, or failed to, the dialog is no longer waiting on it.
             loginBrowser.OnLoadFinishedSuccess += (sender, loaded) => Dispatcher.Invoke(() => (DataContext as ConnectSecretServerDialogViewModel)?.SetConnectingStatusCommand.Execute(false));
             loginBrowser.OnLoadErrorOccured += (sender, url) => Dispatcher.Invoke(() => (DataContext as ConnectSecretServerDialogViewModel)?.SetConnectingStatusCommand.Execute(false));

@@ -1,8 +1,7 @@
 using System.Windows;
 using MvvmCross.Platforms.Wpf.Presenters.Attributes;
+using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
 using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
-using Zendedex.ConnectionManager.Core.Interactions;
-using Zendedex.ConnectionManager.Wpf.Interactions;
 
 namespace Zendedex.ConnectionManager.Wpf.Views.Dialogs
 {
@@ -13,20 +12,12 @@ namespace Zendedex.ConnectionManager.Wpf.Views.Dialogs
     [MvxWindowPresentation(Identifier = nameof(CreateSecretServerDialogView), Modal = true)]
     public partial class CreateSecretServerDialogView : DialogViewBase
     {
-        private readonly ModelToDialogInteraction<CreateSecretServerDialogView, CreateSecretServerDialogViewModel, UpdateCommandsRequest> reloadWebInteraction;
+        private readonly object reloadWebInteraction;
 
         public CreateSecretServerDialogView()
         {
             InitializeComponent();
-            reloadWebInteraction = new ModelToDialogInteraction<CreateSecretServerDialogView, CreateSecretServerDialogViewModel, UpdateCommandsRequest>(this, model => model.ReloadWebInteraction, request =>
-            {
-                var model = (CreateSecretServerDialogViewModel)DataContext;
-                loginBrowser.SSUrl = model.SSUrl;
-                loginBrowser.RedirectURLSuffixes = model.URLSuffixes;
-                loginBrowser.SetBypassCert(model.BypassCert);
-                loginBrowser.SetBrowserUrl(model.LoginUrl);
-            });
-            loginBrowser.OnTokenReceived += (sender, token) => Dispatcher.Invoke(() => (DataContext as CreateSecretServerDialogViewModel)?.SetTokenCommand.Execute(token));
+            reloadWebInteraction = SecretServerLoginBrowser.Join<DummyRequest>(this, loginBrowser);
         }
 
         private void PasswordBox_PasswordChanged(object sender, RoutedEventArgs e)

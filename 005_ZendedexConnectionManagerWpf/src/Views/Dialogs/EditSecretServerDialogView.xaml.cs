@@ -1,8 +1,7 @@
 using System.Windows;
 using MvvmCross.Platforms.Wpf.Presenters.Attributes;
+using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
 using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
-using Zendedex.ConnectionManager.Core.Interactions;
-using Zendedex.ConnectionManager.Wpf.Interactions;
 
 namespace Zendedex.ConnectionManager.Wpf.Views.Dialogs
 {
@@ -13,20 +12,12 @@ namespace Zendedex.ConnectionManager.Wpf.Views.Dialogs
     [MvxWindowPresentation(Identifier = nameof(EditSecretServerDialogView), Modal = true)]
     public partial class EditSecretServerDialogView : DialogViewBase
     {
-        private readonly ModelToDialogInteraction<EditSecretServerDialogView, EditSecretServerDialogViewModel, UpdateCommandsRequest> reloadWebInteraction;
+        private readonly object reloadWebInteraction;
 
         public EditSecretServerDialogView()
         {
             InitializeComponent();
-            reloadWebInteraction = new ModelToDialogInteraction<EditSecretServerDialogView, EditSecretServerDialogViewModel, UpdateCommandsRequest>(this, model => model.ReloadWebInteraction, request =>
-            {
-                var model = (EditSecretServerDialogViewModel)DataContext;
-                loginBrowser.SSUrl = model.SSUrl;
-                loginBrowser.RedirectURLSuffixes = model.URLSuffixes;
-                loginBrowser.SetBypassCert(model.BypassCert);
-                loginBrowser.SetBrowserUrl(model.LoginUrl);
-            });
-            loginBrowser.OnTokenReceived += (sender, token) => Dispatcher.Invoke(() => (DataContext as EditSecretServerDialogViewModel)?.SetTokenCommand.Execute(token));
+            reloadWebInteraction = SecretServerLoginBrowser.Join<SecretServerDialogRequest>(this, loginBrowser);
         }
 
         private void PasswordBox_PasswordChanged(object sender, RoutedEventArgs e)
