@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using Zendedex.ConnectionManager.Common.Constants;
@@ -163,8 +164,9 @@ namespace Zendedex.ConnectionManager.Wpf.Views
 
         private TreeViewItem GetNearestContainer(UIElement element, out bool isExpandCollapseImage)
         {
-            // Walk up the element tree to the nearest tree view item.
-            isExpandCollapseImage = element is Image;
+            // Walk up the element tree to the nearest tree view item. A press on an Image or on the
+            // parts of the item's expander arrow (a ToggleButton's template) expands or collapses.
+            isExpandCollapseImage = element is Image || (element as FrameworkElement)?.TemplatedParent is ToggleButton;
 
             return GetNearestContainer(element);
         }
@@ -394,8 +396,8 @@ namespace Zendedex.ConnectionManager.Wpf.Views
                 cancellationTokenSource = null;
             }
 
-            // A press on an Image toggles expansion straight away and skips click timing. tvi is
-            // assumed non-null here, so an Image outside any TreeViewItem would throw.
+            // A press on an Image or the expander arrow toggles expansion straight away and skips
+            // click timing. tvi is assumed non-null here, so an Image outside any TreeViewItem would throw.
             if (isExpandCollapseImage) {
                 tvi.IsExpanded = !tvi.IsExpanded;
                 return;
