@@ -30,7 +30,7 @@ namespace Zendedex.ConnectionManager.Wpf.UserControls
         /// </summary>
         public void SetColumnsList(List<ColumnDefinitionFilter> list)
         {
-            Columns.Clear();
+            Columns = new MvxObservableCollection<ColumnDefinitionFilter>();
             list.ForEach(i => { Columns.Add(new ColumnDefinitionFilter() { IsSelected = i.IsSelected, ColumnDefinition = i.ColumnDefinition }); });
             templateList.ItemsSource = Columns;
         }
