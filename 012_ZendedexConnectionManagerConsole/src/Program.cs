@@ -91,20 +91,35 @@ namespace Zendedex.ConnectionManager.Console
                 if (response.Result)
                     System.Console.WriteLine($"{response.Secret.FullPath}: {response.Secret.ComputerName}:{response.Secret.Port}");
             });
-            menu.AddOption("Managed folders", () => MenuGenerator.GetSecretFolderHierarchyAsync());
+            menu.AddOption("Managed folders", async () => await MenuGenerator.GetSecretFolderHierarchyAsync(await ConnectLocalRepositories()));
             return menu.Show();
         }
 
         /// <summary>
         /// The connections of one kind in the local repositories, one entry for each folder that holds
-        /// some, named by its path, in the order of the paths. The storage in the data folder is opened
-        /// first (with its password, asked for when it is encrypted); without one there are no entries.
+        /// some, named by its path, in the order of the paths; without a storage there are no entries.
         /// </summary>
         private static async Task<SecretFolder> LoadConnections<TSecret>() where TSecret : Secret
         {
+            var root = new SecretFolder { Name = Mvx.IoCProvider.Resolve<IAppSettings>().AppDataFolder };
+            foreach (var adapter in await ConnectLocalRepositories())
+            {
+                root.ChildFolders.AddRange(adapter.ListEntities(null, null).OfType<TSecret>()
+                    .OrderBy(secret => secret.FullPath).GroupBy(secret => secret.FolderPath)
+                    .Select(folder => new SecretFolder { Name = folder.Key, Secrets = folder.ToList<Secret>() }));
+            }
+            return root;
+        }
+
+        /// <summary>
+        /// The adapters of the local repositories, each connected to its repository. The storage in the data
+        /// folder is opened first (with its password, asked for when it is encrypted); without one there are none.
+        /// </summary>
+        private static async Task<List<ISecretRepositoryAdapter>> ConnectLocalRepositories()
+        {
             var storage = Mvx.IoCProvider.Resolve<ILocalStorageFacade>();
             var dataFolder = Mvx.IoCProvider.Resolve<IAppSettings>().AppDataFolder;
-            var root = new SecretFolder { Name = dataFolder };
+            var adapters = new List<ISecretRepositoryAdapter>();
             if (!storage.IsLocalStorageLoaded)
             {
                 var format = await storage.Load(dataFolder);
@@ -114,19 +129,16 @@ namespace Zendedex.ConnectionManager.Console
                     await storage.LoadEncrypted(dataFolder, System.Console.ReadLine());
                 }
                 if (!storage.IsLocalStorageLoaded)
-                    return root;
+                    return adapters;
             }
 
             var repositories = Mvx.IoCProvider.Resolve<ISecretRepositoriesProvider>();
             foreach (var repository in repositories.GetRepositories(SecretRepositoryType.Local))
             {
                 await repositories.UnlockRepository(repository.Id);
-                var adapter = await repositories.CreateRepositoryAdapter(repository.Id);
-                root.ChildFolders.AddRange(adapter.ListEntities(null, null).OfType<TSecret>()
-                    .OrderBy(secret => secret.FullPath).GroupBy(secret => secret.FolderPath)
-                    .Select(folder => new SecretFolder { Name = folder.Key, Secrets = folder.ToList<Secret>() }));
+                adapters.Add(await repositories.CreateRepositoryAdapter(repository.Id));
             }
-            return root;
+            return adapters;
         }
     }
 }

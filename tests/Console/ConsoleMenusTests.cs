@@ -68,6 +68,21 @@ namespace Zendedex.ConnectionManager.Tests.Console
             Assert.EndsWith("1. Add Folder" + Environment.NewLine + "0. Back  (or type text to search)" + Environment.NewLine, output);
         }
 
+        [Fact]
+        public async Task ManagedFoldersMenuAddsATopFolderThenManagesIt()
+        {
+            var adapter = await CreateStorageAsync();
+            Assert.EndsWith("Doesn't appear you have any Folders, go check your connections!" + Environment.NewLine, await RunMenuAsync("3", "1"));
+            await adapter.CreateFolder(new SecretFolder { Name = "Servers", SecretRepositoryId = LocalId });
+            await adapter.CreateFolder(new SecretFolder { Name = "Archive", SecretRepositoryId = LocalId });
+
+            var output = await RunMenuAsync("3", "1", "2", "2", "1", "0");
+
+            Assert.Contains("Secret Folders to Add" + Environment.NewLine + "1. Archive" + Environment.NewLine + "2. Servers", output);
+            Assert.Contains("2. Servers [UNMANAGED]", output);
+            Assert.EndsWith("2. Servers [MANAGED]" + Environment.NewLine + "0. Back  (or type text to search)" + Environment.NewLine, output);
+        }
+
         /// <summary>
         /// The enumeration MenuGenerator.GetSecretRepositoryChildren asks for, in the program's container
         /// (the console's can't build the server adapter: its connect assistance takes the navigation
@@ -105,14 +120,8 @@ namespace Zendedex.ConnectionManager.Tests.Console
         /// </summary>
         private async Task CreateConnectionsAsync()
         {
-            Directory.CreateDirectory(_folder);
-            var facade = _container.Resolve<ILocalStorageFacade>();
-            await facade.Load(_folder);
-            await facade.CreateEncrypted(_folder, "Correct horse 1", "My computer");
-            var repositories = _container.Resolve<ISecretRepositoriesProvider>();
-            var localId = repositories.GetRepositories(SecretRepositoryType.Local).Single().Id;
-            await repositories.UnlockRepository(localId);
-            var adapter = await repositories.CreateRepositoryAdapter(localId);
+            var adapter = await CreateStorageAsync();
+            var localId = LocalId;
             var office = await adapter.CreateFolder(new SecretFolder { Name = "Office", SecretRepositoryId = localId });
             var servers = await adapter.CreateFolder(new SecretFolder { Name = "Servers", SecretRepositoryId = localId });
             await adapter.CreateSecret(new RdpSecret { Name = "Printer", ComputerName = "printer.corp", Port = "3389", SecretRepositoryId = localId, ParentFolderId = office.Id });
@@ -120,6 +129,20 @@ namespace Zendedex.ConnectionManager.Tests.Console
             await adapter.CreateSecret(new RdpSecret { Name = "Web", ComputerName = "web.corp", Port = "3389", SecretRepositoryId = localId, ParentFolderId = servers.Id });
             await adapter.CreateSecret(new RdpSecret { Name = "Db", ComputerName = "db.corp", Port = "3389", SecretRepositoryId = localId, ParentFolderId = servers.Id });
         }
+
+        /// <summary>An encrypted storage (password "Correct horse 1") with an empty local repository "My computer"; its adapter.</summary>
+        private async Task<ISecretRepositoryAdapter> CreateStorageAsync()
+        {
+            Directory.CreateDirectory(_folder);
+            var facade = _container.Resolve<ILocalStorageFacade>();
+            await facade.Load(_folder);
+            await facade.CreateEncrypted(_folder, "Correct horse 1", "My computer");
+            var repositories = _container.Resolve<ISecretRepositoriesProvider>();
+            await repositories.UnlockRepository(LocalId);
+            return await repositories.CreateRepositoryAdapter(LocalId);
+        }
+
+        private string LocalId => _container.Resolve<ISecretRepositoriesProvider>().GetRepositories(SecretRepositoryType.Local).Single().Id;
 
         /// <summary>The console's menu answered by the given lines; what it printed.</summary>
         private static async Task<string> RunMenuAsync(params string[] lines)

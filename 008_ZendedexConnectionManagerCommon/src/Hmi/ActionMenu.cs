@@ -18,7 +18,7 @@ namespace Zendedex.ConnectionManager.Common.Hmi
 
         public string Caption { get; }
 
-        public string Tag { get; }
+        public string Tag { get; set; }
 
         public Func<Task> Action { get; }
 

@@ -20,13 +20,18 @@ namespace Zendedex.ConnectionManager.Core.Utils
    /// </summary>
    public static class MenuGenerator
    {
-      public static async Task<List<SecretFolder>> GetSecretFolderHierarchyAsync(CancellationToken cancellationToken = default(CancellationToken))
+      /// <summary>
+      /// Shows the managed folder menu, whose "Add Folder" offers folders from the given adapters
+      /// (each connected to its repository).
+      /// </summary>
+      public static async Task<List<SecretFolder>> GetSecretFolderHierarchyAsync(IEnumerable<ISecretRepositoryAdapter> repositoryAdapters
+         , CancellationToken cancellationToken = default(CancellationToken))
       {
          var nav = Mvx.IoCProvider.Resolve<IInteractionService>();
 
          // An id of -1 marks the root as the settings level; the managed folder handler checks for
          // this value to pick its breadcrumb.
-         FolderDialogResponse response = await nav.ShowDialogRequest(new EditFolderRequest() { RootFolder = new SecretFolder() { Id = "-1", Name = "" } }).ConfigureAwait(false);
+         FolderDialogResponse response = await nav.ShowDialogRequest(new EditFolderRequest() { RootFolder = new SecretFolder() { Id = "-1", Name = "" }, RepositoryAdapters = repositoryAdapters }).ConfigureAwait(false);
 
          // A null or empty folder list yields null rather than an empty list, so callers must
          // check for null.

@@ -61,8 +61,8 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.Console
       }
 
       /// <summary>
-      /// Collects one folder per repository adapter for the request's parent id, to offer as
-      /// candidates for adding.
+      /// Collects one folder per repository adapter for the request's parent id (without a parent,
+      /// each repository's top folders, by name), and shows them as candidates for adding.
       /// </summary>
       private async Task AddFolder(ConsoleActionMenu menu, FolderDialogRequest request, CancellationToken cancellationToken)
       {
@@ -70,12 +70,17 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.Console
          var taskAdapters = request.RepositoryAdapters.ToList();
          foreach (var repositoryAdapter in taskAdapters)
          {
+            if (request.ParentId == null)
+            {
+               results.AddRange((await repositoryAdapter.GetChildFolders().ConfigureAwait(false)).OrderBy(o => o.Name));
+               continue;
+            }
             SecretFolder repositoryEntity = await repositoryAdapter.GetFolder(request.ParentId).ConfigureAwait(false);
             results.Add(repositoryEntity);
          }
 
-         // An empty result means no adapters are registered, because every adapter adds one entry
-         // even when it returns null.
+         // An empty result means no adapters are registered, or none has a top folder; with a
+         // parent every adapter adds one entry even when it returns null.
          if (!results.Any())
          {
             System.Console.WriteLine("Doesn't appear you have any Folders, go check your connections!");
@@ -87,6 +92,7 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.Console
             {
                sub.AddOption(folder.Name, () => AddSelection(sub, menu, request, folder, cancellationToken));
             }
+            await sub.Show();
          }
       }
 
@@ -99,7 +105,7 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.Console
          // Removes any existing option with the same caption before adding it again, so a folder
          // is not listed twice.
          menu.Options.Remove(menu.Options.FirstOrDefault(o => o.Caption == folder.Name));
-         menu.AddOption(folder.Name, () => SelectFolder(menu, request, folder, cancellationToken));
+         menu.AddOption(folder.Name, () => SelectFolder(menu, request, folder, cancellationToken), folder.IsManaged ? "MANAGED" : "UNMANAGED");
          await menu.Show(true);
 
          return;
@@ -133,15 +139,17 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.Console
          // Finds the folder in the root's children by id; if no child has that id, FirstOrDefault
          // gives null and this line throws.
          request.RootFolder.ChildFolders.FirstOrDefault(o => o.Id == folders.Id).IsManaged = true;
+         menu.Options.First(o => o.Caption == folders.Name).Tag = "MANAGED";
          // Options are cleared so the action cannot be chosen again before the submenu is rebuilt.
          subMenu.Options.Clear();
-         await subMenu.Show(true);
+         await menu.Show(true);
       }
       private async Task UnmanageFolder(ConsoleActionMenu subMenu, FolderDialogRequest request, SecretFolder folders, ConsoleActionMenu menu, CancellationToken cancellationToken)
       {
          request.RootFolder.ChildFolders.FirstOrDefault(o => o.Id == folders.Id).IsManaged = false;
+         menu.Options.First(o => o.Caption == folders.Name).Tag = "UNMANAGED";
          subMenu.Options.Clear();
-         await subMenu.Show(true);
+         await menu.Show(true);
       }
    }
 }
