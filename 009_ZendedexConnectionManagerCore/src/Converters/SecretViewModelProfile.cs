@@ -37,6 +37,13 @@ namespace Zendedex.ConnectionManager.Core.Converters
                 .ForMember(x => x.FullPath, opt => opt.MapFrom(y => y.FullPath))
                 .AfterMap(async (src, dest) => await SecretServerTemplateMapper(src, dest))
                 .ForAllOtherMembers(x => x.Ignore());
+
+            // A server secret's data read from the server (access state, fields, launchers) onto its row.
+            CreateMap<SecretServer.Models.SecretData, SecretServerSecretViewModel>()
+                .ForMember(x => x.AccessSecretError, opt => opt.MapFrom(y => y.AccessSecretError))
+                .ForMember(x => x.Properties, opt => opt.MapFrom(y => y.Properties))
+                .ForMember(x => x.Launchers, opt => opt.MapFrom(y => y.Launchers))
+                .ForAllOtherMembers(x => x.Ignore());
         }
 
         /// <summary>

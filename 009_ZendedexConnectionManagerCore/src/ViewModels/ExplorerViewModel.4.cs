@@ -142,6 +142,8 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
             if (loadSecrets)
             {
+                // The folder's first page: the request's offset counts the rows already shown.
+                await this.ClearSecrets();
                 await this.LoadSecrets();
             }
         }

@@ -364,12 +364,14 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
         protected override Task FolderDoubleClick()
         {
+            // The folder is taken once: the tree's selection may reload this explorer meanwhile.
+            var entity = selectedEntity;
             return TryExecute(async () =>
             {
-                if (selectedEntity is FolderViewModel)
+                if (entity is FolderViewModel)
                 {
-                    ExpandTreeNodeForSelectedEntity(selectedEntity);
-                    await FetchContentData(selectedEntity);
+                    ExpandTreeNodeForSelectedEntity(entity);
+                    await FetchContentData(entity);
                 }
             });
         }

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.Core.Utils;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
+using Zendedex.ConnectionManager.SecretServer.Constants;
 using Zendedex.ConnectionManager.SecretServer.Exceptions;
 using Zendedex.ConnectionManager.SecretServer.Models;
 
@@ -59,7 +60,16 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                 using (var waitState = await AppWaitState.CreateWaitState(appWaitStateManager))
                 {
                     SecretData secretData = null;
-                    await Task.Run(async () => secretData = await secretManager.CancelSecretAccessRequest(item.Secret as SecretServerSecret));
+                    var secret = item.Secret as SecretServerSecret;
+                    // As a connect does: the secret's state is read, and a state that asks for a
+                    // check-out is unlocked, which checks the secret out at the server.
+                    await Task.Run(async () =>
+                    {
+                        secretData = await secretManager.AccessSecret(secret);
+                        if (secretData.AccessSecretError == AccessSecretError.SecretCheckoutRequired || secretData.AccessSecretError == AccessSecretError.SecretCommentAndCheckoutRequired)
+                            secretData = await secretManager.UnlockSecret(secret, secretData);
+                    });
+                    item.SecretData = secretData;
                     // The mapping runs after the await, back on the caller's context, so the
                     // refreshed details are copied into the bound view model while the busy state
                     // is still shown.

@@ -92,7 +92,8 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             ReloadRepositoryFolderCommand = new MvxCommand(ReloadRepositoryFolderAction);
             RefreshCommand = new MvxCommand(RefreshAction);
             ConnectCommand = new MvxCommand(ConnectAction, () => CanConnect);
-            FolderDoubleClickCommand = new MvxAsyncCommand(FolderDoubleClickAction);
+            // A row's double-click: a folder opens as the explorer opens it, a connection connects.
+            FolderDoubleClickCommand = new MvxAsyncCommand(ItemDoubleClick);
             LaunchSecretCommand = new MvxCommand<SecretLauncher>(LaunchSecretAction);
             DeleteSelectedItemCommand = new MvxCommand(DeleteSelectedItemAction, () => CanDelete());
             // Edit needs a selection as well as CanEdit: the single item (a plain click leaves the
@@ -120,6 +121,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             // HasMultipleSelection false. It also stays off while an earlier check-in is pending,
             // so a second one cannot be started on top of it.
             CheckinCommand = new MvxCommand(CheckinAction, () => IsCheckInOn && !IsCheckInPending && HasSelection && !HasMultipleSelection);
+            CheckoutCommand = new MvxCommand(CheckoutAction, () => CheckOutMenuItemEnabled);
             CopyCommand = new MvxCommand(CopyAction, () => !HasMultipleSelection && HasSelection);
             // Cut needs some selection and is disabled when only a secret is selected.
             CutCommand = new MvxCommand(CutAction, () => HasSelection && !HasOnlySecretSelected);
@@ -296,7 +298,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
         /// <summary>
         /// ParentClickCommand is not created in this constructor, and neither are CreateFolder,
-        /// CreateRdpSecret, CreateSshSecret, UnlockRepository, ConnectToRepository, Checkout,
+        /// CreateRdpSecret, CreateSshSecret, UnlockRepository, ConnectToRepository,
         /// MoveToSelected and Duplicate. These stay null unless a subclass sets them.
         /// </summary>
         public IMvxCommand ParentClickCommand

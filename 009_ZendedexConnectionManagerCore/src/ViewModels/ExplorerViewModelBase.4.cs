@@ -23,6 +23,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         {
             UpdateSelection();
             CheckinCommand.RaiseCanExecuteChanged();
+            CheckoutCommand.RaiseCanExecuteChanged();
             ConnectCommand.RaiseCanExecuteChanged();
             EditSelectedItemCommand.RaiseCanExecuteChanged();
             DeleteSelectedItemCommand.RaiseCanExecuteChanged();

@@ -51,6 +51,8 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
         private void CheckinAction() => CheckInSecret();
 
+        private void CheckoutAction() => CheckoutSecret();
+
         private void ExportSelectedItemAction() => Export();
 
         private void CreateSshGroupAction() => AddSshGroup();

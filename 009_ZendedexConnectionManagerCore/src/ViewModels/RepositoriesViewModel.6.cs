@@ -80,6 +80,8 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                var folderVm = repository.GetFolderViewModel(message.FolderId);
             
                SelectedViewModel = folderVm;
+               // The view selects the node (its parents expanded), and its selection opens the explorer there.
+               OnSelectTreeViewNodeInteractionResult(folderVm);
 
            }
            catch (OperationCanceledException)
