@@ -1157,8 +1157,8 @@ namespace Zendedex.ConnectionManager.Wpf.Views
 
         /// <summary>
         /// Repositories on the secret server are unlocked on double click when the command allows
-        /// it. Any other entity goes to FolderDoubleClickCommand, and the properties panel is
-        /// hidden when it is a folder; a connection is opened.
+        /// it. A folder goes to FolderDoubleClickCommand, which opens it as the tree does, and the
+        /// properties panel is hidden; a connection is opened.
         /// </summary>
         private void ProcessDoubleClick(CustomDataGridRow row)
         {
@@ -1185,10 +1185,9 @@ namespace Zendedex.ConnectionManager.Wpf.Views
                     var repoItem = row.DataContext as RepositoryEntityViewModel;
                     ExplorerGrid.SelectedItem = repoItem;
 
-                    model.FolderDoubleClickCommand.Execute();
-
                     if (repoItem.IsFolder)
                     {
+                        model.FolderDoubleClickCommand.Execute();
                         HideProperties();
                     }
                     else if (repoItem is SecretViewModel && model.ConnectCommand.CanExecute())

@@ -473,6 +473,12 @@ namespace Zendedex.ConnectionManager.Wpf.Views
                 // A connection row opens its session, as the Connect button does.
                 model.ConnectCommand.Execute();
             }
+            else if (originalSource is DataGridCell && ExplorerGrid.SelectedItem is FolderViewModel
+                     && ExplorerGrid.DataContext is FavoritesViewModel folderModel)
+            {
+                // A folder row goes to that folder in the explorer.
+                folderModel.FolderDoubleClickCommand.Execute();
+            }
         }
 
         private void ExplorerGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)

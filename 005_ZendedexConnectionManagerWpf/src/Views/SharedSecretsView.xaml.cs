@@ -405,6 +405,12 @@ namespace Zendedex.ConnectionManager.Wpf.Views
                 // A connection row opens its session, as the Connect button does.
                 model.ConnectCommand.Execute();
             }
+            else if (obj is DataGridCell && ExplorerGrid.SelectedItem is FolderViewModel
+                     && ExplorerGrid.DataContext is SharedSecretsViewModel folderModel)
+            {
+                // A folder row goes to that folder in the explorer.
+                folderModel.FolderDoubleClickCommand.Execute();
+            }
         }
 
         private void ExplorerGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
