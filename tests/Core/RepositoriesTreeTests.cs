@@ -3,11 +3,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Autofac;
 using MvvmCross;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 using Xunit;
 using Zendedex.ConnectionManager.Common.Constants;
+using Zendedex.ConnectionManager.Common.Interfaces.FavoriteSecrets;
 using Zendedex.ConnectionManager.Common.Interfaces.Repository;
 using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
@@ -136,6 +138,51 @@ namespace Zendedex.ConnectionManager.Tests.Core
                 }
             });
             Assert.Contains("Archive", File.ReadAllText(file));
+        }
+
+        /// <summary>
+        /// A folder row's double-click (the grids' FolderDoubleClickCommand) opens the folder as the tree
+        /// does: the tree selects its node and the explorer shows its rows. From the favorites it goes there.
+        /// </summary>
+        [Fact]
+        public async Task FolderRow_DoubleClickedOpensInTheTreeAndTheExplorer()
+        {
+            var (adapter, localId) = await _host.OpenLocalRepositoryAsync();
+            var archive = await adapter.CreateFolder(new SecretFolder { Name = "Archive", SecretRepositoryId = localId });
+            var web = await adapter.CreateFolder(new SecretFolder { Name = "Web servers", SecretRepositoryId = localId, ParentFolderId = archive.Id });
+            await adapter.CreateSecret(new RdpSecret { Name = "web01", SecretRepositoryId = localId, ParentFolderId = web.Id, ComputerName = "web01.corp" });
+            await _host.Container.Resolve<IFavoriteSecretsProvider>().Favorite(web, true);
+            var (tree, local) = await TreeSteps.ShowAsync(_host);
+            // As the tree's view does: the node it is asked to select runs the selection command.
+            tree.SelectTreeViewNodeInteraction.Requested += (sender, e) => tree.SelectNodeCommand.Execute(e.Value.NodeViewModel);
+            tree.SelectNodeCommand.Execute(local.Folders.Single());
+            await TreeSteps.Until(() => TreeSteps.Explorer(_host).Content.Count == 1);
+
+            await DoubleClickAsync(TreeSteps.Explorer(_host));
+            await TreeSteps.Until(() => TreeSteps.Explorer(_host).Content.SingleOrDefault()?.Name == "web01");
+            Assert.Equal(new[] { "Web servers", "Web servers", "web01" }, Shown(tree));
+
+            tree.SelectNodeCommand.Execute(local);
+            await TreeSteps.Until(() => TreeSteps.Explorer(_host).Folder == null);
+            await Mvx.IoCProvider.Resolve<IMvxNavigationService>().Navigate<FavoritesViewModel>();
+            await DoubleClickAsync(_host.Presenter.Shown.OfType<FavoritesViewModel>().Single());
+            await TreeSteps.Until(() => TreeSteps.Explorer(_host).Folder?.Name == "Web servers");
+            Assert.Equal(new[] { "Web servers", "Web servers", "web01" }, Shown(tree));
+        }
+
+        /// <summary>The tree's node, the explorer's folder and its rows.</summary>
+        private string[] Shown(RepositoriesViewModel tree)
+        {
+            var explorer = TreeSteps.Explorer(_host);
+            return new[] { tree.SelectedNode.Name, explorer.Folder?.Name }.Concat(explorer.Content.Select(row => row.Name)).ToArray();
+        }
+
+        /// <summary>The grid's double-click on its only row, once the row is selected.</summary>
+        private static async Task DoubleClickAsync(ExplorerViewModelBase grid)
+        {
+            grid.ItemSelectedCommand.Execute(grid.Content.Single());
+            await TreeSteps.Until(() => grid.SelectedItem != null);
+            grid.FolderDoubleClickCommand.Execute(null);
         }
 
         private async Task CreateFolderAsync(RepositoriesViewModel tree, string name)

@@ -7,8 +7,11 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Net.Sockets;
 using System.Threading.Tasks;
+using AutoMapper;
 using Autofac;
 using Mappings;
+using MvvmCross;
+using MvvmCross.Navigation;
 using Newtonsoft.Json;
 using SecretServerStandIn;
 using Xunit;
@@ -19,6 +22,8 @@ using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.Common.Models.Security;
 using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
 using Zendedex.ConnectionManager.Core.Managers;
+using Zendedex.ConnectionManager.Core.ViewModels;
+using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
 using Zendedex.ConnectionManager.Core.ViewModels.Sessions;
 using Zendedex.ConnectionManager.LocalStorage;
 using Zendedex.ConnectionManager.SecretServer;
@@ -231,6 +236,29 @@ namespace Zendedex.ConnectionManager.Tests.SecretServer
             Assert.Equal("invalid_grant", spent.Message);
         }
 
+        /// <summary>
+        /// Check out (the grids' context menu, enabled for a server secret not checked out) reads the secret's
+        /// state as a connect does, to check out when the state asks for it. On a server that reports secret
+        /// states (from 11.0.8) that read is a hidden-string stop (README): the user is shown the stop, and the
+        /// check-out request is not reached.
+        /// </summary>
+        [Fact]
+        public async Task CheckOutReadsTheSecretsStateUpToTheHiddenStringStop()
+        {
+            server.Secrets.Add(new StandInSecret { Id = 103, Name = "db01", FolderId = 1, CheckOutEnabled = true });
+            var repository = await SignedInRepositoryAsync(secretStates: true);
+            await Mvx.IoCProvider.Resolve<IMvxNavigationService>().Navigate<FavoritesViewModel>();
+            var favorites = Shown<FavoritesViewModel>();
+            favorites.ItemSelectedCommand.Execute(Resolve<IMapper>().Map<SecretViewModel>(new SecretServerSecret { Id = "103", Name = "db01", SecretRepositoryId = repository.Id }));
+            await WaitUntil(() => favorites.CheckoutCommand.CanExecute(null));
+
+            favorites.CheckoutCommand.Execute(null);
+            await WaitUntil(() => Shown<ErrorDialogViewModel>() != null);
+
+            Assert.Contains("EmbeddedStrings", Shown<ErrorDialogViewModel>().Message);
+            Assert.Null(server.Secrets.Single(s => s.Id == 103).CheckedOutByUserId);
+        }
+
         /// <summary>A recorded launch of web01, opened through the session manager as the tree opens it.</summary>
         private async Task<SecretServerExternalAppSessionViewModel> OpenRecordedSessionAsync()
         {
@@ -260,9 +288,10 @@ namespace Zendedex.ConnectionManager.Tests.SecretServer
 
         /// <summary>
         /// A server repository in the storage, signed in with the stand-in's token as the connect
-        /// dialog publishes it (an expired access token when one is given).
+        /// dialog publishes it (an expired access token when one is given; a server from 11.0.8, which
+        /// reports secret states, when asked).
         /// </summary>
-        private async Task<SecretServerRepository> SignedInRepositoryAsync(string accessToken = null)
+        private async Task<SecretServerRepository> SignedInRepositoryAsync(string accessToken = null, bool secretStates = false)
         {
             await host.CreateStorageAsync();
             var repositories = Resolve<ISecretRepositoriesProvider>();
@@ -278,7 +307,8 @@ namespace Zendedex.ConnectionManager.Tests.SecretServer
             {
                 HttpClient = Http(accessToken ?? token.access_token), Repository = repository, AccessToken = accessToken ?? token.access_token,
                 RefreshToken = token.refresh_token, User = new SecretUser { Id = "7", Name = UserName },
-                ConnectionManagerSettings = new ConnectionManagerSettings(), TokenCreatedOn = DateTime.Now, GetSecretLaunchersMethodVersion = 1
+                ConnectionManagerSettings = new ConnectionManagerSettings(), TokenCreatedOn = DateTime.Now, GetSecretLaunchersMethodVersion = 1,
+                IsSecretStateMethodAllowed = secretStates
             });
             return repository;
         }
