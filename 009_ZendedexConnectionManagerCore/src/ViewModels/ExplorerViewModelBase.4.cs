@@ -90,21 +90,6 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             throw new NotSupportedException();
         }
 
-        protected virtual async Task FolderDoubleClickAction()
-        {
-            if (selectedItem is FolderViewModel item)
-            {
-                // A reload is forced only when leaving the root (Folder was null); other folder
-                // changes are expected to load through the Folder setter or elsewhere.
-                bool reloadData = Folder == null;
-                Folder = item;
-                if (reloadData)
-                {
-                    await LoadEntitiesAsync();
-                }
-            }
-        }
-
         /// <summary>
         /// Offset is the number of items already loaded, so each request fetches the next page
         /// after them. With no folder open only secrets are returned; subfolders are searched only
