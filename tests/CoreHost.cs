@@ -147,6 +147,7 @@ namespace Zendedex.ConnectionManager.Tests
             {
                 await Task.Delay(50);
             }
+            Assert.True(File.Exists(file) && new FileInfo(file).Length > 0);
             await Task.Delay(300);
         }
 

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Autofac;
 using MvvmCross;
+using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 using Xunit;
@@ -140,6 +141,27 @@ namespace Zendedex.ConnectionManager.Tests.Core
             Assert.Contains("Archive", File.ReadAllText(file));
         }
 
+        [Fact]
+        public async Task Folder_DroppedOnAnotherLeavesItsOldParentInTheTree()
+        {
+            var (adapter, localId) = await _host.OpenLocalRepositoryAsync();
+            var servers = await adapter.CreateFolder(new SecretFolder { Name = "Servers", SecretRepositoryId = localId });
+            await adapter.CreateFolder(new SecretFolder { Name = "Db", SecretRepositoryId = localId, ParentFolderId = servers.Id });
+            await adapter.CreateFolder(new SecretFolder { Name = "Web servers", SecretRepositoryId = localId, ParentFolderId = servers.Id });
+            await adapter.CreateFolder(new SecretFolder { Name = "Archive", SecretRepositoryId = localId });
+            var (tree, local) = await TreeSteps.ShowAsync(_host);
+            FolderViewModel Node(string name) => local.Folders.Single(f => f.Name == name);
+            var web = Node("Servers").Folders.Single(f => f.Name == "Web servers");
+
+            // As the tree's view drops: the target node is selected, then the dropped node moved into it.
+            tree.SelectNodeCommand.Execute(Node("Archive"));
+            tree.MoveToSelectedCommand.Execute(web);
+            await TreeSteps.Until(() => Node("Archive").Folders.Count == 1 && Node("Servers").Folders.Count == 1);
+
+            Assert.Equal(new[] { "Db" }, Node("Servers").Folders.Select(f => f.Name));
+            Assert.Equal(new[] { "Web servers" }, Node("Archive").Folders.Select(f => f.Name));
+        }
+
         /// <summary>
         /// A folder row's double-click (the grids' FolderDoubleClickCommand) opens the folder as the tree
         /// does: the tree selects its node and the explorer shows its rows. From the favorites it goes there.
@@ -158,31 +180,39 @@ namespace Zendedex.ConnectionManager.Tests.Core
             tree.SelectNodeCommand.Execute(local.Folders.Single());
             await TreeSteps.Until(() => TreeSteps.Explorer(_host).Content.Count == 1);
 
-            await DoubleClickAsync(TreeSteps.Explorer(_host));
-            await TreeSteps.Until(() => TreeSteps.Explorer(_host).Content.SingleOrDefault()?.Name == "web01");
-            Assert.Equal(new[] { "Web servers", "Web servers", "web01" }, Shown(tree));
+            var grid = TreeSteps.Explorer(_host);
+            var explorer = await DoubleClickAsync(grid);
+            var opened = new[] { "Web servers", "Web servers", "web01" };
+            await TreeSteps.Until(() => Shown(tree, explorer).SequenceEqual(opened));
+            Assert.Equal(opened, Shown(tree, explorer));
+            // The grid double-clicked loaded the folder twice (the tree's selection and its own): it ends with its rows.
+            Assert.Equal(opened, Shown(tree, grid));
 
             tree.SelectNodeCommand.Execute(local);
-            await TreeSteps.Until(() => TreeSteps.Explorer(_host).Folder == null);
+            await TreeSteps.Until(() => TreeSteps.Explorer(_host) != explorer && TreeSteps.Explorer(_host).Folder == null);
             await Mvx.IoCProvider.Resolve<IMvxNavigationService>().Navigate<FavoritesViewModel>();
-            await DoubleClickAsync(_host.Presenter.Shown.OfType<FavoritesViewModel>().Single());
-            await TreeSteps.Until(() => TreeSteps.Explorer(_host).Folder?.Name == "Web servers");
-            Assert.Equal(new[] { "Web servers", "Web servers", "web01" }, Shown(tree));
+            explorer = await DoubleClickAsync(_host.Presenter.Shown.OfType<FavoritesViewModel>().Single());
+            await TreeSteps.Until(() => Shown(tree, explorer).SequenceEqual(opened));
+            Assert.Equal(opened, Shown(tree, explorer));
         }
 
         /// <summary>The tree's node, the explorer's folder and its rows.</summary>
-        private string[] Shown(RepositoriesViewModel tree)
-        {
-            var explorer = TreeSteps.Explorer(_host);
-            return new[] { tree.SelectedNode.Name, explorer.Folder?.Name }.Concat(explorer.Content.Select(row => row.Name)).ToArray();
-        }
+        private static string[] Shown(RepositoriesViewModel tree, ExplorerViewModel explorer) =>
+            new[] { tree.SelectedNode.Name, explorer.Folder?.Name }.Concat(explorer.Content.Select(row => row.Name)).ToArray();
 
-        /// <summary>The grid's double-click on its only row, once the row is selected.</summary>
-        private static async Task DoubleClickAsync(ExplorerViewModelBase grid)
+        /// <summary>
+        /// The grid's double-click on its only row, once the row is selected, run to its end; the tree,
+        /// selecting the folder's node, shows it in a new explorer, which is returned.
+        /// </summary>
+        private async Task<ExplorerViewModel> DoubleClickAsync(ExplorerViewModelBase grid)
         {
+            var shown = TreeSteps.Explorer(_host);
             grid.ItemSelectedCommand.Execute(grid.Content.Single());
             await TreeSteps.Until(() => grid.SelectedItem != null);
-            grid.FolderDoubleClickCommand.Execute(null);
+            var doubleClick = ((MvxAsyncCommand)grid.FolderDoubleClickCommand).ExecuteAsync();
+            Assert.Same(doubleClick, await Task.WhenAny(doubleClick, Task.Delay(TimeSpan.FromSeconds(10))));
+            await TreeSteps.Until(() => TreeSteps.Explorer(_host) != shown);
+            return TreeSteps.Explorer(_host);
         }
 
         private async Task CreateFolderAsync(RepositoriesViewModel tree, string name)
@@ -237,10 +267,12 @@ namespace Zendedex.ConnectionManager.Tests.Core
             return true;
         }
 
+        /// <summary>Waits at most 5 s for the condition; a condition never seen fails the test.</summary>
         public static async Task Until(Func<bool> condition)
         {
             for (var i = 0; i < 100 && !condition(); i++)
                 await Task.Delay(50);
+            Assert.True(condition());
         }
     }
 }

@@ -39,16 +39,20 @@ namespace Zendedex.ConnectionManager.Tests.Core
                 {
                     login.UpdateSecurePasswordCommand.Execute("not the password".ToSecureString());
                     login.StartCommand.Execute(null);
-                    for (var i = 0; i < 100 && login.ErrorMessage == null; i++)
-                        await Task.Delay(50);
+                    // The second try once the first has ended: its message shown, Start offered again.
+                    await TreeSteps.Until(() => login.ErrorMessage != null);
                     wrongPasswordMessage = login.ErrorMessage;
                     login.UpdateSecurePasswordCommand.Execute("Correct horse 1".ToSecureString());
+                    await TreeSteps.Until(() => login.StartCommand.CanExecute(null));
                     login.StartCommand.Execute(null);
                 });
                 return true;
             };
 
-            await Mvx.IoCProvider.Resolve<IMvxAppStart>().StartAsync(new string[0]);
+            // The start ends when the login does; a login that never ends fails the test.
+            var start = Mvx.IoCProvider.Resolve<IMvxAppStart>().StartAsync(new string[0]);
+            Assert.Same(start, await Task.WhenAny(start, Task.Delay(TimeSpan.FromSeconds(30))));
+            await start;
 
             Assert.Equal("The password is not correct.", wrongPasswordMessage);
             Assert.Equal(new[] { "Connection Manager", "Unlock local storage" }, _host.Presenter.Shown.Select(TitleOf).OrderBy(t => t).ToArray());

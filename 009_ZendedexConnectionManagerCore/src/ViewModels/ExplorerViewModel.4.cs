@@ -61,10 +61,13 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
         private async Task SelectFolder(RepositoryFolderSelectedMessage message)
         {
+            // Cancels secret loading from a previous pick; this pick runs once that one has ended,
+            // so the folder shown is the one picked last.
+            var loading = this.CancelSecretsLoading();
+            await this._repositorySelectedEventSemaphore.WaitAsync();
             try
             {
-                // Cancels secret loading from a previous pick before switching repositories.
-                this.CancelSecretsLoading();
+                loading.ThrowIfCancellationRequested();
                 this.selectedRepositoryId = message.RepositoryId;
 
                 if (this.selectedRepositoryId == null)
@@ -74,7 +77,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                 }
                 else
                 {
-                    await UpdateFolder(message);
+                    await UpdateFolder(message, loading);
                 }
 
                 // Order matters: empty repository first, then offline cache, unlocking, locked,
@@ -105,9 +108,13 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                 await this.errorProcessingManager.ShowErrorMessageToUser(ex.Message);
                 this.log.Error($"{ex}");
             }
+            finally
+            {
+                this._repositorySelectedEventSemaphore.Release();
+            }
         }
 
-        private async Task UpdateFolder(RepositoryFolderSelectedMessage message)
+        private async Task UpdateFolder(RepositoryFolderSelectedMessage message, CancellationToken loading)
         {
             var loadSecrets = true;
 
@@ -144,7 +151,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             {
                 // The folder's first page: the request's offset counts the rows already shown.
                 await this.ClearSecrets();
-                await this.LoadSecrets();
+                await this.LoadSecrets(loading);
             }
         }
 

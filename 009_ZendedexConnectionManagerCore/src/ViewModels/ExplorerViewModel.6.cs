@@ -5,6 +5,7 @@ using MvvmCross.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
@@ -50,9 +51,10 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
         /// <summary>
         /// Loads in the background and assigns view state only after the background work ends, so
-        /// the page items, parent path and count are all set together.
+        /// the page items, parent path and count are all set together; a load that a later
+        /// selection stopped assigns nothing.
         /// </summary>
-        private async Task LoadData()
+        private async Task LoadData(CancellationToken loading)
         {
             List<RepositoryEntityViewModel> entities = null;
             List<RepositoryEntityViewModel> parents = null;
@@ -83,7 +85,9 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                 totalCount = result.Item2;
 
                 parents = await GetFolderParents().ConfigureAwait(false);
-            });
+            }, loading);
+
+            loading.ThrowIfCancellationRequested();
 
             // The total is the server-side count over all pages, not the size of this page.
             ItemsCount = totalCount;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using MvvmCross.Logging;
 using MvvmCross.Plugin.Messenger;
@@ -75,14 +76,19 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
         private Task SelectRepository(string repositoryId, string folderId) => LoadOrReconnectRepository(repositoryId, folderId);
 
-        private Task LoadSecrets() => LoadData();
+        private Task LoadSecrets(CancellationToken loading) => LoadData(loading);
 
         private Task LoadContentViewAsyncInternal(string repositoryId) => LoadOrReconnectRepository(repositoryId);
 
         private Task LoadSearchContentViewAsyncInternal() => RefreshContentAsync(true);
 
-        /// <summary>Stops the loading of the secrets of the previous selection.</summary>
-        private void CancelSecretsLoading() => _cancellCurrentRepositoriesLoading.Cancel();
+        /// <summary>Stops the loading of the secrets of the previous selection; the token returned stops this one's.</summary>
+        private CancellationToken CancelSecretsLoading()
+        {
+            var loading = new CancellationTokenSource();
+            Interlocked.Exchange(ref _cancellCurrentRepositoriesLoading, loading).Cancel();
+            return loading.Token;
+        }
 
         /// <summary>Empties the list of secrets.</summary>
         private Task ClearSecrets()

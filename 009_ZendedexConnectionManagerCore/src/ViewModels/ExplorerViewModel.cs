@@ -57,7 +57,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
         private string _selectedRepositoryId = "";
 
-        private readonly CancellationTokenSource _cancellCurrentRepositoriesLoading = new CancellationTokenSource();
+        private CancellationTokenSource _cancellCurrentRepositoriesLoading = new CancellationTokenSource();
 
         private ConcurrentStack<RepositoryFolderSelectedMessage> _repositorySelectedMessages =
             new ConcurrentStack<RepositoryFolderSelectedMessage>();

@@ -2,7 +2,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using Zendedex.ConnectionManager.Common.Constants;
 using Zendedex.ConnectionManager.Common.Models;
+using Zendedex.ConnectionManager.Core.Constants;
 using Zendedex.ConnectionManager.Core.Managers;
+using Zendedex.ConnectionManager.Core.Messages;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
 
 namespace Zendedex.ConnectionManager.Core.ViewModels
@@ -95,7 +97,19 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
             try
             {
-                await ContentManager.MoveItems(folder.SecretFolder, items.Select(i => i.Entity).ToList());
+                var entities = items.Select(i => i.Entity).ToList();
+                var movedEntities = await ContentManager.MoveItems(folder.SecretFolder, entities);
+
+                // As a paste of a cut tells the tree: the moved folders leave their old place and
+                // are added where they now stand.
+                var message = new ExplorerBulkCommandCompletedMessage(this, folder.RepositoryId, ItemCommandType.Cut);
+                message.DeletedFolders = entities.OfType<SecretFolder>().ToList();
+                message.AddedOrUpdatedFolders = movedEntities.OfType<SecretFolder>().ToList();
+                if (message.HasFolders)
+                {
+                    await UpdateTreeAfterBulkCommand(message);
+                }
+
                 ReloadSelectedItem();
             }
             catch (System.OperationCanceledException)
