@@ -246,8 +246,9 @@ namespace Zendedex.ConnectionManager.Tests.Configuration
             var db = await adapter.CreateSecret(new SshSecret { Name = "db01", SecretRepositoryId = localId, ParentFolderId = servers.Id, ComputerName = "db01.corp" });
             var content = _container.Resolve<ILocalRepositoryContentManager>();
 
-            Assert.Empty(await content.CopyItems(archive, new[] { web }));
-            Assert.Empty(await content.MoveItems(archive, new[] { db }));
+            // Each returns the entries as they now stand: the new copy, the moved secret.
+            Assert.NotEqual(web.Id, Assert.Single(await content.CopyItems(archive, new[] { web })).Id);
+            Assert.Equal(archive.Id, Assert.Single(await content.MoveItems(archive, new[] { db })).ParentFolderId);
             Assert.Equal(new[] { "db01", "web01" }, (await content.GetSecretsInFolder(archive)).Select(s => s.Name));
             Assert.Equal(new[] { "web01" }, (await content.GetSecretsInFolder(servers)).Select(s => s.Name));
 

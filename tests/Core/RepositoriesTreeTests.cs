@@ -162,6 +162,52 @@ namespace Zendedex.ConnectionManager.Tests.Core
             Assert.Equal(new[] { "Web servers" }, Node("Archive").Folders.Select(f => f.Name));
         }
 
+        [Fact]
+        public async Task Folder_CutInTheTreeIsPastedOnAnother()
+        {
+            var (adapter, localId) = await _host.OpenLocalRepositoryAsync();
+            var servers = await adapter.CreateFolder(new SecretFolder { Name = "Servers", SecretRepositoryId = localId });
+            var web = await adapter.CreateFolder(new SecretFolder { Name = "Web servers", SecretRepositoryId = localId, ParentFolderId = servers.Id });
+            var archive = await adapter.CreateFolder(new SecretFolder { Name = "Archive", SecretRepositoryId = localId });
+            var (tree, local) = await TreeSteps.ShowAsync(_host);
+            FolderViewModel Node(string name) => local.Folders.Single(f => f.Name == name);
+
+            tree.SelectNodeCommand.Execute(Node("Servers").Folders.Single());
+            tree.CutCommand.Execute(null);
+            tree.SelectNodeCommand.Execute(Node("Archive"));
+            await TreeSteps.Until(() => tree.PasteCommand.CanExecute(null));
+            tree.PasteCommand.Execute(null);
+            await TreeSteps.Until(() => Node("Archive").Folders.Count == 1 && Node("Servers").Folders.Count == 0);
+
+            Assert.Equal("Web servers", Node("Archive").Folders.Single().Name);
+            Assert.Equal(archive.Id, (await adapter.GetFolder(web.Id)).ParentFolderId);
+        }
+
+        [Fact]
+        public async Task Folder_CutInTheExplorerIsPastedInAnotherFolder()
+        {
+            var (adapter, localId) = await _host.OpenLocalRepositoryAsync();
+            var servers = await adapter.CreateFolder(new SecretFolder { Name = "Servers", SecretRepositoryId = localId });
+            var archive = await adapter.CreateFolder(new SecretFolder { Name = "Archive", SecretRepositoryId = localId });
+            var web = await adapter.CreateFolder(new SecretFolder { Name = "Web servers", SecretRepositoryId = localId, ParentFolderId = archive.Id });
+            var (tree, local) = await TreeSteps.ShowAsync(_host);
+            FolderViewModel Node(string name) => local.Folders.Single(f => f.Name == name);
+
+            tree.SelectNodeCommand.Execute(Node("Archive"));
+            await TreeSteps.Until(() => TreeSteps.Explorer(_host).Folder?.Name == "Archive" && TreeSteps.Explorer(_host).Content.Count == 1);
+            var explorer = TreeSteps.Explorer(_host);
+            explorer.ItemSelectedCommand.Execute(explorer.Content.Single());
+            await TreeSteps.Until(() => explorer.CutCommand.CanExecute(null));
+            explorer.CutCommand.Execute(null);
+            tree.SelectNodeCommand.Execute(Node("Servers"));
+            await TreeSteps.Until(() => TreeSteps.Explorer(_host).Folder?.Name == "Servers" && TreeSteps.Explorer(_host).PasteCommand.CanExecute(null));
+            TreeSteps.Explorer(_host).PasteCommand.Execute(null);
+            await TreeSteps.Until(() => Node("Servers").Folders.Count == 1 && Node("Archive").Folders.Count == 0);
+
+            Assert.Equal("Web servers", Node("Servers").Folders.Single().Name);
+            Assert.Equal(servers.Id, (await adapter.GetFolder(web.Id)).ParentFolderId);
+        }
+
         /// <summary>
         /// A folder row's double-click (the grids' FolderDoubleClickCommand) opens the folder as the tree
         /// does: the tree selects its node and the explorer shows its rows. From the favorites it goes there.

@@ -225,22 +225,22 @@ namespace Zendedex.ConnectionManager.Core.Managers
             return results;
         }
 
-        private async Task MoveItem(SecretRepositoryEntity entity, SecretFolder destinationFolder)
+        private async Task<SecretRepositoryEntity> MoveItem(SecretRepositoryEntity entity, SecretFolder destinationFolder)
         {
             var adapter = await SecretRepositoriesProvider.CreateRepositoryAdapter(entity.SecretRepositoryId).ConfigureAwait(false);
             if (entity is SecretFolder folder)
-                await adapter.MoveFolder(destinationFolder, folder).ConfigureAwait(false);
+                return await adapter.MoveFolder(destinationFolder, folder).ConfigureAwait(false);
             else
-                await adapter.MoveSecret(destinationFolder, (Secret)entity).ConfigureAwait(false);
+                return await adapter.MoveSecret(destinationFolder, (Secret)entity).ConfigureAwait(false);
         }
 
-        private async Task CopyItem(SecretRepositoryEntity entity, SecretFolder destinationFolder)
+        private async Task<SecretRepositoryEntity> CopyItem(SecretRepositoryEntity entity, SecretFolder destinationFolder)
         {
             var adapter = await SecretRepositoriesProvider.CreateRepositoryAdapter(entity.SecretRepositoryId).ConfigureAwait(false);
             if (entity is SecretFolder folder)
-                await adapter.CopyFolder(destinationFolder, folder).ConfigureAwait(false);
+                return await adapter.CopyFolder(destinationFolder, folder).ConfigureAwait(false);
             else
-                await adapter.CopySecret(destinationFolder, (Secret)entity).ConfigureAwait(false);
+                return await adapter.CopySecret(destinationFolder, (Secret)entity).ConfigureAwait(false);
         }
 
         private async Task DeleteFolder(SecretFolder folder)

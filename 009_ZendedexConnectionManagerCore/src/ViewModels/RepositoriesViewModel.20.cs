@@ -35,9 +35,10 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                 // including an exception or a cancellation.
                 using (await AppWaitState.CreateWaitState(_waitStateSource))
                 {
-                    // The clipboard items are turned into a list before a cut resets the
-                    // clipboard, so the folders added below come from this snapshot.
-                    var items = await Task.Run(() => workPieces.Item2.ToList());
+                    // The clipboard items are moved or copied into the paste target before a cut
+                    // resets the clipboard, so the folders added below are the entries the move or
+                    // copy returns.
+                    var items = await ResolveTargetFolders(commandType, folderViewModel, workPieces.Item2.ToList());
 
                     if (commandType == ItemCommandType.Cut)
                     {

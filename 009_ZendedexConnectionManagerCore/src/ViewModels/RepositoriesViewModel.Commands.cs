@@ -2,9 +2,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Zendedex.ConnectionManager.Common.Constants;
 using Zendedex.ConnectionManager.Common.Models;
-using Zendedex.ConnectionManager.Core.Constants;
 using Zendedex.ConnectionManager.Core.Managers;
-using Zendedex.ConnectionManager.Core.Messages;
 using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
 
 namespace Zendedex.ConnectionManager.Core.ViewModels
@@ -81,45 +79,10 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         private bool CanConnect => _selectedNode != null;
 
         /// <summary>
-        /// Moves the dropped entities (one view model or a list of them) into the selected folder and
-        /// reloads the tree under it.
+        /// A drop on the tree: the dropped entities (one view model or a list of them) are moved into
+        /// the selected node as PasteItems does.
         /// </summary>
-        private async void MoveToSelected(object content)
-        {
-            if (!(_selectedNode is FolderViewModel folder) || ContentManager == null)
-                return;
-
-            var items = content is System.Collections.Generic.IEnumerable<RepositoryEntityViewModel> list
-                ? list.ToList()
-                : content is RepositoryEntityViewModel single ? new System.Collections.Generic.List<RepositoryEntityViewModel> { single } : null;
-            if (items == null || items.Count == 0)
-                return;
-
-            try
-            {
-                var entities = items.Select(i => i.Entity).ToList();
-                var movedEntities = await ContentManager.MoveItems(folder.SecretFolder, entities);
-
-                // As a paste of a cut tells the tree: the moved folders leave their old place and
-                // are added where they now stand.
-                var message = new ExplorerBulkCommandCompletedMessage(this, folder.RepositoryId, ItemCommandType.Cut);
-                message.DeletedFolders = entities.OfType<SecretFolder>().ToList();
-                message.AddedOrUpdatedFolders = movedEntities.OfType<SecretFolder>().ToList();
-                if (message.HasFolders)
-                {
-                    await UpdateTreeAfterBulkCommand(message);
-                }
-
-                ReloadSelectedItem();
-            }
-            catch (System.OperationCanceledException)
-            {
-            }
-            catch (System.Exception e)
-            {
-                await _errorProcessingManager.ShowErrorMessageToUser(e.Message);
-            }
-        }
+        private void MoveToSelected(object content) => PasteItems(content);
 
         private bool CanMoveToSelected(object content) => CanAdd && _selectedNode is FolderViewModel;
 

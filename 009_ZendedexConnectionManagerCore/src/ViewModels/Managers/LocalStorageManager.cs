@@ -162,8 +162,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 {
                     try
                     {
-                        await MoveItem(entity, destinationFolder).ConfigureAwait(false);
-                        successfullyMoved.Add(entity);
+                        successfullyMoved.Add(await MoveItem(entity, destinationFolder).ConfigureAwait(false));
                     }
                     catch (Exception ex)
                     {
@@ -193,9 +192,9 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 await _errorProcessingManager.HandleException(new GenericException(sb.ToString()), showPopUp: true)
                     .ConfigureAwait(false);
 
-                // Only the failures are returned, so callers can retry or flag just those
-                // entities.
-                return failedToMove;
+                // The moved entries are returned as they are after the move; the failures are
+                // only counted in the summary.
+                return successfullyMoved;
             }, _appWaitStateManager);
         }
 
@@ -209,8 +208,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 {
                     try
                     {
-                        await CopyItem(entity, destinationFolder).ConfigureAwait(false);
-                        successfullyCopied.Add(entity);
+                        successfullyCopied.Add(await CopyItem(entity, destinationFolder).ConfigureAwait(false));
                     }
                     catch (Exception ex)
                     {
@@ -233,7 +231,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 await _errorProcessingManager.HandleException(new GenericException(sb.ToString()), showPopUp: true)
                     .ConfigureAwait(false);
 
-                return failedToCopy;
+                return successfullyCopied;
             }, _appWaitStateManager);
         }
 
