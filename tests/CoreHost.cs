@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Threading.Tasks;
 using AutoMapper;
 using Autofac;
@@ -149,6 +150,36 @@ namespace Zendedex.ConnectionManager.Tests
             }
             Assert.True(File.Exists(file) && new FileInfo(file).Length > 0);
             await Task.Delay(300);
+        }
+
+        /// <summary>
+        /// The storage is written in the background: waits at most 5 s until its file holds the encrypted form
+        /// that the storage's Load tells (base64 text of content that starts with the encryption marker).
+        /// </summary>
+        public async Task WaitForEncryptedStorageAsync()
+        {
+            var file = Path.Combine(_folder, _appSettings.LocalStorageFileName);
+            for (var i = 0; i < 100 && !IsEncrypted(file); i++)
+            {
+                await Task.Delay(50);
+            }
+            Assert.True(IsEncrypted(file));
+        }
+
+        /// <summary>Read beside the storage's writer, so its write never fails on this handle.</summary>
+        private static bool IsEncrypted(string file)
+        {
+            try
+            {
+                using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
+                {
+                    return Encoding.UTF8.GetString(Convert.FromBase64String(reader.ReadToEnd())).StartsWith("CMEF");
+                }
+            }
+            catch (Exception e) when (e is IOException || e is FormatException)
+            {
+                return false;
+            }
         }
 
         public void Dispose()

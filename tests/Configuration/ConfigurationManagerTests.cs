@@ -76,7 +76,7 @@ namespace Zendedex.ConnectionManager.Tests.Configuration
             // Encrypted under a master password: the storage waits for it.
             var facade = _container.Resolve<ILocalStorageFacade>();
             await facade.SwitchToEncrypted("master password 1", "My computer");
-            await Task.Delay(500);
+            await _host.WaitForEncryptedStorageAsync();
             await facade.CloseDataFile();
             _appSettings.ApplicationMode = ApplicationMode.LocationNotSelected;
             await configuration.LoadUserSettings();

@@ -40,7 +40,7 @@ namespace Zendedex.ConnectionManager.Tests.Configuration
             Directory.CreateDirectory(_host.Folder);
             await Storage.Load(_host.Folder);
             await Storage.CreateEncrypted(_host.Folder, MasterPassword, "My computer");
-            await Task.Delay(500);
+            await _host.WaitForEncryptedStorageAsync();
             await Storage.CloseDataFile();
             var exits = 0;
             var exitToken = Mvx.IoCProvider.Resolve<IMvxMessenger>().Subscribe<AppExitInSilentModeMessage>(m => exits++);

@@ -313,12 +313,32 @@ namespace Zendedex.ConnectionManager.Tests.Core
             return true;
         }
 
-        /// <summary>Waits at most 5 s for the condition; a condition never seen fails the test.</summary>
+        /// <summary>
+        /// Waits at most 5 s for the condition; a condition never seen fails the test. The tree's collections
+        /// change on the program's threads, so a read that meets one mid-change (a renamed node taken out
+        /// before it is put back, a collection changed while read) counts as not yet met.
+        /// </summary>
         public static async Task Until(Func<bool> condition)
         {
-            for (var i = 0; i < 100 && !condition(); i++)
+            bool Met()
+            {
+                try
+                {
+                    return condition();
+                }
+                catch (InvalidOperationException)
+                {
+                    return false;
+                }
+            }
+
+            var met = Met();
+            for (var i = 0; i < 100 && !met; i++)
+            {
                 await Task.Delay(50);
-            Assert.True(condition());
+                met = Met();
+            }
+            Assert.True(met);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
 using Autofac.Extras.MvvmCross;
@@ -96,11 +97,24 @@ namespace Zendedex.ConnectionManager.Tests.Wpf
                 hidden.IsSelected = false;
                 columns[0].ColumnDefinition.DefaultColumnWidth = 123;
 
-                host.Container.Resolve<IColumnDefinitionManager>().SaveColumnDefinitionSettings(Constants.TransitionNames.FavoritesListName, columns);
-                for (var i = 0; i < 100 && string.IsNullOrEmpty(WpfSettings.Default.ColumnSettings); i++)
+                // The save runs in the background; it has ended (the settings file written) once its
+                // async void operation has completed.
+                var saves = new OperationsContext();
+                var context = SynchronizationContext.Current;
+                SynchronizationContext.SetSynchronizationContext(saves);
+                try
+                {
+                    host.Container.Resolve<IColumnDefinitionManager>().SaveColumnDefinitionSettings(Constants.TransitionNames.FavoritesListName, columns);
+                }
+                finally
+                {
+                    SynchronizationContext.SetSynchronizationContext(context);
+                }
+                for (var i = 0; i < 100 && !saves.Ended; i++)
                 {
                     await Task.Delay(50);
                 }
+                Assert.True(saves.Ended);
 
                 // A new manager (the next start) reads the saved JSON.
                 var reloaded = new ColumnDefinitionManager().LoadColumnSettings(Constants.TransitionNames.FavoritesListName);
@@ -108,6 +122,21 @@ namespace Zendedex.ConnectionManager.Tests.Wpf
                 Assert.Equal(123, reloaded.Single(c => c.ColumnDefinition.UnequalName == columns[0].ColumnDefinition.UnequalName).ColumnDefinition.DefaultColumnWidth);
                 Assert.Empty(new ColumnDefinitionManager().LoadColumnSettings("no such view"));
             }
+        }
+
+        /// <summary>
+        /// Counts the async void operations started under it (their method builders tell the context they
+        /// start and complete); its posts run on the thread pool as the default context's do.
+        /// </summary>
+        private sealed class OperationsContext : SynchronizationContext
+        {
+            private int running;
+
+            public bool Ended => Volatile.Read(ref running) == 0;
+
+            public override void OperationStarted() => Interlocked.Increment(ref running);
+
+            public override void OperationCompleted() => Interlocked.Decrement(ref running);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Security.Cryptography;
+using System.Threading;
 using System.Threading.Tasks;
 using MvvmCross.Logging;
 using Zendedex.ConnectionManager.SecretServer;
@@ -24,6 +25,7 @@ namespace Mappings
         private readonly IVideoSegmentProvider videoSegmentProvider;
         private int fileNumber;
         private bool capturing;
+        private readonly SemaphoreSlim saving = new SemaphoreSlim(1, 1);
 
         /// <summary>
         /// Without a platform (no video segment provider registered) the frames are posted as they
@@ -48,28 +50,38 @@ namespace Mappings
 
         public async Task SaveScreenshot(IScreenshotProvider screenshotProvider)
         {
-            if (!capturing)
+            // The session's view and the connected report both save frames; they are taken, measured and
+            // posted one at a time, so the server gets the segments in the order they were taken.
+            await saving.WaitAsync().ConfigureAwait(false);
+            try
             {
-                return;
+                if (!capturing)
+                {
+                    return;
+                }
+
+                var image = ToBytes(screenshotProvider.CreateScreenshot());
+                if (image == null)
+                {
+                    return;
+                }
+
+                var videoSegment = videoSegmentProvider?.CreateSegment(image)
+                    ?? new VideoSegment { Content = image, LatestScreenshotJpeg = image, ImageDifferential = 100 };
+                var chunk = Encrypt(videoSegment.LatestScreenshotJpeg);
+                var guid = session.LaunchedSecretData.SoapServiceGuid;
+                await soapClient.SubmitLauncherKeys(guid, chunk.Item1, chunk.Item2).ConfigureAwait(false);
+
+                if (session.SessionRecordingRequired)
+                {
+                    var content = Encrypt(videoSegment.Content);
+                    var segment = new RecordingChunk { FileNumber = fileNumber++, ImageDifferential = videoSegment.ImageDifferential, Ticks = timer.ExpiryTicks, Data = content.Item2 };
+                    await soapClient.SubmitLauncherData(guid, content.Item1, segment.Data, segment.Ticks, segment.ImageDifferential).ConfigureAwait(false);
+                }
             }
-
-            var image = ToBytes(screenshotProvider.CreateScreenshot());
-            if (image == null)
+            finally
             {
-                return;
-            }
-
-            var videoSegment = videoSegmentProvider?.CreateSegment(image)
-                ?? new VideoSegment { Content = image, LatestScreenshotJpeg = image, ImageDifferential = 100 };
-            var chunk = Encrypt(videoSegment.LatestScreenshotJpeg);
-            var guid = session.LaunchedSecretData.SoapServiceGuid;
-            await soapClient.SubmitLauncherKeys(guid, chunk.Item1, chunk.Item2).ConfigureAwait(false);
-
-            if (session.SessionRecordingRequired)
-            {
-                var content = Encrypt(videoSegment.Content);
-                var segment = new RecordingChunk { FileNumber = fileNumber++, ImageDifferential = videoSegment.ImageDifferential, Ticks = timer.ExpiryTicks, Data = content.Item2 };
-                await soapClient.SubmitLauncherData(guid, content.Item1, segment.Data, segment.Ticks, segment.ImageDifferential).ConfigureAwait(false);
+                saving.Release();
             }
         }
 
