@@ -133,7 +133,7 @@ namespace Zendedex.ConnectionManager.Tests.Configuration
             Assert.True(Menu.DisableEncryptedModeCommand.CanExecute());
 
             // The next start: the password opens the same storage.
-            await Task.Delay(500);
+            await _host.WaitForEncryptedStorageAsync();
             await Storage.CloseDataFile();
             _host.AppSettings.ApplicationMode = ApplicationMode.UnknownMode;
             _host.Presenter.Answer = vm => vm is LoginLocalStorageDialogViewModel login && Enter(login);
