@@ -1,4 +1,3 @@
-using System.Linq;
 using System.Threading.Tasks;
 using Zendedex.ConnectionManager.Common.Constants;
 using Zendedex.ConnectionManager.Common.Models;
