@@ -104,10 +104,11 @@ namespace App.Import
         /// <returns>True when data is available</returns>
         public bool TryRead(out RdpConnectionRecord data)
         {
-            // Returns the same record instance from the last Load on every call. The result is
-            // always true, even before any Load, when data is null.
+            // Returns the record from the last Load once. Later calls, or calls before any Load,
+            // return false with data set to null.
             data = _context;
-            return true;
+            _context = null;
+            return data != null;
         }
     }
 }
