@@ -37,12 +37,10 @@ namespace App.Import
 
                     // AfterMap runs after the member maps, so these assignments replace the nulls
                     // that MapFrom yields for a missing section. ConnectToConsole is refilled here
-                    // too, but only when LocalResources is missing, not when ConnectionSettings
-                    // is.
+                    // too, when ConnectionSettings is missing.
                     if (model.LocalResources == null)
                     {
                         LocalResources localResources = rdc.File?.LocalResources;
-                        ConnectionSettings connectionSettings = rdc.File?.ConnectionSettings;
 
                         connectionEntry.RedirectClipboard = localResources?.RedirectClipboard;
                         connectionEntry.RedirectDrives = localResources?.RedirectDrives;
@@ -50,7 +48,11 @@ namespace App.Import
                         connectionEntry.RedirectSmartCards = localResources?.RedirectSmartCards;
                         connectionEntry.AudioRedirection = localResources?.AudioRedirection;
                         connectionEntry.AudioCaptureRedirection = localResources?.AudioCaptureRedirection;
-                        connectionEntry.ConnectToConsole = connectionSettings?.ConnectToConsole;
+                    }
+
+                    if (model.ConnectionSettings == null)
+                    {
+                        connectionEntry.ConnectToConsole = rdc.File?.ConnectionSettings?.ConnectToConsole;
                     }
 
                     if(model.RemoteDesktop == null)
