@@ -128,6 +128,21 @@ namespace Zendedex.ConnectionManager.Tests.ExternalStorage
             }
         }
 
+        // A short row reads its missing mapped columns as empty cells; the rows after it are still read.
+        [Fact]
+        public async Task CsvStorage_ReadsARowShorterThanItsMappings()
+        {
+            var csv = Write("short.csv", "Name;Host\nweb1;10.0.0.1\nweb2\nweb3;10.0.0.3\n");
+            using (var storage = new CsvFileStorage(new Log4NetLogProvider(), new MapperConfiguration(cfg => { }).CreateMapper()))
+            {
+                storage.Open(new CsvFile { Files = new List<string> { csv }, HasHeader = true, Delimeter = ";", SecretType = SecretType.Rdp, Mappings = new Dictionary<string, int> { { "Name", 0 }, { "ComputerName", 1 } } });
+                var report = (IConversionReport)await storage.ReadAllContent();
+
+                Assert.Equal(new[] { new[] { "web1", "10.0.0.1" }, new[] { "web2" }, new[] { "web3", "10.0.0.3" } }, report.Rows);
+                Assert.Equal(new[] { 0, 1, 2 }, report.InvalidRows.Keys);
+            }
+        }
+
         // Job 42: another manager's export is checked by its header before any row is read.
         [Fact]
         public void CsvStorage_OpensAnotherManagersExportOnlyWithItsHeader()

@@ -259,9 +259,10 @@ namespace Zendedex.ConnectionManager.ExternalStorage
 
         private Dictionary<string, object> GeneratePropertyValues(string[] row)
         {
-            // Each mapped column is trimmed. A row with fewer columns than the highest mapped
-            // index throws IndexOutOfRangeException and stops the whole read.
-            return _csvFile.Mappings.ToDictionary(m => m.Key, m => (object)row[m.Value].Trim());
+            // Each mapped column is trimmed. A mapped column missing from a short row reads as an
+            // empty cell, as CsvFolderProvider reads it.
+            return _csvFile.Mappings.ToDictionary(m => m.Key,
+                m => (object)(m.Value < row.Length ? row[m.Value].Trim() : string.Empty));
         }
     }
 }
