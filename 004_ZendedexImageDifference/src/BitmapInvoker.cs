@@ -81,6 +81,9 @@ namespace Zendedex.ImageDifference {
                     {
                         // forward exceptions
                         _result = ex;
+                        _sourceAction = null; _sourceFunc = null; _sourceHandle = null;
+                        _writeableAction = null; _writeableFunc = null; _writeableHandle = null;
+                        _dynamicFunc = null;
                     }
                     // Signalled even after a failure, otherwise the waiting caller would block
                     // forever.
