@@ -113,9 +113,8 @@ namespace Zendedex.ImageDifference
                 }
             }
 
-            // Only master is marked dirty, even though it is secondary's buffer that was
-            // rewritten.
-            invoker.Invoke(master, writeable => writeable.AddDirtyRect(new Int32Rect(0, 0, master.Width, master.Height)));
+            // Secondary is marked dirty, since it is secondary's buffer that was rewritten.
+            invoker.Invoke(secondary, writeable => writeable.AddDirtyRect(new Int32Rect(0, 0, secondary.Width, secondary.Height)));
 
             invoker.Invoke(master, writeable => writeable.Unlock());
             invoker.Invoke(secondary, writeable => writeable.Unlock());
@@ -327,10 +326,10 @@ namespace Zendedex.ImageDifference
                 return imageToScale;
             }
 
-            // Off by less than 2 pixels in each dimension is handled by cropping instead of
-            // resampling; this only fits when the target is no larger than the image.
-            if (Math.Abs(imageToScale.Width - width) < 2
-                && Math.Abs(imageToScale.Height - height) < 2)
+            // A target smaller by less than 2 pixels in each dimension is handled by cropping
+            // instead of resampling; this only fits when the target is no larger than the image.
+            if (imageToScale.Width >= width && imageToScale.Width - width < 2
+                && imageToScale.Height >= height && imageToScale.Height - height < 2)
             {
                 var cropped = CreateCroppedBitmapSource(imageToScale, new Int32Rect(0, 0, width, height));
 
