@@ -255,7 +255,7 @@ namespace Zendedex.ConnectionManager.Wpf
                 watcher.EventArrived += (sender, args) =>
                 {
                     var newWindowsTheme = GetWindowsTheme();
-                    ApplyTheme(newWindowsTheme);
+                    Dispatcher.BeginInvoke(new Action(() => ApplyTheme(newWindowsTheme)));
                 };
                 watcher.Start();
             }
