@@ -20,7 +20,7 @@ namespace Zendedex.ConnectionManager.Wpf
         public AppUpdate(IMvxLogProvider mvxLogProvider)
         {
             updateResponseReceived = new TaskCompletionSource<bool>();
-            updateUrl = "http://updates.example/app-updates/tcmupdate.xml?ms=" + DateTime.Now.Ticks;
+            updateUrl = "https://updates.example/app-updates/tcmupdate.xml?ms=" + DateTime.Now.Ticks;
             this.mvxLogProvider = mvxLogProvider;
             log = mvxLogProvider.GetLogFor<AppUpdate>();
 
