@@ -83,7 +83,7 @@ namespace Zendedex.ConnectionManager.Wpf.Converters
             );
             // Relies on the selected item's ToString being its localized header; the "<None>"
             // entry's text has no localized match.
-            if (value != null)
+            if (value != null && !(value is CredentialTypeContainer && ((CredentialTypeContainer)value).CredentialsType == null))
             {
                 return enumLocalization.LocalizedStringToValue(value.ToString());
             }
