@@ -18,8 +18,9 @@ namespace Zendedex.ConnectionManager.Wpf.Interactions
         /// <param name="modelProperty">Model property like: vm=>DialogCommand that exposes a method as a command</param>
         public FocusChangedInteraction(TView view, Expression<Func<TModel, object>> modelProperty) : base(view, modelProperty)
         {
-            // Only GotFocus is subscribed, so the model receives true but never false.
+            // GotFocus sends true and LostFocus sends false to the model.
             AddHandlerToViewEvent("GotFocus", GotFocus);
+            AddHandlerToViewEvent("LostFocus", LostFocus);
         }
 
         /// <summary>
