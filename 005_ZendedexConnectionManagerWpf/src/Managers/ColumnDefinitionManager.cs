@@ -23,6 +23,8 @@ namespace Zendedex.ConnectionManager.Wpf.Managers
         private ColumnDefinitionSettings columnDefinitionSettings;
         private ColumnSettingsToSave columnSettingsToSave;
         private readonly IMvxJsonConverter jsonConverter;
+        private readonly object saveLock = new object();
+        private Task pendingSave = Task.CompletedTask;
 
         /// <summary>
         /// The metadata provider must already be registered as a singleton when this manager is
@@ -266,7 +268,10 @@ namespace Zendedex.ConnectionManager.Wpf.Managers
                 // save.
                 var collectionToSave = new List<ColumnToSave>(columnsCollection.Where(c => c.IsSelected).Select(c => new ColumnToSave { DefaultColumnWidth = c.ColumnDefinition.DefaultColumnWidth, UnequalName = c.ColumnDefinition.UnequalName, DisplayIndex = c.ColumnDefinition.DisplayIndex}));
 
-                await Task.Run(() => {
+                Task saveTask;
+                lock (saveLock)
+                {
+                    saveTask = pendingSave = pendingSave.ContinueWith(_ => {
                     switch (viewName)
                     {
                         case Constants.TransitionNames.FavoritesListName:
@@ -300,7 +305,10 @@ namespace Zendedex.ConnectionManager.Wpf.Managers
                     Settings.Default.ColumnSettings = configJson;
                     // Save persists all user settings, not only the column settings.
                     Settings.Default.Save();
-                });
+                    }, TaskScheduler.Default);
+                }
+
+                await saveTask;
             }
         }
     }
