@@ -19,8 +19,8 @@ namespace Zendedex.ConnectionManager.Wpf.UserControls
         /// </summary>
         private ExplorerViewModel explorerViewModel;
         /// <summary>
-        /// Throttles folding: a pass runs only when this holds a time more than 800 ms old, and
-        /// every pass restamps it.
+        /// Throttles folding: a call folds only when this is unset or holds a time more than
+        /// 800 ms old, and every pass restamps it.
         /// </summary>
         private DateTime? lastChanged;
 
@@ -93,12 +93,16 @@ namespace Zendedex.ConnectionManager.Wpf.UserControls
                             {
                                 // The first folder always stays as the first crumb.
                                 var sampleFolder = explorerViewModel.FolderParents[0];
+                                bool canFold = !lastChanged.HasValue
+                                    || ((DateTime.Now - lastChanged.Value).TotalMilliseconds) > 800;
+                                if (canFold)
+                                    lastChanged = DateTime.Now;
                                 while (this.ActualWidth - Breadcrumbs.DesiredSize.Width < 3
-                                    && lastChanged.HasValue
-                                    && ((DateTime.Now - lastChanged.Value).TotalMilliseconds) > 800)
+                                    && canFold
+                                    && folderLevel < explorerViewModel.FolderParents.Count)
                                 {
-                                    // Restamping makes the 800 ms test fail on the next pass, so
-                                    // each call folds at most one more level.
+                                    // Restamping makes the 800 ms test fail for calls raised by
+                                    // layout during this folding.
                                     lastChanged = DateTime.Now;
                                     List<MvxViewModel> myObservableCollection = new List<MvxViewModel> { sampleFolder };
                                     int visibleCount = 0;
@@ -138,10 +142,10 @@ namespace Zendedex.ConnectionManager.Wpf.UserControls
                                 }
                             }
                         }
+                        // Taken only when FolderParents has items, so an empty list reaches the
+                        // Clear below.
+                        return;
                     }
-                    // Taken whenever FolderParents is non-null, including when it is empty, so the
-                    // Clear below does not run then.
-                    return;
                 }
             }
             // Clears in place, so no change notification is needed for the same instance.
