@@ -48,8 +48,10 @@ namespace Zendedex.ConnectionManager.Wpf.UserControls
         {
             // BreadcrumbsHidden changes size when the folder contents change, so the crumbs are
             // rebuilt then as well as on resize.
+            BreadcrumbsHidden.SizeChanged -= BreadcrumbsHidden_SizeChanged;
             BreadcrumbsHidden.SizeChanged+= BreadcrumbsHidden_SizeChanged;
             explorerViewModel = this.DataContext as ExplorerViewModel;
+            explorerViewModel.PropertyChanged -= ExplorerViewModel_PropertyChanged;
             explorerViewModel.PropertyChanged += ExplorerViewModel_PropertyChanged;
         }
 

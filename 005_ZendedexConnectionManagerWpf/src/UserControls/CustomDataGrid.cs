@@ -38,8 +38,14 @@ namespace Zendedex.ConnectionManager.Wpf.UserControls
         {
             // ScrollChanged bubbles up from the template's ScrollViewer, so a handler on the grid
             // catches it.
+            this.RemoveHandler(ScrollViewer.ScrollChangedEvent, new ScrollChangedEventHandler(ScrollViewer_ScrollChanged));
+            this.SizeChanged -= CustomDataGrid_SizeChanged;
             this.AddHandler(ScrollViewer.ScrollChangedEvent, new ScrollChangedEventHandler(ScrollViewer_ScrollChanged));
             this.SizeChanged += CustomDataGrid_SizeChanged;
+            if (_verticalSViewer == null)
+            {
+                _verticalSViewer = GetVisualChild<ScrollViewer>(this);
+            }
         }
 
         private void CustomDataGrid_SizeChanged(object sender, SizeChangedEventArgs e)
@@ -53,8 +59,7 @@ namespace Zendedex.ConnectionManager.Wpf.UserControls
                 }
                 if (_verticalSViewer == null)
                 {
-                    // Cached after the first lookup; it is the only place _verticalSViewer is
-                    // assigned, so scroll paging below waits for a height change.
+                    // Cached after the first lookup.
                     _verticalSViewer = GetVisualChild<ScrollViewer>(this);
                 }
                 if(_verticalSViewer != null)
