@@ -72,9 +72,13 @@ namespace Zendedex.ConnectionManager.Wpf.UserControls
             {
                 Keyboard.Focus(FilteredList);
                 // Focus goes to the first item container, then moves one step onward from it.
-                Keyboard.Focus((ListViewItem)FilteredList.ItemContainerGenerator.ContainerFromIndex(0));
-                var key = (UIElement)Keyboard.FocusedElement;
-                key.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
+                var first = (ListViewItem)FilteredList.ItemContainerGenerator.ContainerFromIndex(0);
+                if (first != null)
+                {
+                    Keyboard.Focus(first);
+                    var key = Keyboard.FocusedElement as UIElement;
+                    key?.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
+                }
                 FilteredPopup.IsOpen = true;
             }
             else 
