@@ -160,7 +160,7 @@ namespace Zendedex.ConnectionManager.Wpf.UserControls
 
             if (apiToken.Success)
             {
-                if (!string.IsNullOrWhiteSpace(apiToken.Result as string))
+                if (!string.IsNullOrWhiteSpace(apiToken.Result as string) && (apiToken.Result as string) != "null")
                 {
                     log.Debug("Legacy SS page with Legacy authorization tokens.");
                     this.generateTokenPressed = true;
