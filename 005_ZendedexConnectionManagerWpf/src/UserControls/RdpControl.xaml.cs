@@ -307,6 +307,7 @@ namespace Zendedex.ConnectionManager.Wpf.UserControls
                 ConfigureClientConnectionParams();
                 if (CreateInFullScreen)
                 {
+                    this.rdpClient.OnLeaveFullScreenMode += RdpClient_OnLeaveFullScreenMode;
                     if (IsFullscreenReconnectSupported)
                     {
                         ConfigureClientFullScreenDisplayParams();
@@ -324,9 +325,20 @@ namespace Zendedex.ConnectionManager.Wpf.UserControls
                 ConfigureClientOptions();
 
                 // rdpConnect is static, so only one control in the process connects at a time. It
-                // is released by OnConnected, or by OnDisconnected when login never completed.
+                // is released by OnConnected, by OnDisconnected when OnConnected did not release
+                // it, or here when Connect throws.
                 await rdpConnect.WaitAsync();
-                this.rdpClient.Connect();
+                rdpConnectReleased = false;
+                try
+                {
+                    this.rdpClient.Connect();
+                }
+                catch
+                {
+                    rdpConnectReleased = true;
+                    rdpConnect.Release();
+                    throw;
+                }
             }
             catch(Exception ex)
             {
@@ -392,6 +404,7 @@ namespace Zendedex.ConnectionManager.Wpf.UserControls
 
         private static readonly SemaphoreSlim rdpConnect = new SemaphoreSlim(1, 1);
         private bool internalReconnect = false;
+        private bool rdpConnectReleased = true;
 
         public byte[] GetScreenshotFromActivexWindow()
         {
@@ -478,8 +491,9 @@ namespace Zendedex.ConnectionManager.Wpf.UserControls
             rdpClient.DesktopHeight = screenRect.Height;
             rdpClient.DesktopWidth = screenRect.Width;
             rdpClient.FullScreen = true;
-            // Reset so the next screenshot looks up the window handle again after the mode change.
+            // Reset so the next screenshot looks up the window handles again after the mode change.
             rdpWindowHandle = IntPtr.Zero;
+            rdpFullScreenWindowHandle = IntPtr.Zero;
         }
 
         private void ConfigureClientDrivesParams()
@@ -583,6 +597,7 @@ namespace Zendedex.ConnectionManager.Wpf.UserControls
                 this.OnFullScreenExit?.Invoke(this, null);
                 UpdateLayout(false);
                 rdpWindowHandle = IntPtr.Zero;
+                rdpFullScreenWindowHandle = IntPtr.Zero;
             }
         }
 
@@ -627,6 +642,7 @@ namespace Zendedex.ConnectionManager.Wpf.UserControls
                 OnConnectionSuccess?.Invoke(this, null);
                 // Pairs with WaitAsync in Connect, letting the next queued connection go ahead.
                 var released = rdpConnect.Release();
+                rdpConnectReleased = true;
                 OnSetWaitState?.Invoke(this, false);
             }
         }
@@ -735,12 +751,16 @@ namespace Zendedex.ConnectionManager.Wpf.UserControls
                 string disconnectErrorDescription = rdpClient.GetErrorDescription((uint)e.discReason, (uint)rdpClient.ExtendedDisconnectReason);
                 log.Debug("Disconnect reason: " + disconnectErrorDescription);
 
-                // Before login completes the semaphore is still held by this control's Connect, so
-                // it is released here; after login it was already released in OnConnected.
+                // Before login completes the semaphore is released here unless OnConnected already
+                // released it; after login it was already released in OnConnected.
                 if (!this.isLoginCompleted)
                 {
-                    //Release will return previous count. If count is 0 then something wrong, because we must not be able to release more
-                    var semaphoreCountWhenRelease = rdpConnect.Release();
+                    if (!rdpConnectReleased)
+                    {
+                        rdpConnectReleased = true;
+                        //Release will return previous count. If count is 0 then something wrong, because we must not be able to release more
+                        var semaphoreCountWhenRelease = rdpConnect.Release();
+                    }
 
                     // Cancellations, local disconnects, a user logoff and the client ending the
                     // licensing protocol count as a lost connection; other codes show the error
@@ -783,6 +803,7 @@ namespace Zendedex.ConnectionManager.Wpf.UserControls
                 throw new InvalidOperationException();
             }
 
+            var remoteTarget = ConfigureDirectConnnection();
             sshProxyTunnel = new SshProxyTunnel
             {
                 SshProxyHost = SshProxyHost,
@@ -790,8 +811,8 @@ namespace Zendedex.ConnectionManager.Wpf.UserControls
                 SshProxyUserName = SshProxyUserName,
                 SshProxyPassword = SshProxyPassword,
                 SshPublicKeyFingerPrint = SshPublicKeyFingerPrint,
-                TunnelRemoteHost = Server,
-                TunnelRemotePort = GetRdpPort()
+                TunnelRemoteHost = remoteTarget.Item1,
+                TunnelRemotePort = remoteTarget.Item2
             };
 
             // The RDP client then connects to the local end of the tunnel, not to Server itself.
@@ -829,7 +850,7 @@ namespace Zendedex.ConnectionManager.Wpf.UserControls
         /// </summary>
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            IntPtr handle = WinapiUtils.User32.FindWindowEx(IntPtr.Zero, IntPtr.Zero, "TscShellContainerClass", "");
+            IntPtr handle = WinapiUtils.User32.FindWindowEx(IntPtr.Zero, IntPtr.Zero, "TscShellContainerClass", FullScreenTitle);
 
             var result = this.Dispatcher.InvokeAsync(async () =>
             {
