@@ -57,8 +57,12 @@ namespace Zendedex.ConnectionManager.Wpf.UserControls
 
                 // Focuses the first row, then moves one step on, so the caret lands past the first
                 // item.
-                Keyboard.Focus(FilteredList.ItemContainerGenerator.ContainerFromIndex(0) as ListBoxItem);
-                (Keyboard.FocusedElement as UIElement).MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
+                var firstItem = FilteredList.ItemContainerGenerator.ContainerFromIndex(0) as ListBoxItem;
+                if (firstItem != null)
+                {
+                    Keyboard.Focus(firstItem);
+                    (Keyboard.FocusedElement as UIElement)?.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
+                }
                 FilteredPopup.IsOpen = true;
                 return;
             }
@@ -130,10 +134,10 @@ namespace Zendedex.ConnectionManager.Wpf.UserControls
 
         private void FilteredList_KeyUp(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return)
+            if (e.Key == Key.Return && FilteredList.SelectedItem != null)
             {
                 // Matches by name, so with duplicate names the first item wins; Return with no
-                // selected row throws here.
+                // selected row does nothing.
                 CurrentConnectionType = Items.Where(i => i.Name == FilteredList.SelectedItem.ToString()).FirstOrDefault();
                 FilteredPopup.IsOpen = false;
                 btnSelected.Content = CurrentConnectionType.Name;
