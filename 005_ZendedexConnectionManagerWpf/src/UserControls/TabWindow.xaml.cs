@@ -195,22 +195,26 @@ namespace Zendedex.ConnectionManager.Wpf.UserControls
         }
 
         /// <summary>
-        /// OnClosing cannot wait for the async dialog: the await returns control at once, so WPF
-        /// finishes the close before e.Cancel is set. The forceClose path is taken whenever the
+        /// OnClosing cannot wait for the async dialog, so the close is cancelled at once and
+        /// repeated after the dialog is confirmed. The forceClose path is taken whenever the
         /// window is closed other than through the close button.
         /// </summary>
         protected override async void OnClosing(CancelEventArgs e)
         {
             if (this.forceClose && this.headerTabs?.Items?.Count > 0)
             {
+                e.Cancel = true;
+                base.OnClosing(e);
+                await Task.Yield();
                 if (!await this.ConfirmCloseWindow())
                 {
-                    e.Cancel = true;
-                    base.OnClosing(e);
                     return;
                 }
 
                 this.TryCloseTabs();
+                this.forceClose = false;
+                this.Close();
+                return;
             }
 
 
