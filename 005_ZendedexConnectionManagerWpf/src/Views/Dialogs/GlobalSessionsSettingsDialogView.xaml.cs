@@ -81,7 +81,7 @@ namespace Zendedex.ConnectionManager.Wpf.Views.Dialogs
 
             // The current executable is started again through the shell with the "runas" verb,
             // which asks Windows for elevation. If the user declines the prompt or the start
-            // fails, the exception is swallowed and nothing else happens.
+            // fails, the error message is shown to the user.
             ProcessStartInfo psi = new ProcessStartInfo();
             psi.UseShellExecute = true;
             psi.WorkingDirectory = Environment.CurrentDirectory;
@@ -92,7 +92,10 @@ namespace Zendedex.ConnectionManager.Wpf.Views.Dialogs
             {
                 Process.Start(psi);
             }
-            catch { }
+            catch (Exception ex)
+            {
+                var errorTask = errorProcessingManager.ShowErrorMessageToUser(ex.Message);
+            }
         }
 
         private void CmbProtocolHandlers_SelectionChanged(object sender, SelectionChangedEventArgs e)
