@@ -70,10 +70,10 @@ namespace Zendedex.ConnectionManager.Wpf.Views.Dialogs
             {
                 object parent = parents.Pop();
 
-                itemsControl = itemsControl.ItemContainerGenerator.ContainerFromItem(parent) as TreeViewItem;
+                itemsControl = itemsControl?.ItemContainerGenerator.ContainerFromItem(parent) as TreeViewItem;
             }
 
-            return itemsControl.ItemContainerGenerator.ContainerFromItem(item) as TreeViewItem;
+            return itemsControl?.ItemContainerGenerator.ContainerFromItem(item) as TreeViewItem;
         }
 
         /// <summary>
