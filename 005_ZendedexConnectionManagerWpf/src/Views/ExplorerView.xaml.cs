@@ -964,7 +964,7 @@ namespace Zendedex.ConnectionManager.Wpf.Views
                         // prevIndex is the previous Shift end point (-1 if none). Each branch
                         // unselects what the old range covered beyond the new one and selects from
                         // the anchor to the click. For example anchor 2, previous end 6, click 4
-                        // unselects 4..6.
+                        // unselects 5..6.
                         if (index > initialShiftIndexSelection)
                         {
                             if (index > prevIndex)
@@ -977,7 +977,7 @@ namespace Zendedex.ConnectionManager.Wpf.Views
                             }
                             else
                             {
-                                UnselectRangeDataGridRow(index, prevIndex);
+                                UnselectRangeDataGridRow(index + 1, prevIndex);
                             }
                         }
                         else if (index < prevIndex && prevIndex >= 0)
@@ -1357,7 +1357,7 @@ namespace Zendedex.ConnectionManager.Wpf.Views
                 }
                 else//This is in other case (so IsChecked = false) to show the itemsSource in the main collection as normal (not selecting any item from the list)
                 {
-                    listView.NeedToSelectLoadingItems = !selectionButton.IsChecked.Value;
+                    listView.NeedToSelectLoadingItems = selectionButton.IsChecked.Value;
                 }
             }
         }
@@ -1725,11 +1725,11 @@ namespace Zendedex.ConnectionManager.Wpf.Views
 
             // The column matching the first definition is pinned to display index 0; if a reorder
             // moved it, it is put back and the others are shifted by one.
-            if (visibleColumns.OrderBy(c => c.DisplayIndex).FirstOrDefault().SortMemberPath != ColumnDefinitionsFilterList[0].ColumnDefinition.DisplayName)
+            if (visibleColumns.OrderBy(c => c.DisplayIndex).FirstOrDefault().SortMemberPath != ColumnDefinitionsFilterList[0].ColumnDefinition.UnequalName)
             {
                 foreach (var col in ExplorerGrid.Columns.Where(c => c.Visibility == Visibility.Visible))
                 {
-                    if (!col.SortMemberPath.Equals(ColumnDefinitionsFilterList[0].ColumnDefinition.DisplayName))
+                    if (!col.SortMemberPath.Equals(ColumnDefinitionsFilterList[0].ColumnDefinition.UnequalName))
                         col.DisplayIndex += 1;
                     else
                         col.DisplayIndex = 0;
