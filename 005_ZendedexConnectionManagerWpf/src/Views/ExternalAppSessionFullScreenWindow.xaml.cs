@@ -58,8 +58,12 @@ namespace Zendedex.ConnectionManager.Wpf.Views
                     new System.Drawing.Point(winPoint.X, winPoint.Y));
                 // Moving onto that monitor's work area first makes the maximize apply to the
                 // monitor under the cursor.
-                this.Left = screen.WorkingArea.Left;
-                this.Top = screen.WorkingArea.Top;
+                var topLeft = new Point(screen.WorkingArea.Left, screen.WorkingArea.Top);
+                var source = PresentationSource.FromVisual(this);
+                if (source?.CompositionTarget != null)
+                    topLeft = source.CompositionTarget.TransformFromDevice.Transform(topLeft);
+                this.Left = topLeft.X;
+                this.Top = topLeft.Y;
                 this.WindowState = WindowState.Maximized;
             }
         }

@@ -58,8 +58,12 @@ namespace Zendedex.ConnectionManager.Wpf.Views.Dialogs
             {
                 System.Windows.Forms.Screen screen = System.Windows.Forms.Screen.FromPoint(new System.Drawing.Point(workingArea.X, workingArea.Y));
 
-                Left = screen.WorkingArea.Left;
-                Top = screen.WorkingArea.Top;
+                var topLeft = new Point(screen.WorkingArea.Left, screen.WorkingArea.Top);
+                var source = PresentationSource.FromVisual(this);
+                if (source?.CompositionTarget != null)
+                    topLeft = source.CompositionTarget.TransformFromDevice.Transform(topLeft);
+                Left = topLeft.X;
+                Top = topLeft.Y;
                 WindowState = WindowState.Maximized;
             }
 
