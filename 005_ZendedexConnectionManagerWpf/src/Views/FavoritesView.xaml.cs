@@ -731,7 +731,7 @@ namespace Zendedex.ConnectionManager.Wpf.Views
                             // Shift+click index and the current index. When the range shrinks or
                             // crosses the anchor, the rows no longer covered are unselected before
                             // the new range is selected. For example, with anchor 2, previous 6
-                            // and current 4, rows 4..6 are unselected.
+                            // and current 4, rows 5..6 are unselected.
                             if (currentIndex > initialShiftIndexSelection)
                             {
                                 if (currentIndex > prevIndex)
@@ -745,7 +745,7 @@ namespace Zendedex.ConnectionManager.Wpf.Views
                                 }
                                 else
                                 {
-                                    UnselectRangeDataGridRow(currentIndex, prevIndex);
+                                    UnselectRangeDataGridRow(currentIndex + 1, prevIndex);
                                 }
                             }
                             else
@@ -961,7 +961,7 @@ namespace Zendedex.ConnectionManager.Wpf.Views
                 }
                 else
                 {
-                    favoritesData.NeedToSelectLoadingItems = !button.IsChecked.Value;
+                    favoritesData.NeedToSelectLoadingItems = false;
                 }
             }
         }
@@ -1300,13 +1300,12 @@ namespace Zendedex.ConnectionManager.Wpf.Views
         {
             // The column at ColumnDefinitionsFilterList[0] is forced back to display index 0 after
             // any reorder. Every other visible column is shifted up by one. The comparison uses
-            // DisplayName against SortMemberPath, so it only matches when those two strings are
-            // equal.
-            if (ExplorerGrid.Columns.Where(c => c.Visibility == Visibility.Visible).OrderBy(c => c.DisplayIndex).FirstOrDefault().SortMemberPath != ColumnDefinitionsFilterList[0].ColumnDefinition.DisplayName)
+            // UnequalName against SortMemberPath, matching how columns are paired elsewhere.
+            if (ExplorerGrid.Columns.Where(c => c.Visibility == Visibility.Visible).OrderBy(c => c.DisplayIndex).FirstOrDefault().SortMemberPath != ColumnDefinitionsFilterList[0].ColumnDefinition.UnequalName)
             {
                 foreach (var column in ExplorerGrid.Columns.Where(c => c.Visibility == Visibility.Visible))
                 {
-                    if (!column.SortMemberPath.Equals(ColumnDefinitionsFilterList[0].ColumnDefinition.DisplayName))
+                    if (!column.SortMemberPath.Equals(ColumnDefinitionsFilterList[0].ColumnDefinition.UnequalName))
                     {
                         column.DisplayIndex = column.DisplayIndex + 1;
                     }
