@@ -66,7 +66,7 @@ namespace Zendedex.ConnectionManager.Wpf.Views
         /// <summary>
         /// With a parent stack, each ancestor is popped in turn, expanded if needed and laid out.
         /// This makes WPF generate the child containers before the next lookup. The top of the
-        /// stack must therefore be the root-level item. A null container for an ancestor throws.
+        /// stack must therefore be the root-level item. A null container for an ancestor gives null.
         /// </summary>
         private static TreeViewItem ContainerFromItem(ItemsControl itemsControl, object item, Stack<object> parents)
         {
@@ -74,6 +74,8 @@ namespace Zendedex.ConnectionManager.Wpf.Views
                 return WpfUtils.ContainerFromItem(itemsControl, item);
             while (parents.Count > 0) {
                 var container = itemsControl.ItemContainerGenerator.ContainerFromItem(parents.Pop()) as TreeViewItem;
+                if (container == null)
+                    return null;
                 if (!container.IsExpanded)
                 {
                     container.IsExpanded = true;
@@ -445,9 +447,8 @@ namespace Zendedex.ConnectionManager.Wpf.Views
         #region TreeViewItem context menu | Expand Collapse
         private void MenuItemExpand_Click(object sender, RoutedEventArgs e)
         {
-            // The lookup only searches root-level containers, so Expand and Collapse do nothing
-            // for nested selected items.
-            var tvi = ReposTree.ItemContainerGenerator.ContainerFromItem(ReposTree.SelectedItem) as TreeViewItem;
+            // The lookup searches the generated containers at every level for the selected item.
+            var tvi = WpfUtils.ContainerFromItem(ReposTree, ReposTree.SelectedItem);
             if (tvi != null) {
                 tvi.IsExpanded = true;
             }
@@ -455,7 +456,7 @@ namespace Zendedex.ConnectionManager.Wpf.Views
 
         private void MenuItemCollapse_Click(object sender, RoutedEventArgs e)
         {
-            var tvi = ReposTree.ItemContainerGenerator.ContainerFromItem(ReposTree.SelectedItem) as TreeViewItem;
+            var tvi = WpfUtils.ContainerFromItem(ReposTree, ReposTree.SelectedItem);
             if (tvi != null) {
                 tvi.IsExpanded = false;
             }
