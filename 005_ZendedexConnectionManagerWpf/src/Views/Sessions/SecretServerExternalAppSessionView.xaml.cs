@@ -337,9 +337,9 @@ namespace Zendedex.ConnectionManager.Wpf.Views.Sessions
                 tempFileName =
                     Path.Combine(Path.GetTempPath(), $"CMScript-{Guid.NewGuid()}");
                 File.WriteAllText(tempFileName, secret.FileToRun);
-                processStartInfo.FileName = tempFileName;
-                // The script path is both the file to run and a "-file" argument, with the stored
-                // arguments appended after it.
+                processStartInfo.FileName = secret.ProcessName;
+                // The configured process runs the script, whose path is passed as a "-file"
+                // argument, with the stored arguments appended after it.
                 processStartInfo.Arguments = $"-file \"{tempFileName}\" " + args;
             }
             else
