@@ -159,7 +159,16 @@ namespace Zendedex.ConnectionManager.Wpf.Views.Sessions
                     // dispatcher; the awaited Invoke returns once the async lambda yields, not
                     // when the connection finishes.
                     Application.Current.Dispatcher.Invoke(async () =>
-                        await ConfigureSshTerminal(secretReceived.Task.Result));
+                    {
+                        try
+                        {
+                            await ConfigureSshTerminal(secretReceived.Task.Result);
+                        }
+                        catch (Exception ex)
+                        {
+                            connectionErrorCommand.Execute(ex.Message);
+                        }
+                    });
                 });
         }
 
@@ -317,8 +326,15 @@ namespace Zendedex.ConnectionManager.Wpf.Views.Sessions
 
         private async void RecreateSession(SshSecret secret)
         {
-            // Replaces the control instance without removing the old one from ContentGrid; the new
-            // one is added only after the connect await completes.
+            // Releases the old control and removes it from ContentGrid before replacing it; the new
+            // one takes its place before the connect is awaited.
+            SshControl.OnConnectionError -= SshControl_OnConnectionError;
+            SshControl.OnConnectionLost -= SshControl_OnConnectionLost;
+            SshControl.OnConnectionSuccess -= SshControl_OnConnectionSuccess;
+            SshControl.OnSetWaitState -= SshControl_OnSetWaitState;
+            if (SshControl.IsClientCreated)
+                SshControl.DestroyClient();
+            ContentGrid.Children.Remove(SshControl);
             SshControl = new UserControls.SshControl();
 
             // Credentials typed in by the user survive a reconnect, and only record-based
@@ -330,8 +346,8 @@ namespace Zendedex.ConnectionManager.Wpf.Views.Sessions
                 UserName = secret.UserName;
             }
 
-            await ConnectSshTerminal(secret);
             ContentGrid.Children.Add(SshControl);
+            await ConnectSshTerminal(secret);
         }
 
         private void SshSessionView_Loaded(object sender, RoutedEventArgs e)
