@@ -245,7 +245,17 @@ namespace Zendedex.ConnectionManager.Wpf.Views.Sessions
             // The WhenAll continuation may run off the UI thread. Configuration is sent back to
             // the dispatcher because it creates and touches the hosted control.
             await Task.WhenAll(secretReceived.Task, layoutUpdated.Task)
-                .ContinueWith(x => { Application.Current.Dispatcher.Invoke(async () => await ConfigureSshTerminal(secretReceived.Task.Result)); });
+                .ContinueWith(x => { Application.Current.Dispatcher.Invoke(async () =>
+                {
+                    try
+                    {
+                        await ConfigureSshTerminal(secretReceived.Task.Result);
+                    }
+                    catch (Exception ex)
+                    {
+                        connectionErrorCommand.Execute(ex.Message);
+                    }
+                }); });
         }
 
         private void CloseSession()
@@ -316,11 +326,18 @@ namespace Zendedex.ConnectionManager.Wpf.Views.Sessions
 
         private async void RecreateSession(SshSecret secret)
         {
-            // The new control replaces the field, so later calls act on it. It is added to the
-            // grid only after the connection attempt has been awaited.
+            // The old control is released and leaves the grid; the new control takes its place
+            // before the connection attempt is awaited.
+            SshControl.OnConnectionError -= SshControl_OnConnectionError;
+            SshControl.OnConnectionLost -= SshControl_OnConnectionLost;
+            SshControl.OnConnectionSuccess -= SshControl_OnConnectionSuccess;
+            SshControl.OnSetWaitState -= SshControl_OnSetWaitState;
+            if (SshControl.IsClientCreated)
+                SshControl.DestroyClient();
+            ContentGrid.Children.Remove(SshControl);
             SshControl = new UserControls.SshControl();
-            await ConnectSshTerminal(secret);
             ContentGrid.Children.Add(SshControl);
+            await ConnectSshTerminal(secret);
         }
 
         private void ExecuteCommand(string[] command)
