@@ -790,7 +790,7 @@ namespace Zendedex.ConnectionManager.Wpf.Views
                             }
                             else
                             {
-                                UnselectRangeDataGridRow(index, prevIndex);
+                                UnselectRangeDataGridRow(index + 1, prevIndex);
                             }
                         }
                         else if (index < prevIndex && prevIndex >= 0)
@@ -1005,7 +1005,7 @@ namespace Zendedex.ConnectionManager.Wpf.Views
                 }
                 else
                 {
-                    viewModel.NeedToSelectLoadingItems = !toggleButton.IsChecked.Value;
+                    viewModel.NeedToSelectLoadingItems = false;
                 }
             }
         }
@@ -1328,11 +1328,11 @@ namespace Zendedex.ConnectionManager.Wpf.Views
         {
             // Keeps the column matching the first filter entry at display index 0 after a drag
             // reorder, by shifting every other visible column right by one.
-            if (this.ExplorerGrid.Columns.Where(c => c.Visibility == Visibility.Visible).OrderBy(c => c.DisplayIndex).FirstOrDefault().SortMemberPath != ColumnDefinitionsFilterList[0].ColumnDefinition.DisplayName)
+            if (this.ExplorerGrid.Columns.Where(c => c.Visibility == Visibility.Visible).OrderBy(c => c.DisplayIndex).FirstOrDefault().SortMemberPath != ColumnDefinitionsFilterList[0].ColumnDefinition.UnequalName)
             {
                 foreach (DataGridColumn column in this.ExplorerGrid.Columns.Where(c => c.Visibility == Visibility.Visible))
                 {
-                    if (!column.SortMemberPath.Equals(ColumnDefinitionsFilterList[0].ColumnDefinition.DisplayName))
+                    if (!column.SortMemberPath.Equals(ColumnDefinitionsFilterList[0].ColumnDefinition.UnequalName))
                     {
                         column.DisplayIndex = column.DisplayIndex + 1;
                     }
