@@ -292,9 +292,10 @@ namespace ProcessMonitor
             }
             else
             {
-                // Only children of tracked parents get an exited page. It stops a start for the
-                // same id that is handled later from becoming active.
-                if (cachedProcesses.ContainsKey(processEvent.ParentProcessId))
+                // Only children of the host or of tracked parents get an exited page. It stops a
+                // start for the same id that is handled later from becoming active.
+                if (processEvent.ParentProcessId == hostProcess.Id
+                    || cachedProcesses.ContainsKey(processEvent.ParentProcessId))
                 {
                     cachedProcesses[processEvent.ProcessId] = CreateCachedPage(processEvent, true);
                 }
