@@ -127,6 +127,20 @@ namespace Zendedex.ConnectionManager.Tests.LocalStorage
             }
         }
 
+        // A store created without a load before it is switched to encrypted in its own file.
+        [Fact]
+        public async Task StoreCreatedUnencrypted_SwitchedToEncrypted_WithoutALoadBeforeIt()
+        {
+            using (var host = new LocalStorageHost())
+            {
+                var facade = host.Resolve<ILocalStorageFacade>();
+                await facade.CreateUnencrypted(host.Folder);
+                await facade.SwitchToEncrypted(Password, "My computer");
+                await ReopenEncryptedAsync(host);
+                Assert.Equal("My computer", host.Resolve<ISecretRepositoriesProvider>().GetRepositories().Single().Name);
+            }
+        }
+
         // Job 3: folders and RDP/SSH connections are added, renamed, moved, copied and deleted through the
         // local adapter, read back after reopening, and paged with a filter and sorting.
         [Fact]

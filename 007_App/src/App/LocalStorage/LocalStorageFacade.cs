@@ -323,9 +323,10 @@ namespace App.LocalStorage
             DataFormatType = DataFormatType.Base64;
 
             _contentFileStore.DataFormatType = DataFormatType;
-            // Builds the path directly instead of using UpdateFilePaths, so _localStorageFilePath
-            // keeps its previous value.
-            _contentFileStore.FileName = Path.Combine(appDataFolder, _appSettings.LocalStorageFileName);
+            // Builds the path directly instead of using UpdateFilePaths, and records it in
+            // _localStorageFilePath.
+            _localStorageFilePath = Path.Combine(appDataFolder, _appSettings.LocalStorageFileName);
+            _contentFileStore.FileName = _localStorageFilePath;
             _contentFileStore.Password = password;
 
             await Task.Run(() => _localStorage.Create(localRepositoryName)).ConfigureAwait(false);
@@ -338,7 +339,8 @@ namespace App.LocalStorage
             DataFormatType = DataFormatType.Xml;
 
             _contentFileStore.DataFormatType = DataFormatType;
-            _contentFileStore.FileName = Path.Combine(appDataFolder, _appSettings.LocalStorageFileName);
+            _localStorageFilePath = Path.Combine(appDataFolder, _appSettings.LocalStorageFileName);
+            _contentFileStore.FileName = _localStorageFilePath;
 
             await Task.Run(CreateUnencryptedLocalStorage).ConfigureAwait(false);
             await CreateSettingsFile(appDataFolder).ConfigureAwait(false);
