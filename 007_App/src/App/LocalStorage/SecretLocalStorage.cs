@@ -1580,6 +1580,7 @@ namespace App.LocalStorage
             if (req.IncludeSubfolders)
             {
                 GetAllFolders(req.Folder, folders);
+                all = folders.Skip(1);
             }
             else if (this._folderParents.TryGetValue(ParentIdOf(req.Folder), out ConcurrentDictionary<string, SecretFolder> childFolders))
             {
