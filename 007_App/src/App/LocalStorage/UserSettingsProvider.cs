@@ -36,7 +36,7 @@ namespace App.LocalStorage
             userSettingsStore.SetUserSettings(settings);
             var task = userSettingsStore.SaveAsync();
 
-            return Task.FromResult(0);
+            return task;
         }
     }
 }
