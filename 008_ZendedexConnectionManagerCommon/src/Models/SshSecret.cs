@@ -78,7 +78,7 @@ namespace Zendedex.ConnectionManager.Common.Models
                    && PrivateKeyFile == other.PrivateKeyFile
                    && Port == other.Port
                    && FolderPath == other.FolderPath
-                   && Tunnels.SequenceEqual(other.Tunnels)
+                   && (Tunnels ?? new List<SshTunnel>()).SequenceEqual(other.Tunnels ?? new List<SshTunnel>())
                    && FullPath == other.FullPath
                    && SshTerminalColors.Equals(TerminalColors, other.TerminalColors);
 
