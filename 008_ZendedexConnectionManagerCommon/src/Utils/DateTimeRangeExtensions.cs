@@ -96,6 +96,8 @@ namespace Zendedex.ConnectionManager.Common.Utils
 
                     if (j <= i)
                         t[i - j]--;
+                    if (j == 4)
+                        t[i - 2] += leftIdx[(i - 2) / 2] - 1;
                     t[i] += leftIdx[i / 2];
                 }
 
