@@ -78,7 +78,13 @@ namespace Zendedex.ConnectionManager.Core.Commands
         /// queried, so the UI re-enables the command only after RaiseCanExecuteChanged.
         /// </summary>
         public IMvxCommand UnlockApplicationCommand => _unlockApplicationCommand ?? (_unlockApplicationCommand = new MvxCommand(async () => await UnlockApplication(), () => _appSettings.IsAppInLockedMode));
-        private async Task UnlockApplication() => await _configurationManager.UnlockConfiguration();
+        private async Task UnlockApplication()
+        {
+            await _configurationManager.UnlockConfiguration();
+            RefreshCommands();
+            CreateRdpSecretCommand.RaiseCanExecuteChanged();
+            CreateSshSecretCommand.RaiseCanExecuteChanged();
+        }
 
         private IMvxCommand _enableEncryptedModeCommand;
         public IMvxCommand EnableEncryptedModeCommand => _enableEncryptedModeCommand ?? (_enableEncryptedModeCommand = new MvxCommand(async () => await EnableEncryptedMode(), () => _appSettings.ApplicationMode == ApplicationMode.Local || _appSettings.ApplicationMode == ApplicationMode.StandAlone));
@@ -120,8 +126,8 @@ namespace Zendedex.ConnectionManager.Core.Commands
         /// </summary>
         private void RefreshCommands()
         {
-            // UnlockApplicationCommand is not part of this refresh, so its enabled state is only
-            // re-evaluated when the UI queries it on its own.
+            // UnlockApplicationCommand is part of this refresh, so its enabled state follows mode changes.
+            UnlockApplicationCommand.RaiseCanExecuteChanged();
             EnableEncryptedModeCommand.RaiseCanExecuteChanged();
             DisableEncryptedModeCommand.RaiseCanExecuteChanged();
             SelectApplicationModeCommand.RaiseCanExecuteChanged();

@@ -317,6 +317,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
            ConnectionsCommand.RaiseCanExecuteChanged();
            RecentCommand.RaiseCanExecuteChanged();
            SharedSecretsCommand.RaiseCanExecuteChanged();
+           SharedCommands.UnlockApplicationCommand.RaiseCanExecuteChanged();
         }
 
         private int GetMenuIndex(RepositoryViewModel rm)
