@@ -175,6 +175,10 @@ namespace Zendedex.ConnectionManager.Core.Managers
                     }
                 }
             }
+            else
+            {
+                canContinue = false; //a combination of policy errors cannot be accepted
+            }
 
             if (canContinue)
             {
