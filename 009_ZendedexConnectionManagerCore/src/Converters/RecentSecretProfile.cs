@@ -19,7 +19,7 @@ namespace Zendedex.ConnectionManager.Core.Converters
                 .ForMember(r => r.SecretRepositoryId, t => t.MapFrom(r => r.SecretRepositoryId))
                 .ForMember(r => r.RecentSecretType, t => t.MapFrom(r => r.Type))
                 .ForMember(r => r.Name, t => t.MapFrom(r => r.Name))
-                .AfterMap(async (c, rc) => await UpdateRecentSecretServerData(c, rc))
+                .AfterMap((c, rc) => Task.Run(() => UpdateRecentSecretServerData(c, rc)).GetAwaiter().GetResult())
                 .ForAllOtherMembers(r => r.Ignore());
         }
 

@@ -35,7 +35,8 @@ namespace Zendedex.ConnectionManager.Core.Managers
             // Protocol handler secrets are never recorded in the recent list.
             if (!(recentSecret is ProtocolHandlerSecret))
             {
-                var recent = _mapper.Map<RecentSecret>(recentSecret);
+                // The mapping waits for the vault fields, so it runs off the caller's thread.
+                var recent = await Task.Run(() => _mapper.Map<RecentSecret>(recentSecret));
                 // ConnectedOn is set by hand because the mapping leaves it unset.
                 recent.ConnectedOn = sessionViewModel.CreatedOn; //doesn't map these properties for some reason
 

@@ -253,7 +253,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 _sessions.TryGetValue(secret.Id, out var existing);
                 await NavigateToSession(existing?.SessionId ?? secret.Id);
                 
-                _recentSecretProvider.CreateRecentSecret(_mapper.Map<RecentSecret>(secret));
+                _recentSecretProvider.CreateRecentSecret(await Task.Run(() => _mapper.Map<RecentSecret>(secret)));
                 _log.Debug($"End creating session");
 
                 return;
