@@ -24,7 +24,7 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
 
         public override void Prepare(string message)
         {
-            base.Prepare(request);
+            base.Prepare(message);
         }
 
         protected override void CloseDialogAction()
