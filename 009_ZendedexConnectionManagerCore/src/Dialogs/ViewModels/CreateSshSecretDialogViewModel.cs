@@ -408,9 +408,6 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
             Secret.FontSize = _fontsize;
             Secret.ComputerName = computerName;
             Secret.Tunnels = tunnels.ToList();
-            // This runs after the line that copies the secure passphrase, so the value left in
-            // Secret.Passphrase is whatever the Passphrase getter returns, not the secure one.
-            Secret.Passphrase = Passphrase;
             Secret.Name = id;
             Secret.Font = selectedFont;
             Secret.UserName = UserName;
