@@ -56,9 +56,9 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
 
         public override void UpdateSecretTemplates()
         {
-            // The checked template ids are written to the original entry, not the copy, so they
-            // take effect even if the dialog is cancelled.
-            origSecretServerModel.SecretTempletes = SecretTemplates.Where(c => c.IsChecked).Select(c => c.Id).ToArray();
+            // The checked template ids are written to the bound copy, so they take effect only
+            // when the dialog is saved.
+            SecretServerRepository.SecretTempletes = SecretTemplates.Where(c => c.IsChecked).Select(c => c.Id).ToArray();
         }
     }
 }
