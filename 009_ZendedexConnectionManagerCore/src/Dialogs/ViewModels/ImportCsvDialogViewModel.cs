@@ -404,6 +404,7 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
                 // The flag stays set when loading fails, so the next attempt reloads the file
                 // instead of using a half-opened reader.
                 _needLoadPreviewData = !await LoadData();
+                _needPopulateBoxes = true;
             }
 
             // This runs after LoadData so the new mappings get the freshly created _csvReader and
