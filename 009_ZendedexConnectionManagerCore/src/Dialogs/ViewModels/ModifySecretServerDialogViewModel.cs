@@ -169,7 +169,18 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
         /// </summary>
         protected override async void UpdateAfterConnection()
         {
-            var templates = await GetSecretTemplatesFromServer();
+            List<SecretTemplateViewModel> templates;
+            try
+            {
+                templates = await GetSecretTemplatesFromServer();
+            }
+            catch (Exception ex)
+            {
+                log.Error(string.Format("Loading secret templates failed with error: {0}", ex));
+                ErrorMessage = localization.GetValidationText("Login_Error");
+                HasErrors = true;
+                return;
+            }
             this.templatesFromServer = templates;
             SecretServerRepository.ConnectionManagerSettings = connection.ConnectionManagerSettings;
             SecretTemplates = new MvxObservableCollection<SecretTemplateViewModel>(this.templatesFromServer);
