@@ -259,6 +259,8 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
         {
             // This indexer throws if the id is not in the dictionary, and SelectedRepository must
             // not be null, or the lookup fails before the lock state is checked.
+            if (SelectedRepository == null)
+                return false;
             var repositoryViewModel = repositoriesIndexedById[SelectedRepository.Id];
             return repositoryViewModel!=null && SelectedRepository.IsLocked;
         }
@@ -289,6 +291,8 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
         {
             if (IsLoading)
                 return;
+
+            var filterText = TextForFiltering;
 
             try
             {
@@ -322,6 +326,8 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
             {
                 IsLoading = false;
             }
+            if (filterText != TextForFiltering)
+                GetRepositorySecrets();
         }
 
         private void ViewOnLoad(object o)
@@ -416,12 +422,19 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
                 return;
             }
 
-            var repositoryViewModel = repositoriesIndexedById[SelectedRepository.Id];
-            if (repositoryViewModel!=null && repositoryViewModel.IsLocked)
+            try
             {
-                await configurationManager.UnlockRepository(repositoryViewModel.Id);
+                var repositoryViewModel = repositoriesIndexedById[SelectedRepository.Id];
+                if (repositoryViewModel!=null && repositoryViewModel.IsLocked)
+                {
+                    await configurationManager.UnlockRepository(repositoryViewModel.Id);
+                }
             }
-            // The flag is cleared here once the unlock call has returned. OnRepositoryUnlocked may
+            catch (Exception e)
+            {
+                logger.Error($"Failed to unlock repository due to {e}");
+            }
+            // The flag is cleared here once the unlock call has returned or failed. OnRepositoryUnlocked may
             // clear it as well, and because of the compare-exchange a second clear has no effect.
             Interlocked.CompareExchange(ref unlockInProgress, 0, 1);
         }
@@ -469,12 +482,21 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
             RepositoryViewModel refreshedViewModel = null;
             // The repository is connected and its tree loaded off the UI thread, and then
             // LoadRepository connects it a second time.
-            await Task.Run(async () =>
+            try
             {
-                refreshedViewModel = mapper.Map<RepositoryViewModel>(secretRepositoriesProvider.GetRepository(repositoryUnlockedMessage.RepositoryId));
-                await refreshedViewModel.ConnectToRepository();
-                await refreshedViewModel.LoadFolderTreeFromRepository();
-            });
+                await Task.Run(async () =>
+                {
+                    refreshedViewModel = mapper.Map<RepositoryViewModel>(secretRepositoriesProvider.GetRepository(repositoryUnlockedMessage.RepositoryId));
+                    await refreshedViewModel.ConnectToRepository();
+                    await refreshedViewModel.LoadFolderTreeFromRepository();
+                });
+            }
+            catch (Exception e)
+            {
+                logger.Error($"Failed to refresh nodes due to {e}");
+                Interlocked.CompareExchange(ref unlockInProgress, 0, 1);
+                return;
+            }
 
             SelectedRepository = refreshedViewModel;
             await LoadRepository(refreshedViewModel);
