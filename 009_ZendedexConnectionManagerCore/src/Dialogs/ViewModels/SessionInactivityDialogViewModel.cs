@@ -57,7 +57,7 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.ViewModels
         /// </summary>
         public override void Prepare(SessionInactivityDialogRequest message)
         {
-            base.Prepare(request);
+            base.Prepare(message);
 
             Tag = message.Tag;
 
