@@ -163,6 +163,12 @@ namespace Zendedex.ConnectionManager.Tests.ExternalStorage
                 Assert.Throws<Exception>(() => storage.Open(bad));
                 Assert.Throws<ArgumentException>(() => storage.Open(new CsvFile { Files = new List<string> { Path.Combine(_dir, "none.csv") } }));
             }
+
+            // A tab-separated export is read with its delimiter.
+            var tsv = new CsvFile { Files = new List<string> { Write("dev.tsv", header.Replace(',', '\t') + "\nRDP\t\tsrv\t\t\t\tbob\tLAB\tpw\t\tRDP\t3389\t\t\t\t\n") }, HasHeader = true, IsDevolutionCsv = true, Delimeter = "\t" };
+            using (var storage = new CsvFileStorage(new Log4NetLogProvider(), mapper))
+                storage.Open(tsv);
+            Assert.Equal(7, tsv.Mappings.Count);
         }
 
         // Job 43: servers come out top level first, then group by group, each filling what it lacks from its

@@ -50,13 +50,14 @@ namespace Zendedex.ConnectionManager.Core.Managers
 
             if (response.Result)
             {
-                // The picked file is always read as a comma-delimited file with a header row, even
-                // when a .tsv is chosen.
+                // The picked file is read with a header row, tab-delimited for a .tsv and
+                // comma-delimited otherwise.
+                var isTsv = response.Files[0].ToString().EndsWith(".tsv", StringComparison.OrdinalIgnoreCase);
                 var csvFile = new CsvFile
                 {
                     IsDevolutionCsv = true,
                     HasHeader = true,
-                    Delimeter = ","
+                    Delimeter = isTsv ? "\t" : ","
                 };
                 ((StorageSettings)csvFile).Files = response.Files;
 

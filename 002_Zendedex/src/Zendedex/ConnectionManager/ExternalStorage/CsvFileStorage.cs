@@ -84,11 +84,13 @@ namespace Zendedex.ConnectionManager.ExternalStorage
             //setup csv config
             var csvConfg = new CsvConfiguration(CultureInfo.InvariantCulture);
 
-            // Known exports always have a header and use the parser's default delimiter, so the
-            // configured delimiter and header flag apply only to other files.
+            // Known exports always have a header, and use the parser's default delimiter unless
+            // one is set (a .tsv export); the header flag applies only to other files.
             if (_csvFile.IsDevolutionCsv)
             {
                 csvConfg.HasHeaderRecord = true;
+                if (!string.IsNullOrEmpty(_csvFile.Delimeter))
+                    csvConfg.Delimiter = _csvFile.Delimeter;
             }
             else
             {
