@@ -44,7 +44,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
             var result = await NavigationService.Navigate<CreateFolderDialogViewModel, CreateFolderRequest, FolderDialogResponse>(new CreateFolderRequest
             {
                 Folder = secretRepositoryEntity,
-                ParentFolder = secretRepositoryEntity,
+                ParentFolder = parentFolder,
                 TargetPath = parentFolder == null ? repo.Name : parentFolder.FullPath
             }, null, default(CancellationToken)).ConfigureAwait(false);
 
