@@ -209,6 +209,34 @@ namespace Zendedex.ConnectionManager.Tests.Configuration
         }
 
         [Fact]
+        public async Task AnEmptyProtocolHandlerRequestLeavesTheNextOneHandled()
+        {
+            await CreateStorageAsync();
+            _appSettings.ApplicationProcessId = 4120;
+            _appSettings.AllowedDomains.Add("vault.example");
+            Directory.CreateDirectory(_appSettings.ProtocolHandlerFolder);
+            void Request(string json) => File.WriteAllText(
+                Path.Combine(_appSettings.ProtocolHandlerFolder, $"4120_{Guid.NewGuid()}{ProtocolHandlerDefines.ProtocolHandlerFileExtension}"), json);
+            _presenter.Confirm = false;
+            Request("null");
+
+            var handler = _container.Resolve<ConnectionManager.Core.Managers.IProtocolHandlerManager>();
+            for (var i = 0; i < 100 && Directory.GetFiles(_appSettings.ProtocolHandlerFolder).Any(); i++)
+            {
+                await Task.Delay(100);
+            }
+            Assert.Empty(Directory.GetFiles(_appSettings.ProtocolHandlerFolder));
+            Request("{\"url\":\"https://vault.example/SecretServer\",\"token\":\"x\"}");
+            for (var i = 0; i < 100 && _presenter.Dialogs.Count == 0; i++)
+            {
+                await Task.Delay(100);
+            }
+            await handler.Stop();
+
+            Assert.Equal(new[] { "Warning: token" }, _presenter.Dialogs.Select(d => d.Title + ": " + d.Argument).ToArray());
+        }
+
+        [Fact]
         public async Task FavoritesAreGatheredFromTheUnlockedRepositories()
         {
             var (adapter, localId) = await OpenLocalRepositoryAsync();

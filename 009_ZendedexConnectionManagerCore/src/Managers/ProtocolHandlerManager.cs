@@ -96,7 +96,13 @@ namespace Zendedex.ConnectionManager.Core.Managers
             // Both loops observe this token through their delays. Stop waits for both to finish.
             _cts.Cancel();
             await _loadTask.ConfigureAwait(false);
-            await _watchTask.ConfigureAwait(false);
+            try
+            {
+                await _watchTask.ConfigureAwait(false);
+            }
+            catch (OperationCanceledException)
+            {
+            }
         }
 
         private void StartWatching()
@@ -190,7 +196,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                         {
                             // Only the key names are logged, not their values. The exception ends
                             // this one request, and the loop goes on with the next.
-                            _logger.Debug($"Error processing protocol handler parameters {string.Join(",", data.Keys)}, {ex}");
+                            _logger.Debug($"Error processing protocol handler parameters {string.Join(",", data?.Keys ?? Enumerable.Empty<string>())}, {ex}");
                         }
                     }
 
