@@ -22,6 +22,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
         private string storageFile { get => Path.Combine(_appSettings.AppDataFolder, _appSettings.PublicKeyFingerprintStorageFileName); }
 
         private ConcurrentDictionary<string, string> _fingerprints;
+        private bool _loadFailed;
 
         public PublicKeyFingerprintStorageManager(IAppSettings appSettings, IMvxJsonConverter jsonConverter)
         {
@@ -58,6 +59,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 try
                 {
                     //save json to file
+                    if (_loadFailed) return;
                     var json = _jsonConverter.SerializeObject(_fingerprints);
                     // Rewrites the whole file each time, and a failed write is swallowed, leaving
                     // the entry only in memory.
@@ -69,9 +71,9 @@ namespace Zendedex.ConnectionManager.Core.Managers
 
         public void Load()
         {
-            // Runs only while nothing is cached, so file changes made after loading are not seen
-            // until Unload.
-            if (_fingerprints == null)
+            // Runs only while nothing is cached or an existing file could not be read, so file
+            // changes made after loading are not seen until Unload.
+            if (_fingerprints == null || _loadFailed)
             {
                 //make sure our folder exists
                 try
@@ -86,11 +88,14 @@ namespace Zendedex.ConnectionManager.Core.Managers
                     var json = File.ReadAllText(storageFile);
                     //load dictionary from json read from file
                     _fingerprints = _jsonConverter.DeserializeObject<ConcurrentDictionary<string, string>>(json);
+                    _loadFailed = false;
                 }
-                catch //if we can't load the known fingerprints from app storage - start a new list
+                catch (System.Exception ex) //if we can't load the known fingerprints from app storage - start a new list
                 {
-                    // Any read or parse failure, including a missing file, starts with an empty
-                    // map, which the next Set will overwrite on disk.
+                    // A missing or unreadable (corrupt) file starts with an empty map, which the next
+                    // Set writes over; an existing file that cannot be read now (in use) is left
+                    // untouched and loading is retried.
+                    _loadFailed = ex is IOException && File.Exists(storageFile);
                     _fingerprints = new ConcurrentDictionary<string, string>();
                 }
             }
