@@ -21,6 +21,9 @@ namespace Zendedex.ConnectionManager.Core.Managers
 		/// keeps CloseSessions from running while a dialog is open. Count 1 makes it a mutex.
 		/// </summary>
 		private readonly SemaphoreSlim _sessionSemaphore = new SemaphoreSlim(1);
+		private readonly MvxSubscriptionToken _repositoryLockedToken;
+		private readonly MvxSubscriptionToken _repositoryDeletedToken;
+		private readonly MvxSubscriptionToken _localStorageUnloadedToken;
 		protected IConnectionSessionStore ConnectionSessionStore { get; }
 		protected ISecretServerProvider SecretServerProvider { get; }
 		protected INavigationHandler NavigationHandler { get; }
@@ -31,9 +34,9 @@ namespace Zendedex.ConnectionManager.Core.Managers
 			SecretServerProvider = secretServerProvider ?? throw new ArgumentNullException(nameof(secretServerProvider));
 			NavigationHandler = navigationHandler ?? throw new ArgumentNullException(nameof(navigationHandler));
 			var messenger = Mvx.Resolve<IMvxMessenger>();
-			messenger.Subscribe<RepositoryLockedMessage>(OnRepositoryLockedMessage);
-			messenger.Subscribe<RepositoryDeletedMessage>(OnRepositoryDeletedMessage);
-			messenger.Subscribe<LocalStorageUnloadedMessage>(OnLocalStorageUnlockedMessage);
+			_repositoryLockedToken = messenger.Subscribe<RepositoryLockedMessage>(OnRepositoryLockedMessage);
+			_repositoryDeletedToken = messenger.Subscribe<RepositoryDeletedMessage>(OnRepositoryDeletedMessage);
+			_localStorageUnloadedToken = messenger.Subscribe<LocalStorageUnloadedMessage>(OnLocalStorageUnlockedMessage);
 		}
 
 		/// <summary>
