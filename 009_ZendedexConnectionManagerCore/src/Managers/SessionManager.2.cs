@@ -105,6 +105,10 @@ namespace Zendedex.ConnectionManager.Core.Managers
 
         public void ReleaseSessionToUserInterraction()
         {
+            Mvx.IoCProvider
+                .Resolve<IMvxMessenger>()
+                .Publish(new MvxUserInteractionMessage(this, false));
+
             var releaseCount = this.cff56764b2d0ef9a23ea2aeeeef045b40.Release();
         }
 
