@@ -32,7 +32,7 @@ namespace Zendedex.ConnectionManager.Core.Messages
         /// </summary>
         public bool HasFolders =>
             (CommandType == ItemCommandType.Delete && !DeletedFolders.IsNullOrEmpty()) ||
-            (CommandType == ItemCommandType.Cut && (!DeletedFolders.IsNullOrEmpty() || AddedOrUpdatedFolders.IsNullOrEmpty())) ||
+            (CommandType == ItemCommandType.Cut && (!DeletedFolders.IsNullOrEmpty() || !AddedOrUpdatedFolders.IsNullOrEmpty())) ||
             (CommandType == ItemCommandType.Copy && !AddedOrUpdatedFolders.IsNullOrEmpty());
     }
 }
