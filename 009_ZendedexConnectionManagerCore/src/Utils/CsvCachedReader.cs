@@ -174,7 +174,7 @@ namespace Zendedex.ConnectionManager.Core.Utils
 
             }
             //read from the parser if we are at the end of the cached data set
-            if (newPos >= _linesCollection.Count)
+            if (newPos > _linesCollection.Count)
             {
                 //Check if we have more data and advance the position
                 if (_hasMoreRows)
@@ -193,7 +193,7 @@ namespace Zendedex.ConnectionManager.Core.Utils
             else //we have more data in the cache
             {
                 //advance the position
-                _currentPosition = _linesCollection[newPos];
+                _currentPosition = _linesCollection[newPos - 1];
                 // This replays an already cached record, and the parser is not touched.
                 res = true;
             }
@@ -255,9 +255,9 @@ namespace Zendedex.ConnectionManager.Core.Utils
         public bool ReadPrevious()
         {
             //if we are the front of the file return false
-            if (_cachePos == 0) return false;
+            if (_cachePos <= 1) return false;
             //Move back in our cache position
-            _currentPosition = _linesCollection[--_cachePos];
+            _currentPosition = _linesCollection[--_cachePos - 1];
             // Stepping back never reaches the parser, only records already cached.
             return true;
         }
