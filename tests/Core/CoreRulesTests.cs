@@ -131,6 +131,9 @@ namespace Zendedex.ConnectionManager.Tests.Core
             Assert.True(validation.Validate(server).IsValid);
             server.PinCode = "12";
             Assert.Equal(nameof(SecretServerRepository.PinCode), Assert.Single(validation.Validate(server).Errors).PropertyName);
+            // A server whose passcode was cleared after connecting.
+            server.PinCode = null;
+            Assert.Equal(nameof(SecretServerRepository.PinCode), Assert.Single(validation.Validate(server).Errors).PropertyName);
         }
 
         [Fact]

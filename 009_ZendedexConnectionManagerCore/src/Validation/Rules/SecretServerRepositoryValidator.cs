@@ -51,9 +51,8 @@ namespace Zendedex.ConnectionManager.Core.Validation.Rules
                 if (x.AuthType == SecretServerAuthType.UsernamePassword && x.TwoFactorAuthType == SecretServerTwoFactorAuthType.PassCode)
                 {
                     Regex regex = new Regex(RegexValidations.PinCodeExpression);
-                    // A null pin code reaching this match would throw instead of failing
-                    // validation.
-                    if (!regex.IsMatch(x.PinCode))
+                    // A null pin code fails validation without reaching this match.
+                    if (x.PinCode == null || !regex.IsMatch(x.PinCode))
                         result = false;
                 }
                 return result;
