@@ -29,7 +29,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                 return;
             }
 
-            LoadContentViewAsyncInternal(message.RepositoryId);
+            await LoadContentViewAsyncInternal(message.RepositoryId);
 
             // An active search is reloaded after the unlock so the visible results include the
             // unlocked repository.
