@@ -103,6 +103,8 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                 1 == Interlocked.CompareExchange(ref folderClickFlag, 1, 0))
                 return;
 
+            try
+            {
             using (await AppWaitState.CreateWaitState(appWaitStateManager))
             {
                 if (item is RepositoryViewModel repository)
@@ -114,10 +116,20 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                     await OnRepositoryFolderSelected(new RepositoryFolderSelectedMessage(this, folder.RepositoryId, folder.Id, false, false));
                 }
             }
-
-            // Release the click flag so later clicks are handled. It is not reached if selection
-            // throws, so the flag would stay set.
-            Interlocked.CompareExchange(ref folderClickFlag, 0, 1);
+            }
+            catch (OperationCanceledException)
+            {
+            }
+            catch (Exception ex)
+            {
+                await errorProcessingManager.ShowErrorMessageToUser(ex.Message);
+                log.Error($"{ex}");
+            }
+            finally
+            {
+                // Release the click flag so later clicks are handled, even if selection throws.
+                Interlocked.CompareExchange(ref folderClickFlag, 0, 1);
+            }
         }
     }
 }

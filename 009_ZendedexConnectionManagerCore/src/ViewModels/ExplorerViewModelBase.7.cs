@@ -132,6 +132,8 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                 // Snapshot of the selection, so a selection change during the awaits below does
                 // not change which item is acted on.
                 var item = selectedItem;
+                try
+                {
                 //SecretDbClick
                 if (item is SecretViewModel secret)
                 {
@@ -145,9 +147,13 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                         await FolderDoubleClick();
                     }
                 }
-
-            // Releases the claim taken above; it only resets the flag if it still holds 1.
-            int res = Interlocked.CompareExchange(ref folderClickFlag, 0, 1);
+                }
+                finally
+                {
+                    // Releases the claim taken above, even if the connect or the folder open
+                    // throws; it only resets the flag if it still holds 1.
+                    Interlocked.CompareExchange(ref folderClickFlag, 0, 1);
+                }
         }
     }
 }
