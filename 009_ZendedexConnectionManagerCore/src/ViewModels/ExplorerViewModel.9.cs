@@ -53,7 +53,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                                 .FirstOrDefault();
                             await ReloadContentToShowEntity(shiftEntity, true);
                         }
-                        else if (sourceEntities.Any(x => x.FullPath.StartsWith(this.Folder.FullPath)))
+                        else if (this.Folder == null || sourceEntities.Any(x => x.FullPath.StartsWith(this.Folder.FullPath)))
                         {
                             isLoading = true;
                             Content.Clear();
