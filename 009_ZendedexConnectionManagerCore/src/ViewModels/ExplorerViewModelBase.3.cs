@@ -133,9 +133,9 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                     {
                         var itemsToSelect = selectedItems.Select(x => x.UniqueKey).ToList();
                         // In select-all mode, ExceptedItems ends up holding the keys of loaded
-                        // items that are in the new selection. The count below subtracts them from
+                        // items that are not in the new selection. The count below subtracts them from
                         // ItemsCount, and AddEntities skips them when it auto-selects later pages.
-                        ExceptedItems = contentKeys.FindAll(itemsToSelect.Contains).ToList();
+                        ExceptedItems = contentKeys.FindAll(x => !itemsToSelect.Contains(x)).ToList();
                         if (!PlatformUtilsWpf.IsMacApp)
                             selectedItems?.ForEach(x => x.IsSelected = true);
                     }
