@@ -48,16 +48,21 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             NeedToSelectLoadingItems = false;
             c323af117c6e205efabad998dcd8f3392 = connectionType;
 
-            // isLoading stays true for the whole wait state and reload, and is reset only if
-            // UpdateContent returns without throwing.
+            // isLoading stays true for the whole wait state and reload, and is cleared even if
+            // UpdateContent throws.
             isLoading = true;
 
-            using (await AppWaitState.CreateWaitState(appWaitStateManager))
+            try
             {
-                await UpdateContent(true);
+                using (await AppWaitState.CreateWaitState(appWaitStateManager))
+                {
+                    await UpdateContent(true);
+                }
             }
-            
-            isLoading = false;
+            finally
+            {
+                isLoading = false;
+            }
         }
 
         /// <summary>

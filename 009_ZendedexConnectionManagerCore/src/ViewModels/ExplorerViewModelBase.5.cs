@@ -34,19 +34,23 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                 {
                     isLoading = true;
 
-                    var result = await favoriteSecretsProvider.Favorite
-                    (
-                        viewModel.Entity,
-                        isFavorite
-                    );
+                    try
+                    {
+                        var result = await favoriteSecretsProvider.Favorite
+                        (
+                            viewModel.Entity,
+                            isFavorite
+                        );
 
-                    // Reloads the content so the list shows the new favorite state; the result of
-                    // SetFavorite is not used.
-                    await UpdateContent(true);
-
-                    // This is skipped if SetFavorite or UpdateContent throws, so isLoading would
-                    // stay true and every later guarded action would be ignored.
-                    isLoading = false;
+                        // Reloads the content so the list shows the new favorite state; the result of
+                        // SetFavorite is not used.
+                        await UpdateContent(true);
+                    }
+                    finally
+                    {
+                        // Cleared even if SetFavorite or UpdateContent throws.
+                        isLoading = false;
+                    }
                 }
             }
         }
@@ -70,16 +74,21 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                 {
                     isLoading = true;
 
-                    // Publishes only after the reload, so listeners see a folder whose content
-                    // already includes the new group.
-                    var result = await CreateSshGroup(Folder);
+                    try
+                    {
+                        // Publishes only after the reload, so listeners see a folder whose content
+                        // already includes the new group.
+                        var result = await CreateSshGroup(Folder);
 
-                    await UpdateContent(true);
+                        await UpdateContent(true);
 
-                    // result.id comes from the object returned by CreateSshGroup.
-                    messenger.Publish(new SshGroupCreatedMessage(this, result.id));
-
-                    isLoading = false;
+                        // result.id comes from the object returned by CreateSshGroup.
+                        messenger.Publish(new SshGroupCreatedMessage(this, result.id));
+                    }
+                    finally
+                    {
+                        isLoading = false;
+                    }
                 }
             }
         }

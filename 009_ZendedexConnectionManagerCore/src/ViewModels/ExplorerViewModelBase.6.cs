@@ -26,11 +26,16 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             // re-sort.
             SelectedItem = null;
 
-            using(await AppWaitState.CreateWaitState(appWaitStateManager))
-                await UpdateContent(true);
-
-            // isLoading is only cleared if UpdateContent returns without throwing.
-            isLoading = false;
+            try
+            {
+                using(await AppWaitState.CreateWaitState(appWaitStateManager))
+                    await UpdateContent(true);
+            }
+            finally
+            {
+                // isLoading is cleared whether or not UpdateContent throws.
+                isLoading = false;
+            }
         }
 
         private async void ReloadContent()
@@ -42,10 +47,15 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
             isLoading = true;
 
-            using(await AppWaitState.CreateWaitState(appWaitStateManager))
-                await UpdateContent(false);
-
-            isLoading = false;
+            try
+            {
+                using(await AppWaitState.CreateWaitState(appWaitStateManager))
+                    await UpdateContent(false);
+            }
+            finally
+            {
+                isLoading = false;
+            }
         }
 
         protected virtual async Task<Tuple<List<SecretRepositoryEntity>, List<RepositoryEntityViewModel>>> GetSelectedEntities()
