@@ -31,7 +31,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 			{
 				Tuple<List<SecretRepositoryEntity>, List<RepositoryEntityViewModel>> entities = await GetItemsForBulkCommand();
 				List<SecretRepositoryEntity> items = entities.Item1; // models
-				List<RepositoryEntityViewModel> itemsVM = items.Select(ToEntityViewModel).ToList(); // view models
+				List<RepositoryEntityViewModel> itemsVM = entities.Item2.ToList(); // view models
 
 				// A ContentManager that is already set takes priority. Otherwise the selected
 				// item's repository type decides between local and server storage.

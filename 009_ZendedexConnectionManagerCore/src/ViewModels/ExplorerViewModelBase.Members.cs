@@ -84,8 +84,6 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         // names the pieces use for the explorer's own members
         private Managers.ISessionManager mainSecretViewModel => sessionManager;
 
-        private RepositoryEntityViewModel ToEntityViewModel(Common.Models.SecretRepositoryEntity entity) => ViewModelFromEntity(entity);
-
         private RepositoryEntityViewModel ToEditedEntityViewModel(Common.Models.SecretRepositoryEntity entity) => ViewModelFromEntity(entity);
 
         private void RemoveViewItem(RepositoryEntityViewModel item) => RemoveFromContent(item);
