@@ -57,9 +57,9 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         protected override async Task UpdateContent(bool clear = false)
         {
             var me = this;
-            // This is taken before the optional clear, so non-favorite rows that are still shown
-            // keep counting toward ItemsCount.
-            var previousItemsCount = Content.Count(r => r.IsFavorite == false);
+            // Non-favorite rows that are still shown keep counting toward ItemsCount, unless the
+            // content is cleared.
+            var previousItemsCount = clear ? 0 : Content.Count(r => r.IsFavorite == false);
             IEnumerable<SecretRepositoryEntity> entities = null;
 
             if (clear)
