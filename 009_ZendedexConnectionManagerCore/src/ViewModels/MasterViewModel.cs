@@ -46,7 +46,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         private MvxSubscriptionToken _repositoryDeletedToken;
         private MvxObservableCollection<RepositoryViewModel> _repositories;
         private readonly MvxSubscriptionToken _localStorageUnloadedToken;
-        private readonly MvxSubscriptionToken _localStorateLoadedToken;
+        private MvxSubscriptionToken _localStorateLoadedToken;
 
         private bool _isAppInLockedMode;
         private bool _loaded = false;
@@ -136,13 +136,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                 await _configurationManager.UpdateGlobalSettings();
             });
 
-            _localStorateLoadedToken = messenger.SubscribeOnMainThread<LocalStorageLoadedMessage>(async (message) =>
-            {
-                // The commands are unlocked before the menu loads, so the sections are usable as
-                // soon as the stores appear.
-                IsAppInLockedMode = false;
-                await this.UnloadMenu();
-            });
+            _localStorateLoadedToken = messenger.SubscribeOnMainThread<LocalStorageLoadedMessage>(this.OnLocalStorageLoadedMessage);
 
             _localStorageUnloadedToken = messenger.SubscribeOnMainThread<LocalStorageUnloadedMessage>((message) =>
             {
@@ -150,6 +144,8 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                 // Clearing the guard lets the next LocalStorageLoadedMessage rebuild the menu and
                 // subscribe again.
                 _isLoading = 0;
+                _messenger.Unsubscribe<LocalStorageLoadedMessage>(_localStorateLoadedToken);
+                _localStorateLoadedToken = _messenger.SubscribeOnMainThread<LocalStorageLoadedMessage>(this.OnLocalStorageLoadedMessage);
                 // The list is replaced rather than cleared, so views rebind to an empty list.
                 Repositories = new MvxObservableCollection<RepositoryViewModel>();
             });
@@ -211,6 +207,14 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                 _repositories = value;
                 this.RaisePropertyChanged(() => this.Repositories);
             }
+        }
+
+        private async void OnLocalStorageLoadedMessage(LocalStorageLoadedMessage message)
+        {
+            // The commands are unlocked before the menu loads, so the sections are usable as
+            // soon as the stores appear.
+            IsAppInLockedMode = false;
+            await this.UnloadMenu();
         }
 
         private async Task UnloadMenu()
