@@ -190,7 +190,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         {
             // Find the matching view model
             var viewModel =
-                Secrets.FirstOrDefault(x
+                Secrets?.FirstOrDefault(x
                     => x.Secret.SecretRepositoryId == message.RepositoryId && x.Secret.Id == message.SecretId);
 
             // No match means the deleted secret is not in this list or was already removed, so
