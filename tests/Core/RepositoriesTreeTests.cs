@@ -7,11 +7,13 @@ using Autofac;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
+using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
 using Xunit;
 using Zendedex.ConnectionManager.Common.Constants;
 using Zendedex.ConnectionManager.Common.Interfaces.FavoriteSecrets;
 using Zendedex.ConnectionManager.Common.Interfaces.Repository;
+using Zendedex.ConnectionManager.Common.Messages;
 using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
 using Zendedex.ConnectionManager.Core.ViewModels;
@@ -206,6 +208,21 @@ namespace Zendedex.ConnectionManager.Tests.Core
 
             Assert.Equal("Web servers", Node("Servers").Folders.Single().Name);
             Assert.Equal(servers.Id, (await adapter.GetFolder(web.Id)).ParentFolderId);
+        }
+
+        [Fact]
+        public async Task Folder_WhoseRepositoryWasRemovedOffersNoCopy()
+        {
+            var (adapter, localId) = await _host.OpenLocalRepositoryAsync();
+            await adapter.CreateFolder(new SecretFolder { Name = "Servers", SecretRepositoryId = localId });
+            var (tree, local) = await TreeSteps.ShowAsync(_host);
+            tree.SelectNodeCommand.Execute(local.Folders.Single());
+
+            Mvx.IoCProvider.Resolve<IMvxMessenger>().Publish(new RepositoryDeletedMessage(this, localId));
+            await TreeSteps.Until(() => !tree.Repositories.Contains(local));
+            tree.FocusChangedCommand.Execute(true);
+
+            Assert.False(tree.CopyCommand.CanExecute(null));
         }
 
         /// <summary>

@@ -87,7 +87,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 		    // If the selection is not a folder, the && stops before repositoryViewModel is read.
 		    // When it is a folder whose repository is missing from the map, TryGetValue leaves the
 		    // value null.
-		    CanCopy = firstNode is FolderViewModel && repositoryViewModel.IsLocalRepository;
+		    CanCopy = firstNode is FolderViewModel && (repositoryViewModel?.IsLocalRepository ?? false);
 			// Modify needs copy rights plus a single selected node. For example, a local folder in
 			// a multi-selection can be copied but not modified.
 			CanModify = CanCopy && c0fec99c740f415cff41f3f08bb4c077f;
@@ -105,7 +105,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
 			// Secrets can only be created in non-local repositories, and only when a content
 			// manager exists, so locked repositories are excluded.
-			CanCreateSecret = c0fec99c740f415cff41f3f08bb4c077f && ContentManager != null && !repositoryViewModel.IsLocalRepository;
+			CanCreateSecret = c0fec99c740f415cff41f3f08bb4c077f && repositoryViewModel != null && ContentManager != null && !repositoryViewModel.IsLocalRepository;
 
 			// Paste needs clipboard data and add rights together.
 			CanPaste = cd3c71a6b14f8a5ed49a8c67f6772ba0c.HasData && CanAdd;
