@@ -76,9 +76,9 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         {
             var allRepositories = this._secretStoreRepository.GetRepositories();
 
-            // Local stores first (false before true), then by name.
+            // Local stores first (true before false), then by name.
             var repositories = _mapper.Map<IEnumerable<RepositoryViewModel>>(allRepositories)
-                .OrderBy(x => x.IsLocalRepository)
+                .OrderByDescending(x => x.IsLocalRepository)
                 .ThenBy(x => x.Name)
                 .ToList();
 
