@@ -54,7 +54,16 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
                 // The local repository's folder credentials are refreshed before it is selected,
                 // so the selection shows current data.
-                await localRepository.UpdateFoldersSecretServerCredentials();
+                try
+                {
+                    await localRepository.UpdateFoldersSecretServerCredentials();
+                }
+                catch (Exception ex)
+                {
+                    await DialogService.ShowErrorMessageToUser(ex.Message);
+
+                    Log.Error(string.Format(Resources.ErrorConnectingToRepository, ex));
+                }
 
                 SelectRepository(localRepository);
             }
