@@ -107,6 +107,8 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                 // The selected repository is reloaded, or listeners are told nothing is selected,
                 // before the updated view model replaces the old one in the list.
                 var selectedRepository = _repositoryData.Values.Where(x => x.IsSelected).FirstOrDefault();
+                if (selectedRepository == existingViewModel)
+                    selectedRepository = updatedViewModel;
                 if (selectedRepository != null)
                     await SelectItem(selectedRepository);
                 else
