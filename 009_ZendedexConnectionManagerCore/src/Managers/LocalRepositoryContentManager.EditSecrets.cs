@@ -71,7 +71,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
             {
                 var result = await _navigationService.Navigate<EditRdpSecretDialogViewModel, RdpSecretRequest, RdpSecretResponse>(rdpRequest);
 
-                if (result.Result)
+                if (result != null && result.Result)
                 {
                     secrets = new List<Secret> { result.Secret };
                 }
@@ -81,7 +81,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
             {
                 var result = await _navigationService.Navigate<BulkEditRdpSecretsDialogViewModel, RdpSecretRequest, RdpSecretResponse>(rdpRequest).ConfigureAwait(false);
 
-                if (result.Result)
+                if (result != null && result.Result)
                 {
                     secrets = result.Secrets.Select(x => (Secret)x).ToList();
                 }
@@ -102,8 +102,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
             {
                 var result = await _navigationService.Navigate<EditSshSecretDialogViewModel, SshSecretRequest, SshSecretResponse>(sshRequest);
 
-                // Only this dialog result is null-checked; the other results are dereferenced
-                // directly.
+                // A dialog closed without a result returns null, so each result is null-checked.
                 if (result != null && result.Result)
                 {
                     // Shell edits join any confirmed remote desktop edits so both groups are saved
@@ -123,7 +122,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
             {
                 var result = await _navigationService.Navigate<BulkEditSshSecretsDialogViewModel, SshSecretRequest, SshSecretResponse>(sshRequest).ConfigureAwait(false);
 
-                if (result.Result)
+                if (result != null && result.Result)
                 {
                     if (secrets != null)
                     {
@@ -167,7 +166,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
             {
                 var result = await _navigationService.Navigate<EditFolderDialogViewModel, EditFolderRequest, FolderDialogResponse>(folderRequest).ConfigureAwait(false);
 
-                if (result.Result)
+                if (result != null && result.Result)
                 {
                     var folder = result.Folder;
 
@@ -182,7 +181,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
             {
                 var result = await _navigationService.Navigate<BulkEditFoldersDialogViewModel, EditFolderRequest, FolderDialogResponse>(folderRequest).ConfigureAwait(false);
 
-                if (result.Result)
+                if (result != null && result.Result)
                 {
                     var editedFolders = result.Folders;
 
