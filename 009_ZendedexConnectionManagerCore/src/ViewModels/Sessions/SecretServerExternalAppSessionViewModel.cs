@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using MvvmCross.Commands;
@@ -44,8 +45,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels.Sessions
 
         /// <summary>
         /// Process names whose windows may be embedded in the tab; compared case-insensitively
-        /// against the full ProcessName, so an entry matches only when ProcessName is exactly that
-        /// text.
+        /// against the file name of ProcessName, with or without its extension.
         /// </summary>
         private static readonly string[] EmbedIps = {
             "putty",
@@ -95,7 +95,9 @@ namespace Zendedex.ConnectionManager.Core.ViewModels.Sessions
             // non-embedded.
             if (isWin)
             {
-                var embedIp = EmbedIps.Where(str => string.Compare(str, Connection.ProcessName, true) == 0).FirstOrDefault();
+                var processFileName = Path.GetFileName(Connection.ProcessName);
+                var processBaseName = Path.GetFileNameWithoutExtension(processFileName);
+                var embedIp = EmbedIps.Where(str => string.Compare(str, processFileName, true) == 0 || string.Compare(str, processBaseName, true) == 0).FirstOrDefault();
                 if (embedIp != null)
                 {
                     IsEmbeddedMode = true;
