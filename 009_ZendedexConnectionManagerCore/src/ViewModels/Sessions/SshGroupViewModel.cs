@@ -297,7 +297,8 @@ namespace Zendedex.ConnectionManager.Core.ViewModels.Sessions
                 {
                     // Elsewhere all sessions are started at once on the thread pool;
                     // Parallel.ForEach runs inside Task.Run so the caller's thread is not blocked.
-                    await Task.Run(() => Parallel.ForEach(Sessions, session =>
+                    var snapshot = Sessions.ToList();
+                    await Task.Run(() => Parallel.ForEach(snapshot, session =>
                     {
                         var _ = action(session.SessionViewModel as ISshSessionViewModel);
                     })).ConfigureAwait(false);
