@@ -80,11 +80,11 @@ namespace Mappings
                     : new HashSet<int>();
 
                 // When the page is already in the requested state, the method returns early
-                // without a server write; the early return formats ids with ToIdText, while the
-                // path that saves formats them with ToDisplayIdText.
+                // without a server write; both the early return and the path that saves format
+                // ids with ToDisplayIdText.
                 if (isEnabled == pageIds.Contains(pageId))
                 {
-                    return new Tuple<bool, IEnumerable<string>>(isEnabled, pageIds.Select(ToIdText));
+                    return new Tuple<bool, IEnumerable<string>>(isEnabled, pageIds.Select(ToDisplayIdText));
                 }
 
                 if (isEnabled)
