@@ -107,7 +107,7 @@ namespace Mappings
                 // carries an empty filter segment.
                 var filter = string.IsNullOrWhiteSpace(request.FilterText)
                     ? ""
-                    : StringTable.ReadPackedString(3566) + request.FilterText;
+                    : StringTable.ReadPackedString(3566) + Uri.EscapeDataString(request.FilterText);
 
                 var templateConnection = request.ConnectionType as SecretServerEntityConnectionType;
                 if (templateConnection != null && !string.IsNullOrEmpty(templateConnection.TemplateId))
