@@ -40,7 +40,7 @@ namespace Mappings
                 do
                 {
                     string secretListUri = string.Format(
-                        "{0}/Secrets/SimpleSearch?freeText={1}&folderId={2}&take={3}&skip={4}", ApiBasePath, searchText,
+                        "{0}/Secrets/SimpleSearch?freeText={1}&folderId={2}&take={3}&skip={4}", ApiBasePath, Uri.EscapeDataString(searchText),
                         folderId, DefaultPageSize, index);
 
                     HttpResponseMessage response = await HttpClient.GetAsync(secretListUri).ConfigureAwait(false);
