@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
 using Mappings;
@@ -138,6 +139,25 @@ namespace Zendedex.ConnectionManager.Tests.SecretServer
 
             Assert.Equal("Login failed.", refused.Message);
             Assert.IsType<HttpRequestException>(closed.InnerException);
+        }
+
+        /// <summary>
+        /// A later folder page that comes back empty ends the listing with what was read, and a
+        /// server error that carries only its message reaches the caller with that message.
+        /// </summary>
+        [Fact]
+        public async Task Folder_pages_end_at_an_empty_page_and_a_server_errors_message_is_kept()
+        {
+            var client = Client(null);
+            client.HttpClient = new HttpClient(new Replies(HttpStatusCode.OK,
+                "{\"total\":3,\"folders\":[{\"model\":{\"id\":1,\"folderName\":\"A\"}}]}", "{\"total\":3,\"folders\":[]}")) { BaseAddress = new Uri(server.Url + "/") };
+            var listing = client.GetFoldersByParent(null);
+            Assert.Same(listing, await Task.WhenAny(listing, Task.Delay(10000)));
+            Assert.Equal(new[] { "A" }, (await listing).Select(f => f.FolderName));
+
+            client.HttpClient = new HttpClient(new Replies(HttpStatusCode.InternalServerError, "{\"message\":\"Server busy\"}")) { BaseAddress = new Uri(server.Url + "/") };
+            var error = await Assert.ThrowsAsync<RequestInternalServerErrorException>(() => client.GetFoldersByParent(null));
+            Assert.Equal("Server busy", error.Message);
         }
 
         /// <summary>
@@ -328,6 +348,30 @@ namespace Zendedex.ConnectionManager.Tests.SecretServer
                 http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
             }
             return http;
+        }
+
+        /// <summary>
+        /// Answers each request with the next body, the last one from then on.
+        /// </summary>
+        private class Replies : HttpMessageHandler
+        {
+            private readonly HttpStatusCode status;
+            private readonly string[] bodies;
+            private int sent;
+
+            public Replies(HttpStatusCode status, params string[] bodies)
+            {
+                this.status = status;
+                this.bodies = bodies;
+            }
+
+            protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            {
+                // Answered later, as a server does, so a caller that keeps asking still lets the test's wait end.
+                await Task.Delay(10, cancellationToken);
+                var body = bodies[Math.Min(sent++, bodies.Length - 1)];
+                return new HttpResponseMessage(status) { Content = new StringContent(body) };
+            }
         }
 
         private static int FreePort()

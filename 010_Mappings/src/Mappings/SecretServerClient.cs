@@ -232,7 +232,7 @@ namespace Mappings
                 // reported; each request sets skip to the number already collected. With a total
                 // of 2,500 and pages of 1,000, the skips are 0, 1,000 and 2,000. If a later page
                 // comes back empty while the count is still below that first total, the loop
-                // repeats the same request.
+                // stops.
                 while (folders.Count() < mc.total)
                 {
                     // Get the next page
@@ -249,6 +249,10 @@ namespace Mappings
                     await HandleResponseErrorsAsync(responseMore);
                     string contentMore = await responseMore.Content.ReadAsStringAsync();
                     var lookupResultSummaryMore = jsonConverter.DeserializeObject<LookupResultSummary>(contentMore);
+                    if (!lookupResultSummaryMore.folders.Any())
+                    {
+                        break;
+                    }
                     folders.AddRange((lookupResultSummaryMore.folders.Select(r => (FolderSummary)r.model)));
                     log.Debug("total folder object after more request:" + folders.Count);
                 }
@@ -312,6 +316,10 @@ namespace Mappings
                         responseMore.EnsureSuccessStatusCode();
                         string contentMore = await responseMore.Content.ReadAsStringAsync();
                         var lookupResultSummaryMore = jsonConverter.DeserializeObject<LookupResultSummary>(contentMore);
+                        if (!lookupResultSummaryMore.folders.Any())
+                        {
+                            break;
+                        }
                         folders.AddRange((lookupResultSummaryMore.folders.Select(r => (FolderSummary)r.model)));
                     }
                 }
@@ -371,6 +379,10 @@ namespace Mappings
                     responseMore.EnsureSuccessStatusCode();
                     string contentMore = await responseMore.Content.ReadAsStringAsync();
                     var lookupResultSummaryMore = jsonConverter.DeserializeObject<LookupResultSummary>(contentMore);
+                    if (!lookupResultSummaryMore.secrets.Any())
+                    {
+                        break;
+                    }
                     folders.AddRange((lookupResultSummaryMore.secrets.Select(r => (SecretSummary)r.model)));
                     log.Debug("total secrets after more request:" + folders.Count);
                 }
