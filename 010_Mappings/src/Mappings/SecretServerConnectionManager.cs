@@ -318,6 +318,7 @@ namespace Mappings
             connection.TokenCreatedOn = newConnection.TokenCreatedOn;
             connection.TokenExpiresOn = newConnection.TokenExpiresOn;
             connection.RefreshToken = newConnection.RefreshToken;
+            connection.AccessToken = newConnection.AccessToken;
         }
 
         private async Task CreateNewConnection(SecretServerRepository repository)
