@@ -190,10 +190,11 @@ namespace Mappings
             // if page size is greater than folders on page, search secrets for remainder
             if (entities.Count() >= request.PageSize)
             {
+                var secretsTotal = await this.SearchSecrets(repository, request, 0, request.PageSize);
                 return new GetEntitiesResult
                 {
                     Entities = entities,
-                    TotalCount = foldersCount
+                    TotalCount = foldersCount + secretsTotal.Item2
                 };
             }
             // With folders on this page, secrets start at their first item; with none, the page
