@@ -95,13 +95,20 @@ namespace Mappings
             }
             catch (OperationCanceledException)
             {
-                // Cancellation is rethrown so the loop stops, while other failures only log and
-                // leave the bag with what was collected.
+                // Cancellation is rethrown so the loop stops, while other failures log and
+                // refill the bag with the previous pass's secrets.
                 throw;
             }
             catch (Exception ex)
             {
-                log.Debug(string.Format(StringTable.ReadPackedString(6665), ex));
+                log.Error(string.Format(StringTable.ReadPackedString(6665), ex));
+                while (collectedSecrets.TryTake(out _)) { }
+                var previous = pendingSecrets;
+                if (previous != null)
+                {
+                    foreach (var secret in previous)
+                        collectedSecrets.Add(secret);
+                }
             }
         }
     }

@@ -35,7 +35,15 @@ namespace Mappings
             }
             catch (Exception e)
             {
-                log.Debug($"Favorites update failed due to: '{e}'");
+                // The previous pass's favourites refill the map, which replaces the cache.
+                log.Error($"Favorites update failed due to: '{e}'");
+                folders.Clear();
+                var previous = favoriteFolders;
+                if (previous != null)
+                {
+                    foreach (var pair in previous)
+                        folders[pair.Key] = pair.Value;
+                }
             }
         }
 

@@ -34,13 +34,20 @@ namespace Mappings
             }
             catch (OperationCanceledException)
             {
-                // Cancellation propagates; any other failure is logged and leaves favourites
-                // partially filled.
+                // Cancellation propagates; any other failure is logged and refills favourites
+                // with the previous pass's.
                 throw;
             }
             catch (Exception e)
             {
-                log.Debug(string.Format(StringTable.ReadPackedString(6665), e));
+                log.Error(string.Format(StringTable.ReadPackedString(6665), e));
+                items.Clear();
+                var previous = favoriteSecrets;
+                if (previous != null)
+                {
+                    foreach (var pair in previous)
+                        items[pair.Key] = pair.Value;
+                }
             }
         }
 
