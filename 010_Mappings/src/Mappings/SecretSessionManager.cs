@@ -50,7 +50,7 @@ namespace Mappings
             this.jsonConverter =  jsonConverter ;
         }
 
-        public static readonly RSACryptoServiceProvider RsaProvider = new RSACryptoServiceProvider();
+        public static readonly RSACryptoServiceProvider RsaProvider = new RSACryptoServiceProvider(2048);
         public async Task UpdateSessionClientConnected( ISecretSession session,  IScreenshotProvider screenshotProvider )
         {
             if (session == null)
