@@ -28,19 +28,19 @@ namespace Zendedex.ConnectionManager.SecretServer.Models.SecretServer
     /// <summary>
     /// On some internal errors, an exception message is returned.
     /// </summary>
-    [Newtonsoft.Json.JsonProperty("exceptionMessage", Required = Newtonsoft.Json.Required.Always, NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
+    [Newtonsoft.Json.JsonProperty("exceptionMessage", Required = Newtonsoft.Json.Required.Default, NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
     public string ExceptionMessage { get; set; }
     
     /// <summary>
     /// The type of the exception returned (e.g. NullReferenceException).
     /// </summary>
-    [Newtonsoft.Json.JsonProperty("exceptionType", Required = Newtonsoft.Json.Required.Always, NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
+    [Newtonsoft.Json.JsonProperty("exceptionType", Required = Newtonsoft.Json.Required.Default, NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
     public string ExceptionType { get; set; }
     
     /// <summary>
     /// A stack trace for the exception.
     /// </summary>
-    [Newtonsoft.Json.JsonProperty("stackTrace", Required = Newtonsoft.Json.Required.Always, NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
+    [Newtonsoft.Json.JsonProperty("stackTrace", Required = Newtonsoft.Json.Required.Default, NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
     public string StackTrace { get; set; }
 
 
