@@ -89,7 +89,7 @@ namespace Zendedex.ConnectionManager.Tests.ExternalStorage
             AssertStopsAtHiddenStrings(() => provider.OpenStorage(new RdpFiles { Files = new List<string> { Write("a.rdp", "full address:s:host1\r\n") } }));
         }
 
-        // Job 41: the wizard looks each CSV header up as a secret property.
+        // The wizard looks each CSV header up as a secret property.
         [Fact]
         public void ColumnMapping_TranslatesHeadersExactlyThenIgnoringCase()
         {
@@ -143,7 +143,7 @@ namespace Zendedex.ConnectionManager.Tests.ExternalStorage
             }
         }
 
-        // Job 42: another manager's export is checked by its header before any row is read.
+        // Another manager's export is checked by its header before any row is read.
         [Fact]
         public void CsvStorage_OpensAnotherManagersExportOnlyWithItsHeader()
         {
@@ -171,7 +171,7 @@ namespace Zendedex.ConnectionManager.Tests.ExternalStorage
             Assert.Equal(7, tsv.Mappings.Count);
         }
 
-        // Job 43: servers come out top level first, then group by group, each filling what it lacks from its
+        // Servers come out top level first, then group by group, each filling what it lacks from its
         // group, its credential profile and the file's settings (the whole file reaches the mapping in Items).
         [Fact]
         public void RdcManReader_ReadsServersWithInheritedProfileAndFileSettings()
@@ -217,7 +217,7 @@ namespace Zendedex.ConnectionManager.Tests.ExternalStorage
             Assert.Equal(new[] { "admin", "ENC", "4000" }, new[] { entries[2].UserName, entries[2].Password, entries[2].Port });
         }
 
-        // Job 44: the .rdp reader the module registers reads the whole file, then stops at its hidden line separator.
+        // The .rdp reader the module registers reads the whole file, then stops at its hidden line separator.
         [Fact]
         public void RdpReader_ReadsTheWholeFileThenStopsAtAHiddenString()
         {

@@ -18,7 +18,7 @@ using Zendedex.ConnectionManager.LocalStorage.Models;
 namespace Zendedex.ConnectionManager.Tests.LocalStorage
 {
     /// <summary>
-    /// The local-storage jobs of 007 (issue 4) through the registrations of LocalStorageModule: the
+    /// The local-storage jobs of 007 through the registrations of LocalStorageModule: the
     /// facade opens and switches the data file, the repositories provider unlocks the local
     /// repository and hands out its adapter ("Local"), the exporter writes and reads export files.
     /// </summary>
@@ -73,7 +73,7 @@ namespace Zendedex.ConnectionManager.Tests.LocalStorage
             return adapter.CreateSecret(new SshSecret { Name = name, SecretRepositoryId = repositoryId, ParentFolderId = parent?.Id, ComputerName = name + ".corp", Password = "ssh-pw" }).Result;
         }
 
-        // Job 1: an encrypted repository with a master password survives closing; a wrong password is refused.
+        // An encrypted repository with a master password survives closing; a wrong password is refused.
         [Fact]
         public async Task EncryptedRepository_ReopensWithItsPassword_AndRefusesAWrongOne()
         {
@@ -100,7 +100,7 @@ namespace Zendedex.ConnectionManager.Tests.LocalStorage
             }
         }
 
-        // Job 2: an unencrypted store switched to encrypted and back keeps its repositories.
+        // An unencrypted store switched to encrypted and back keeps its repositories.
         [Fact]
         public async Task UnencryptedStore_SwitchedToEncryptedAndBack_KeepsItsContents()
         {
@@ -141,7 +141,7 @@ namespace Zendedex.ConnectionManager.Tests.LocalStorage
             }
         }
 
-        // Job 3: folders and RDP/SSH connections are added, renamed, moved, copied and deleted through the
+        // Folders and RDP/SSH connections are added, renamed, moved, copied and deleted through the
         // local adapter, read back after reopening, and paged with a filter and sorting.
         [Fact]
         public async Task FoldersAndConnections_ChangedThroughTheAdapter_ReadBackAfterReopening()
@@ -190,7 +190,7 @@ namespace Zendedex.ConnectionManager.Tests.LocalStorage
             }
         }
 
-        // Job 4: favorites and recent connections are kept per repository; a deleted connection leaves both.
+        // Favorites and recent connections are kept per repository; a deleted connection leaves both.
         [Fact]
         public async Task FavoritesAndRecentConnections_KeptPerRepository_DeletedConnectionLeavesBoth()
         {
@@ -227,7 +227,7 @@ namespace Zendedex.ConnectionManager.Tests.LocalStorage
             }
         }
 
-        // Job 5: user settings saved through the provider are read back from the settings file.
+        // User settings saved through the provider are read back from the settings file.
         [Fact]
         public async Task UserSettings_SavedAndReadBack()
         {
@@ -251,7 +251,7 @@ namespace Zendedex.ConnectionManager.Tests.LocalStorage
             }
         }
 
-        // Job 6: a folder, and a selection, are exported with and without passwords and imported into
+        // A folder, and a selection, are exported with and without passwords and imported into
         // another folder; a file of an older schema version imports too.
         [Fact]
         public async Task ExportedFolderAndSelection_ImportIntoAnotherFolder_AndOldSchemaImports()
