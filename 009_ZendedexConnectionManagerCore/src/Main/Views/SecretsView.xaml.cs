@@ -52,7 +52,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
             {
                 // The picked file is read with a header row, tab-delimited for a .tsv and
                 // comma-delimited otherwise.
-                var isTsv = response.Files[0].ToString().EndsWith(".tsv", StringComparison.OrdinalIgnoreCase);
+                var isTsv = response.Files[0].EndsWith(".tsv", StringComparison.OrdinalIgnoreCase);
                 var csvFile = new CsvFile
                 {
                     IsDevolutionCsv = true,
