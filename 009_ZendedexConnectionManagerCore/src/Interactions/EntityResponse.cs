@@ -4,7 +4,7 @@ using Zendedex.ConnectionManager.Common.Models;
 namespace Zendedex.ConnectionManager.Core.Interactions
 {
     /// <summary>
-    /// The secrets an explorer request gave, with its status (read by ExplorerViewModelBase.4
+    /// The secrets an explorer request gave, with its status (read by ExplorerViewModelBase.UpdateCommands
     /// ProcessResult).
     /// </summary>
     public class EntityResponse

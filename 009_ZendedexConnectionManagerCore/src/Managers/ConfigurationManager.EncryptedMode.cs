@@ -11,7 +11,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
 {
     /// <summary>
     /// Entering and leaving encrypted mode (the menu's commands), moved here from the left-out
-    /// piece .4, whose own constructor and services stay out: its names are pointed at this
+    /// piece StorageRetrieval, whose own constructor and services stay out: its names are pointed at this
     /// class's fields in ConfigurationManager.Fields.cs.
     /// </summary>
     internal partial class ConfigurationManager

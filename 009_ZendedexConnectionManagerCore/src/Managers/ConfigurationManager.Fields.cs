@@ -18,7 +18,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
     /// </summary>
     internal partial class ConfigurationManager
     {
-        // obfuscated copy (cf2a769b...)
+        // obfuscated copy (UnlockRepository)
         private IMvxMessenger cf7665ecab0560a3022c5bb5d76f39807 => _mvxMessenger;
         private IMvxNavigationService c91e7f6ca24cad2802fc679812b1387dc => _navigationService;
         private ISecretRepositoriesProvider c27062a40e871cdab7625cc3f257e89d2 => _repository;
@@ -78,7 +78,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
         private IPublicKeyFingerprintStorageManager _externalToolService => _publicKeyFingerprintStorageManager;
         private ITlsValidationBypassProvider _externalStorageFactory => _tlsValidationBypassProvider;
         private ISecretServerUrlApprovalManager _secretServerFactory => _secretServerUrlApprovalManager;
-        // the encrypted-mode piece taken from the left-out .4
+        // the encrypted-mode piece taken from the left-out StorageRetrieval
         private IMvxNavigationService NavigationService => _navigationService;
         private IAppSettings ApplicationConfigurationService => _appSettings;
         private IExportImportLocalStorage LocalStorageService => _exportImportLocalStorage;

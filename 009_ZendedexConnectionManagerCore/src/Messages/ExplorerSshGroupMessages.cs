@@ -3,7 +3,7 @@ using MvvmCross.Plugin.Messenger;
 namespace Zendedex.ConnectionManager.Core.Messages
 {
     /// <summary>
-    /// Published by the explorer after it copied entries to the clipboard (ExplorerViewModelBase.5).
+    /// Published by the explorer after it copied entries to the clipboard (ExplorerViewModelBase.MenuActions).
     /// </summary>
     public class FolderCutCopyMessage : MvxMessage
     {
@@ -14,7 +14,7 @@ namespace Zendedex.ConnectionManager.Core.Messages
 
     /// <summary>
     /// Published by the explorer after it opened an SSH group for the secrets of a folder
-    /// (ExplorerViewModelBase.5); the id is the folder's.
+    /// (ExplorerViewModelBase.MenuActions); the id is the folder's.
     /// </summary>
     public class SshGroupCreatedMessage : MvxMessage
     {

@@ -13,7 +13,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
     /// </summary>
     public partial class ExplorerViewModel
     {
-        // obfuscated piece (.2)
+        // obfuscated piece (Paging)
         private IAppMenuSharedCommandManager c4461da4d6cf88a74e170fba10130a28f => _sharedCommands;
         private SecretRepositoryEntityConnectionType c323af117c6e205efabad998dcd8f3392 { get => _currentSecretRepositoryEntityConnectionType; set => _currentSecretRepositoryEntityConnectionType = value; }
         private bool c30886df38f5ecd79402814481052d7b5 => _canRemoteModify;
@@ -28,7 +28,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         private MvxSubscriptionToken c870bc9a035345f86ac9905b319983cce => _repo_unlock_started_subscriber;
         private MvxSubscriptionToken ca9455bca2e1315afb7aba6c6fdcfdac6 => _repo_unlock_canceled_subscriber;
 
-        // readable pieces (.4, .9)
+        // readable pieces (FolderSelection, MoveAndDuplicate)
         private string selectedRepositoryId { get => _selectedRepositoryId; set => _selectedRepositoryId = value; }
         private RepositoryViewModel repoValue => _repository;
         private IRepositoryContentManager contentManager => ContentManager;

@@ -9,7 +9,7 @@ using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
 namespace Zendedex.ConnectionManager.Core.ViewModels
 {
     /// <summary>
-    /// The explorer's commands are created (ExplorerViewModelBase.2) from handler names no piece
+    /// The explorer's commands are created (ExplorerViewModelBase.Constructor) from handler names no piece
     /// declares; each is joined here to the body that stands under another name.
     /// </summary>
     public abstract partial class ExplorerViewModelBase

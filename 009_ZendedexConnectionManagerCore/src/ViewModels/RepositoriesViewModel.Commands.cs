@@ -7,7 +7,7 @@ using Zendedex.ConnectionManager.Core.ViewModels.Navigation;
 namespace Zendedex.ConnectionManager.Core.ViewModels
 {
     /// <summary>
-    /// The tree's commands are created (RepositoriesViewModel.2) from handler names no piece
+    /// The tree's commands are created (RepositoriesViewModel.Constructor) from handler names no piece
     /// declares; each is joined here to the body that stands under another name, and the flags the
     /// commands read are declared.
     /// </summary>

@@ -21,7 +21,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
         /// <summary>
         /// Reads the repositories again (local storage has just been loaded) and shows them in the same
-        /// order as the view's first appearance (.7 ViewAppearing), selecting the first auto-load one.
+        /// order as the view's first appearance (LoadRepositories ViewAppearing), selecting the first auto-load one.
         /// </summary>
         private async Task RefreshRepositories()
         {
@@ -44,7 +44,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
         /// <summary>
         /// Opens the create-secret dialog for the selected folder (or repository root) through the
-        /// repository's content manager, as .20 HandleNewSecret does.
+        /// repository's content manager, as CopyPaste's HandleNewSecret does.
         /// </summary>
         private async Task ShowSecretCreationDialog(Secret secret)
         {

@@ -24,7 +24,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         public override async void ViewAppearing()
         {
             // Before the storage is loaded (a first-run or login dialog still open, a locked app)
-            // the tree is filled when LocalStorageLoadedMessage comes (.6).
+            // the tree is filled when LocalStorageLoadedMessage comes (FolderMessages).
             if (!_configurationManager.IsConfigurationUnlocked)
             {
                 return;
