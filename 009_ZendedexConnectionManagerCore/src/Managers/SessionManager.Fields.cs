@@ -19,7 +19,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
     /// </summary>
     public partial class SessionManager
     {
-        // obfuscated piece (.2)
+        // obfuscated piece (SessionLifecycle)
         private ConcurrentDictionary<string, ISessionViewModel> c444db2db2595a6576bf0de01ea350899 => _sessions;
         private SemaphoreSlim cff56764b2d0ef9a23ea2aeeeef045b40 => _sessionSemaphore;
         private ISecretSessionManager c14ef810fc98178e41f69f7479d39fe04 => _secretSessionManager;
@@ -67,18 +67,18 @@ namespace Zendedex.ConnectionManager.Core.Managers
         private IAppSettings _platformService => _appSettings;
         private SemaphoreSlim _concurrentBulkOpens => _throttlingSemaphore;
 
-        // the left-out piece .14's names, read by OpenSecretSession
+        // the left-out piece StoreVariant's names, read by OpenSecretSession
         private ISecretRepositoriesProvider ConnectionSessionStore => _secretRepositoriesProvider;
         private ISecretSessionManager SecretServerProvider => _secretSessionManager;
         private IMvxNavigationService NavigationHandler => _navigationService;
 
         /// <summary>
-        /// Read by the end-of-session handler (.12). Nothing in this model marks a settings page as
+        /// Read by the end-of-session handler (SessionMessages). Nothing in this model marks a settings page as
         /// active, so it stays false: the handler raises the wait state and closes the view.
         /// </summary>
         private bool _settingsActive;
 
-        // the readable name of the obfuscated piece's session lock (kept from the left-out variant .14)
+        // the readable name of the obfuscated piece's session lock (kept from the left-out variant StoreVariant)
         private readonly SemaphoreSlim _sessionSemaphore = new SemaphoreSlim(1);
         private readonly SemaphoreSlim _semaphoreSlim = new SemaphoreSlim(1, 1);
         private readonly SemaphoreSlim _secretAuthenticationSemaphoreSlim = new SemaphoreSlim(1, 1);

@@ -11,7 +11,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
 {
 	/// <summary>
 	/// Opening a server session for a secret (chooses the launcher, asks a prompt field's value),
-	/// moved here from the left-out piece .14, whose other members other pieces hold. A grouped bulk
+	/// moved here from the left-out piece StoreVariant, whose other members other pieces hold. A grouped bulk
 	/// open offers the SSH launchers only (the groups are SSH groups).
 	/// </summary>
 	public partial class SessionManager

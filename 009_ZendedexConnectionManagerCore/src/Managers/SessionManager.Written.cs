@@ -17,9 +17,9 @@ namespace Zendedex.ConnectionManager.Core.Managers
         private readonly ConcurrentDictionary<string, SessionStatus> _sessionStatuses = new ConcurrentDictionary<string, SessionStatus>();
 
         /// <summary>
-        /// Records a session's status (.2). An opened session is brought to the front (.11
+        /// Records a session's status (SessionLifecycle). An opened session is brought to the front (Navigation's
         /// NavigateToSession); a connected client is reported to the server session and announced
-        /// (.10 CreateSession(sessionId)).
+        /// (CreateSecretSession's CreateSession(sessionId)).
         /// </summary>
         private async Task SetSessionStatus(string sessionId, SessionStatus status)
         {
@@ -55,7 +55,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
         }
 
         /// <summary>
-        /// Opens the SSH session view for a connection whose credentials are a public key (.5).
+        /// Opens the SSH session view for a connection whose credentials are a public key (OpenSession).
         /// </summary>
         private async Task<ISessionViewModel> CreateSshSession(Secret secret, string sessionId)
         {
@@ -65,7 +65,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
         }
 
         /// <summary>
-        /// The password a connection carries (.7 DisplayPasswordPrompt), null for kinds without one.
+        /// The password a connection carries (Display's DisplayPasswordPrompt), null for kinds without one.
         /// </summary>
         private static string GetSecretPassword(Secret secret)
         {
@@ -83,7 +83,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
         }
 
         /// <summary>
-        /// Logs which launched connection a server session opened for which entry (.6).
+        /// Logs which launched connection a server session opened for which entry (InternalOpenSession).
         /// </summary>
         private void LogSession(ISecretSession session, Secret secret, Secret launchedSecret)
         {
@@ -91,7 +91,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
         }
 
         /// <summary>
-        /// Checks a server entry back in once its session closes (.9), when the server reports it
+        /// Checks a server entry back in once its session closes (CloseSessions), when the server reports it
         /// checked out by this user.
         /// </summary>
         private async Task VerifyCheckInIfNecessary(ISecretSession secretSession)

@@ -3,9 +3,9 @@ using System.Web;
 namespace Mappings
 {
     /// <summary>
-    /// Paths of the REST calls in SecretServerClient.2, relative to the server's base address. Where a
+    /// Paths of the REST calls in SecretServerClient.EndpointCalls, relative to the server's base address. Where a
     /// sibling piece of the client writes the same call out, its path is taken from there; the
-    /// secret-state path is a hidden string in SecretServerClient.12 and stays one.
+    /// secret-state path is a hidden string in SecretServerClient.UserSettings and stays one.
     /// </summary>
     internal static class Endpoints
     {

@@ -1,13 +1,24 @@
+using System.Threading.Tasks;
 using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.ExternalStorage.Models;
 
 namespace Zendedex.ConnectionManager.ExternalStorage
 {
-    public interface IExternalStorage<TRequest>:IExternalStorage where TRequest : StorageSettings
+    /// <summary>
+    /// Describe external storage
+    /// </summary>
+    public interface IExternalStorage : System.IDisposable
     {
         /// <summary>
-        /// Strongly typed overload, so each storage accepts only its own settings type.
+        /// Open storage dependant on settings provided
         /// </summary>
-        void Open(TRequest request);
+        /// <param name="request">The settings needed to open the storage</param>
+        void Open(StorageSettings request);
+
+        /// <summary>
+        /// Read all the secrets from a file
+        /// </summary>
+        /// <returns>All the secrets as a list</returns>
+        Task<IExternalStorageContent> ReadAllContent();
     }
 }
