@@ -13,23 +13,11 @@ using Zendedex.ConnectionManager.SecretServer;
 namespace Zendedex.ConnectionManager.Core.Managers
 {
     /// <summary>
-    /// The configuration manager's pieces (and its obfuscated copy) name its fields in their own
+    /// The configuration manager's pieces name its fields in their own
     /// ways; each name is pointed here at the field the class holds.
     /// </summary>
     internal partial class ConfigurationManager
     {
-        // obfuscated copy (UnlockRepository)
-        private IMvxMessenger cf7665ecab0560a3022c5bb5d76f39807 => _mvxMessenger;
-        private IMvxNavigationService c91e7f6ca24cad2802fc679812b1387dc => _navigationService;
-        private ISecretRepositoriesProvider c27062a40e871cdab7625cc3f257e89d2 => _repository;
-        private IAppSettings c5cdb7fa0f6b8d3229f6ff59fa5722eb0 => _appSettings;
-        private IMvxLog c183d22a8c6c2519ddb4f1c55898bcafb => _logger;
-        private IErrorProcessingManager ce087cbadeab0dea6d5b6ae6755ef2c1b => _errorProcessingManager;
-        private ISecretServerConnectionManager c25eb0b36476d6a056ca5206a93584f22 => _secretServerConnectionManager;
-        private IUserSettingsProvider cd13271796998e2303b71be614b99d63d => _userSettingsProvider;
-        private ILocalStorageFacade c97467407f4b43ba0834c2fb54cc7b637 => _localStorage;
-        private IAppWaitStateManager c7f30fd9d77b61e0dd1fdd925e3e2c459 => _appWaitStateManager;
-
         // readable pieces
         private IMvxLog Log => _logger;
         private IMvxLog _log => _logger;

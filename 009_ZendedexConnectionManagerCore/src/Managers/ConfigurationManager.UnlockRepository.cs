@@ -20,7 +20,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
         {
             // Settings need unlocking only when they are not yet loaded and the app runs in locked
             // mode; otherwise the dialog opens at once.
-            if (!this.c97467407f4b43ba0834c2fb54cc7b637.AreSettingsLoaded && this.c5cdb7fa0f6b8d3229f6ff59fa5722eb0.IsAppInLockedMode)
+            if (!this._localStorage.AreSettingsLoaded && this._appSettings.IsAppInLockedMode)
             {
                 await UnlockConfiguration();
 
@@ -34,16 +34,16 @@ namespace Zendedex.ConnectionManager.Core.Managers
             UserSettings userSettings = null;
             // The wait state is disposed as soon as the settings are read, so it is not held while
             // the dialog is open.
-            using (await AppWaitState.CreateWaitState(this.c7f30fd9d77b61e0dd1fdd925e3e2c459))
+            using (await AppWaitState.CreateWaitState(this._appWaitStateManager))
             {
-                userSettings = this.cd13271796998e2303b71be614b99d63d.UserSettings;
+                userSettings = this._userSettingsProvider.UserSettings;
             }
 
             var sessionsSettingsRequest = new GlobalUserSettingsDialogRequest
             {
                 UserSettings = userSettings
             };
-            await this.c91e7f6ca24cad2802fc679812b1387dc.Navigate<GlobalSessionsSettingsDialogViewModel, GlobalUserSettingsDialogRequest, DialogResultResponse>(sessionsSettingsRequest);
+            await this._navigationService.Navigate<GlobalSessionsSettingsDialogViewModel, GlobalUserSettingsDialogRequest, DialogResultResponse>(sessionsSettingsRequest);
         }
 
         public async Task UnlockRepository(string repositoryId)
@@ -57,18 +57,18 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 // the awaiting caller resumes after the lambda finishes or throws.
                 await Task.Run(async () =>
                 {
-                    repository = this.c27062a40e871cdab7625cc3f257e89d2.GetRepository(repositoryId) as SecretServerRepository;
+                    repository = this._repository.GetRepository(repositoryId) as SecretServerRepository;
                     // IsUnlocking is stored before the connection attempt, so the finally block
                     // must clear it on every path that does not unlock.
                     repository.IsUnlocking = true;
-                    this.c27062a40e871cdab7625cc3f257e89d2.UpdateRepository(repository);
+                    this._repository.UpdateRepository(repository);
 
                     var unlockingRepositoryMessage = new RepositoryUnlockingStartedMessage(this, repositoryId);
-                    this.cf7665ecab0560a3022c5bb5d76f39807.Publish(unlockingRepositoryMessage);
+                    this._mvxMessenger.Publish(unlockingRepositoryMessage);
 
                     // Unlocking is done by opening the shared connection; any exception it throws
                     // leaves unlocked false.
-                    await this.c25eb0b36476d6a056ca5206a93584f22.GetSharedConnection(repository, false, false);
+                    await this._secretServerConnectionManager.GetSharedConnection(repository, false, false);
                     unlocked = true;
                 });
             }
@@ -80,8 +80,8 @@ namespace Zendedex.ConnectionManager.Core.Managers
             }
             catch (Exception ex)
             {
-                MvxLogExtensions.Error(this.c183d22a8c6c2519ddb4f1c55898bcafb, string.Format(c864de68df4cd3df2fa0aff28d28d2616.c2307e5884d02ae647a8821099679054b(19924), (object)ex));
-                await ce087cbadeab0dea6d5b6ae6755ef2c1b.ShowErrorMessageToUser(ex.Message);
+                MvxLogExtensions.Error(this._logger, string.Format(c864de68df4cd3df2fa0aff28d28d2616.c2307e5884d02ae647a8821099679054b(19924), (object)ex));
+                await _errorProcessingManager.ShowErrorMessageToUser(ex.Message);
             }
             finally
             {
@@ -90,7 +90,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 if (unlocked)
                 {
                     var unlockedMessage = new RepositoryUnlockedMessage(this, repositoryId);
-                    this.cf7665ecab0560a3022c5bb5d76f39807.Publish(unlockedMessage);
+                    this._mvxMessenger.Publish(unlockedMessage);
                 }
                 else
                 {
@@ -99,11 +99,11 @@ namespace Zendedex.ConnectionManager.Core.Managers
                     if (repository != null)
                     {
                         repository.IsUnlocking = false;
-                        this.c27062a40e871cdab7625cc3f257e89d2.UpdateRepository(repository);
+                        this._repository.UpdateRepository(repository);
                     }
 
                     var unlockingCanceledMessage = new RepositoryUnlockingCanceledMessage(this, repositoryId);
-                    this.cf7665ecab0560a3022c5bb5d76f39807.Publish(unlockingCanceledMessage);
+                    this._mvxMessenger.Publish(unlockingCanceledMessage);
                 }
             }
         }

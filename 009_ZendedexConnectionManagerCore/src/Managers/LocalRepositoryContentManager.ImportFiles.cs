@@ -21,7 +21,7 @@ internal partial class LocalRepositoryContentManager
       private async Task ImportRdcManFileAsync(SecretFolder folder)
       {
             SelectFileRequest request = new SelectFileRequest { FileExtensions = new List<string> { c864de68df4cd3df2fa0aff28d28d2616.c2307e5884d02ae647a8821099679054b(15151), c864de68df4cd3df2fa0aff28d28d2616.c2307e5884d02ae647a8821099679054b(14185) }, DefaultFileExtenison = c864de68df4cd3df2fa0aff28d28d2616.c2307e5884d02ae647a8821099679054b(15151) };
-            SelectFileResponse response = await c91e7f6ca24cad2802fc679812b1387dc.Navigate<SelectFileDialogViewModel, SelectFileRequest, SelectFileResponse>(request);
+            SelectFileResponse response = await _navigationService.Navigate<SelectFileDialogViewModel, SelectFileRequest, SelectFileResponse>(request);
             // Cancelling the file dialog ends the import by throwing OperationCanceledException
             // instead of returning, so callers must expect it.
             if (!response.Result)
@@ -32,30 +32,30 @@ internal partial class LocalRepositoryContentManager
             ((StorageSettings)file).Files = response.Files;
             // The report provider is looked up with the CsvFile type even for a connection-manager
             // file import.
-            IImportReportsProvider reportsProvider = c1fdeb217be78f558c092c748fa982708.FindReportForImport<CsvFile>((CsvFile)null);
+            IImportReportsProvider reportsProvider = _externalStorageProvider.FindReportForImport<CsvFile>((CsvFile)null);
             // The whole selected list is stored on the file, yet only the first path is passed as
             // the source.
-            await caf8448b6464dc5d3cdc73d74cd29932e<RdcManFile>(folder, file, response.Files[0], null, reportsProvider).ConfigureAwait(false);
+            await CreateFolderImport<RdcManFile>(folder, file, response.Files[0], null, reportsProvider).ConfigureAwait(false);
       }
       private async Task ImportCsvFileAsync(SecretFolder folder)
       {
             SelectFileRequest request = new SelectFileRequest { FileExtensions = new List<string> { c864de68df4cd3df2fa0aff28d28d2616.c2307e5884d02ae647a8821099679054b(15043), c864de68df4cd3df2fa0aff28d28d2616.c2307e5884d02ae647a8821099679054b(14185) }, DefaultFileExtenison = c864de68df4cd3df2fa0aff28d28d2616.c2307e5884d02ae647a8821099679054b(15043), TextFieldLabel = c864de68df4cd3df2fa0aff28d28d2616.c2307e5884d02ae647a8821099679054b(21754), ActionButtonTitle = c864de68df4cd3df2fa0aff28d28d2616.c2307e5884d02ae647a8821099679054b(21754) };
-            SelectFileResponse response = await c91e7f6ca24cad2802fc679812b1387dc.Navigate<SelectFileDialogViewModel, SelectFileRequest, SelectFileResponse>(request);
+            SelectFileResponse response = await _navigationService.Navigate<SelectFileDialogViewModel, SelectFileRequest, SelectFileResponse>(request);
             if (!response.Result)
             {
                   throw new OperationCanceledException();
             }
             // Only the first selected file is imported, even if the dialog returned several.
-            ImportResult result = await c86fa1afd16134d2a0087dd5cfcfabd4f.Import(response.Files[0], folder, null).ConfigureAwait(false);
+            ImportResult result = await _exportImportLocalStorage.Import(response.Files[0], folder, null).ConfigureAwait(false);
             if (result.SuccessConvertedRecordsCount > 0)
             {
                   // Only entered when at least one record converted, so FirstOrDefault yields an
                   // entity here; its repository id is taken as the id for every entity in the
                   // batch.
                   ImportCompletedMessage message = new ImportCompletedMessage(this, result.Entities.FirstOrDefault().SecretRepositoryId, ((SecretRepositoryEntity)folder)?.Id, result.Entities);
-                  cf7665ecab0560a3022c5bb5d76f39807.Publish<ImportCompletedMessage>(message);
+                  _messenger.Publish<ImportCompletedMessage>(message);
             }
-            IImportReportsProvider reportsProvider = c1fdeb217be78f558c092c748fa982708.FindReportForImport<CsvFile>((CsvFile)null);
+            IImportReportsProvider reportsProvider = _externalStorageProvider.FindReportForImport<CsvFile>((CsvFile)null);
             // A failure while writing the failed-records report is shown to the user and logged
             // but not rethrown, so the summary dialog below still appears.
             try
@@ -64,13 +64,13 @@ internal partial class LocalRepositoryContentManager
             }
             catch (Exception ex)
             {
-                  await ce087cbadeab0dea6d5b6ae6755ef2c1b.ShowErrorMessageToUser(c87a39884acbc98b05aae0a7634d2e187.GetErrorMessageText(c864de68df4cd3df2fa0aff28d28d2616.c2307e5884d02ae647a8821099679054b(21767)));
-                  c183d22a8c6c2519ddb4f1c55898bcafb.Error(string.Format(c864de68df4cd3df2fa0aff28d28d2616.c2307e5884d02ae647a8821099679054b(21828), ex));
+                  await _errorProcessingManager.ShowErrorMessageToUser(_localization.GetErrorMessageText(c864de68df4cd3df2fa0aff28d28d2616.c2307e5884d02ae647a8821099679054b(21767)));
+                  Log.Error(string.Format(c864de68df4cd3df2fa0aff28d28d2616.c2307e5884d02ae647a8821099679054b(21828), ex));
             }
             // The summary dialog is shown on every import that was not cancelled, including one
             // where no records converted.
             ImportNotifyDialogRequest notifyRequest = new ImportNotifyDialogRequest { PathToDefaults = result.PathToDefaults, PathToFailed = result.PathToFailed, SuccessCount = result.SuccessConvertedRecordsCount, FailedCount = result.FailedToConvertRecordsCount };
-            await c91e7f6ca24cad2802fc679812b1387dc.Navigate<ImportNotifyDialogViewModel, ImportNotifyDialogRequest, bool>(notifyRequest).ConfigureAwait(false);
+            await _navigationService.Navigate<ImportNotifyDialogViewModel, ImportNotifyDialogRequest, bool>(notifyRequest).ConfigureAwait(false);
       }
 }
 }

@@ -18,8 +18,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
 {
     /// <summary>
     /// The local repository content manager (ILocalRepositoryContentManager). Its pieces were written
-    /// as LocalStorageManager, FolderActionsManager, SecretRepositoryManager, SecretService and an
-    /// obfuscated copy; each piece's own name for a dependency is pointed here at the class's field.
+    /// as LocalStorageManager, FolderActionsManager, SecretRepositoryManager and SecretService; each piece's own name for a dependency is pointed here at the class's field.
     /// </summary>
     internal partial class LocalRepositoryContentManager
     {
@@ -37,19 +36,6 @@ namespace Zendedex.ConnectionManager.Core.Managers
         private IMvxLog _logger => Log;
         private IUserSettingsProvider _sessionService => _userSettings;
         private IAppWaitStateManager WaitStateManager => _appWaitStateManager;
-
-        // the obfuscated piece's names
-        private IMvxNavigationService c91e7f6ca24cad2802fc679812b1387dc => _navigationService;
-        private IExternalStorageProvider c1fdeb217be78f558c092c748fa982708 => _externalStorageProvider;
-        private IExportImportLocalStorage c86fa1afd16134d2a0087dd5cfcfabd4f => _exportImportLocalStorage;
-        private IMvxMessenger cf7665ecab0560a3022c5bb5d76f39807 => _messenger;
-        private IErrorProcessingManager ce087cbadeab0dea6d5b6ae6755ef2c1b => _errorProcessingManager;
-        private ILocalization c87a39884acbc98b05aae0a7634d2e187 => _localization;
-        private IMvxLog c183d22a8c6c2519ddb4f1c55898bcafb => Log;
-
-        private Task caf8448b6464dc5d3cdc73d74cd29932e<T>(SecretFolder folder, T settings, string path, CsvFile defaultsFile = null, IImportReportsProvider reportsProvider = null)
-            where T : StorageSettings
-            => Import(folder, settings, path, defaultsFile, reportsProvider);
 
         // EditSecretsAsync's names (its left-out SecretViewModel's)
         private ISecretRepositoriesProvider _secretRepositoryProvider => SecretRepositoriesProvider;

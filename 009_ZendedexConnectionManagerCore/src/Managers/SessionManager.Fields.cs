@@ -14,19 +14,11 @@ using Zendedex.ConnectionManager.SecretServer;
 namespace Zendedex.ConnectionManager.Core.Managers
 {
     /// <summary>
-    /// The session manager's pieces name its fields in their own ways (some obfuscated); each name
+    /// The session manager's pieces name its fields in their own ways; each name
     /// is pointed here at the field the class holds. The locks the pieces take are their own.
     /// </summary>
     public partial class SessionManager
     {
-        // obfuscated piece (SessionLifecycle)
-        private ConcurrentDictionary<string, ISessionViewModel> c444db2db2595a6576bf0de01ea350899 => _sessions;
-        private SemaphoreSlim cff56764b2d0ef9a23ea2aeeeef045b40 => _sessionSemaphore;
-        private ISecretSessionManager c14ef810fc98178e41f69f7479d39fe04 => _secretSessionManager;
-        private ILifetimeScope cab9e1bb7bcce0b6adf7f58a293fd81fb => _scope;
-        private ConcurrentDictionary<string, ISecretRepositoryAdapter> ce5754c14e944618e9e6362387dd38eba => _repos;
-        private ISecretRepositoriesProvider c27062a40e871cdab7625cc3f257e89d2 => _secretRepositoriesProvider;
-
         // readable pieces
         private ConcurrentDictionary<string, ISessionViewModel> sessions => _sessions;
         private ConcurrentDictionary<string, ISessionViewModel> _sessionViewModels => _sessions;
@@ -78,7 +70,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
         /// </summary>
         private bool _settingsActive;
 
-        // the readable name of the obfuscated piece's session lock (kept from the left-out variant StoreVariant)
+        // the user-interaction lock of SessionLifecycle (its name kept from the left-out variant StoreVariant)
         private readonly SemaphoreSlim _sessionSemaphore = new SemaphoreSlim(1);
         private readonly SemaphoreSlim _semaphoreSlim = new SemaphoreSlim(1, 1);
         private readonly SemaphoreSlim _secretAuthenticationSemaphoreSlim = new SemaphoreSlim(1, 1);

@@ -33,23 +33,23 @@ namespace Zendedex.ConnectionManager.Core.Managers
         /// </summary>
         private ISecretRepositoryAdapter GetAdapter(string repoId)
         {
-            var secretRepository = this.c27062a40e871cdab7625cc3f257e89d2.GetRepository(repoId);
+            var secretRepository = this._secretRepositoriesProvider.GetRepository(repoId);
 
-            var adapter = cab9e1bb7bcce0b6adf7f58a293fd81fb.ResolveNamed<ISecretRepositoryAdapter>(
+            var adapter = _scope.ResolveNamed<ISecretRepositoryAdapter>(
                 secretRepository.Type.ToString()
             );
             var task = adapter.Connect(secretRepository);
 
 
 
-            this.ce5754c14e944618e9e6362387dd38eba[secretRepository.Id] = adapter;
+            this._repos[secretRepository.Id] = adapter;
 
             return adapter;
         }
 
         private Task<ISecretSession> CreateSession(ProtocolHandlerSecret secret)
         {
-            return c14ef810fc98178e41f69f7479d39fe04.OpenSession(secret);
+            return _secretSessionManager.OpenSession(secret);
         }
 
         private string GetSessionId()
@@ -61,12 +61,12 @@ namespace Zendedex.ConnectionManager.Core.Managers
         {
             // Returns a snapshot copy, so later adds or removes do not change the list a caller
             // holds.
-            return this.c444db2db2595a6576bf0de01ea350899.Values.ToList();
+            return this._sessions.Values.ToList();
         }
 
         public bool TryGetSession(string sessionId, out ISessionViewModel session)
         {
-            return this.c444db2db2595a6576bf0de01ea350899.TryGetValue(sessionId, out session);
+            return this._sessions.TryGetValue(sessionId, out session);
         }
 
 
@@ -93,7 +93,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
             // Waits for the single interaction slot before announcing the interaction. Every call
             // must be paired with exactly one ReleaseSessionToUserInterraction, or later prompts
             // wait forever.
-            await this.cff56764b2d0ef9a23ea2aeeeef045b40.WaitAsync();
+            await this._sessionSemaphore.WaitAsync();
 
             // user interactions requires that a user does not perform an action
             // while, say, in a reason MFA dialog
@@ -109,14 +109,14 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 .Resolve<IMvxMessenger>()
                 .Publish(new MvxUserInteractionMessage(this, false));
 
-            var releaseCount = this.cff56764b2d0ef9a23ea2aeeeef045b40.Release();
+            var releaseCount = this._sessionSemaphore.Release();
         }
 
         public async Task<TResult> SessionToUserInterraction<TViewModel, TParameter, TResult>(string sessionId, TParameter param)
             where TViewModel : IMvxViewModelResult<TResult>
         {
             // An unknown Id throws here, before the lock is taken, so nothing has to be released.
-            var session = this.c444db2db2595a6576bf0de01ea350899[sessionId];
+            var session = this._sessions[sessionId];
             var navigationService = Mvx.IoCProvider.Resolve<IMvxNavigationService>();
 
             await this.LockSessionToUserInterraction();
@@ -138,16 +138,16 @@ namespace Zendedex.ConnectionManager.Core.Managers
         public async Task CloseSession(string sessionId)
         {
             // close a session for a given Id
-            if (this.c444db2db2595a6576bf0de01ea350899.ContainsKey(sessionId))
+            if (this._sessions.ContainsKey(sessionId))
             {
-                var session = this.c444db2db2595a6576bf0de01ea350899[sessionId];
+                var session = this._sessions[sessionId];
 
                 // If closing throws, the session stays in the dictionary and the exception reaches
                 // the caller.
                 await this.CloseSession(session);
 
                 // if closing is successful, remove it from the active session list
-                _ = this.c444db2db2595a6576bf0de01ea350899.TryRemove(sessionId, out _);
+                _ = this._sessions.TryRemove(sessionId, out _);
             }
             else
             {
@@ -160,7 +160,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
         {
             // The keys are copied first, so removals made by CloseSession do not disturb the loop.
             // The first close that throws stops the remaining ones.
-            var sessionIds = this.c444db2db2595a6576bf0de01ea350899.Keys.ToList();
+            var sessionIds = this._sessions.Keys.ToList();
 
             foreach (var sessionId in sessionIds)
             {
@@ -173,7 +173,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
 
             // Collects Ids before closing, so the dictionary is not enumerated while sessions are
             // removed from it.
-            var sessionIds = this.c444db2db2595a6576bf0de01ea350899.Values
+            var sessionIds = this._sessions.Values
                                      .Where(x => x.Secret.SecretRepositoryId == repositoryId)
                                      .Select(x => x.SessionId)
                                      .ToList();
@@ -187,9 +187,9 @@ namespace Zendedex.ConnectionManager.Core.Managers
         public async Task RecreateSession(string sessionId)
         {
             // An unknown Id is ignored here, whereas CloseSession throws for one.
-            if (this.c444db2db2595a6576bf0de01ea350899.ContainsKey(sessionId))
+            if (this._sessions.ContainsKey(sessionId))
             {
-                var session = this.c444db2db2595a6576bf0de01ea350899[sessionId];
+                var session = this._sessions[sessionId];
 
                 // A new underlying session is opened from the same secret. The view model is not
                 // replaced here; it is published together with the old Id for listeners to swap

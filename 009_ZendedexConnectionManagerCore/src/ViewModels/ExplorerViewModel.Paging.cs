@@ -35,7 +35,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                 ReturnSecretsOnly = Folder == null,
                 SortColumn = sortColumn,
                 SortDirection = sortDirection,
-                ConnectionType = c323af117c6e205efabad998dcd8f3392
+                ConnectionType = _currentSecretRepositoryEntityConnectionType
             };
         }
 
@@ -46,7 +46,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         public async Task UpdateSecrets(SecretRepositoryEntityConnectionType connectionType)
         {            
             NeedToSelectLoadingItems = false;
-            c323af117c6e205efabad998dcd8f3392 = connectionType;
+            _currentSecretRepositoryEntityConnectionType = connectionType;
 
             // isLoading stays true for the whole wait state and reload, and is cleared even if
             // UpdateContent throws.
@@ -109,7 +109,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             {                                
                 Tuple<List<RepositoryEntityViewModel>, int> tuple; 
 
-                if (c30886df38f5ecd79402814481052d7b5)
+                if (_canRemoteModify)
                 { 
                     tuple = await GetEntitiesFromServer();
 
@@ -146,8 +146,8 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             sortColumn = RepositoryEntitySortColumn.Name.ToString();
             NeedToSelectLoadingItems = false;
             sortDirection = ListSortDirection.Ascending;
-            c323af117c6e205efabad998dcd8f3392 = default(SecretRepositoryEntityConnectionType);
-            cbc79e057316d8de8f533154df689d65e = null;
+            _currentSecretRepositoryEntityConnectionType = default(SecretRepositoryEntityConnectionType);
+            _lastFolderSelectedMessage = null;
             FolderParents = new MvxObservableCollection<RepositoryEntityViewModel>();
             Content.Clear();
             textForFiltering = "";
@@ -166,21 +166,21 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         {
             if (isEnabled)
             {
-                c4461da4d6cf88a74e170fba10130a28f.CreateFolderCommand = CreateFolderCommand;
-                c4461da4d6cf88a74e170fba10130a28f.DeleteSelectedItemCommand = DeleteSelectedItemCommand;
-                c4461da4d6cf88a74e170fba10130a28f.CutCommand = CutCommand;
-                c4461da4d6cf88a74e170fba10130a28f.CopyCommand = CopyCommand;
-                c4461da4d6cf88a74e170fba10130a28f.PasteCommand = PasteCommand;
-                c4461da4d6cf88a74e170fba10130a28f.CreateSecretCommand = CreateSecretCommand;
+                _sharedCommands.CreateFolderCommand = CreateFolderCommand;
+                _sharedCommands.DeleteSelectedItemCommand = DeleteSelectedItemCommand;
+                _sharedCommands.CutCommand = CutCommand;
+                _sharedCommands.CopyCommand = CopyCommand;
+                _sharedCommands.PasteCommand = PasteCommand;
+                _sharedCommands.CreateSecretCommand = CreateSecretCommand;
             }
             else
             {
-                c4461da4d6cf88a74e170fba10130a28f.CreateFolderCommand = null;
-                c4461da4d6cf88a74e170fba10130a28f.DeleteSelectedItemCommand = null;
-                c4461da4d6cf88a74e170fba10130a28f.CutCommand = null;
-                c4461da4d6cf88a74e170fba10130a28f.CopyCommand = null;
-                c4461da4d6cf88a74e170fba10130a28f.PasteCommand = null;
-                c4461da4d6cf88a74e170fba10130a28f.CreateSecretCommand = CreateSecretCommand;
+                _sharedCommands.CreateFolderCommand = null;
+                _sharedCommands.DeleteSelectedItemCommand = null;
+                _sharedCommands.CutCommand = null;
+                _sharedCommands.CopyCommand = null;
+                _sharedCommands.PasteCommand = null;
+                _sharedCommands.CreateSecretCommand = CreateSecretCommand;
             }
         }
 
@@ -190,13 +190,13 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         /// </summary>
         public override void Close()
         {
-            messenger.Unsubscribe<RepositoryLockedMessage>(c57a51363f2e3f20a75910ad27aa02933);
-            messenger.Unsubscribe<RepositoryUnlockedMessage>(c08432b8cfade0b3ad8f15dc33163a01b);
-            messenger.Unsubscribe<ClearLocalCredentialsMessage>(c9e1ed32945be3297e5b942a5eb723662);
-            messenger.Unsubscribe<CopyPasteCommandChangedMessage>(cc43f1a5a2c2e7d98849c7d4f376ef65d);
-            messenger.Unsubscribe<RepositoryFolderSelectedMessage>(c5e7a1a81235fa0f4899980b413be200f);
-            messenger.Unsubscribe<RepositoryUnlockingStartedMessage>(c870bc9a035345f86ac9905b319983cce);
-            messenger.Unsubscribe<RepositoryUnlockingCanceledMessage>(ca9455bca2e1315afb7aba6c6fdcfdac6);
+            messenger.Unsubscribe<RepositoryLockedMessage>(_repo_locked_subscriber);
+            messenger.Unsubscribe<RepositoryUnlockedMessage>(_repo_unlocked_subscriber);
+            messenger.Unsubscribe<ClearLocalCredentialsMessage>(_clear_local_credentials_subscriber);
+            messenger.Unsubscribe<CopyPasteCommandChangedMessage>(_copy_paste_command_changed_subscriber);
+            messenger.Unsubscribe<RepositoryFolderSelectedMessage>(_repository_tree_selected_item_changed_subscriber);
+            messenger.Unsubscribe<RepositoryUnlockingStartedMessage>(_repo_unlock_started_subscriber);
+            messenger.Unsubscribe<RepositoryUnlockingCanceledMessage>(_repo_unlock_canceled_subscriber);
         }
 
         void OnCopyPasteCommandChanged(CopyPasteCommandChangedMessage message) => UpdateCommands();
@@ -220,8 +220,8 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             }
         }
 
-        bool CreateFolderCommandCanExecute() => c30886df38f5ecd79402814481052d7b5;
-        bool DeleteSelectedItemCommandCanExecute() => c30886df38f5ecd79402814481052d7b5;
+        bool CreateFolderCommandCanExecute() => _canRemoteModify;
+        bool DeleteSelectedItemCommandCanExecute() => _canRemoteModify;
 
         /// <summary>
         /// Copies the entry's Name as its path, then shows its DisplayName in the confirmation
@@ -237,8 +237,8 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
             }
         }
 
-        bool CutCommandCanExecute() => c30886df38f5ecd79402814481052d7b5;
-        bool CreateSecretCommandCanExecute() => c6083c6782a5f63332cfb1c1a764257d9 != null;
+        bool CutCommandCanExecute() => _canRemoteModify;
+        bool CreateSecretCommandCanExecute() => _repository != null;
 
         /// <summary>
         /// With the field null, unlocking is allowed only for a selected repository that is locked;
@@ -246,7 +246,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         /// </summary>
         bool UnlockRepositoryCanExecute()
         {
-            if (c6fb1c0c3b38f27f809c1fd2f3cf2b0f8 == null)
+            if (_repository == null)
             {
                 var repositoryViewModel = selectedItem as RepositoryViewModel;
                 return repositoryViewModel != null && repositoryViewModel.IsLocked;

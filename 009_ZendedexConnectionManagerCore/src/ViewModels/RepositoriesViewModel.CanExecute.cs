@@ -22,7 +22,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         /// </summary>
         private void OnClearLocalCredentialsMessage(ClearLocalCredentialsMessage message)
         {
-            var localRepository = cf02df6402b51cd355e9cea14ee688554.Values.Where(r => r.IsLocalRepository).FirstOrDefault();
+            var localRepository = _repositories.Values.Where(r => r.IsLocalRepository).FirstOrDefault();
             localRepository.SanitizeAllFolderCredentials();
         }
 

@@ -73,19 +73,19 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         {
             // A repository node is published with a null folder id; for a folder node the
             // repository is looked up by the folder's RepositoryId.
-            var repository = c98b41c5ca43a075a02d5519271eac208 as RepositoryViewModel;
-            var folderViewModel = c98b41c5ca43a075a02d5519271eac208 as FolderViewModel;
+            var repository = _selectedNode as RepositoryViewModel;
+            var folderViewModel = _selectedNode as FolderViewModel;
             SecretFolder folder = null;
             if (folderViewModel != null)
             {
                 folder = folderViewModel.SecretFolder;
-                repository = cf02df6402b51cd355e9cea14ee688554[folderViewModel.RepositoryId];
+                repository = _repositories[folderViewModel.RepositoryId];
             }
 
             // Nothing is published when the selection is neither a repository nor a folder, or
             // when the folder's repository lookup yields null.
             if (repository != null)
-                cf7665ecab0560a3022c5bb5d76f39807.Publish(new RepositoryFolderSelectedMessage(this, repository.Repository.Id, folder?.Id, true, false));
+                _messenger.Publish(new RepositoryFolderSelectedMessage(this, repository.Repository.Id, folder?.Id, true, false));
         }
 
         private void NodeSelection(object sender)
@@ -117,16 +117,16 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         {
             // A folder counts as online only when the flag is also true; a selected repository
             // never does.
-            return c98b41c5ca43a075a02d5519271eac208 is FolderViewModel && c0fec99c740f415cff41f3f08bb4c077f;
+            return _selectedNode is FolderViewModel && IsSingleSelection;
         }
 
         private bool CanUnlockRepository()
         {
-            if (c98b41c5ca43a075a02d5519271eac208 is RepositoryViewModel repository)
+            if (_selectedNode is RepositoryViewModel repository)
             {
                 // Unlock stays unavailable while an unlock is already running, so a second unlock
                 // cannot start on the same repository.
-                return repository.IsLocked && !repository.IsUnlocking && c0fec99c740f415cff41f3f08bb4c077f;
+                return repository.IsLocked && !repository.IsUnlocking && IsSingleSelection;
             }
 
             return false;
@@ -134,13 +134,13 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
         private bool IsUnlockedNodeSelected()
         {
-            if (c98b41c5ca43a075a02d5519271eac208 is RepositoryViewModel repository)
+            if (_selectedNode is RepositoryViewModel repository)
             {
                 return !repository.IsLocked;
             }
 
             // Any folder counts as unlocked; no lock state is checked for folders.
-            return c98b41c5ca43a075a02d5519271eac208 is FolderViewModel;
+            return _selectedNode is FolderViewModel;
         }
 
 

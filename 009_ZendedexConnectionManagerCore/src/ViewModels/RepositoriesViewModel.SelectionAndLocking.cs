@@ -33,10 +33,10 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 		/// </summary>
 		public List<RepositoryEntityViewModel> SelectedItems
 		{
-			get => c9371849ab65ec2ec2ca806f73cb4b50d;
+			get => _selectedItems;
 			set
 			{
-				c9371849ab65ec2ec2ca806f73cb4b50d = value;
+				_selectedItems = value;
 				IgnoreSelection = false;
 				RaisePropertyChanged(() => SelectedItems);
 			}
@@ -51,12 +51,12 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 		{
 			get
 			{
-				if (c98b41c5ca43a075a02d5519271eac208 is FolderViewModel folderViewModel)
+				if (_selectedNode is FolderViewModel folderViewModel)
 				{
-					return cf02df6402b51cd355e9cea14ee688554[folderViewModel.RepositoryId].ContentManager;
+					return _repositories[folderViewModel.RepositoryId].ContentManager;
 				}
 
-				var rootRepoVm = c98b41c5ca43a075a02d5519271eac208 as RepositoryViewModel;
+				var rootRepoVm = _selectedNode as RepositoryViewModel;
 				if (rootRepoVm != null && !rootRepoVm.IsLocked)
 				{
 					return rootRepoVm.ContentManager;
@@ -74,14 +74,14 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 		/// </summary>
 		public void UpdatePossibilities()
 		{
-			var repositoryViewModel = c98b41c5ca43a075a02d5519271eac208 as RepositoryViewModel;
+			var repositoryViewModel = _selectedNode as RepositoryViewModel;
 
 			// With a single tree node selected the focused node is used, otherwise the first item
 			// of the multi-selection. A folder switches repositoryViewModel to the repository that
 			// owns it.
-			var firstNode = c0fec99c740f415cff41f3f08bb4c077f ? c98b41c5ca43a075a02d5519271eac208 : SelectedItems?.FirstOrDefault();
+			var firstNode = IsSingleSelection ? _selectedNode : SelectedItems?.FirstOrDefault();
 			if (firstNode is FolderViewModel firstFolder)
-				cf02df6402b51cd355e9cea14ee688554.TryGetValue(firstFolder.RepositoryId, out repositoryViewModel);
+				_repositories.TryGetValue(firstFolder.RepositoryId, out repositoryViewModel);
 
 
 		    // If the selection is not a folder, the && stops before repositoryViewModel is read.
@@ -90,25 +90,25 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 		    CanCopy = firstNode is FolderViewModel && (repositoryViewModel?.IsLocalRepository ?? false);
 			// Modify needs copy rights plus a single selected node. For example, a local folder in
 			// a multi-selection can be copied but not modified.
-			CanModify = CanCopy && c0fec99c740f415cff41f3f08bb4c077f;
+			CanModify = CanCopy && IsSingleSelection;
 			// Add is also allowed when a single local repository node is selected, not only a
 			// folder.
-			CanAdd = CanModify || c0fec99c740f415cff41f3f08bb4c077f && (repositoryViewModel?.IsLocalRepository ?? false);
+			CanAdd = CanModify || IsSingleSelection && (repositoryViewModel?.IsLocalRepository ?? false);
 
 			// Favourite and unfavourite are offered whenever at least one selected folder would
 			// change state, so a mixed selection enables both.
 			CanFavorite = firstNode is FolderViewModel &&
-				(c0fec99c740f415cff41f3f08bb4c077f ? !firstNode.IsFavorite : (SelectedItems?.Any(x => !x.IsFavorite) ?? false));
+				(IsSingleSelection ? !firstNode.IsFavorite : (SelectedItems?.Any(x => !x.IsFavorite) ?? false));
 
 			CanUnfavorite = firstNode is FolderViewModel &&
-				(c0fec99c740f415cff41f3f08bb4c077f ? firstNode.IsFavorite : (SelectedItems?.Any(x => x.IsFavorite) ?? false));
+				(IsSingleSelection ? firstNode.IsFavorite : (SelectedItems?.Any(x => x.IsFavorite) ?? false));
 
 			// Secrets can only be created in non-local repositories, and only when a content
 			// manager exists, so locked repositories are excluded.
-			CanCreateSecret = c0fec99c740f415cff41f3f08bb4c077f && repositoryViewModel != null && ContentManager != null && !repositoryViewModel.IsLocalRepository;
+			CanCreateSecret = IsSingleSelection && repositoryViewModel != null && ContentManager != null && !repositoryViewModel.IsLocalRepository;
 
 			// Paste needs clipboard data and add rights together.
-			CanPaste = cd3c71a6b14f8a5ed49a8c67f6772ba0c.HasData && CanAdd;
+			CanPaste = _copyPasteManager.HasData && CanAdd;
 
             UpdateCommands();
 		}
@@ -123,10 +123,10 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 			var listOfViewModels = SelectedItems;
 			List<SecretRepositoryEntity> listOfEntities;
 
-			if (c98b41c5ca43a075a02d5519271eac208 != null && c0fec99c740f415cff41f3f08bb4c077f)
+			if (_selectedNode != null && IsSingleSelection)
 			{
-				listOfViewModels = new List<RepositoryEntityViewModel> { c98b41c5ca43a075a02d5519271eac208 };
-				listOfEntities = new List<SecretRepositoryEntity> { c98b41c5ca43a075a02d5519271eac208.Entity };
+				listOfViewModels = new List<RepositoryEntityViewModel> { _selectedNode };
+				listOfEntities = new List<SecretRepositoryEntity> { _selectedNode.Entity };
 			}
 			else
 			{
@@ -143,7 +143,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
 		private void OnExplorerFolderDeletedMessage(ExplorerFolderDeletedMessage message)
 		{
-			cf02df6402b51cd355e9cea14ee688554[message.RepositoryId].UpdateModelByDeletingFolder(message.FolderId);
+			_repositories[message.RepositoryId].UpdateModelByDeletingFolder(message.FolderId);
 		}
 
 		/// <summary>
@@ -154,21 +154,21 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 		{
 			if (obj)
 			{
-				c4461da4d6cf88a74e170fba10130a28f.CreateFolderCommand = CreateFolderCommand;
-				c4461da4d6cf88a74e170fba10130a28f.DeleteSelectedItemCommand = DeleteFolderCommand;
-				c4461da4d6cf88a74e170fba10130a28f.CutCommand = CutCommand;
-				c4461da4d6cf88a74e170fba10130a28f.CopyCommand = CopyCommand;
-				c4461da4d6cf88a74e170fba10130a28f.PasteCommand = PasteCommand;
-				c4461da4d6cf88a74e170fba10130a28f.CreateSecretCommand = CreateSecretCommand;
+				_appMenuSharedCommandManager.CreateFolderCommand = CreateFolderCommand;
+				_appMenuSharedCommandManager.DeleteSelectedItemCommand = DeleteFolderCommand;
+				_appMenuSharedCommandManager.CutCommand = CutCommand;
+				_appMenuSharedCommandManager.CopyCommand = CopyCommand;
+				_appMenuSharedCommandManager.PasteCommand = PasteCommand;
+				_appMenuSharedCommandManager.CreateSecretCommand = CreateSecretCommand;
 			}
 			else
 			{
-				c4461da4d6cf88a74e170fba10130a28f.CreateFolderCommand = null;
-				c4461da4d6cf88a74e170fba10130a28f.DeleteSelectedItemCommand = null;
-				c4461da4d6cf88a74e170fba10130a28f.CutCommand = null;
-				c4461da4d6cf88a74e170fba10130a28f.CopyCommand = null;
-				c4461da4d6cf88a74e170fba10130a28f.PasteCommand = null;
-				c4461da4d6cf88a74e170fba10130a28f.CreateSecretCommand = null;
+				_appMenuSharedCommandManager.CreateFolderCommand = null;
+				_appMenuSharedCommandManager.DeleteSelectedItemCommand = null;
+				_appMenuSharedCommandManager.CutCommand = null;
+				_appMenuSharedCommandManager.CopyCommand = null;
+				_appMenuSharedCommandManager.PasteCommand = null;
+				_appMenuSharedCommandManager.CreateSecretCommand = null;
 			}
 		}
 
@@ -179,10 +179,10 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
         private void OnLocalStorageUnloadedMessage(LocalStorageUnloadedMessage message)
 		{
 			IsAppInLockedMode = true;
-			c92d19fa55f74fde24fa4844cfedd5b45 = 0;
+			_lockedRepositoriesCount = 0;
             Repositories = new MvxObservableCollection<RepositoryViewModel>();
             var routerMessage = new RepositoryFolderSelectedMessage(this, null, null, false, false);
-            cf7665ecab0560a3022c5bb5d76f39807.Publish(routerMessage);
+            _messenger.Publish(routerMessage);
 		}
 
 		private void OnSigninCanceledMessage(SigninCanceledMessage message)
@@ -196,7 +196,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 			{
 				NodeViewModel = obj,
 				ParentModels =
-				cf02df6402b51cd355e9cea14ee688554[obj.RepositoryId].GetParents(obj)
+				_repositories[obj.RepositoryId].GetParents(obj)
 			});
 		}
 
@@ -206,17 +206,17 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 			{
 				NodeViewModel = obj,
 				ParentModels =
-				cf02df6402b51cd355e9cea14ee688554[obj.RepositoryId].GetParents(obj)
+				_repositories[obj.RepositoryId].GetParents(obj)
 			});
 		}
 
 		private void OnSelectSidebarNodeInteractionResult(Type obj)
 		{
-			if (c98b41c5ca43a075a02d5519271eac208 != null)
+			if (_selectedNode != null)
 			{
 				SelectTreeViewNodeInteraction.Raise(new SelectTreeViewNodeRequest
 				{
-					NodeViewModel = c98b41c5ca43a075a02d5519271eac208,
+					NodeViewModel = _selectedNode,
 					SidebarNodeModel = obj,
 					ClearSelection = true
 				});
@@ -243,17 +243,17 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 		{
 			// Throws if the id is unknown. The replacement keeps the same index in the tree and
 			// the same key in the map.
-			var oldRepository = cf02df6402b51cd355e9cea14ee688554[message.RepositoryId];
+			var oldRepository = _repositories[message.RepositoryId];
 
-			var emptyRepository = cc75f14f003a56deced92c92f4a1834e0.Map<RepositoryViewModel>(c27062a40e871cdab7625cc3f257e89d2.GetRepository(oldRepository.Id));
+			var emptyRepository = _mapper.Map<RepositoryViewModel>(_secretRepositoriesProvider.GetRepository(oldRepository.Id));
 
 			Repositories[Repositories.IndexOf(oldRepository)] = emptyRepository;
-			cf02df6402b51cd355e9cea14ee688554[emptyRepository.Id] = emptyRepository;
+			_repositories[emptyRepository.Id] = emptyRepository;
 
 
 			// The node was stored under this id just above, so it is found unless the Id is
 			// changed on the way.
-			var newSelectionNode = cf02df6402b51cd355e9cea14ee688554.Values.FirstOrDefault(x => x.Id == emptyRepository.Id);
+			var newSelectionNode = _repositories.Values.FirstOrDefault(x => x.Id == emptyRepository.Id);
 
 
 			if (newSelectionNode != null)
@@ -262,13 +262,13 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
 		private void OnRepositoryUnlockingStartedMessage(RepositoryUnlockingStartedMessage message)
 		{
-			var oldRepository = cf02df6402b51cd355e9cea14ee688554[message.RepositoryId];
+			var oldRepository = _repositories[message.RepositoryId];
 
 			oldRepository.IsUnlocking = true;
 
 			// On the Mac app the item is reassigned into its slot, presumably to raise a replace
 			// notification, instead of only setting the flag.
-			if (!c5cdb7fa0f6b8d3229f6ff59fa5722eb0.IsMacApp)
+			if (!_appSettings.IsMacApp)
 			{
 				Repositories[Repositories.IndexOf(oldRepository)].IsUnlocking = true;
 			}
@@ -280,15 +280,15 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
 		private void OnRepositoryUnlockingCanceledMessage(RepositoryUnlockingCanceledMessage message)
 		{
-			var oldRepository = cf02df6402b51cd355e9cea14ee688554[message.RepositoryId];
-			var emptyRepository = cc75f14f003a56deced92c92f4a1834e0.Map<RepositoryViewModel>(c27062a40e871cdab7625cc3f257e89d2.GetRepository(oldRepository.Id));
+			var oldRepository = _repositories[message.RepositoryId];
+			var emptyRepository = _mapper.Map<RepositoryViewModel>(_secretRepositoriesProvider.GetRepository(oldRepository.Id));
 
 			// The selection is captured before the swap, because replacing the item can change
 			// SelectedNode.
 			var currentSelection = SelectedNode;
 
 			Repositories[Repositories.IndexOf(oldRepository)] = emptyRepository;
-			cf02df6402b51cd355e9cea14ee688554[emptyRepository.Id] = emptyRepository;
+			_repositories[emptyRepository.Id] = emptyRepository;
 
 			if (currentSelection != null && currentSelection.Id == emptyRepository.Id)
 			{
