@@ -101,7 +101,7 @@ namespace Zendedex.ConnectionManager.Tests.SecretServer
                 return true;
             };
 
-            var configurations = Resolve<IConfigurationManager>().PowerOff();
+            var configurations = Resolve<IConfigurationManager>().OpenSecretServerDialogs();
             await WaitUntil(() => dialog != null);
             var listed = dialog.SecretServers.Select(s => $"{s.Name} {s.Url} {s.Repository?.Name}").ToArray();
             dialog.RemoveCommand.Execute(dialog.SecretServers.Single(s => s.Name == "vault"));

@@ -24,7 +24,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
         /// Opens the linked vault-server dialogs. A locked app must be unlocked first; if unlocking
         /// fails, nothing opens.
         /// </summary>
-        public async Task PowerOff()
+        public async Task OpenSecretServerDialogs()
         {
             if (_appService.IsAppInLockedMode)
             {

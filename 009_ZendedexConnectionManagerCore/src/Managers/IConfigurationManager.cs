@@ -29,7 +29,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
         /// <summary>Opens the global session settings dialog (unlocking first when locked).</summary>
         Task UpdateGlobalSettings();
         /// <summary>Opens the list of vault servers (add, edit, remove).</summary>
-        Task PowerOff();
+        Task OpenSecretServerDialogs();
         /// <summary>Loads the data folder's storage; publishes LocalStorageLoadedMessage once unlocked.</summary>
         Task SetInitialConfiguration(bool isStartup);
         /// <summary>First run: the application-mode dialog, then the unencrypted storage or the vault login.</summary>

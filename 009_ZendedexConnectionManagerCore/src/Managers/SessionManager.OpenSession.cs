@@ -13,17 +13,17 @@ namespace Zendedex.ConnectionManager.Core.Managers
     public partial class SessionManager : ISessionManager
     {
 
-        private async Task<ISessionViewModel> OpenSession(Secret secret, string directLoginType)
+        private async Task<ISessionViewModel> OpenSession(Secret secret, string sessionId)
         {
             ISessionViewModel session;
             switch (secret.Type)
             {
                 case SecretType.Rdp:
                 case SecretType.Ssh:
-                    session = await CreateSessionFromDirectLogin(secret, directLoginType).ConfigureAwait(false);
+                    session = await CreateSessionFromDirectLogin(secret, sessionId).ConfigureAwait(false);
                     break;
                 case SecretType.SecretServer:
-                    session = await Display(secret as SecretServerSecret, directLoginType).ConfigureAwait(false);
+                    session = await Display(secret as SecretServerSecret, sessionId).ConfigureAwait(false);
                     break;
                 default:
                     // Record kinds other than RDP, SSH and SecretServer are rejected.
@@ -32,11 +32,11 @@ namespace Zendedex.ConnectionManager.Core.Managers
 
             // Runs only after the session screen has been navigated to, since each create path
             // awaits its navigation.
-            await CreateSecretSession(directLoginType, session, secret).ConfigureAwait(false);
+            await CreateSecretSession(sessionId, session, secret).ConfigureAwait(false);
             return session;
         }
 
-        private async Task<ISessionViewModel> CreateSession(Secret secret, string directLoginType)
+        private async Task<ISessionViewModel> CreateSession(Secret secret, string sessionId)
         {
             switch (secret.Type)
             {
@@ -46,14 +46,14 @@ namespace Zendedex.ConnectionManager.Core.Managers
                         // The view model is created here instead of by navigation, so the same
                         // instance can be returned to the caller once navigation finishes.
                         var rdpSessionViewModel = _mvxCurrentRequest.LoadViewModel(rdpSessionViewModelRequest, null) as RdpSessionViewModel;
-                        await _navigationService.Navigate(rdpSessionViewModel, new CreateRdpSessionRequest(secret as RdpSecret, directLoginType, secret.BulkOpenContext?.Group)).ConfigureAwait(false);
+                        await _navigationService.Navigate(rdpSessionViewModel, new CreateRdpSessionRequest(secret as RdpSecret, sessionId, secret.BulkOpenContext?.Group)).ConfigureAwait(false);
                         return rdpSessionViewModel;
                     }
                 case SecretType.Ssh:
                     {
                         var sshSessionViewModelRequest = new MvxViewModelInstanceRequest(typeof(SshSessionViewModel));
                         var sshSessionViewModel = _mvxCurrentRequest.LoadViewModel(sshSessionViewModelRequest, null) as SshSessionViewModel;
-                        await _navigationService.Navigate(sshSessionViewModel, new CreateSshSessionRequest(secret as SshSecret, directLoginType, secret.BulkOpenContext?.Group)).ConfigureAwait(false);
+                        await _navigationService.Navigate(sshSessionViewModel, new CreateSshSessionRequest(secret as SshSecret, sessionId, secret.BulkOpenContext?.Group)).ConfigureAwait(false);
                         return sshSessionViewModel;
                     }
                 default:
@@ -61,7 +61,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
             }
         }
 
-        private async Task<ISessionViewModel> CreateSessionFromDirectLogin(Secret secret, string directLoginType)
+        private async Task<ISessionViewModel> CreateSessionFromDirectLogin(Secret secret, string sessionId)
         {
             var bulkOpenContext = secret.BulkOpenContext;
             secret = await _credentialManager.LoadCredentialsToSecret(secret);
@@ -77,8 +77,8 @@ namespace Zendedex.ConnectionManager.Core.Managers
             // Public-key credentials always take the key-based path, whatever the record type. All
             // other credentials go through CreateSession by type.
             return secret?.Credentials?.CredentialsType == CredentialsType.PublicKey ? 
-                await CreateSshSession(secret, directLoginType).ConfigureAwait(false) : 
-                await CreateSession(secret, directLoginType).ConfigureAwait(false);
+                await CreateSshSession(secret, sessionId).ConfigureAwait(false) : 
+                await CreateSession(secret, sessionId).ConfigureAwait(false);
         }
     }
 }

@@ -128,7 +128,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
 
             ConfigurationsCommand = new MvxCommand(async () =>
             {
-                await _configurationManager.PowerOff();
+                await _configurationManager.OpenSecretServerDialogs();
             });
 
             GlobalSettingsCommand = new MvxCommand(async () =>

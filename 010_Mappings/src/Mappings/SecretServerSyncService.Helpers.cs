@@ -52,7 +52,7 @@ namespace Mappings
                 request.ConnectionType?.Name);
         }
 
-        private Task<IEnumerable<SecretTempleteRecord>> GetTemplatesAsync2() => client.RestClient.GetTemplateRecords();
+        private Task<IEnumerable<SecretTempleteRecord>> GetTemplateRecordsAsync() => client.RestClient.GetTemplateRecords();
 
         private Task<IEnumerable<SecretSummary>> GetSecretSummariesAsync() => client.RestClient.ListAllSecretSummaries();
 

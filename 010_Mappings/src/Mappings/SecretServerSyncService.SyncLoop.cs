@@ -20,7 +20,7 @@ namespace Mappings
             if (templates != null)
                 return ((IEnumerable<SecretTemplate>)templates).ToList();
 
-            var records = await client.ExecuteWithRetry(new Func<Task<IEnumerable<SecretTempleteRecord>>>(GetTemplatesAsync2), null);
+            var records = await client.ExecuteWithRetry(new Func<Task<IEnumerable<SecretTempleteRecord>>>(GetTemplateRecordsAsync), null);
             //convert the record models to usable secret models
             var result = mapper.Map<IEnumerable<SecretTempleteRecord>, IEnumerable<SecretTemplate>>(records)
                 .ToList();
