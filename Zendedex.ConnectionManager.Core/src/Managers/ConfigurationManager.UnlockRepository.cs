@@ -14,13 +14,13 @@ using Zendedex.ConnectionManager.Core.Utils;
 
 namespace Zendedex.ConnectionManager.Core.Managers
 {
-    internal partial class ConfigurationManager : Zendedex.ConnectionManager.Core.Managers.IConfigurationManager
+    internal partial class ConfigurationManager : IConfigurationManager
     {
         public async Task UpdateGlobalSettings()
         {
             // Settings need unlocking only when they are not yet loaded and the app runs in locked
             // mode; otherwise the dialog opens at once.
-            if (!this._localStorage.AreSettingsLoaded && this._appSettings.IsAppInLockedMode)
+            if (!_localStorage.AreSettingsLoaded && _appSettings.IsAppInLockedMode)
             {
                 await UnlockConfiguration();
 
@@ -34,16 +34,16 @@ namespace Zendedex.ConnectionManager.Core.Managers
             UserSettings userSettings = null;
             // The wait state is disposed as soon as the settings are read, so it is not held while
             // the dialog is open.
-            using (await AppWaitState.CreateWaitState(this._appWaitStateManager))
+            using (await AppWaitState.CreateWaitState(_appWaitStateManager))
             {
-                userSettings = this._userSettingsProvider.UserSettings;
+                userSettings = _userSettingsProvider.UserSettings;
             }
 
             var sessionsSettingsRequest = new GlobalUserSettingsDialogRequest
             {
                 UserSettings = userSettings
             };
-            await this._navigationService.Navigate<GlobalSessionsSettingsDialogViewModel, GlobalUserSettingsDialogRequest, DialogResultResponse>(sessionsSettingsRequest);
+            await _navigationService.Navigate<GlobalSessionsSettingsDialogViewModel, GlobalUserSettingsDialogRequest, DialogResultResponse>(sessionsSettingsRequest);
         }
 
         public async Task UnlockRepository(string repositoryId)
@@ -57,18 +57,18 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 // the awaiting caller resumes after the lambda finishes or throws.
                 await Task.Run(async () =>
                 {
-                    repository = this._repository.GetRepository(repositoryId) as SecretServerRepository;
+                    repository = _repository.GetRepository(repositoryId) as SecretServerRepository;
                     // IsUnlocking is stored before the connection attempt, so the finally block
                     // must clear it on every path that does not unlock.
                     repository.IsUnlocking = true;
-                    this._repository.UpdateRepository(repository);
+                    _repository.UpdateRepository(repository);
 
                     var unlockingRepositoryMessage = new RepositoryUnlockingStartedMessage(this, repositoryId);
-                    this._mvxMessenger.Publish(unlockingRepositoryMessage);
+                    _mvxMessenger.Publish(unlockingRepositoryMessage);
 
                     // Unlocking is done by opening the shared connection; any exception it throws
                     // leaves unlocked false.
-                    await this._secretServerConnectionManager.GetSharedConnection(repository, false, false);
+                    await _secretServerConnectionManager.GetSharedConnection(repository, false, false);
                     unlocked = true;
                 });
             }
@@ -80,7 +80,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
             }
             catch (Exception ex)
             {
-                MvxLogExtensions.Error(this._logger, string.Format(c864de68df4cd3df2fa0aff28d28d2616.c2307e5884d02ae647a8821099679054b(19924), (object)ex));
+                MvxLogExtensions.Error(_logger, string.Format(c864de68df4cd3df2fa0aff28d28d2616.c2307e5884d02ae647a8821099679054b(19924), (object)ex));
                 await _errorProcessingManager.ShowErrorMessageToUser(ex.Message);
             }
             finally
@@ -90,7 +90,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 if (unlocked)
                 {
                     var unlockedMessage = new RepositoryUnlockedMessage(this, repositoryId);
-                    this._mvxMessenger.Publish(unlockedMessage);
+                    _mvxMessenger.Publish(unlockedMessage);
                 }
                 else
                 {
@@ -99,11 +99,11 @@ namespace Zendedex.ConnectionManager.Core.Managers
                     if (repository != null)
                     {
                         repository.IsUnlocking = false;
-                        this._repository.UpdateRepository(repository);
+                        _repository.UpdateRepository(repository);
                     }
 
                     var unlockingCanceledMessage = new RepositoryUnlockingCanceledMessage(this, repositoryId);
-                    this._mvxMessenger.Publish(unlockingCanceledMessage);
+                    _mvxMessenger.Publish(unlockingCanceledMessage);
                 }
             }
         }

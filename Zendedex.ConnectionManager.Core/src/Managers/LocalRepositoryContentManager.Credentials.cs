@@ -14,11 +14,11 @@ namespace Zendedex.ConnectionManager.Core.Managers
 {
     internal partial class LocalRepositoryContentManager
     {
-        private async System.Threading.Tasks.Task<Zendedex.ConnectionManager.Common.Models.SecretFolder> GetSecretFolderEntityCredentialsAsync(Zendedex.ConnectionManager.Common.Interfaces.Repository.ISecretRepositoryAdapter adapter, Zendedex.ConnectionManager.Common.Models.SecretRepositoryEntity entity)
+        private async Task<SecretFolder> GetSecretFolderEntityCredentialsAsync(ISecretRepositoryAdapter adapter, SecretRepositoryEntity entity)
         {
             // Ends as null when the entity has no parent, or when every ancestor up to the root
             // inherits its credentials; callers read that as "no credentials".
-            Zendedex.ConnectionManager.Common.Models.SecretFolder parentFolder = null;
+            SecretFolder parentFolder = null;
             string parentFolderId = entity.ParentFolderId;
             // Walks up one folder per iteration, one adapter.GetFolder call each time; it stops at
             // the first ancestor whose credentials are missing or are not UseParent.
@@ -27,13 +27,13 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 parentFolder = await adapter.GetFolder(parentFolderId);
 
                 //Found folder that does not inherit its credentials
-                if (((Zendedex.ConnectionManager.Common.Models.SecretRepositoryEntity)parentFolder).Credentials == null || ((SecretRepositoryEntity)parentFolder).Credentials.CredentialsType != CredentialsType.UseParent)
+                if (parentFolder.Credentials == null || parentFolder.Credentials.CredentialsType != CredentialsType.UseParent)
                 {
                     return parentFolder;
                 }
 
                 //Set the parent of the parent
-                parentFolderId = ((SecretRepositoryEntity)parentFolder).ParentFolderId;
+                parentFolderId = parentFolder.ParentFolderId;
                 // Returning here keeps a root folder that is still UseParent from being handed
                 // back as if it held its own credentials.
                 if (parentFolderId == null)
@@ -48,13 +48,13 @@ namespace Zendedex.ConnectionManager.Core.Managers
         /// Resolves the credentials to use for a secret; returns null when the secret has none, or
         /// when it inherits them and no ancestor supplies any.
         /// </summary>
-        private async System.Threading.Tasks.Task<Zendedex.ConnectionManager.Common.Models.Security.Credentials> GetSecretEntityCredentialsAsync(Zendedex.ConnectionManager.Common.Interfaces.Repository.ISecretRepositoryAdapter adapter, Zendedex.ConnectionManager.Common.Models.Secret entity)
+        private async Task<Credentials> GetSecretEntityCredentialsAsync(ISecretRepositoryAdapter adapter, Secret entity)
         {
-            var credentials = ((SecretRepositoryEntity)entity).Credentials;
+            var credentials = entity.Credentials;
             if (credentials == null)
                 return null;
 
-            Zendedex.ConnectionManager.Common.Models.SecretFolder parentFolder = null;
+            SecretFolder parentFolder = null;
 
             // Types not listed fall through unchanged and the secret's own credentials are
             // returned.
@@ -65,7 +65,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                     parentFolder = await GetSecretFolderEntityCredentialsAsync(adapter, entity);
                     // The folder lookup returns null when nothing up the chain has its own
                     // credentials, so the null-conditional turns that case into null credentials.
-                    credentials = ((SecretRepositoryEntity)parentFolder)?.Credentials;
+                    credentials = parentFolder?.Credentials;
                     break;
 
                 // ProvidedAtLogon and Provided are returned exactly as stored on the secret,

@@ -29,10 +29,10 @@ internal partial class LocalRepositoryContentManager
                   throw new OperationCanceledException();
             }
             RdcManFile file = new RdcManFile();
-            ((StorageSettings)file).Files = response.Files;
+            file.Files = response.Files;
             // The report provider is looked up with the CsvFile type even for a connection-manager
             // file import.
-            IImportReportsProvider reportsProvider = _externalStorageProvider.FindReportForImport<CsvFile>((CsvFile)null);
+            IImportReportsProvider reportsProvider = _externalStorageProvider.FindReportForImport<CsvFile>(null);
             // The whole selected list is stored on the file, yet only the first path is passed as
             // the source.
             await CreateFolderImport<RdcManFile>(folder, file, response.Files[0], null, reportsProvider).ConfigureAwait(false);
@@ -52,10 +52,10 @@ internal partial class LocalRepositoryContentManager
                   // Only entered when at least one record converted, so FirstOrDefault yields an
                   // entity here; its repository id is taken as the id for every entity in the
                   // batch.
-                  ImportCompletedMessage message = new ImportCompletedMessage(this, result.Entities.FirstOrDefault().SecretRepositoryId, ((SecretRepositoryEntity)folder)?.Id, result.Entities);
+                  ImportCompletedMessage message = new ImportCompletedMessage(this, result.Entities.FirstOrDefault().SecretRepositoryId, folder?.Id, result.Entities);
                   _messenger.Publish<ImportCompletedMessage>(message);
             }
-            IImportReportsProvider reportsProvider = _externalStorageProvider.FindReportForImport<CsvFile>((CsvFile)null);
+            IImportReportsProvider reportsProvider = _externalStorageProvider.FindReportForImport<CsvFile>(null);
             // A failure while writing the failed-records report is shown to the user and logged
             // but not rethrown, so the summary dialog below still appears.
             try

@@ -33,7 +33,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
         /// </summary>
         private ISecretRepositoryAdapter GetAdapter(string repoId)
         {
-            var secretRepository = this._secretRepositoriesProvider.GetRepository(repoId);
+            var secretRepository = _secretRepositoriesProvider.GetRepository(repoId);
 
             var adapter = _scope.ResolveNamed<ISecretRepositoryAdapter>(
                 secretRepository.Type.ToString()
@@ -42,7 +42,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
 
 
 
-            this._repos[secretRepository.Id] = adapter;
+            _repos[secretRepository.Id] = adapter;
 
             return adapter;
         }
@@ -61,12 +61,12 @@ namespace Zendedex.ConnectionManager.Core.Managers
         {
             // Returns a snapshot copy, so later adds or removes do not change the list a caller
             // holds.
-            return this._sessions.Values.ToList();
+            return _sessions.Values.ToList();
         }
 
         public bool TryGetSession(string sessionId, out ISessionViewModel session)
         {
-            return this._sessions.TryGetValue(sessionId, out session);
+            return _sessions.TryGetValue(sessionId, out session);
         }
 
 
@@ -93,7 +93,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
             // Waits for the single interaction slot before announcing the interaction. Every call
             // must be paired with exactly one ReleaseSessionToUserInterraction, or later prompts
             // wait forever.
-            await this._sessionSemaphore.WaitAsync();
+            await _sessionSemaphore.WaitAsync();
 
             // user interactions requires that a user does not perform an action
             // while, say, in a reason MFA dialog
@@ -109,14 +109,14 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 .Resolve<IMvxMessenger>()
                 .Publish(new MvxUserInteractionMessage(this, false));
 
-            var releaseCount = this._sessionSemaphore.Release();
+            var releaseCount = _sessionSemaphore.Release();
         }
 
         public async Task<TResult> SessionToUserInterraction<TViewModel, TParameter, TResult>(string sessionId, TParameter param)
             where TViewModel : IMvxViewModelResult<TResult>
         {
             // An unknown Id throws here, before the lock is taken, so nothing has to be released.
-            var session = this._sessions[sessionId];
+            var session = _sessions[sessionId];
             var navigationService = Mvx.IoCProvider.Resolve<IMvxNavigationService>();
 
             await this.LockSessionToUserInterraction();
@@ -138,16 +138,16 @@ namespace Zendedex.ConnectionManager.Core.Managers
         public async Task CloseSession(string sessionId)
         {
             // close a session for a given Id
-            if (this._sessions.ContainsKey(sessionId))
+            if (_sessions.ContainsKey(sessionId))
             {
-                var session = this._sessions[sessionId];
+                var session = _sessions[sessionId];
 
                 // If closing throws, the session stays in the dictionary and the exception reaches
                 // the caller.
                 await this.CloseSession(session);
 
                 // if closing is successful, remove it from the active session list
-                _ = this._sessions.TryRemove(sessionId, out _);
+                _ = _sessions.TryRemove(sessionId, out _);
             }
             else
             {
@@ -160,7 +160,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
         {
             // The keys are copied first, so removals made by CloseSession do not disturb the loop.
             // The first close that throws stops the remaining ones.
-            var sessionIds = this._sessions.Keys.ToList();
+            var sessionIds = _sessions.Keys.ToList();
 
             foreach (var sessionId in sessionIds)
             {
@@ -173,7 +173,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
 
             // Collects Ids before closing, so the dictionary is not enumerated while sessions are
             // removed from it.
-            var sessionIds = this._sessions.Values
+            var sessionIds = _sessions.Values
                                      .Where(x => x.Secret.SecretRepositoryId == repositoryId)
                                      .Select(x => x.SessionId)
                                      .ToList();
@@ -187,9 +187,9 @@ namespace Zendedex.ConnectionManager.Core.Managers
         public async Task RecreateSession(string sessionId)
         {
             // An unknown Id is ignored here, whereas CloseSession throws for one.
-            if (this._sessions.ContainsKey(sessionId))
+            if (_sessions.ContainsKey(sessionId))
             {
-                var session = this._sessions[sessionId];
+                var session = _sessions[sessionId];
 
                 // A new underlying session is opened from the same secret. The view model is not
                 // replaced here; it is published together with the old Id for listeners to swap

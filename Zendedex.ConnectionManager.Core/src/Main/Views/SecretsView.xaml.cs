@@ -59,13 +59,13 @@ namespace Zendedex.ConnectionManager.Core.Managers
                     HasHeader = true,
                     Delimeter = isTsv ? "\t" : ","
                 };
-                ((StorageSettings)csvFile).Files = response.Files;
+                csvFile.Files = response.Files;
 
                 var import = _importReportsService.FindReportForImport(csvFile);
 
                 // Only the first selected file is passed as the import source, so Files must hold
                 // at least one entry whenever Result is true.
-                await CreateFolderImport(folder, csvFile, ((StorageSettings)csvFile).Files[0], csvFile, import);
+                await CreateFolderImport(folder, csvFile, csvFile.Files[0], csvFile, import);
             }
             else
             {
@@ -83,7 +83,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
             {
                 var import = _importReportsService.FindReportForImport(importCsvResponse.CsvFile);
 
-                await CreateFolderImport(folder, importCsvResponse.CsvFile, ((StorageSettings)importCsvResponse.CsvFile).Files[0], importCsvResponse.CsvFile, import);
+                await CreateFolderImport(folder, importCsvResponse.CsvFile, importCsvResponse.CsvFile.Files[0], importCsvResponse.CsvFile, import);
             }
             else
             {
@@ -102,7 +102,7 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 var import = _importReportsService.FindReportForImport(default(CsvFile));
 
                 // Only the first remote desktop file is passed as the source.
-                await CreateFolderImport(folder, importRdpResponse.RdpFiles, ((StorageSettings)importRdpResponse.RdpFiles).Files[0], null, import).ConfigureAwait(false);
+                await CreateFolderImport(folder, importRdpResponse.RdpFiles, importRdpResponse.RdpFiles.Files[0], null, import).ConfigureAwait(false);
             }
             else
             {
