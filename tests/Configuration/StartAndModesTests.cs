@@ -101,6 +101,24 @@ namespace Zendedex.ConnectionManager.Tests.Configuration
         }
 
         [Fact]
+        public async Task TheMenuFollowsAStorageClosedAndLoadedAgainAfterItAppeared()
+        {
+            await _host.CreateStorageAsync();
+            await Storage.CloseDataFile();
+            await Mvx.IoCProvider.Resolve<IMvxAppStart>().StartAsync(new string[0]);
+            var master = (MasterViewModel)Mvx.IoCProvider.IoCConstruct(typeof(MasterViewModel));
+            master.ViewAppeared();
+            await WaitFor(() => master.Repositories != null && master.FavoritesCommand.CanExecute());
+
+            // As a change of the data folder does: the storage is closed, then loaded again.
+            await Storage.CloseDataFile();
+            await WaitFor(() => !master.FavoritesCommand.CanExecute());
+            await Configuration.SetInitialConfiguration(false);
+
+            await WaitFor(() => master.FavoritesCommand.CanExecute());
+        }
+
+        [Fact]
         public async Task EnablingEncryptedModeSwitchesTheLoadedStorageAndTheNextStartAsksForThePassword()
         {
             await _host.CreateStorageAsync();
