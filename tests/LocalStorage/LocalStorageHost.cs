@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
 using Autofac.Extras.MvvmCross;
@@ -16,6 +18,7 @@ using Zendedex.ConnectionManager.Common.Constants;
 using Zendedex.ConnectionManager.Common.Interfaces;
 using Zendedex.ConnectionManager.Common.Interfaces.Security;
 using Zendedex.ConnectionManager.Common.Models;
+using Zendedex.ConnectionManager.LocalStorage;
 using Zendedex.ConnectionManager.LocalStorage.Config;
 using Zendedex.ConnectionManager.Wpf.Managers;
 
@@ -64,11 +67,14 @@ namespace Zendedex.ConnectionManager.Tests.LocalStorage
         public string PathOf(string name) => Path.Combine(Folder, name);
 
         /// <summary>
-        /// The storage writes in the background; waits until no file in the data folder has changed
-        /// for half a second.
+        /// The storage writes in the background, one save at a time behind its lock (a save reads
+        /// and encrypts the content before the file changes); waits until the lock has been free and
+        /// no file in the data folder has changed for a second.
         /// </summary>
         public async Task WaitForWritesAsync()
         {
+            var storage = Resolve<ILocalStorage>();
+            var saving = (SemaphoreSlim)storage.GetType().GetField("_semaphore", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(storage);
             string last = null;
             var stableSince = DateTime.UtcNow;
             var deadline = DateTime.UtcNow.AddSeconds(20);
@@ -77,16 +83,17 @@ namespace Zendedex.ConnectionManager.Tests.LocalStorage
                 await Task.Delay(50);
                 var now = string.Join("|", Directory.GetFiles(Folder).OrderBy(f => f)
                     .Select(f => f + File.GetLastWriteTimeUtc(f).Ticks + ":" + new FileInfo(f).Length));
-                if (now != last)
+                if (now != last || saving.CurrentCount == 0)
                 {
                     last = now;
                     stableSince = DateTime.UtcNow;
                 }
-                else if (DateTime.UtcNow - stableSince > TimeSpan.FromMilliseconds(500))
+                else if (DateTime.UtcNow - stableSince > TimeSpan.FromSeconds(1))
                 {
                     return;
                 }
             }
+            Xunit.Assert.True(false, "the storage kept writing for 20 s");
         }
 
         public void Dispose()
