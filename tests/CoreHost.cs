@@ -149,8 +149,11 @@ namespace Zendedex.ConnectionManager.Tests
                 await Task.Delay(50);
             }
             Assert.True(File.Exists(file) && new FileInfo(file).Length > 0);
-            await Task.Delay(300);
+            await WaitForWritesAsync();
         }
+
+        /// <summary>Waits until the storage's background saves have settled (see LocalStorageHost).</summary>
+        public Task WaitForWritesAsync() => Tests.LocalStorage.LocalStorageHost.WaitForWritesAsync(_container.Resolve<ILocalStorage>(), _folder);
 
         /// <summary>
         /// The storage is written in the background: waits at most 5 s until its file holds the encrypted form

@@ -128,7 +128,7 @@ namespace Zendedex.ConnectionManager.Tests.Configuration
                 Name = "vault", Url = "https://vault.example/SecretServer",
                 ConnectionManagerSettings = new ConnectionManagerSettings { AllowSavingSecretServerCredentials = true, AllowLocalConnections = true }
             });
-            await Task.Delay(300);
+            await _host.WaitForWritesAsync();
             await Storage.CloseDataFile();
             await Mvx.IoCProvider.Resolve<IMvxAppStart>().StartAsync(new string[0]);
             _host.Presenter.Answer = vm =>
@@ -197,7 +197,7 @@ namespace Zendedex.ConnectionManager.Tests.Configuration
             Assert.Equal(DataFormatType.Unencrypted, Storage.DataFormatType);
             Assert.Empty(_host.Container.Resolve<ISecretRepositoriesProvider>().GetRepositories(SecretRepositoryType.Local));
             Assert.True(Menu.EnableEncryptedModeCommand.CanExecute());
-            await Task.Delay(500);
+            await _host.WaitForWritesAsync();
             await Storage.CloseDataFile();
             Assert.Equal(DataFormatType.Unencrypted, await Storage.Load(_host.Folder));
         }

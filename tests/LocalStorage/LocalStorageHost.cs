@@ -71,9 +71,11 @@ namespace Zendedex.ConnectionManager.Tests.LocalStorage
         /// and encrypts the content before the file changes); waits until the lock has been free and
         /// no file in the data folder has changed for a second.
         /// </summary>
-        public async Task WaitForWritesAsync()
+        public Task WaitForWritesAsync() => WaitForWritesAsync(Resolve<ILocalStorage>(), Folder);
+
+        /// <summary>The same wait for a storage built by another host, writing in the given folder.</summary>
+        internal static async Task WaitForWritesAsync(ILocalStorage storage, string folder)
         {
-            var storage = Resolve<ILocalStorage>();
             var saving = (SemaphoreSlim)storage.GetType().GetField("_semaphore", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(storage);
             string last = null;
             var stableSince = DateTime.UtcNow;
@@ -81,7 +83,7 @@ namespace Zendedex.ConnectionManager.Tests.LocalStorage
             while (DateTime.UtcNow < deadline)
             {
                 await Task.Delay(50);
-                var now = string.Join("|", Directory.GetFiles(Folder).OrderBy(f => f)
+                var now = string.Join("|", Directory.GetFiles(folder).OrderBy(f => f)
                     .Select(f => f + File.GetLastWriteTimeUtc(f).Ticks + ":" + new FileInfo(f).Length));
                 if (now != last || saving.CurrentCount == 0)
                 {

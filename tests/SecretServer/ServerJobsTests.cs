@@ -109,7 +109,7 @@ namespace Zendedex.ConnectionManager.Tests.SecretServer
             dialog.CloseCommand.Execute(null);
             await configurations;
             var facade = Resolve<ILocalStorageFacade>();
-            await Task.Delay(300);
+            await host.WaitForWritesAsync();
             await facade.CloseDataFile();
             await facade.Load(host.Folder);
 
