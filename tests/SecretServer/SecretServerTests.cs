@@ -149,13 +149,13 @@ namespace Zendedex.ConnectionManager.Tests.SecretServer
         public async Task Folder_pages_end_at_an_empty_page_and_a_server_errors_message_is_kept()
         {
             var client = Client(null);
-            client.HttpClient = new HttpClient(new Replies(HttpStatusCode.OK,
-                "{\"total\":3,\"folders\":[{\"model\":{\"id\":1,\"folderName\":\"A\"}}]}", "{\"total\":3,\"folders\":[]}")) { BaseAddress = new Uri(server.Url + "/") };
+            client.HttpClient = Http(server.Url, null, new Replies(HttpStatusCode.OK,
+                "{\"total\":3,\"folders\":[{\"model\":{\"id\":1,\"folderName\":\"A\"}}]}", "{\"total\":3,\"folders\":[]}"));
             var listing = client.GetFoldersByParent(null);
             Assert.Same(listing, await Task.WhenAny(listing, Task.Delay(10000)));
             Assert.Equal(new[] { "A" }, (await listing).Select(f => f.FolderName));
 
-            client.HttpClient = new HttpClient(new Replies(HttpStatusCode.InternalServerError, "{\"message\":\"Server busy\"}")) { BaseAddress = new Uri(server.Url + "/") };
+            client.HttpClient = Http(server.Url, null, new Replies(HttpStatusCode.InternalServerError, "{\"message\":\"Server busy\"}"));
             var error = await Assert.ThrowsAsync<RequestInternalServerErrorException>(() => client.GetFoldersByParent(null));
             Assert.Equal("Server busy", error.Message);
         }
@@ -340,9 +340,9 @@ namespace Zendedex.ConnectionManager.Tests.SecretServer
             return client;
         }
 
-        private static HttpClient Http(string url, string accessToken)
+        private static HttpClient Http(string url, string accessToken, HttpMessageHandler handler = null)
         {
-            var http = new HttpClient { BaseAddress = new Uri(url + "/"), Timeout = TimeSpan.FromSeconds(10) };
+            var http = new HttpClient(handler ?? new HttpClientHandler()) { BaseAddress = new Uri(url + "/"), Timeout = TimeSpan.FromSeconds(10) };
             if (accessToken != null)
             {
                 http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
