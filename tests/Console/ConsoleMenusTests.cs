@@ -11,6 +11,8 @@ using Zendedex.ConnectionManager.Common.Constants;
 using Zendedex.ConnectionManager.Common.Interfaces;
 using Zendedex.ConnectionManager.Common.Interfaces.Repository;
 using Zendedex.ConnectionManager.Common.Models;
+using Zendedex.ConnectionManager.Core.Dialogs.Interactions;
+using Zendedex.ConnectionManager.Core.Services.Interfaces;
 using Zendedex.ConnectionManager.LocalStorage;
 using ConsoleProgram = Zendedex.ConnectionManager.Console.Program;
 
@@ -57,6 +59,32 @@ namespace Zendedex.ConnectionManager.Tests.Console
             var output = await RunMenuAsync("1", "serv", "1", "1");
 
             Assert.EndsWith("My computer\\Servers\\Db: db.corp:3389" + Environment.NewLine, output);
+        }
+
+        /// <summary>A folder chosen in the connection menus lists its own sub-folders, and their connections are chosen through them.</summary>
+        [Fact]
+        public async Task ConnectionInASubFolderIsChosenThroughItsFolder()
+        {
+            var interactions = Mvx.IoCProvider.Resolve<IInteractionService>();
+            SecretFolder Nested(Secret secret)
+            {
+                var servers = new SecretFolder { Name = "Servers" };
+                servers.ChildFolders.Add(new SecretFolder { Name = "Racks", Secrets = new List<Secret> { secret } });
+                var root = new SecretFolder { Name = "Root" };
+                root.ChildFolders.Add(servers);
+                return root;
+            }
+            var rdp = new RdpSecret { Name = "Web" };
+            var ssh = new SshSecret { Name = "Shell" };
+            RdpSecretResponse rdpResponse = null;
+            SshSecretResponse sshResponse = null;
+
+            var output = await RunAsync(async () => rdpResponse = await interactions.ShowDialogRequest(new RdpSecretRequest { RootFolder = Nested(rdp) }), "1", "1", "1");
+            await RunAsync(async () => sshResponse = await interactions.ShowDialogRequest(new SshSecretRequest { RootFolder = Nested(ssh) }), "1", "1", "1");
+
+            Assert.Contains("Servers" + Environment.NewLine + "1. Racks", output);
+            Assert.Same(rdp, rdpResponse.Secret);
+            Assert.Same(ssh, sshResponse.Secret);
         }
 
         [Fact]
@@ -145,7 +173,10 @@ namespace Zendedex.ConnectionManager.Tests.Console
         private string LocalId => _container.Resolve<ISecretRepositoriesProvider>().GetRepositories(SecretRepositoryType.Local).Single().Id;
 
         /// <summary>The console's menu answered by the given lines; what it printed.</summary>
-        private static async Task<string> RunMenuAsync(params string[] lines)
+        private static Task<string> RunMenuAsync(params string[] lines) => RunAsync(ConsoleProgram.ShowMenu, lines);
+
+        /// <summary>The given menu answered by the given lines; what it printed.</summary>
+        private static async Task<string> RunAsync(Func<Task> menu, params string[] lines)
         {
             var input = System.Console.In;
             var output = System.Console.Out;
@@ -154,7 +185,7 @@ namespace Zendedex.ConnectionManager.Tests.Console
             System.Console.SetOut(printed);
             try
             {
-                await ConsoleProgram.ShowMenu();
+                await menu();
             }
             finally
             {

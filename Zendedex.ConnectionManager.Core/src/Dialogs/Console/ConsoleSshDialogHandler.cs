@@ -45,7 +45,8 @@ namespace Zendedex.ConnectionManager.Core.Dialogs.Console
       {
          foreach (var sub in folder.ChildFolders)
          {
-            ActionMenu subMenu = menu.AddOption($"{sub.Name}", () => PopulateMenu(menu, request, sub, cancellationToken));
+            ActionMenu subMenu = null;
+            subMenu = menu.AddOption($"{sub.Name}", () => PopulateMenu(subMenu, request, sub, cancellationToken));
             
             foreach (var sshSecret in sub.Secrets)
             {
