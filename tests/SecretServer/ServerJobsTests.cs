@@ -163,6 +163,17 @@ namespace Zendedex.ConnectionManager.Tests.SecretServer
             Assert.Empty(Resolve<ISessionManager>().GetSessions());
         }
 
+        [Fact]
+        public async Task ClosingTheSessionsOfASecretEndsThemAtTheServer()
+        {
+            await OpenRecordedSessionAsync();
+
+            await ((SessionManager)Resolve<ISessionManager>()).CloseSessionsForSecretId("101");
+
+            Assert.True(server.Launches.Single().Ended);
+            Assert.Empty(Resolve<ISessionManager>().GetSessions());
+        }
+
         /// <summary>
         /// The running session's frames read its status at the server: a warning is shown once, the
         /// end the server gives closes the session with its reason.

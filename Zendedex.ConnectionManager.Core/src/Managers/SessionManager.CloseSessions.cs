@@ -84,9 +84,9 @@ namespace Zendedex.ConnectionManager.Core.Managers
                 var sessions = _activeSessionViewModels.Values.ToList();
                 foreach (var session in sessions)
                 {
-                    // Only sessions whose stored credential record matches secretId are closed;
-                    // the rest stay active.
-                    if (session.Secret.SecretRepositoryId == secretId)
+                    // Only sessions whose secret matches secretId are closed; the rest stay
+                    // active.
+                    if (session.Secret.Id == secretId)
                     {
                         if (_activeSessionViewModels.TryRemove(session.SessionId, out var removedSession))
                         {
