@@ -258,14 +258,13 @@ namespace Zendedex.ConnectionManager.ExternalStorage
             {
                 case RdpConnectionRecord.AudioModeOption.PlayLocally:
                     return "LOCAL";
-                // The labels for remote and no playback are swapped relative to the option names;
-                // this mapping is used in both the record and the row.
+                // This mapping is used in both the record and the row.
                 case RdpConnectionRecord.AudioModeOption.PlayOnServer:
-                    return "NOT";
+                    return "REMOTE";
                 case RdpConnectionRecord.AudioModeOption.DoNotPlay:
                 // Unknown values fall back to the same result as DoNotPlay.
                 default:
-                    return "REMOTE";
+                    return "NOT";
             }
         }
     }
