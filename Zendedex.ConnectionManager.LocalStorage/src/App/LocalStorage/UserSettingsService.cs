@@ -43,13 +43,14 @@ namespace App.LocalStorage
             // flags the content for re-saving.
             ValidateUnknownOsType(content, out isUpdated);
 
+            _loadedSettings = content.UserSettings;
+
             if (isUpdated)
             {
                 //Asyncronously, must not block the callee
                 SaveInBackground();
             }
 
-            _loadedSettings = content.UserSettings;
             IsLoaded = true;
         }
 
