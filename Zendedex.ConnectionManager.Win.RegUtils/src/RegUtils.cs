@@ -95,9 +95,7 @@ namespace Zendedex.ConnectionManager.Win.RegUtils
             {
                 // get the registry key for what is now being used as the default for ssshortcut
                 var ssSlauncherShellOpenCommandSubKey = @"SOFTWARE\Classes\sslauncher\shell\open\command";
-                // The key is only read, but it is opened with write access. A caller without write
-                // rights to the machine hive gets an exception here, so the result is false.
-                using (var currentUsershellOpenCommandkey = Registry.LocalMachine.OpenSubKey(ssSlauncherShellOpenCommandSubKey, RegistryKeyPermissionCheck.ReadWriteSubTree))
+                using (var currentUsershellOpenCommandkey = Registry.LocalMachine.OpenSubKey(ssSlauncherShellOpenCommandSubKey, RegistryKeyPermissionCheck.ReadSubTree))
                 {
                     if (currentUsershellOpenCommandkey != null)
                     {
