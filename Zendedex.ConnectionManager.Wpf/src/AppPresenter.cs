@@ -117,7 +117,7 @@ namespace Zendedex.ConnectionManager.Wpf
 
             if (this.FrameworkElementsDictionary.Any(item => item.Value.Any(element => (element as IMvxWpfView)?.ViewModel == toClose)))
             {
-                if (await CloseContentView(toClose))
+                if (await base.CloseContentView(toClose))
                 {
                     return true;
                 }
@@ -173,10 +173,10 @@ namespace Zendedex.ConnectionManager.Wpf
                             var tabIndex = tabWindow.TabControl.ItemContainerGenerator.IndexFromContainer(tabItem);
                             tabWindow.TabControl.Items.Remove(tabItem);
                             // If the closed tab was the selected one, the selection falls to the
-                            // first tab. Otherwise the old index value is reused. For example,
-                            // with four tabs, the second selected and the fourth closed, the index
-                            // stays at 1.
-                            tabWindow.TabControl.SelectedIndex = beforeIndex == tabIndex ? 0 : beforeIndex;
+                            // first tab. Otherwise the selected tab stays selected: its index moves
+                            // down by one when a tab before it is closed. For example, with four
+                            // tabs, the second selected and the fourth closed, the index stays at 1.
+                            tabWindow.TabControl.SelectedIndex = beforeIndex == tabIndex ? 0 : beforeIndex > tabIndex ? beforeIndex - 1 : beforeIndex;
                             if (selectionChangedEventArgs != null)
                             {
                                 tabWindow.TabControl.RaiseEvent(selectionChangedEventArgs);
@@ -256,6 +256,7 @@ namespace Zendedex.ConnectionManager.Wpf
             // not shown.
             if (tabWindow == null) {
                 (view.DataContext as ISessionViewModel).RemovedFromView = true;
+                await appWaitManager.RestoreAppState(scopre);
                 return false;
             }
             tabControl = tabWindow?.TabControl ?? tabControl;
@@ -270,6 +271,7 @@ namespace Zendedex.ConnectionManager.Wpf
                 // one.
                 if (view.DataContext is ActiveSessionViewModel)
                 {
+                    await appWaitManager.RestoreAppState(scopre);
                     return false;
                 }
 
@@ -368,6 +370,7 @@ namespace Zendedex.ConnectionManager.Wpf
             {
                 if (view.DataContext is ActiveSessionViewModel)
                 {
+                    await appWaitManager.RestoreAppState(scopre);
                     return false;
                 }
 

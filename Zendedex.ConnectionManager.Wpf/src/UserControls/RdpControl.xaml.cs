@@ -501,7 +501,7 @@ namespace Zendedex.ConnectionManager.Wpf.UserControls
             if (SharedLocalDrives != null
                 && SharedLocalDrives.Count() > 0)
             {
-                for (int i = 0; i < (((rdpClient.GetOcx() as IMsRdpClientNonScriptable4).DriveCollection).DriveCount - 1); i++)
+                for (int i = 0; i < ((rdpClient.GetOcx() as IMsRdpClientNonScriptable4).DriveCollection).DriveCount; i++)
                 {
                     var drive = (rdpClient.GetOcx() as IMsRdpClientNonScriptable4).DriveCollection.DriveByIndex[(uint)i];
                     foreach (var sharedDriveName in this.SharedLocalDrives)
