@@ -2,6 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using Autofac;
 using MvvmCross;
@@ -14,11 +18,14 @@ using Zendedex.ConnectionManager.Common.Interfaces.FavoriteSecrets;
 using Zendedex.ConnectionManager.Common.Interfaces.Repository;
 using Zendedex.ConnectionManager.Common.Messages;
 using Zendedex.ConnectionManager.Common.Models;
+using Zendedex.ConnectionManager.Common.Models.Security;
+using Zendedex.ConnectionManager.Common.Interfaces.Security;
 using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
 using Zendedex.ConnectionManager.Core.Managers;
 using Zendedex.ConnectionManager.Core.Messages;
 using Zendedex.ConnectionManager.Core.ViewModels;
 using Zendedex.ConnectionManager.LocalStorage;
+using Zendedex.ConnectionManager.Tests.Core;
 
 namespace Zendedex.ConnectionManager.Tests.Configuration
 {
@@ -36,6 +43,9 @@ namespace Zendedex.ConnectionManager.Tests.Configuration
         private CoreHost.TestPresenter _presenter => _host.Presenter;
 
         private IConfigurationManager Configuration => _container.Resolve<IConfigurationManager>();
+
+        /// <summary>A self-signed certificate for CN=localhost with its key (PKCS#12, no password, valid for a hundred years from 2026).</summary>
+        private const string LocalhostPfx = "MIIJSQIBAzCCCQ8GCSqGSIb3DQEHAaCCCQAEggj8MIII+DCCA68GCSqGSIb3DQEHBqCCA6AwggOcAgEAMIIDlQYJKoZIhvcNAQcBMBwGCiqGSIb3DQEMAQMwDgQIbnhd/HO2xqYCAggAgIIDaH3VcxOKalNJRL/0pYL7EoAv9S+JzJ89s+bdEKN1MMAVG9YCCqJ2DdSPQIXi0e9ENb0eHcws6kMZU43RK44mVBK/yIcYZYAMEh/n7KF+VRYNgPxqPv8eh4FKkzlAYxCHN3PnzjwfmOggs58S02bEGUiGjKe7Yo5u3LPi2MmYaBYZ1dzwOWLt4Ig4Nfb3ZxnbUGBF0Cch2CH90142LOeaB2lpwui0q6Ojj0m0TuGY4GNl6qT3yrYJnJEWsbQRUdHAR4ySeTUv5saBL24kvqWe2J5rfeSS2qjMq2wFdPXCqcRZQ6QYv3DPyGHZpBgubxT2ex7VGlqIpGXgSpX2lXjgpODMFtqf/FhjmrWzslSnETN9RqB+LBSug60tvs0tYFn2ImV8Rk852aKgVltVVQWAToTYS7oZTDnGgawbUDhgd6zv7vb3LjqOi3TZJAJd0/FhLWfvVg/zoZ4os8xQoNG5wdFhKtAtwzrWOdQcKPG9AnmqcOOcuI7TNlFC8G13G65KabnMhUpvgcqc+Z24u2pmb3divzTvNAqPpOoDhoHqq8rBDlz1r9kL3CGnAS3Pek8OIQnihO1qZecVfn220l2RN3E5H5DwoOwUEysGVpPjFpBpuJXvVLTB3w6ph2ZqYUWbEfkM+LPqr5APc0WhPxo6s19xRUWx7cpqrVcEHzPdOsxkTWB8Vq5EvFuFFY7zQguUvdf3SjCrIgJeLqIf9l9sgUGhFVrrkGi7Zrs1vXo32aBsHJ35ySW7ipgN5pILdNJj42FLVVr0TfbzmKX/RGlC6KdrUmVTR32F6RgNAE+gH4zLdJn7FAmSh7h5t8HqbIHgNJ7O4SUdmGExKTYO/Nkym8vCvT+wVw7jR8oskRNS9S7QOU3ZkwWUx9TNNM0ITh/bgHxpPlEWgE1+OD8HKql8SV4iUPVZp5s0FeFVXYIYD4doudhNDPh2yVPEITkyMd6UXojxLo+JZp59qbiZln2Yx6I1f3LXXmUzqGYRKe0pqO2Uv4ZcDgwJ6wF/NiEKd2ZLkIaB+RWPVm0qOzWW0bjG1Ufy2ki/C1Ki2BJ/9VRbdyAA2Ip/EKgXiu/faZGcKdqwlKAAmj44rMKKiEuR2TYOTIvHdXk6MkYag2wUOAvFQkpouEKOCHo44Gk3+wveT5y2o1oDRerhSDO5MIIFQQYJKoZIhvcNAQcBoIIFMgSCBS4wggUqMIIFJgYLKoZIhvcNAQwKAQKgggTuMIIE6jAcBgoqhkiG9w0BDAEDMA4ECA1ewixG1j9EAgIIAASCBMh84OsPuTtNRvDgrmS07ssKVnMcGiAglltiakJbNvTWV3LOzu2SqWU/BQMALP1zqX47mw3zDKQjPAjGeKak7/eQE6Su4Yi08eLKDv9b3zLNS+lvVbafwQ4Av4Gnxp2dN80OkOwRwPgMvUZB6FRjbuuUeXLSEtzRJldZ4YKVLelMiGWUc1bcjS5FmXiQphQLkJHQHUBXi88xL8XP7thd9xFR36EZO717tDwXLVwYo5vjUBWfbtZlum/qb3Opf/vub12KGERNCdSymCsUMg0Vm7uoB5/zRkL2mg9A2vFyLzFWQJlo/kb/5pv9gRiefciZb1QlUXLMx5UxxW886ncUhma0sEq2L7kNOdk8TT3/xEMbEvJComARHuCQVffc/cNOe9cmfOTNXIV6GRGwXSrgTt9aKkuGCUA9q2ba1uthjCcacz2webT3tyj1DdNhLdo1g7+iW48LOAERrTHvkXvWUxGvITTElMh63fqlqWRsc4vAUKttnAZ893O1iintm+du1FehaTlcWRSoA1QX35e1VyQIdFYgbCeoZBSpT16VT8umJrl5jtgnnhIpl9V+KbKGwT83n4pf6cEBQeOZqDO+v4kAG+LWcaPjgjYNMHmpgjAu6vFQflunH6voWxy01vDY78FkASm4GBFRPNlwcQIHk2q2YoRWwWNVWinhS/P6rtzGBkYLTNcO3GBDDdK1hZd/49ul2jJoizYC2cehk4RQCZ5U+vWJBdtPVcUjJvwuho7f8DPflwwMMtwNjfLZ1reDCJzgel1l1AkGG9t5h1TPEz0wW73HceHSdA5kNNiPgvCA+XIvnjKCmFlEcZJGztZI9O4l42bczke5BqKzMZgfO3XWWP3ifPjBZBb2R9zWsZm1QP/AEYT/XXML1+Bf0feiTaYV8PuB30nfI/9l4DqvwyHn00Sbz1wNPN04454hulxcIHVVLoGp63y8Tun4aEyVfD/gyT6fNiwBSz5/Y8SIWeeIR3LDdyHJB9nQj2UfuaDupvZZ+Fo/aeIKrW5t2gzQfh5pEC3UsGL5uOlyMi/d6AdUe8nAGNf6IM0WKvcZRngcK/PZfPt00WaFVFBNeKu5e8ax8rOu8QSCqG3fSFE/48fq/tLxpqwTrvyMbIiF2hjbUwZrD41phcxKr5/EBnOhLl9qpjA33W5gOnKJb5TJmnmYCSOOtAwbZxqTgjgqQXznIDemWh5qx+Aoyj1m6uNygijpwwuTFuWTiDDJXtOPSqVNkN0ha2G4ykSPl6T44rpUqZTAgiLa+PpD5s5AQPTY0J9mP/kHqNiDh6EUoXbrmOCcGFi2sVB87UYhcnbuiTnP1eVuTJBHMYAJFfe6APFkuSx+qZSH/690x5k2S8TJhPsJuXevWRzKa2Fqn+PFEEA/Df5NLR3PVjbqvbY+WRRp8WCJ2WvKClKpEeEVqJ1980RMaMWzMpj/Cms69M8VZDgHOviPCXnFXCN7TVZ3ZPBMPESxvi8P4dbmoioUVGU7UwqDShhJprF3ePrL6K1GCB+G34KvHCjIMlBFtU5gE5NcgNjf5SN6Hdf99JxIuAIjbPPSROkiDtwg1EOMQhbhH7oUS2Z6ge9x1kPJm3dKQ/o8ESFld55RCws/qpxYghtwy0Y1+reH+SOxoZgxJTAjBgkqhkiG9w0BCRUxFgQUZ3cgO+4Gqb8olUdbByAqkBIAle0wMTAhMAkGBSsOAwIaBQAEFLlJyAg9LQs1wadWogc6eOEgorF/BAhV1v02dEufYwICCAA=";
 
         [Fact]
         public async Task FirstRunWithoutStorageAsksForInitializationAndHasNoRepositories()
@@ -234,6 +244,46 @@ namespace Zendedex.ConnectionManager.Tests.Configuration
             await handler.Stop();
 
             Assert.Equal(new[] { "Warning: token" }, _presenter.Dialogs.Select(d => d.Title + ": " + d.Argument).ToArray());
+        }
+
+        /// <summary>
+        /// A server whose certificate is self-signed is let through only when the user goes on at both
+        /// questions; one who declines the second is refused.
+        /// </summary>
+        [Fact]
+        public async Task ASelfSignedServerDeclinedAtTheSecondQuestionIsRefused()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var serving = Task.Run(async () =>
+            {
+                while (true)
+                {
+                    using (var client = await listener.AcceptTcpClientAsync())
+                    using (var tls = new SslStream(client.GetStream()))
+                    {
+                        // The client ends the handshake when it refuses the certificate.
+                        await tls.AuthenticateAsServerAsync(new X509Certificate2(Convert.FromBase64String(LocalhostPfx), "")).ContinueWith(t => t.Exception);
+                    }
+                }
+            });
+            var answers = 0;
+            _presenter.Answer = vm => TreeSteps.Fill<NotifyDialogViewModel>(vm, dialog => (answers++ == 1 ? dialog.CancelCommand : dialog.ConfirmCommand).Execute(null));
+            async Task<TlsValidationResult> ValidateAsync()
+            {
+                var validating = _container.Resolve<ITlsValidatonManager>().Validate($"https://localhost:{((IPEndPoint)listener.LocalEndpoint).Port}/");
+                Assert.Same(validating, await Task.WhenAny(validating, Task.Delay(TimeSpan.FromSeconds(30))));
+                return await validating;
+            }
+
+            var declined = await ValidateAsync();
+            var accepted = await ValidateAsync();
+            listener.Stop();
+
+            Assert.Equal(Enumerable.Repeat(new[] { "Validation Errors", "Do you wish to continue despite the issues above?" }, 2).SelectMany(titles => titles),
+                _presenter.Dialogs.Select(d => d.Title));
+            Assert.Equal((false, false), (declined.IsSuccess, declined.BypassHttpsErrors));
+            Assert.Equal((true, true), (accepted.IsSuccess, accepted.BypassHttpsErrors));
         }
 
         [Fact]

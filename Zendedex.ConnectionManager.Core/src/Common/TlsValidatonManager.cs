@@ -201,8 +201,9 @@ namespace Zendedex.ConnectionManager.Core.Managers
                     if ((bool)keepGoingResult)
                     {
                         RememberBypassedErrors(uri, certificateValidator);
+                        return new TlsValidationResult(true, true);
                     }
-                    return new TlsValidationResult(true, true);
+                    return new TlsValidationResult(false, false);
                 }
                 else
                 {
