@@ -635,10 +635,15 @@ namespace Zendedex.ConnectionManager.Core.Managers
             var activeRepo = await _repository.GetActiveRepository().ConfigureAwait(false);
     
             // connect on async thread
-            await Task.Run(async () => await Connect(forceLoginPromptOnAuthentication, failOnDatabaseConnectionIssue:true))
-                .ConfigureAwait(false);
-    
-            await _appWaitStateManager.RestoreAppState(waitState).ConfigureAwait(false);
+            try
+            {
+                await Task.Run(async () => await Connect(forceLoginPromptOnAuthentication, failOnDatabaseConnectionIssue:true))
+                    .ConfigureAwait(false);
+            }
+            finally
+            {
+                await _appWaitStateManager.RestoreAppState(waitState).ConfigureAwait(false);
+            }
     
             if (CheckConnectionEncryptionRequired() ?? throw new MissingMemberException("CheckConnectionEncryptionRequired was null"))
             {

@@ -108,8 +108,10 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                 FolderParents = new MvxObservableCollection<RepositoryEntityViewModel>();                
                 Repository = null;
             }
-            catch
+            catch (Exception ex)
             {
+                _logger.Error(ex.Message, ex);
+                await errorProcessingManager.ProcessException(ex);
             }
         }
     }

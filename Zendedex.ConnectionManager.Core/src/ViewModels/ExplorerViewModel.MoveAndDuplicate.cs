@@ -42,7 +42,7 @@ namespace Zendedex.ConnectionManager.Core.ViewModels
                         var folder = selectedItem as FolderViewModel ?? Folder;
 
                         // The move runs on a worker thread so the wait indicator stays responsive.
-                        var movedEntities = (await Task.Run(() => contentManager.MoveItems(folder.SecretFolder, sourceEntities))).ToList();
+                        var movedEntities = (await Task.Run(() => contentManager.MoveItems(folder?.SecretFolder, sourceEntities))).ToList();
 
                         if (folder == this.Folder)
                         {
