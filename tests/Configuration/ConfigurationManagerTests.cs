@@ -16,10 +16,10 @@ using Zendedex.ConnectionManager.Common.Constants;
 using Zendedex.ConnectionManager.Common.Interfaces;
 using Zendedex.ConnectionManager.Common.Interfaces.FavoriteSecrets;
 using Zendedex.ConnectionManager.Common.Interfaces.Repository;
+using Zendedex.ConnectionManager.Common.Interfaces.Security;
 using Zendedex.ConnectionManager.Common.Messages;
 using Zendedex.ConnectionManager.Common.Models;
 using Zendedex.ConnectionManager.Common.Models.Security;
-using Zendedex.ConnectionManager.Common.Interfaces.Security;
 using Zendedex.ConnectionManager.Core.Dialogs.ViewModels;
 using Zendedex.ConnectionManager.Core.Managers;
 using Zendedex.ConnectionManager.Core.Messages;
@@ -255,7 +255,9 @@ namespace Zendedex.ConnectionManager.Tests.Configuration
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            var serving = Task.Run(async () =>
+            var certificate = new X509Certificate2(Convert.FromBase64String(LocalhostPfx), "");
+            // Serves until the listener stops.
+            _ = Task.Run(async () =>
             {
                 while (true)
                 {
@@ -263,7 +265,7 @@ namespace Zendedex.ConnectionManager.Tests.Configuration
                     using (var tls = new SslStream(client.GetStream()))
                     {
                         // The client ends the handshake when it refuses the certificate.
-                        await tls.AuthenticateAsServerAsync(new X509Certificate2(Convert.FromBase64String(LocalhostPfx), "")).ContinueWith(t => t.Exception);
+                        await tls.AuthenticateAsServerAsync(certificate).ContinueWith(t => t.Exception);
                     }
                 }
             });
